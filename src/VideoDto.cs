@@ -1,0 +1,9 @@
+namespace Panda.Monitor.ApplicationCore
+{
+    /// <summary>
+    /// Internal and empty, so it cannot be used outside this assembly.
+    /// </summary>
+    class VideoDto
+    {
+    }
+}
