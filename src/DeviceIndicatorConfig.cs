@@ -21,21 +21,21 @@ namespace Panda.Monitor.ApplicationCore
         /// 设备类型
         /// </summary>
         [Column("设备类型")]
-        [StringLength(length: 50)]
+        [StringLength(maximumLength: 50)]
         public string DeviceType { get; set; }
 
         /// <summary>
         /// 指标业务简称
         /// </summary>
         [Column("业务指标")]
-        [StringLength(length: 100)]
+        [StringLength(maximumLength: 100)]
         public string BusinessIndicator { get; set; }
 
         /// <summary>
         /// 指标具体名称
         /// </summary>
         [Column("指标名称")]
-        [StringLength(length: 100)]
+        [StringLength(maximumLength: 100)]
         public string IndicatorName { get; set; }
     }
 }

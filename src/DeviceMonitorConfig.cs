@@ -27,14 +27,14 @@ namespace Panda.Monitor.ApplicationCore
         /// 设备类型
         /// </summary>
         [Column("设备类型")]
-        [StringLength(length: 50)]
+        [StringLength(maximumLength: 50)]
         public string DeviceType { get; set; }
 
         /// <summary>
         /// 设备类型简称(大屏使用,列表中仅展示2个字符)
         /// </summary>
         [Column("设备类型简称")]
-        [StringLength(length: 20)]
+        [StringLength(maximumLength: 20)]
         public string ShortName { get; set; }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace Panda.Monitor.ApplicationCore
         /// 右字 Right, 上下字 UDbl, 左右字CLbl]
         /// </summary>
         [Column("配置规则")]
-        [StringLength(length: 20)]
+        [StringLength(maximumLength: 20)]
         public string Type { get; set; }
 
         /// <summary>
@@ -52,77 +52,77 @@ namespace Panda.Monitor.ApplicationCore
         /// (0-10)0：图例；1：单指标Tip；2：列表；4：卡片图表
         /// </summary>
         [Column("生效条件")]
-        [StringLength(length: 50)]
+        [StringLength(maximumLength: 50)]
         public string Condition { get; set; }
 
         /// <summary>
         /// 设备图例
         /// </summary>
         [Column("设备图例")]
-        [StringLength(length: 100)]
+        [StringLength(maximumLength: 100)]
         public string DeviceImage { get; set; }
 
         /// <summary>
         /// 卡片指标,多指标用英文逗号分隔(表格与卡片的交集指标)
         /// </summary>
         [Column("卡片指标")]
-        [StringLength(length: 100)]
+        [StringLength(maximumLength: 100)]
         public string CardPoints { get; set; }
 
         /// <summary>
         /// 卡片重点指标，在卡片上标注星星的指标,需重点展示的指标,星标指标
         /// </summary>
         [Column("卡片重点指标")]
-        [StringLength(length: 100)]
+        [StringLength(maximumLength: 100)]
         public string CardMainPoints { get; set; }
 
         /// <summary>
         /// 列表指标
         /// </summary>
         [Column("列表指标")]
-        [StringLength(length: 300)]
+        [StringLength(maximumLength: 300)]
         public string ListPoints { get; set; }
 
         /// <summary>
         /// 表格指标
         /// </summary>
         [Column("表格指标")]
-        [StringLength(length: 500)]
+        [StringLength(maximumLength: 500)]
         public string TablePoints { get; set; }
 
         /// <summary>
         /// 单指标tip指标
         /// </summary>
         [Column("单指标tip指标")]
-        [StringLength(length: 50)]
+        [StringLength(maximumLength: 50)]
         public string STipPoints { get; set; }
 
         /// <summary>
         /// 大tip指标
         /// </summary>
         [Column("大tip指标")]
-        [StringLength(length: 100)]
+        [StringLength(maximumLength: 100)]
         public string LTipPoints { get; set; }
 
         /// <summary>
         /// 画板名称
         /// </summary>
         [Column("画板名称")]
-        [StringLength(length: 20)]
+        [StringLength(maximumLength: 20)]
         public string CName { get; set; }
 
         /// <summary>
         /// 画板设备类型
         /// </summary>
         [Column("画板设备类型")]
-        [StringLength(length: 500)]
+        [StringLength(maximumLength: 500)]
         public string CPoints { get; set; }
 
         /// <summary>
         /// 画板参数
         /// </summary>
         [Column("画板参数")]
-        [StringLength(length: 500)]
+        [StringLength(maximumLength: 500)]
         public string CParam { get; set; }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace Panda.Monitor.ApplicationCore
         /// 卡片模板
         /// </summary>
         [Column("卡片模板")]
-        [StringLength(length: 100)]
+        [StringLength(maximumLength: 100)]
         public string T_Card { get; set; }
 
         /// <summary>
@@ -143,21 +143,21 @@ namespace Panda.Monitor.ApplicationCore
         /// </summary>
         [NotMapped]
         [Column("详情模板")]
-        [StringLength(length: 100)]
+        [StringLength(maximumLength: 100)]
         public string T_Detail { get; set; }
 
         /// <summary>
         /// 排序字段
         /// </summary>
         [Column("排序字段")]
-        [StringLength(length: 100)]
+        [StringLength(maximumLength: 100)]
         public string SortField { get; set; }
 
         /// <summary>
         /// 历史曲线指标
         /// </summary>
         [Column("历史曲线指标")]
-        [StringLength(length: 100)]
+        [StringLength(maximumLength: 100)]
         public string HistoryPoints { get; set; }
 
         /// <summary>

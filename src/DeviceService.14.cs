@@ -161,6 +161,7 @@ namespace Panda.Monitor.ApplicationCore
             return result;
         }
 
+#if DEVICESERVICE_14_GETALARMREALTIME // out of the build: it fills AlarmListModel members into AlarmRecordModel; the DeviceService.20.cs copy is built (gaps C-4)
         public async Task<PagedList<AlarmRecordModel>> GetAlarmRealTime(AlarmRealTimeSearch search)
         {
             //获取之前的优先级表
@@ -395,6 +396,7 @@ namespace Panda.Monitor.ApplicationCore
                 TotalCount = totalCount
             };
         }
+#endif
 
         //获取id和它的所有上级id
         private List<int> GetConfigIdFromDown(List<IotDeviceTypeConfig> queryDeviceTypes, List<IotDeviceTypeConfig> iotDeviceTypes)

@@ -50,6 +50,7 @@ namespace Panda.Monitor.ApplicationCore
 
             return result;
         }
+#if DEVICESERVICE_18_UPDATESTATIONATTRIBUTE // out of the build: the DeviceService.21.cs copy of UpdateStationAttribute is the one built (gaps C-3)
         /// <summary>
         /// 修正设备 站点属性
         /// </summary>
@@ -84,12 +85,25 @@ namespace Panda.Monitor.ApplicationCore
             }
             return statu;
         }
+#endif
 
         private async Task<Status> GetResult(string url, string content, int timeout = 60000)
         {
             var str = await (await this.CallRestfulApiInferface(url, content, timeout)).Content.ReadAsStringAsync();
             var status = JsonConvert.DeserializeObject<Status>(str);//反序列化
             return status;
+        }
+
+        private static readonly HttpClient _restfulClient = new HttpClient();
+
+        /// <summary>
+        /// 以 JSON 提交到物联平台的 url 接口
+        /// </summary>
+        private async Task<HttpResponseMessage> CallRestfulApiInferface(string url, string content, int timeout)
+        {
+            var baseUrl = (await _businessService.GetIotPlatformUrl()).TrimEnd('/');
+            using var cancel = new System.Threading.CancellationTokenSource(timeout);
+            return await _restfulClient.PostAsync($"{baseUrl}/{url}", new StringContent(content, Encoding.UTF8, "application/json"), cancel.Token);
         }
 
         /// <summary>

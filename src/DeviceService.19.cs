@@ -4,6 +4,7 @@ using Panda.ConfCenter;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
 using Gridify;
 using SqlSugar;

@@ -13,7 +13,7 @@ namespace Panda.Monitor.ApplicationCore
         /// <summary>
         /// 查询报警记录实时表
         /// </summary>
-        public async Task<PagedList<AlarmRecordModel>> GetAlarmRealTime(NAlarmRecordSearchModel search)
+        public async Task<PagedList<AlarmRecordModel>> GetAlarmRealTime(AlarmRealTimeSearch search)
         {
             var levels = new List<int>();
             // Every comma-separated part must be an integer, or the whole request fails. This

@@ -16,6 +16,7 @@ namespace Panda.Monitor.ApplicationCore
 
     public partial class DeviceService : IDeviceService, IScopedAutoDIable, IAutoDIable
     {
+#if DEVICESERVICE_21_GETALARMRECORD // out of the build: from another version of DeviceService (four fields and members declared nowhere); nothing calls it (gaps C-9)
         public async Task<PagedList<AlarmRecordModel>> GetAlarmRecord(AlarmHistorySearch search)
         {
             var deviceTypes = search.DeviceType.Split(',');
@@ -108,8 +109,9 @@ namespace Panda.Monitor.ApplicationCore
             }
             return new PagedList<AlarmRecordModel>(models, search.pageIndex, search.pageSize);
         }
+#endif
 
-        public async Task SetUserMenu(UserMenuModel model)
+        public async Task SetUserMenuList(UserMenuModel model)
         {
             var menuList = await _userMenu.GetListAsync(w => w.UserId == model.userId);
             var result = await _userMenu.UseTranAsync(async () =>

@@ -17,10 +17,8 @@ using Panda.Common.FileUploadRequest;
 
 namespace Panda.Monitor.ApplicationCore
 {
-    public class DeviceService : IDeviceService, IScopedAutoDIable, IAutoDIable
+    public partial class DeviceService : IDeviceService, IScopedAutoDIable, IAutoDIable
     {
-        private readonly IDapperService _dapperService;
-        private readonly IBusinessService _businessService;
         public async Task<PagedList<DeviceState>> GetDeviceStateReport(Q_DeviceState query)
         {
                 var ret = await GetDeviceStateSql(query);

@@ -7,10 +7,8 @@ using Panda.Common;
 
 namespace Panda.Monitor.ApplicationCore
 {
-	public class DeviceService : IDeviceService, IScopedAutoDIable
+	public partial class DeviceService : IDeviceService, IScopedAutoDIable
 	{
-		private readonly IDapperService _dapperService;
-		private readonly IBusinessService _businessService;
 		public async Task<List<HisSensorValue>> GetScadaHistoryNew(string sensorIds, string startTime, string endTime, string zoom, bool ignoreOutliers)
 		{
 			List<HisSensorValue> infos = new List<HisSensorValue>();

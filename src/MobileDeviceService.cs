@@ -238,9 +238,9 @@ namespace Panda.Monitor.ApplicationCore
 						            LEFT JOIN SCADA_StationAttention staa ON Staa.StationId = sta.ID AND UserId = {query.userID}
 		                            LEFT JOIN 
 					                    (
-					                    SELECT code ,报警等级 FROM [报警_记录表] WHERE 开始时间 >=  '{ToTimeString(query.DateFrom, "yyyy-MM-dd HH:mm:ss")}' AND 结束时间 <= '{ToTimeString(query.DateTo, "yyyy-MM-dd HH:mm:ss")}'
+					                    SELECT code ,报警等级 FROM [报警_记录表] WHERE 开始时间 >=  '{Tools.ToTimeString(query.DateFrom, "yyyy-MM-dd HH:mm:ss")}' AND 结束时间 <= '{Tools.ToTimeString(query.DateTo, "yyyy-MM-dd HH:mm:ss")}'
 					                    union all
-					                    SELECT code ,报警等级 FROM [报警_记录表_实时表] WHERE 开始时间 >=  '{ToTimeString(query.DateFrom, "yyyy-MM-dd HH:mm:ss")}' AND 结束时间 <= '{ToTimeString(query.DateTo, "yyyy-MM-dd HH:mm:ss")}'
+					                    SELECT code ,报警等级 FROM [报警_记录表_实时表] WHERE 开始时间 >=  '{Tools.ToTimeString(query.DateFrom, "yyyy-MM-dd HH:mm:ss")}' AND 结束时间 <= '{Tools.ToTimeString(query.DateTo, "yyyy-MM-dd HH:mm:ss")}'
 					                    ) his ON sta.code = his.Code 
 		                            WHERE sta.是否删除=0 AND config.设备类型 in @deviceTypes
 						                 {(string.IsNullOrWhiteSpace(query.queryInfo) ? "" : " AND (acc.设备名称 like @info or acc.设备简称 like @info)")}

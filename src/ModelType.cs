@@ -18,13 +18,13 @@ namespace Panda.Monitor.ApplicationCore
         /// 类型名称
         /// </summary>
         [Column("类型名称")]
-        [StringLength(length: 64)]
+        [StringLength(maximumLength: 64)]
         public string Name { get; set; }
         /// <summary>
         /// 创建人
         /// </summary>
         [Column("创建人")]
-        [StringLength(length: 16)]
+        [StringLength(maximumLength: 16)]
         public string Founder { get; set; }
         /// <summary>
         /// 创建时间

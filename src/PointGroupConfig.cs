@@ -22,7 +22,7 @@ namespace Panda.Monitor.ApplicationCore
         /// 已启用,已停用,异常的
         /// </summary>
         [Column("分组名称")]
-        [StringLength(length: 50)]
+        [StringLength(maximumLength: 50)]
         public string GroupName { get; set; }
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace Panda.Monitor.ApplicationCore
         /// 分组说明
         /// </summary>
         [Column("分组说明")]
-        [StringLength(length: 200)]
+        [StringLength(maximumLength: 200)]
         public string GroupDescription { get; set; }
     }
 }

@@ -23,31 +23,31 @@ namespace Panda.Monitor.ApplicationCore
         /// 画板名称
         /// </summary>
         [Column("画板名称")]
-        [StringLength(length: 255)]
+        [StringLength(maximumLength: 255)]
         public string SketchpadName { get; set; }
         /// <summary>
         /// 维度
         /// </summary>
         [Column("维度")]
-        [StringLength(length: 4)]
+        [StringLength(maximumLength: 4)]
         public string Dimension { get; set; }
         /// <summary>
         /// 摄相机XYZ
         /// </summary>
         [Column("摄相机XYZ")]
-        [StringLength(length: 16)]
+        [StringLength(maximumLength: 16)]
         public string CameraXYZ { get; set; }
         /// <summary>
         /// 配置文件Url
         /// </summary>
         [Column("配置文件Url")]
-        [StringLength(length: 255)]
+        [StringLength(maximumLength: 255)]
         public string ConfigFileUrl { get; set; }
         /// <summary>
         /// 点表版本
         /// </summary>
         [Column("点表版本")]
-        [StringLength(length: 1000)]
+        [StringLength(maximumLength: 1000)]
         public string TableVersion { get; set; }
         /// <summary>
         /// 是否模板
@@ -58,13 +58,13 @@ namespace Panda.Monitor.ApplicationCore
         /// 缩略图Url
         /// </summary>
         [Column("缩略图Url")]
-        [StringLength(length: 255)]
+        [StringLength(maximumLength: 255)]
         public string ThumbnailUrl { get; set; }
         /// <summary>
         /// 关联三维模型名称
         /// </summary>
         [Column("关联三维模型名称")]
-        [StringLength(length: 64)]
+        [StringLength(maximumLength: 64)]
         public string ForModelName { get; set; }
         /// <summary>
         /// 是否删除
@@ -80,13 +80,13 @@ namespace Panda.Monitor.ApplicationCore
         /// siteCode
         /// </summary>
         [Column("siteCode")]
-        [StringLength(length: 255)]
+        [StringLength(maximumLength: 255)]
         public string SiteCode { get; set; }
         /// <summary>
         /// 站点信息
         /// </summary>
         [Column("站点信息")]
-        [StringLength(length: 8000)]
+        [StringLength(maximumLength: 8000)]
         public string SiteInfo { get; set; }
         /// <summary>
         /// 画板Json
@@ -112,7 +112,7 @@ namespace Panda.Monitor.ApplicationCore
         /// 项目简称
         /// </summary>
         [Column("项目简称")]
-        [StringLength(length: 50)]
+        [StringLength(maximumLength: 50)]
         public string ProjectAbbreviation { get; set; }
         /// <summary>
         /// 是否样板
@@ -123,13 +123,13 @@ namespace Panda.Monitor.ApplicationCore
         /// 全景模型
         /// </summary>
         [Column("全景模型")]
-        [StringLength(length: 255)]
+        [StringLength(maximumLength: 255)]
         public string PanoramicModel { get; set; }
         /// <summary>
         /// 版本
         /// </summary>
         [Column("版本")]
-        [StringLength(length: 20)]
+        [StringLength(maximumLength: 20)]
         public string Version { get; set; }
     }
 }
