@@ -1,6 +1,7 @@
 // Stand-in for the SqlSugarCore package (not served here): the query lambdas run in memory over rows of entities
 // (one per joined table). They are compiled with SQL's treatment of NULL: a member read or method call on a null
-// object (a left join that found nothing, an empty column) gives the default value instead of an exception.
+// value taken from a row (a left join that found nothing, an empty column) gives the default value instead of an
+// exception. Values the caller's own variables hold are used as they are.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -60,7 +61,7 @@ namespace SqlSugar
             protected override Expression VisitMember(MemberExpression node)
             {
                 var target = Visit(node.Expression);
-                if (target == null || target is ConstantExpression
+                if (target == null || !FromRow(target)
                     || (target.Type.IsValueType && !(Nullable.GetUnderlyingType(target.Type) != null && node.Member.Name == "Value")))
                 {
                     return node.Update(target);
@@ -72,11 +73,18 @@ namespace SqlSugar
             {
                 var target = Visit(node.Object);
                 var arguments = Visit(node.Arguments);
-                if (target == null || target is ConstantExpression || target.Type.IsValueType || node.Type == typeof(void))
+                if (target == null || !FromRow(target) || target.Type.IsValueType || node.Type == typeof(void))
                 {
                     return node.Update(target, arguments);
                 }
                 return Guard(target, value => node.Update(value, arguments));
+            }
+
+            private static bool FromRow(Expression expression)
+            {
+                var finder = new ParameterFinder();
+                finder.Visit(expression);
+                return finder.Found;
             }
 
             private static Expression Guard(Expression target, Func<Expression, Expression> use)
@@ -89,6 +97,17 @@ namespace SqlSugar
                 return Expression.Block(result.Type, new[] { value },
                     Expression.Assign(value, target),
                     Expression.Condition(isNull, Expression.Default(result.Type), result));
+            }
+        }
+
+        private sealed class ParameterFinder : ExpressionVisitor
+        {
+            public bool Found { get; private set; }
+
+            protected override Expression VisitParameter(ParameterExpression node)
+            {
+                Found = true;
+                return node;
             }
         }
     }
