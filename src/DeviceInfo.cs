@@ -17,6 +17,7 @@ namespace Panda.Monitor.ApplicationCore
 			// Must be non-null before data items are appended.
 			DataList = new List<NData>();
 			Child = new List<DeviceInfo>();
+			realValueDic = new Dictionary<string, object>();
 		}
 		#region 设备参数属性
 		/// <summary>
@@ -127,6 +128,26 @@ namespace Panda.Monitor.ApplicationCore
         /// 是否收藏
         /// </summary>
         public bool IsFocus { get; set; }
+        /// <summary>
+        /// GIS编码
+        /// </summary>
+        public string GISCode { get; set; }
+        /// <summary>
+        /// 第三方编码
+        /// </summary>
+        public string ExCode { get; set; }
+        /// <summary>
+        /// 视频缩略图
+        /// </summary>
+        public string Video { get; set; }
+        /// <summary>
+        /// 台账属性（JSON）
+        /// </summary>
+        public string Properties { get; set; }
+        /// <summary>
+        /// 实时数据，按实时表列名
+        /// </summary>
+        public Dictionary<string, object> realValueDic { get; set; }
 	}
 
 

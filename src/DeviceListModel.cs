@@ -55,6 +55,30 @@ namespace Panda.Monitor.ApplicationCore
         /// </summary>
         public string StationID { get; set; } 
         /// <summary>
+        /// 父设备类型
+        /// </summary>
+        public string PDeviceType { get; set; }
+        /// <summary>
+        /// 分组名称
+        /// </summary>
+        public string GroupName { get; set; }
+        /// <summary>
+        /// 台账表名
+        /// </summary>
+        public string TableName { get; set; }
+        /// <summary>
+        /// 层级
+        /// </summary>
+        public int? mlevel { get; set; }
+        /// <summary>
+        /// 父设备名称
+        /// </summary>
+        public string PDeviceName { get; set; }
+        /// <summary>
+        /// 父设备简称
+        /// </summary>
+        public string PShortName { get; set; }
+        /// <summary>
         /// 子集
         /// </summary>
        public List<DeviceListModel> children {get;set;} 

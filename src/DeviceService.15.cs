@@ -360,6 +360,7 @@ namespace Panda.Monitor.ApplicationCore
                      StationCode = w.Key.StationCode,
                      PStationCode = w.Key.PStationCode,
                      pStationName = w.Key.PStationName,
+                     StationID = w.First().staID,
                      StationName = w.Key.StationName,
                      PDeviceType = w.Key.PDeviceType,
                      IsTransWorkOrder = w.Key.IsTransWorkOrder,

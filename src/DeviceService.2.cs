@@ -214,11 +214,11 @@ namespace Panda.Monitor.ApplicationCore
         /// <param name="statusSql">校验是否有未删除的设备条件</param>
         /// <param name="alarmSql">校验是否有当前报警</param>
         /// <returns></returns>
-        private async Task<List<NDevice>> GetParentRealData(Q_DeviceRealInfo query, string priority,
+        private async Task<List<DeviceInfo>> GetParentRealData(Q_DeviceRealInfo query, string priority,
             List<AccountFieldParam> parentDic, List<IotDeviceTypeConfig> configs,
             StringBuilder whereSql1, string tempsql, string permissionSql, string statusSql, string alarmSql)
         {
-            var response = new List<NDevice>();
+            var response = new List<DeviceInfo>();
             for (int day = 0; day < parentDic.Count; day++)
             {
                 // Throws if no config matches, unlike BuildParentSql, which throws a named
@@ -248,7 +248,7 @@ namespace Panda.Monitor.ApplicationCore
                 // valid.
                 filed1 += columns.Any(x => x == "顺序") ? "" : ",0 顺序";
                 var columnstr = new List<string>() { "ID", "编码", "父设备编码", "设备名称", "设备简称", "GIS编码", "第三方编码", "坐标位置", "详细地址", "风貌图", "视频缩略图", "画板名称", "是否删除", "录入时间" };
-                // Without isFields, the fixed columns already mapped onto NDevice properties are
+                // Without isFields, the fixed columns already mapped onto DeviceInfo properties are
                 // left out of Properties to avoid duplicating them.
                 if (!query.isFields)
                 {
@@ -307,12 +307,12 @@ namespace Panda.Monitor.ApplicationCore
                     var deV = response.Find(a => a.Code == code);
                     if (deV == null)
                     {
-                        deV = new NDevice();
+                        deV = new DeviceInfo();
                         deV.AName = parentDic[day].AName;
                         deV.VersionID = DBTool.ToInt(row["AddrSchemeID"]);
                         deV.StaID = DBTool.ToInt(row["staID"]);
                         deV.Code = DBTool.ToString(row["编码"]);
-                        deV.GUID = DBTool.ToString(row["GUID"]);
+                        deV.Guid = DBTool.ToString(row["GUID"]);
                         deV.Name = DBTool.ToString(row["设备名称"]);
                         deV.SName = DBTool.ToString(row["设备简称"]) == "" ? DBTool.ToString(row["设备名称"]) : DBTool.ToString(row["设备简称"]);
                         deV.GISCode = DBTool.ToString(row["GIS编码"]);

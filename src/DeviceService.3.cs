@@ -31,7 +31,7 @@ namespace Panda.Monitor.ApplicationCore
         /// <param name="query"></param>
         /// <param name="childDic"></param>
         /// <returns></returns>
-        private async Task<List<NDevice>> GetChildRealData(Q_DeviceRealInfo query, List<AccountFieldParam> childDic, List<string> codes, string alarmSql, List<NDevice> response)
+        private async Task<List<DeviceInfo>> GetChildRealData(Q_DeviceRealInfo query, List<AccountFieldParam> childDic, List<string> codes, string alarmSql, List<DeviceInfo> response)
         {
             string whereSql2 = "";
             // With paging, children are limited to the parents in the current page through codes.
@@ -93,7 +93,7 @@ namespace Panda.Monitor.ApplicationCore
 
 
                 string realTimeSql = DeviceSql.Export_RealInfo(columnSql.ToString() ?? "",
-                    config) + " " + whereSql2 + orderByStr;
+                    config, "") + " " + whereSql2 + orderByStr;
                 var sDT = await _dapperService.QueryAsync(realTimeSql);
                 if (sDT != null && sDT.Rows.Count > 0)
                 {
@@ -118,12 +118,12 @@ namespace Panda.Monitor.ApplicationCore
                                 // are dropped.
                                 if (item.Code == parentCode)
                                 {
-                                    item0 = new NDevice();
+                                    item0 = new DeviceInfo();
                                     item0.AName = childDic[i].AName;
                                     item0.VersionID = DBTool.ToInt(dr0["AddrSchemeID"]);
                                     item0.StaID = DBTool.ToInt(dr0["staID"]);
                                     item0.Code = DBTool.ToString(dr0["编码"]);
-                                    item0.GUID = DBTool.ToString(dr0["GUID"]);
+                                    item0.Guid = DBTool.ToString(dr0["GUID"]);
                                     item0.Name = DBTool.ToString(dr0["设备名称"]);
                                     item0.SName = DBTool.ToString(dr0["设备简称"]) == "" ? DBTool.ToString(dr0["设备名称"]) : DBTool.ToString(dr0["设备简称"]);
                                     item0.GISCode = DBTool.ToString(dr0["GIS编码"]);
@@ -197,7 +197,7 @@ namespace Panda.Monitor.ApplicationCore
                                 // quoted with single quotes doubled.
                                 paeSqlWhere = $" and PAE.名称 in ({string.Join(",", childDic[i].Fields.Split(',').Select(a => $"'{a.Replace("'", "''")}'"))})";
                             }
-                            List<NDevice> childDevics = new List<NDevice>();
+                            List<DeviceInfo> childDevics = new List<DeviceInfo>();
                             response.ForEach(x => childDevics.AddRange(x.Child));
 
                             string stationId = "";

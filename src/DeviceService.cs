@@ -272,7 +272,7 @@ namespace Panda.Monitor.ApplicationCore
            
             sql = DeviceSql.Get_ChildInfo(string.Join(" union all ", lsql), query.SortFields);
             //执行sql
-            var sList = await _dapperService.QueryAsync<DeviceList>(sql, queryParam);
+            var sList = await _dapperService.QueryAsync<DeviceListModel>(sql, queryParam);
             if (!sList.Any())
             {
                 throw new Exception("获取设备信息失败!");
@@ -304,7 +304,7 @@ namespace Panda.Monitor.ApplicationCore
                         if (query.GetChild && string.IsNullOrWhiteSpace(dr.FatherCode))
                         {
                             var children = sList.Where(x => x.FatherCode == dr.Code).ToList();
-                            dr.Children = children;
+                            dr.children = children;
                         }
                         d.DeviceList.Add(dr);
                     }
@@ -363,9 +363,9 @@ namespace Panda.Monitor.ApplicationCore
             }
         }
 
-        public async Task<PagedList<NDevice>> DeviceRealInfo(Q_DeviceRealInfo query)
+        public async Task<PagedList<DeviceInfo>> DeviceRealInfo(Q_DeviceRealInfo query)
         {
-            List<NDevice> response = new List<NDevice>();
+            List<DeviceInfo> response = new List<DeviceInfo>();
             //技术资产需要特殊处理权限，没有配置就说明未维护不需要权限
             string permissionSql = "";
             string statusSql = "";
@@ -402,7 +402,7 @@ namespace Panda.Monitor.ApplicationCore
             int totalRcdNum = await _dapperService.QueryCountAsync(sql, new { UserID = query.userID });
             if (totalRcdNum == 0)
             {
-                return new PagedList<NDevice>(response, query.pageIndex, query.pageSize, totalRcdNum, false, "");
+                return new PagedList<DeviceInfo>(response, query.pageIndex, query.pageSize, totalRcdNum, false, "");
             }
             List<string> codes = await QueryPageCodes(query, sql, totalRcdNum);
             if (codes.Count > 0)
@@ -433,7 +433,7 @@ namespace Panda.Monitor.ApplicationCore
             {
                 response = await GetChildRealData(query, childDic, codes, alarmSql, response);
             }
-            return new PagedList<NDevice>(response, query.pageIndex, query.pageSize, totalRcdNum, false, "");
+            return new PagedList<DeviceInfo>(response, query.pageIndex, query.pageSize, totalRcdNum, false, "");
         }
 
         /// <summary>

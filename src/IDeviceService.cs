@@ -28,7 +28,7 @@ namespace Panda.Monitor.ApplicationCore
         /// </summary>
         /// <param name="query"></param>
         /// <returns></returns>
-        Task<PagedList<NDevice>> DeviceRealInfo(Q_DeviceRealInfo query);
+        Task<PagedList<DeviceInfo>> DeviceRealInfo(Q_DeviceRealInfo query);
 
         /// <summary>
         /// 站点滚动展示信息

@@ -39,6 +39,31 @@ namespace Panda.Monitor.ApplicationCore
         /// </summary>
         [SugarColumn(ColumnName = "值")]
         public string Value { get; set; }
+        /// <summary>
+        /// 参数名称
+        /// </summary>
+        [SugarColumn(ColumnName = "参数名称")]
+        public string ParamName { get; set; }
+        /// <summary>
+        /// 参数变量名称
+        /// </summary>
+        [SugarColumn(ColumnName = "变量名")]
+        public string VariableName { get; set; }
+        /// <summary>
+        /// 形态
+        /// </summary>
+        [SugarColumn(ColumnName = "形态")]
+        public string Form { get; set; }
+        /// <summary>
+        /// 赋值类型
+        /// </summary>
+        [SugarColumn(ColumnName = "赋值类型")]
+        public string AssignmentType { get; set; }
+        /// <summary>
+        /// 说明
+        /// </summary>
+        [SugarColumn(ColumnName = "说明")]
+        public string Explain { get; set; }
     }
     /// <summary>
     /// Request body wrapper for saving several ReportSettings rows at once. Each row pairs a

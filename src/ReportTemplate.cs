@@ -44,6 +44,11 @@ namespace Panda.Monitor.ApplicationCore
         [SugarColumn(ColumnName = "模板类型")]
         public string TemplateType { get; set; }
         /// <summary>
+        /// 默认值
+        /// </summary>
+        [SugarColumn(ColumnName = "默认值")]
+        public string DefaultValue { get; set; }
+        /// <summary>
         /// 模板参数列表
         /// </summary>
 

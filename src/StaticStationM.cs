@@ -604,6 +604,56 @@ namespace Panda.Monitor.ApplicationCore
         /// 检测结果
         /// </summary>
         public string TestResult { get; set; }
+
+        /// <summary>
+        /// 采样点ID
+        /// </summary>
+        public int PointID { get; set; }
+
+        /// <summary>
+        /// 采样点名称
+        /// </summary>
+        public string PointName { get; set; }
+
+        /// <summary>
+        /// 采样编码
+        /// </summary>
+        public string RecordCode { get; set; }
+
+        /// <summary>
+        /// 业务类型
+        /// </summary>
+        public string BussinessType { get; set; }
+
+        /// <summary>
+        /// 采样时间
+        /// </summary>
+        public DateTime SampleTime { get; set; }
+
+        /// <summary>
+        /// 化验结果，1合格，0不合格
+        /// </summary>
+        public int? Result { get; set; }
+
+        /// <summary>
+        /// 是否已化验
+        /// </summary>
+        public int IsTested { get; set; }
+
+        /// <summary>
+        /// 是否审核
+        /// </summary>
+        public int IsCheck { get; set; }
+
+        /// <summary>
+        /// 附件路径
+        /// </summary>
+        public string AttPath { get; set; }
+
+        /// <summary>
+        /// 采样点是否评价
+        /// </summary>
+        public string IsRemark { get; set; }
     }
     /// <summary>
     /// 总查询结果
@@ -656,6 +706,51 @@ namespace Panda.Monitor.ApplicationCore
         /// 结果列表
         /// </summary>
         public PagedList<SampleResultRecord> list { get; set; } = new PagedList<SampleResultRecord>();
+
+        /// <summary>
+        /// 业务类型合格统计
+        /// </summary>
+        public List<SampleResultCount> BussinessStatics { get; set; }
+
+        /// <summary>
+        /// 超标记录数
+        /// </summary>
+        public int NotGoodCount { get; set; }
+
+        /// <summary>
+        /// 已上传未评价数
+        /// </summary>
+        public int UploadNoRemarkCount { get; set; }
+
+        /// <summary>
+        /// 已审核检测数
+        /// </summary>
+        public int TestCount { get; set; }
+
+        /// <summary>
+        /// 已检测未审核数
+        /// </summary>
+        public int TestNoCheckCount { get; set; }
+
+        /// <summary>
+        /// 已上传数
+        /// </summary>
+        public int UploadCount { get; set; }
+
+        /// <summary>
+        /// 未检测已上传未评价数
+        /// </summary>
+        public int NoRemarkUploadCount { get; set; }
+
+        /// <summary>
+        /// 已检测数
+        /// </summary>
+        public int UploadNoCheckCount { get; set; }
+
+        /// <summary>
+        /// 已审核记录（分页）
+        /// </summary>
+        public PagedList<SampleResultRecord> Records { get; set; }
     }
 
     /// <summary>

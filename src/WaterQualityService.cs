@@ -360,7 +360,7 @@ namespace Panda.Monitor.ApplicationCore
             records = await _db.Queryable<WaterSampleRecord, WaterSampleAccount>((a, b) => a.PointID == b.ID)
                            .Where((a, b) => !a.IsDel)
                            .WhereIF(!string.IsNullOrWhiteSpace(sampleQuery), (a, b) => b.SampleName.Contains(sampleQuery))
-                           .WhereIF(!string.IsNullOrWhiteSpace(bussinessQuery), (a, b) => b.Type.Contains(bussinessQuery))
+                           .WhereIF(!string.IsNullOrWhiteSpace(bussinessQuery), (a, b) => b.SampleType.Contains(bussinessQuery))
                            .WhereIF(userAccess && userID > 0, (a, b) => codes.Contains(b.ID.ToString()))
                            .WhereIF(dateFrom != null, (a, b) => a.SampleTime >= dateFrom)
                            .WhereIF(dateTo != null, (a, b) => a.SampleTime <= dateTo)
@@ -374,7 +374,8 @@ namespace Panda.Monitor.ApplicationCore
                                RecordCode = a.RecoreCode,
                                Result = a.TestedResult,
                                AttPath = a.AttPath,
-                               IsRemark = b.IsRemark
+                               IsRemark = b.IsRemark,
+                               SampleTime = a.SampleTime
                            }).OrderByDescending(x => x.SampleTime).ToListAsync();
 
 

@@ -96,6 +96,11 @@ namespace Panda.Monitor.ApplicationCore
         [SugarColumn(ColumnName = "是否已化验")]
         public int IsTested { get; set; } = 1;
         /// <summary>
+        /// 是否审核，1已审核
+        /// </summary>
+        [SugarColumn(ColumnName = "是否审核")]
+        public int IsCheck { get; set; }
+        /// <summary>
         /// 化验结果展示
         /// </summary>
         [JsonIgnore]

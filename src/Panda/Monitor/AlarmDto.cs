@@ -33,6 +33,7 @@ namespace Panda.Monitor
         public int staID { get; set; }
         public string PStationCode { get; set; }
         public string StationName { get; set; }
+        public string PStationName { get; set; }
         public int? AttenID { get; set; }
         public int senID { get; set; }
         public string senName { get; set; }

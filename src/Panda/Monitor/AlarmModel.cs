@@ -245,6 +245,12 @@ namespace Panda.Monitor
         public string PStationCode { get; set; }
         public string StationCode { get; set; }
         public string StationName { get; set; }
+        public string pStationName { get; set; }
+        public int StationID { get; set; }
+        /// <summary>
+        /// Whether the alarms of this group were turned into work orders.
+        /// </summary>
+        public bool IsTransWorkOrder { get; set; }
         /// <summary>
         /// Marks whether the station is on the user's watch list.
         /// </summary>

@@ -48,5 +48,10 @@ namespace Panda.Monitor
         [Description("最小值")]
         public double? MinPV { get; set; }
         public decimal? CollectFrequency { get; set; }
+        /// <summary>
+        /// Read by the box-plot dilution of GetSensorsDataForStation (DeviceService.13.cs); nothing in
+        /// this program sets it, so it stays false.
+        /// </summary>
+        public bool isFILO { get; set; }
     }
 }
