@@ -129,10 +129,10 @@ namespace Panda.Monitor.ApplicationCore
                             model.maxData = values.Max();
                             model.avgData = Math.Round(values.Average(), sensor?.DecimalPoint ?? 2);
                             model.currentData = values.Last();
+                            model.goodRate = Math.Round(100d * normal.Count / (normal.Count + abnormal.Count), 2);
                         }
                         if (points.Count > 0)
                         {
-                            model.goodRate = Math.Round(100d * normal.Count / points.Count(x => x.PV.HasValue), 2);
                             model.onlineRate = Math.Round(100d * points.Count(x => x.IsOnline == 1) / points.Count, 2);
                         }
                         result.Add(model);
