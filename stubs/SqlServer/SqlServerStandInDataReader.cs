@@ -269,16 +269,13 @@ namespace Stubs.SqlServer
             }
         }
 
+        // The storage class of the first row's value; a NULL there (reported as BLOB) tells nothing.
         private Type Native(int ordinal)
         {
             try
             {
-                if (!_inner.HasRows || _inner.IsClosed || _inner.IsDBNull(ordinal))
-                {
-                    return typeof(object);
-                }
                 Type type = _inner.GetFieldType(ordinal);
-                return type == typeof(byte[]) || type == typeof(string) || type == typeof(double) || type == typeof(long) ? type : typeof(object);
+                return type == typeof(byte[]) && _inner.GetDataTypeName(ordinal) == "BLOB" ? typeof(object) : type;
             }
             catch (InvalidOperationException)
             {
