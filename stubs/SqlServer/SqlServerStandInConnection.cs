@@ -70,7 +70,7 @@ namespace Stubs.SqlServer
                 bool isNew = !File.Exists(file);
                 _inner = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = file, Pooling = false }.ToString());
                 _inner.Open();
-                TSqlFunctions.Register(_inner);
+                TSqlFunctions.Register(_inner, _database);
                 Pragma(isNew ? "PRAGMA journal_mode=WAL; PRAGMA busy_timeout=30000;" : "PRAGMA busy_timeout=30000;");
                 if (isNew)
                 {
@@ -129,36 +129,47 @@ namespace Stubs.SqlServer
             }
         }
 
-        // INFORMATION_SCHEMA.TABLES / COLUMNS as temporary views over SQLite's own catalog.
+        // The catalog views the T-SQL asks (INFORMATION_SCHEMA.TABLES/COLUMNS, sys.objects/tables/columns, sysobjects,
+        // syscolumns) as temporary views over SQLite's own catalog; object_id is the table's rowid in sqlite_master.
+        // The stand-in's own tables (msdb_…, tsql_…) are left out.
         internal void EnsureCatalogViews()
         {
             if (!_hasCatalogViews)
             {
-                string catalog = _database.Replace("'", "''");
-                Pragma("CREATE TEMP VIEW IF NOT EXISTS INFORMATION_SCHEMA_TABLES AS SELECT '" + catalog + "' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, " +
-                       "name AS TABLE_NAME, CASE type WHEN 'view' THEN 'VIEW' ELSE 'BASE TABLE' END AS TABLE_TYPE FROM main.sqlite_master " +
-                       "WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlite!_%' ESCAPE '!' AND name NOT LIKE 'msdb!_%' ESCAPE '!';" +
-                       "CREATE TEMP VIEW IF NOT EXISTS INFORMATION_SCHEMA_COLUMNS AS SELECT t.TABLE_CATALOG, t.TABLE_SCHEMA, t.TABLE_NAME, " +
-                       "p.name AS COLUMN_NAME, p.cid + 1 AS ORDINAL_POSITION, p.dflt_value AS COLUMN_DEFAULT, " +
-                       "CASE p.\"notnull\" WHEN 0 THEN 'YES' ELSE 'NO' END AS IS_NULLABLE, TSQL_TYPENAME(p.type) AS DATA_TYPE, " +
-                       "TSQL_TYPELENGTH(p.type) AS CHARACTER_MAXIMUM_LENGTH FROM temp.INFORMATION_SCHEMA_TABLES t JOIN pragma_table_info(t.TABLE_NAME) p;");
+                Pragma("CREATE TEMP VIEW IF NOT EXISTS tsql_sys_objects AS SELECT rowid AS object_id, name COLLATE NOCASE AS name, "
+                       + "CASE type WHEN 'view' THEN 'V' ELSE 'U' END COLLATE NOCASE AS type, CASE type WHEN 'view' THEN 'VIEW' ELSE 'USER_TABLE' END COLLATE NOCASE AS type_desc, 1 AS schema_id FROM main.sqlite_master WHERE type IN ('table', 'view') "
+                       + "AND name NOT LIKE 'sqlite!_%' ESCAPE '!' AND name NOT LIKE 'msdb!_%' ESCAPE '!' AND name NOT LIKE 'tsql!_%' ESCAPE '!';"
+                       + "CREATE TEMP VIEW IF NOT EXISTS tsql_sys_tables AS SELECT * FROM tsql_sys_objects WHERE type = 'U';"
+                       + "CREATE TEMP VIEW IF NOT EXISTS tsql_sys_columns AS SELECT o.object_id, p.name COLLATE NOCASE AS name, p.cid + 1 AS column_id, "
+                       + "CASE p.\"notnull\" WHEN 0 THEN 1 ELSE 0 END AS is_nullable, TSQL_TYPENAME(p.type) AS type_name FROM tsql_sys_objects o JOIN pragma_table_info(o.name) p;"
+                       + "CREATE TEMP VIEW IF NOT EXISTS tsql_sysobjects AS SELECT object_id AS id, name, type AS xtype, type FROM tsql_sys_objects;"
+                       + "CREATE TEMP VIEW IF NOT EXISTS tsql_syscolumns AS SELECT object_id AS id, name, column_id AS colid FROM tsql_sys_columns;"
+                       + "CREATE TEMP VIEW IF NOT EXISTS tsql_information_schema_tables AS SELECT DB_NAME() AS TABLE_CATALOG, 'dbo' COLLATE NOCASE AS TABLE_SCHEMA, name AS TABLE_NAME, "
+                       + "CASE type WHEN 'V' THEN 'VIEW' ELSE 'BASE TABLE' END COLLATE NOCASE AS TABLE_TYPE FROM tsql_sys_objects;"
+                       + "CREATE TEMP VIEW IF NOT EXISTS tsql_information_schema_columns AS SELECT DB_NAME() AS TABLE_CATALOG, 'dbo' COLLATE NOCASE AS TABLE_SCHEMA, o.name AS TABLE_NAME, "
+                       + "p.name COLLATE NOCASE AS COLUMN_NAME, p.cid + 1 AS ORDINAL_POSITION, p.dflt_value AS COLUMN_DEFAULT, CASE p.\"notnull\" WHEN 0 THEN 'YES' ELSE 'NO' END AS IS_NULLABLE, "
+                       + "TSQL_TYPENAME(p.type) AS DATA_TYPE, TSQL_TYPELENGTH(p.type) AS CHARACTER_MAXIMUM_LENGTH FROM tsql_sys_objects o JOIN pragma_table_info(o.name) p;");
                 _hasCatalogViews = true;
             }
         }
 
+        // A new database: the schema file of the connection string, then SQL Server Agent's job tables (agent.sql).
         private void CreateDatabase()
         {
             string schema = ResolvePath(Setting("Schema"));
-            if (schema == null)
-            {
-                return;
-            }
             using (DbTransaction transaction = BeginTransaction())
             using (DbCommand command = CreateCommand())
+            using (Stream agent = typeof(SqlServerStandInConnection).Assembly.GetManifestResourceStream("Stubs.SqlServer.agent.sql"))
             {
                 command.Transaction = transaction;
-                command.CommandText = File.ReadAllText(schema);
-                command.ExecuteNonQuery();
+                foreach (string text in new[] { schema == null ? "" : File.ReadAllText(schema), agent == null ? "" : new StreamReader(agent).ReadToEnd() })
+                {
+                    if (text.Trim().Length > 0)
+                    {
+                        command.CommandText = text;
+                        command.ExecuteNonQuery();
+                    }
+                }
                 transaction.Commit();
             }
         }

@@ -1,9 +1,17 @@
 // Stands in for the T-SQL built-in functions the project's SQL calls that SQLite lacks (GETDATE, DATEADD,
-// DATEDIFF, DATEPART, LEN, CHARINDEX, LEFT, RIGHT, CONVERT/CAST, STDEV), registered as C# functions on each
-// SQLite connection the stand-in opens. Dates are text 'yyyy-MM-dd HH:mm:ss.fff'.
+// DATEDIFF, DATEPART, LEN, CHARINDEX, LEFT, RIGHT, STUFF, CONVERT/CAST, STDEV, DB_NAME, and what FOR XML PATH(''),
+// FOR JSON AUTO and XML .nodes() give), registered as C# functions on each SQLite connection the stand-in opens.
+// Dates are text 'yyyy-MM-dd HH:mm:ss.fff'.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.Encodings.Web;
+using System.Text.Json;
+using System.Xml.Linq;
+using System.Xml.XPath;
 using Microsoft.Data.Sqlite;
 
 namespace Stubs.SqlServer
@@ -33,8 +41,9 @@ namespace Stubs.SqlServer
             ["millisecond"] = "millisecond", ["ms"] = "millisecond"
         };
 
-        public static void Register(SqliteConnection connection)
+        public static void Register(SqliteConnection connection, string database)
         {
+            connection.CreateFunction("DB_NAME", () => database, true);
             connection.CreateFunction("GETDATE", () => FormatDate(DateTime.Now), false);
             connection.CreateFunction<string, object, object, object>("DATEADD", DateAdd, true);
             connection.CreateFunction<string, object, object, object>("DATEDIFF", DateDiff, true);
@@ -48,6 +57,17 @@ namespace Stubs.SqlServer
             connection.CreateFunction<object, object>("TSQL_DT", value => value is string s && ParseDate(s) is DateTime d ? FormatDate(d) : value, true);
             connection.CreateFunction<string, string>("TSQL_TYPENAME", type => BaseType(type) == "integer" ? "int" : BaseType(type), true);
             connection.CreateFunction<string, object>("TSQL_TYPELENGTH", TypeLength, true);
+            connection.CreateFunction<object, object, object, object, object>("STUFF", Stuff, true);
+            connection.CreateFunction<string, string>("TSQL_OBJECT_NAME", ObjectName, true);
+            connection.CreateFunction<object, string, object>("TSQL_XML_NODES", XmlNodes, true);
+            connection.CreateAggregate("TSQL_FOR_XML", (StringBuilder)null, (StringBuilder text, object value) => (text ?? new StringBuilder()).Append(IsNull(value) ? ""
+                : Text(value).Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\r", "&#x0D;")), text => text?.ToString(), true);
+            connection.CreateAggregate("TSQL_JSON_AUTO", (List<object[]>)null, (List<object[]> rows, object[] values) =>
+            {
+                rows = rows ?? new List<object[]>();
+                rows.Add(values);
+                return rows;
+            }, JsonAuto, true);
             connection.CreateAggregate("STDEV", (Count: 0L, Mean: 0d, M2: 0d), ((long Count, double Mean, double M2) state, object value) => StdevStep(state, value), state => StdevResult(state), true);
         }
 
@@ -336,6 +356,128 @@ namespace Stubs.SqlServer
                     return d.ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture);
                 default:
                     throw new NotSupportedException("T-SQL construct not supported by the stand-in: CONVERT style " + style);
+            }
+        }
+
+        private static object Stuff(object text, object start, object length, object insert)
+        {
+            if (IsNull(text) || IsNull(start) || IsNull(length))
+            {
+                return null;
+            }
+            string s = Text(text);
+            int from = (int)System.Convert.ToInt64(start, CultureInfo.InvariantCulture);
+            int count = (int)System.Convert.ToInt64(length, CultureInfo.InvariantCulture);
+            if (from < 1 || from > s.Length || count < 0)
+            {
+                return null;
+            }
+            return s.Remove(from - 1, Math.Min(count, s.Length - from + 1)).Insert(from - 1, IsNull(insert) ? "" : Text(insert));
+        }
+
+        // The table name in an OBJECT_ID argument such as N'[dbo].[name]'.
+        private static string ObjectName(string name)
+        {
+            if (name == null)
+            {
+                return null;
+            }
+            string last = name.EndsWith("]") ? name.Substring(name.LastIndexOf("[", StringComparison.Ordinal)) : name.Split('.').Last();
+            return last.Trim().Trim('[', ']', '"');
+        }
+
+        // The texts of the elements an XPath such as '/root/v' selects, as a JSON array for json_each.
+        private static object XmlNodes(object xml, string path)
+        {
+            if (IsNull(xml))
+            {
+                return null;
+            }
+            return JsonSerializer.Serialize(XDocument.Parse(Text(xml)).XPathSelectElements(path).Select(e => e.Value).ToList());
+        }
+
+        // FOR JSON AUTO over the rows: values[0] names each column, the table alias it is nested under ('' at the top)
+        // and its kind; rows in a row with the same top-level values are nested in one object. NULLs are left out.
+        private static object JsonAuto(List<object[]> rows)
+        {
+            if (rows == null || rows.Count == 0)
+            {
+                return null;
+            }
+            var columns = ((string)rows[0][0]).Split('\u001e').Select(c => c.Split('\u001f')).ToList();
+            var groups = columns.Select(c => c[1]).Where(g => g != "").Distinct().ToList();
+            var stream = new MemoryStream();
+            using (var writer = new Utf8JsonWriter(stream, new JsonWriterOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
+            {
+                writer.WriteStartArray();
+                int i = 0;
+                while (i < rows.Count)
+                {
+                    string key = TopKey(rows[i], columns);
+                    writer.WriteStartObject();
+                    WriteColumns(writer, rows[i], columns, "");
+                    int end = i;
+                    while (end < rows.Count && TopKey(rows[end], columns) == key)
+                    {
+                        end++;
+                    }
+                    foreach (string group in groups)
+                    {
+                        writer.WriteStartArray(group);
+                        for (int j = i; j < end; j++)
+                        {
+                            writer.WriteStartObject();
+                            WriteColumns(writer, rows[j], columns, group);
+                            writer.WriteEndObject();
+                        }
+                        writer.WriteEndArray();
+                    }
+                    writer.WriteEndObject();
+                    i = end;
+                }
+                writer.WriteEndArray();
+            }
+            return Encoding.UTF8.GetString(stream.ToArray());
+        }
+
+        private static string TopKey(object[] row, List<string[]> columns)
+        {
+            return string.Join("\u001f", columns.Select((c, i) => c[1] == "" ? Text(row[i + 1]) : ""));
+        }
+
+        private static void WriteColumns(Utf8JsonWriter writer, object[] row, List<string[]> columns, string group)
+        {
+            for (int i = 0; i < columns.Count; i++)
+            {
+                object value = row[i + 1];
+                if (columns[i][1] != group || IsNull(value))
+                {
+                    continue;
+                }
+                string name = columns[i][0];
+                switch (columns[i][2])
+                {
+                    case "DateTime" when value is string s && ParseDate(s) is DateTime d:
+                        writer.WriteString(name, d.ToString(d.Millisecond == 0 ? "yyyy-MM-ddTHH:mm:ss" : "yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture));
+                        break;
+                    case "Bit":
+                        writer.WriteBoolean(name, System.Convert.ToDouble(value, CultureInfo.InvariantCulture) != 0);
+                        break;
+                    default:
+                        if (value is long l)
+                        {
+                            writer.WriteNumber(name, l);
+                        }
+                        else if (value is double f)
+                        {
+                            writer.WriteNumber(name, f);
+                        }
+                        else
+                        {
+                            writer.WriteString(name, Text(value));
+                        }
+                        break;
+                }
             }
         }
 

@@ -216,6 +216,10 @@ namespace Stubs.SqlServer
         private readonly Dictionary<string, CommonTableExpression> _ctes = new Dictionary<string, CommonTableExpression>(StringComparer.OrdinalIgnoreCase);
         private readonly HashSet<TSqlFragment> _compoundMembers = new HashSet<TSqlFragment>();
         private readonly HashSet<string> _variables = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, List<TSqlColumn>> _pending = new Dictionary<string, List<TSqlColumn>>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, string> _applyColumns = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        private readonly List<TSqlFragment> _applied = new List<TSqlFragment>();
+        private readonly HashSet<int> _rendering = new HashSet<int>();
         private int _sequence;
         private bool _usesNumbers;
         private bool _usesCatalog;
@@ -276,8 +280,41 @@ namespace Stubs.SqlServer
         {
             switch (statement)
             {
+                case SelectStatement select when select.Into != null:
+                    // SELECT … INTO: a table of the columns the query gives (temporary for #names), then an INSERT.
+                    string into = Render(select.Into);
+                    Append(steps, "CREATE " + (select.Into.BaseIdentifier.Value.StartsWith("#") ? "TEMP " : "") + "TABLE " + into + " ("
+                        + string.Join(", ", _pending[select.Into.BaseIdentifier.Value].Select(c => Quote(c.Name) + " " + c.Type)) + ")", null);
+                    Append(steps, "INSERT INTO " + into + " " + Render(select), null);
+                    break;
                 case SelectStatement select:
                     Append(steps, Render(select), ResultKinds(select.QueryExpression));
+                    break;
+                case IfStatement condition:
+                    // The predicate from the token after IF (ScriptDom may start an EXISTS predicate at its parenthesis).
+                    string predicate = Render(condition.ScriptTokenStream[condition.FirstTokenIndex + 1].Offset, End(condition.Predicate));
+                    var step = new TSqlStep { Condition = new TSqlStep { Sql = "SELECT CASE WHEN " + predicate + " THEN 1 ELSE 0 END" } };
+                    steps.Add(step);
+                    Emit(condition.ThenStatement, step.Then);
+                    if (condition.ElseStatement != null)
+                    {
+                        Emit(condition.ElseStatement, step.Else);
+                    }
+                    break;
+                case BeginEndBlockStatement block:
+                    foreach (TSqlStatement inner in block.StatementList.Statements)
+                    {
+                        Emit(inner, steps);
+                    }
+                    break;
+                case ExecuteStatement execute:
+                    Execute(execute, steps);
+                    break;
+                case MergeStatement merge:
+                    Append(steps, Merge(merge.MergeSpecification), null);
+                    break;
+                case AlterTableTriggerModificationStatement trigger:
+                    Trigger(trigger, steps);
                     break;
                 case InsertStatement _:
                 case UpdateStatement _:
@@ -311,6 +348,84 @@ namespace Stubs.SqlServer
                     break;
                 default:
                     throw Unsupported(statement.GetType().Name.Replace("Statement", ""));
+            }
+        }
+
+        // EXEC of the system procedures the project calls: sp_spaceused (the size of the database file, in its
+        // two result sets) and SQL Server Agent's msdb.dbo.sp_update_job (switches a job of msdb_sysjobs on or off).
+        private void Execute(ExecuteStatement execute, List<TSqlStep> steps)
+        {
+            var procedure = execute.ExecuteSpecification.ExecutableEntity as ExecutableProcedureReference;
+            string name = procedure?.ProcedureReference?.ProcedureReference?.Name?.BaseIdentifier?.Value ?? "";
+            var arguments = (procedure?.Parameters ?? new List<ExecuteParameter>()).Where(p => p.Variable != null)
+                .ToDictionary(p => p.Variable.Name.TrimStart('@'), p => Render(p.ParameterValue), StringComparer.OrdinalIgnoreCase);
+            if (Same(name, "sp_spaceused") && procedure.Parameters.Count == 0)
+            {
+                const string pages = "(SELECT page_count FROM pragma_page_count())";
+                const string free = "(SELECT freelist_count FROM pragma_freelist_count())";
+                const string size = "(SELECT page_size FROM pragma_page_size())";
+                Append(steps, "SELECT DB_NAME() AS database_name, printf('%.2f MB', " + pages + " * " + size + " / 1048576.0) AS database_size, "
+                    + "printf('%.2f MB', " + free + " * " + size + " / 1048576.0) AS [unallocated space]", new[] { TSqlKind.String, TSqlKind.String, TSqlKind.String });
+                Append(steps, "SELECT printf('%d KB', " + pages + " * " + size + " / 1024) AS reserved, printf('%d KB', (" + pages + " - " + free + ") * " + size + " / 1024) AS data, "
+                    + "'0 KB' AS index_size, printf('%d KB', " + free + " * " + size + " / 1024) AS unused", new[] { TSqlKind.String, TSqlKind.String, TSqlKind.String, TSqlKind.String });
+            }
+            else if (Same(name, "sp_update_job") && arguments.ContainsKey("enabled") && (arguments.ContainsKey("job_id") || arguments.ContainsKey("job_name")))
+            {
+                Append(steps, "UPDATE msdb_sysjobs SET enabled = " + arguments["enabled"] + ", date_modified = GETDATE() WHERE "
+                    + (arguments.ContainsKey("job_id") ? "job_id = " + arguments["job_id"] : "name = " + arguments["job_name"]), null);
+            }
+            else
+            {
+                throw Unsupported("EXEC " + name);
+            }
+        }
+
+        // MERGE as an UPDATE … FROM of the matched rows, then an INSERT of the source rows that match none, in one savepoint.
+        private string Merge(MergeSpecification merge)
+        {
+            var target = (NamedTableReference)merge.Target;
+            string table = Render(target.SchemaObject);
+            string alias = merge.TableAlias?.Value ?? target.Alias?.Value;
+            string named = alias == null ? table : table + " AS " + Quote(alias);
+            string source = Render(merge.TableReference);
+            string on = Render(merge.SearchCondition);
+            var sql = new List<string> { "SAVEPOINT tsql_merge" };
+            foreach (MergeActionClause clause in merge.ActionClauses)
+            {
+                if (clause.SearchCondition == null && clause.Condition == MergeCondition.Matched && clause.Action is UpdateMergeAction update)
+                {
+                    sql.Add("UPDATE " + named + " SET " + string.Join(", ", update.SetClauses.Cast<AssignmentSetClause>()
+                        .Select(c => Quote(c.Column.MultiPartIdentifier.Identifiers.Last().Value) + " = " + Render(c.NewValue))) + " FROM " + source + " WHERE " + on);
+                }
+                else if (clause.SearchCondition == null && clause.Condition == MergeCondition.NotMatched && clause.Action is InsertMergeAction insert
+                    && insert.Source is ValuesInsertSource values && values.RowValues.Count == 1)
+                {
+                    sql.Add("INSERT INTO " + table + " (" + string.Join(", ", insert.Columns.Select(c => Quote(c.MultiPartIdentifier.Identifiers.Last().Value))) + ") SELECT "
+                        + string.Join(", ", values.RowValues[0].ColumnValues.Select(Render)) + " FROM " + source + " WHERE NOT EXISTS (SELECT 1 FROM " + named + " WHERE " + on + ")");
+                }
+                else
+                {
+                    throw Unsupported("MERGE … WHEN " + clause.Condition + (clause.SearchCondition != null ? " AND …" : "") + " THEN " + clause.Action.GetType().Name);
+                }
+            }
+            sql.Add("RELEASE tsql_merge");
+            return string.Join(";\n", sql);
+        }
+
+        // ALTER TABLE … DISABLE/ENABLE TRIGGER: no trigger runs here; the flag is kept in tsql_trigger_flags.
+        private void Trigger(AlterTableTriggerModificationStatement trigger, List<TSqlStep> steps)
+        {
+            string table = trigger.SchemaObjectName.BaseIdentifier.Value;
+            if (Columns(table).Count == 0)
+            {
+                throw new InvalidOperationException("Cannot find the object \"" + table + "\" because it does not exist or you do not have permissions.");
+            }
+            Append(steps, "CREATE TABLE IF NOT EXISTS tsql_trigger_flags (table_name nvarchar(128) COLLATE NOCASE, trigger_name nvarchar(128) COLLATE NOCASE, "
+                + "is_disabled bit, PRIMARY KEY (table_name, trigger_name))", null);
+            foreach (string name in trigger.All ? new List<string> { "*" } : trigger.TriggerNames.Select(n => n.Value).ToList())
+            {
+                Append(steps, "INSERT OR REPLACE INTO tsql_trigger_flags VALUES ('" + table.Replace("'", "''") + "', '" + name.Replace("'", "''") + "', "
+                    + (trigger.TriggerEnforcement == TriggerEnforcement.Disable ? 1 : 0) + ")", null);
             }
         }
 
@@ -442,8 +557,17 @@ namespace Stubs.SqlServer
             public int Start;
             public int Length;
             public string Text;
+            public Func<string> Deferred;
             public int Group;
             public int Sequence;
+
+            public int End => Start + Length;
+
+            // Whether the edit lies inside the range [start, end), zero-length edits at its ends belonging to the neighbours.
+            public bool Within(int start, int end)
+            {
+                return Start >= start && End <= end && !(Length == 0 && Start == start && Group == Closing) && !(Length == 0 && Start == end && Group == Opening);
+            }
         }
 
         private const int Closing = 0;
@@ -456,6 +580,17 @@ namespace Stubs.SqlServer
         }
 
         private void Replace(TSqlFragment fragment, string text)
+        {
+            Replace(fragment.StartOffset, End(fragment), text);
+        }
+
+        // A replacement whose text is made when the batch is rendered, after every edit inside it is known.
+        private void Replace(int start, int end, Func<string> text)
+        {
+            _edits.Add(new Edit { Start = start, Length = end - start, Deferred = text, Group = Replacing, Sequence = ++_sequence });
+        }
+
+        private void Replace(TSqlFragment fragment, Func<string> text)
         {
             Replace(fragment.StartOffset, End(fragment), text);
         }
@@ -491,12 +626,14 @@ namespace Stubs.SqlServer
             return Render(fragment.StartOffset, End(fragment));
         }
 
-        // The text between start and end with the edits inside it applied; an opening edit at the end or a
-        // closing one at the start belongs to the neighbouring fragment.
+        // The text between start and end with the edits inside it applied; an edit inside a replaced range is
+        // part of what replaces it, except insertions at its ends, which belong around it.
         private string Render(int start, int end)
         {
-            var edits = _edits.Where(e => e.Start >= start && e.Start + e.Length <= end
-                    && !(e.Length == 0 && e.Start == start && e.Group == Closing) && !(e.Length == 0 && e.Start == end && e.Group == Opening))
+            var inside = _edits.Where(e => e.Within(start, end) && !_rendering.Contains(e.Sequence)).ToList();
+            var replaced = inside.Where(e => e.Length > 0).ToList();
+            var edits = inside.Where(e => !replaced.Any(r => r.Sequence != e.Sequence && (e.Length == 0 ? e.Start > r.Start && e.Start < r.End
+                    : e.Start >= r.Start && e.End <= r.End && (e.Length < r.Length || e.Sequence > r.Sequence))))
                 .OrderBy(e => e.Start).ThenBy(e => e.Group).ThenBy(e => e.Sequence);
             var text = new System.Text.StringBuilder();
             int position = start;
@@ -506,8 +643,19 @@ namespace Stubs.SqlServer
                 {
                     throw new InvalidOperationException("The stand-in made overlapping edits at offset " + edit.Start + " of: " + _sql);
                 }
-                text.Append(_sql, position, edit.Start - position).Append(edit.Text);
-                position = edit.Start + edit.Length;
+                text.Append(_sql, position, edit.Start - position);
+                if (edit.Deferred != null)
+                {
+                    // The deferred text renders the fragments it replaces, without itself.
+                    _rendering.Add(edit.Sequence);
+                    text.Append(edit.Deferred());
+                    _rendering.Remove(edit.Sequence);
+                }
+                else
+                {
+                    text.Append(edit.Text);
+                }
+                position = edit.End;
             }
             return text.Append(_sql, position, end - position).ToString();
         }
@@ -583,6 +731,80 @@ namespace Stubs.SqlServer
             }
         }
 
+        // The columns of a table: one this batch makes with SELECT … INTO, else one of the database.
+        private List<TSqlColumn> Columns(string table)
+        {
+            return _pending.TryGetValue(table, out List<TSqlColumn> columns) ? columns : _catalog.Columns(table);
+        }
+
+        // The columns a query gives, "*" expanded.
+        private List<TSqlColumn> Outputs(QuerySpecification spec)
+        {
+            Scope scope = ScopeOf(spec, null);
+            var columns = new List<TSqlColumn>();
+            foreach (SelectElement element in spec.SelectElements)
+            {
+                if (element is SelectScalarExpression scalar)
+                {
+                    columns.Add(new TSqlColumn { Name = ElementName(scalar), Type = TypeName(Infer(scalar.Expression, scope)) });
+                }
+                else if (element is SelectStarExpression star)
+                {
+                    foreach (Source source in scope.Sources.Where(s => star.Qualifier == null || Same(s.Alias, star.Qualifier.Identifiers.Last().Value)))
+                    {
+                        columns.AddRange(SourceOutputs(source));
+                    }
+                }
+            }
+            return columns;
+        }
+
+        private List<TSqlColumn> SourceOutputs(Source source)
+        {
+            if (source.Table != null)
+            {
+                return Columns(source.Table);
+            }
+            List<TSqlColumn> columns = source.Rows != null
+                ? source.Columns.Select((c, i) => new TSqlColumn { Name = c.Value, Type = TypeName(Infer(source.Rows[0].ColumnValues[i], null)) }).ToList()
+                : First(source.Query) is QuerySpecification spec ? Outputs(spec) : new List<TSqlColumn>();
+            if (source.Columns != null && source.Columns.Count == columns.Count)
+            {
+                columns = columns.Select((c, i) => new TSqlColumn { Name = source.Columns[i].Value, Type = c.Type }).ToList();
+            }
+            return columns;
+        }
+
+        private static string ElementName(SelectScalarExpression scalar)
+        {
+            return scalar.ColumnName?.Value ?? (scalar.Expression as ColumnReferenceExpression)?.MultiPartIdentifier?.Identifiers.Last().Value ?? "";
+        }
+
+        private static string TypeName(TSqlKind kind)
+        {
+            switch (kind)
+            {
+                case TSqlKind.String:
+                    return "nvarchar COLLATE NOCASE";
+                case TSqlKind.DateTime:
+                    return "datetime";
+                case TSqlKind.Int:
+                    return "int";
+                case TSqlKind.Long:
+                    return "bigint";
+                case TSqlKind.Decimal:
+                    return "decimal";
+                case TSqlKind.Float:
+                    return "float";
+                case TSqlKind.Bit:
+                    return "bit";
+                case TSqlKind.Guid:
+                    return "uniqueidentifier";
+                default:
+                    return "";
+            }
+        }
+
         private TSqlKind ColumnKind(IList<Identifier> identifiers, Scope scope)
         {
             string column = identifiers[identifiers.Count - 1].Value;
@@ -609,7 +831,7 @@ namespace Stubs.SqlServer
         {
             if (source.Table != null)
             {
-                TSqlColumn found = _catalog.Columns(source.Table).FirstOrDefault(c => Same(c.Name, column));
+                TSqlColumn found = Columns(source.Table).FirstOrDefault(c => Same(c.Name, column));
                 return found == null ? (TSqlKind?)null : TSqlKinds.OfTypeName(found.Type);
             }
             int index = source.Columns == null ? -1 : source.Columns.ToList().FindIndex(c => Same(c.Value, column));
@@ -771,6 +993,8 @@ namespace Stubs.SqlServer
                     return call.Parameters.Count > 0 ? Infer(call.Parameters[0], scope) : TSqlKind.Unknown;
                 case "STDEV":
                     return TSqlKind.Float;
+                case "VALUE":
+                    return call.Parameters.Count == 2 && call.Parameters[1] is StringLiteral type ? TSqlKinds.OfTypeName(type.Value) : TSqlKind.Unknown;
                 case "SCOPE_IDENTITY":
                     return TSqlKind.Decimal;
                 case "SUBSTRING":
@@ -828,24 +1052,168 @@ namespace Stubs.SqlServer
                 Replace(offset.StartOffset, offset.OffsetExpression.StartOffset, "LIMIT " + (offset.FetchExpression == null ? "-1" : Raw(offset.FetchExpression)) + " OFFSET ");
                 Replace(End(offset.OffsetExpression), End(offset), "");
             }
-            if (node.ForClause != null)
+            if (node.ForClause is XmlForClause xml)
             {
-                throw Unsupported(node.ForClause is JsonForClause ? "FOR JSON" : "FOR XML");
+                ForXml(node, xml);
+            }
+            else if (node.ForClause is JsonForClause json)
+            {
+                ForJson(node, json);
+            }
+            else if (node.ForClause != null)
+            {
+                throw Unsupported("FOR " + node.ForClause.GetType().Name);
+            }
+            if (node.FromClause != null)
+            {
+                foreach (TableReference reference in node.FromClause.TableReferences)
+                {
+                    Apply(reference);
+                }
             }
             foreach (SelectElement element in node.SelectElements)
             {
-                if (element is SelectScalarExpression scalar && scalar.ColumnName != null && scalar.ColumnName.StartOffset >= 0
-                    && scalar.ColumnName.StartOffset < scalar.Expression.StartOffset)
-                {
-                    throw Unsupported("alias = expression in a select list");
-                }
                 if (element is SelectSetVariable)
                 {
                     throw Unsupported("SELECT @variable = …");
                 }
+                // "alias = expression" becomes "expression AS alias".
+                if (element is SelectScalarExpression scalar && scalar.ColumnName != null && scalar.ColumnName.StartOffset >= 0
+                    && scalar.ColumnName.StartOffset < scalar.Expression.StartOffset)
+                {
+                    Replace(scalar.StartOffset, scalar.Expression.StartOffset, "");
+                    Close(End(scalar.Expression), " AS " + (scalar.ColumnName.Identifier != null ? Quote(scalar.ColumnName.Identifier.Value) : Raw(scalar.ColumnName)));
+                }
+                // A column of an APPLY keeps its name once it reads json_each.
+                if (element is SelectScalarExpression item && item.ColumnName == null && item.Expression is ColumnReferenceExpression reference
+                    && reference.MultiPartIdentifier.Identifiers.Count == 2 && _applyColumns.ContainsKey(string.Join(".", reference.MultiPartIdentifier.Identifiers.Select(i => i.Value))))
+                {
+                    Close(End(reference), " AS " + Quote(reference.MultiPartIdentifier.Identifiers[1].Value));
+                }
             }
             base.ExplicitVisit(node);
             _scopes.Pop();
+        }
+
+        // FOR XML PATH('') over one unnamed column joins the values (XML-escaped), as STUFF((…), 1, 1, '') lists use it.
+        private void ForXml(QuerySpecification node, XmlForClause xml)
+        {
+            if (xml.Options.Count != 1 || xml.Options[0].OptionKind != XmlForClauseOptions.Path || !(xml.Options[0].Value is StringLiteral path) || path.Value != ""
+                || node.SelectElements.Count != 1 || !(node.SelectElements[0] is SelectScalarExpression element) || element.ColumnName != null
+                || element.Expression is ColumnReferenceExpression)
+            {
+                throw Unsupported("FOR XML other than PATH('') over one unnamed column");
+            }
+            RemoveFor(node);
+            string order = OrderInside(node);
+            Replace(element.StartOffset, End(element), () => "TSQL_FOR_XML(" + Render(element.Expression) + order + ")");
+        }
+
+        // FOR JSON AUTO: one JSON array, columns of the first table at the top, those of each joined table in an array named by its alias.
+        private void ForJson(QuerySpecification node, JsonForClause json)
+        {
+            if (json.Options.Count != 1 || json.Options[0].OptionKind != JsonForClauseOptions.Auto)
+            {
+                throw Unsupported("FOR JSON other than AUTO");
+            }
+            RemoveFor(node);
+            string order = OrderInside(node);
+            Scope scope = Top;
+            Source first = scope.Sources.FirstOrDefault();
+            Replace(node.SelectElements[0].StartOffset, End(node.SelectElements[node.SelectElements.Count - 1]), () =>
+            {
+                var spec = new List<string>();
+                var arguments = new List<string>();
+                foreach (SelectElement element in node.SelectElements)
+                {
+                    if (element is SelectScalarExpression scalar)
+                    {
+                        IList<Identifier> identifiers = (scalar.Expression as ColumnReferenceExpression)?.MultiPartIdentifier?.Identifiers;
+                        string name = ElementName(scalar);
+                        Source source = identifiers == null ? first : identifiers.Count > 1
+                            ? scope.Sources.FirstOrDefault(s => Same(s.Alias, identifiers[identifiers.Count - 2].Value))
+                            : scope.Sources.FirstOrDefault(s => SourceColumnKind(s, name) != null);
+                        spec.Add(name + "\u001f" + (source == null || source == first ? "" : source.Alias) + "\u001f" + Infer(scalar.Expression, scope));
+                        arguments.Add(Render(scalar.Expression));
+                    }
+                    else if (element is SelectStarExpression star)
+                    {
+                        foreach (Source source in scope.Sources.Where(s => star.Qualifier == null || Same(s.Alias, star.Qualifier.Identifiers.Last().Value)))
+                        {
+                            foreach (TSqlColumn column in SourceOutputs(source))
+                            {
+                                spec.Add(column.Name + "\u001f" + (source == first ? "" : source.Alias) + "\u001f" + TSqlKinds.OfTypeName(column.Type));
+                                arguments.Add(Quote(source.Alias) + "." + Quote(column.Name));
+                            }
+                        }
+                    }
+                }
+                return "TSQL_JSON_AUTO('" + string.Join("\u001e", spec).Replace("'", "''") + "', " + string.Join(", ", arguments) + order + ")";
+            });
+        }
+
+        private void RemoveFor(QuerySpecification node)
+        {
+            int index = node.ForClause.FirstTokenIndex - 1;
+            while (node.ScriptTokenStream[index].TokenType != TSqlTokenType.For)
+            {
+                index--;
+            }
+            Replace(node.ScriptTokenStream[index].Offset, End(node.ForClause), "");
+        }
+
+        // The ORDER BY of a query that becomes one aggregate call moves into the call.
+        private string OrderInside(QuerySpecification node)
+        {
+            if (node.OrderByClause == null)
+            {
+                return "";
+            }
+            string order = " " + Raw(node.OrderByClause);
+            Replace(node.OrderByClause, "");
+            return order;
+        }
+
+        // "A OUTER APPLY (SELECT c = N.v.value('.', 'type') FROM A.x.nodes('/path') N(v)) B", which splits an XML list,
+        // becomes a join with json_each over the nodes' texts; B.c reads each text.
+        private void Apply(TableReference reference)
+        {
+            if (reference is JoinParenthesisTableReference parenthesis)
+            {
+                Apply(parenthesis.Join);
+                return;
+            }
+            if (!(reference is JoinTableReference join))
+            {
+                return;
+            }
+            Apply(join.FirstTableReference);
+            Apply(join.SecondTableReference);
+            if (!(join is UnqualifiedJoin apply) || apply.UnqualifiedJoinType != UnqualifiedJoinType.OuterApply && apply.UnqualifiedJoinType != UnqualifiedJoinType.CrossApply)
+            {
+                return;
+            }
+            if (!(apply.SecondTableReference is QueryDerivedTable derived) || !(First(derived.QueryExpression) is QuerySpecification spec)
+                || spec.FromClause?.TableReferences.Count != 1 || !(spec.FromClause.TableReferences[0] is SchemaObjectFunctionTableReference nodes)
+                || !Same(nodes.SchemaObject.BaseIdentifier.Value, "nodes") || nodes.Parameters.Count != 1 || derived.Alias == null)
+            {
+                throw Unsupported("CROSS/OUTER APPLY other than over XML .nodes()");
+            }
+            string alias = derived.Alias.Value;
+            foreach (SelectElement element in spec.SelectElements)
+            {
+                if (!(element is SelectScalarExpression scalar) || !(scalar.Expression is FunctionCall value) || value.CallTarget == null
+                    || !Same(value.FunctionName.Value, "value") || value.Parameters.Count != 2 || !(value.Parameters[0] is StringLiteral dot) || dot.Value != ".")
+                {
+                    throw Unsupported("OUTER APPLY select item other than .value('.', type)");
+                }
+                _applyColumns[alias + "." + ElementName(scalar)] = "TSQL_CONVERT(" + Raw(value.Parameters[1]) + ", " + Quote(alias) + ".value, NULL, NULL)";
+            }
+            IList<Identifier> column = nodes.SchemaObject.Identifiers;
+            Replace(End(apply.FirstTableReference), apply.SecondTableReference.StartOffset, apply.UnqualifiedJoinType == UnqualifiedJoinType.OuterApply ? " LEFT JOIN " : " JOIN ");
+            Replace(apply.SecondTableReference, "json_each(TSQL_XML_NODES(" + string.Join(".", column.Take(column.Count - 1).Select(i => Quote(i.Value))) + ", "
+                + Raw(nodes.Parameters[0]) + ")) AS " + Quote(alias));
+            _applied.Add(apply.SecondTableReference);
         }
 
         public override void Visit(BinaryQueryExpression node)
@@ -918,7 +1286,7 @@ namespace Stubs.SqlServer
             {
                 return;
             }
-            List<TSqlColumn> table = _catalog.Columns(target.SchemaObject.BaseIdentifier.Value);
+            List<TSqlColumn> table = Columns(target.SchemaObject.BaseIdentifier.Value);
             List<TSqlColumn> columns;
             if (node.Columns.Count == 0)
             {
@@ -979,25 +1347,40 @@ namespace Stubs.SqlServer
                 Replace(node, "spt_values");
                 _usesNumbers = true;
             }
-            else if (Same(schema, "INFORMATION_SCHEMA"))
+            else if (Same(schema, "INFORMATION_SCHEMA") || Same(schema, "sys") && Catalog.Contains(name) || schema == null && database == null && Catalog.Contains(name))
             {
-                Replace(node, "INFORMATION_SCHEMA_" + name.ToUpperInvariant());
+                // The catalog views the stand-in makes over SQLite's own catalog (SqlServerStandInConnection.EnsureCatalogViews).
+                Replace(node, "tsql_" + (schema == null ? "" : schema.ToLowerInvariant() + "_") + name.ToLowerInvariant());
                 _usesCatalog = true;
+            }
+            else if (Same(database, "msdb") && (Same(name, "sysjobs") || Same(name, "sysjobs_view") || Same(name, "sysjobsteps")))
+            {
+                // SQL Server Agent's tables, kept in the database (agent.sql).
+                Replace(node, Same(name, "sysjobsteps") ? "msdb_sysjobsteps" : "msdb_sysjobs");
+            }
+            else if (name != null && name.StartsWith("#"))
+            {
+                Replace(node, Quote(name));
             }
             else if (schema != null || database != null)
             {
                 Replace(node.StartOffset, node.BaseIdentifier.StartOffset, "");
             }
-            if (name != null && name.StartsWith("#"))
-            {
-                throw Unsupported("#temp table");
-            }
         }
+
+        private static readonly HashSet<string> Catalog = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            "TABLES", "COLUMNS", "objects", "tables", "columns", "sysobjects", "syscolumns"
+        };
 
         public override void Visit(ColumnReferenceExpression node)
         {
             IList<Identifier> identifiers = node.MultiPartIdentifier?.Identifiers;
-            if (identifiers != null && identifiers.Count > 2)
+            if (identifiers != null && identifiers.Count == 2 && _applyColumns.TryGetValue(identifiers[0].Value + "." + identifiers[1].Value, out string value))
+            {
+                Replace(node, value);
+            }
+            else if (identifiers != null && identifiers.Count > 2)
             {
                 Replace(identifiers[0].StartOffset, identifiers[identifiers.Count - 2].StartOffset, "");
             }
@@ -1039,7 +1422,7 @@ namespace Stubs.SqlServer
 
         public override void Visit(FunctionCall node)
         {
-            if (node.CallTarget != null)
+            if (node.CallTarget != null && !_applied.Any(a => node.StartOffset >= a.StartOffset && End(node) <= End(a)))
             {
                 throw Unsupported("XML method ." + node.FunctionName.Value + "()");
             }
@@ -1060,6 +1443,12 @@ namespace Stubs.SqlServer
                     break;
                 case "SCOPE_IDENTITY":
                     Replace(node, "last_insert_rowid()");
+                    break;
+                case "OBJECT_ID":
+                    // The rowid of the table in SQLite's catalog, as tsql_sys_objects gives it.
+                    Replace(node.StartOffset, node.Parameters[0].StartOffset, "(SELECT rowid FROM main.sqlite_master WHERE type IN ('table', 'view') AND name = TSQL_OBJECT_NAME(");
+                    Replace(End(node.Parameters[0]), End(node), ") COLLATE NOCASE)");
+                    _usesCatalog = true;
                     break;
             }
         }
@@ -1140,9 +1529,27 @@ namespace Stubs.SqlServer
             _variables.Add(node.Name);
         }
 
+        // PIVOT (agg(v) FOR c IN ([a], [b])) AS T becomes a derived table grouped by the source's other columns,
+        // with agg(CASE WHEN c = 'a' THEN v END) AS [a] for each listed value.
         public override void Visit(PivotedTableReference node)
         {
-            throw Unsupported("PIVOT");
+            if (node.ValueColumns.Count != 1 || node.Alias == null)
+            {
+                throw Unsupported("PIVOT over several value columns");
+            }
+            Replace(node, () =>
+            {
+                var scope = new Scope();
+                AddSources(node.TableReference, scope);
+                string pivot = node.PivotColumn.MultiPartIdentifier.Identifiers.Last().Value;
+                string value = node.ValueColumns[0].MultiPartIdentifier.Identifiers.Last().Value;
+                var groups = SourceOutputs(scope.Sources[0]).Select(c => c.Name).Where(n => !Same(n, pivot) && !Same(n, value)).Select(Quote).ToList();
+                string aggregate = string.Join(".", node.AggregateFunctionIdentifier.Identifiers.Select(i => i.Value));
+                var columns = groups.Concat(node.InColumns.Select(c => aggregate + "(CASE WHEN " + Quote(pivot) + " = '" + c.Value.Replace("'", "''") + "' THEN "
+                    + Quote(value) + " END) AS " + Quote(c.Value)));
+                return "(SELECT " + string.Join(", ", columns) + " FROM " + Render(node.TableReference)
+                    + (groups.Count > 0 ? " GROUP BY " + string.Join(", ", groups) : "") + ") AS " + Quote(node.Alias.Value);
+            });
         }
 
         public override void Visit(UnpivotedTableReference node)
@@ -1150,25 +1557,31 @@ namespace Stubs.SqlServer
             throw Unsupported("UNPIVOT");
         }
 
-        public override void Visit(UnqualifiedJoin node)
-        {
-            if (node.UnqualifiedJoinType == UnqualifiedJoinType.OuterApply || node.UnqualifiedJoinType == UnqualifiedJoinType.CrossApply)
-            {
-                throw Unsupported("CROSS/OUTER APPLY");
-            }
-        }
-
+        // (VALUES …) AS t(a, b) becomes (SELECT column1 AS a, column2 AS b FROM (VALUES …)) AS t.
         public override void Visit(InlineDerivedTable node)
         {
-            throw Unsupported("(VALUES …) AS t(c, …)");
+            int close = node.RowValues[node.RowValues.Count - 1].LastTokenIndex + 1;
+            while (node.ScriptTokenStream[close].TokenType != TSqlTokenType.RightParenthesis)
+            {
+                close++;
+            }
+            Open(node.StartOffset, "(SELECT " + string.Join(", ", node.Columns.Select((c, i) => "column" + (i + 1) + " AS " + Quote(c.Value))) + " FROM ");
+            Replace(node.ScriptTokenStream[close].Offset + 1, End(node), ") AS " + Quote(node.Alias.Value));
         }
 
         public override void Visit(SelectStatement node)
         {
-            if (node.Into != null)
+            if (node.Into == null)
             {
-                throw Unsupported("SELECT … INTO");
+                return;
             }
+            int index = node.Into.FirstTokenIndex - 1;
+            while (node.ScriptTokenStream[index].TokenType != TSqlTokenType.Into)
+            {
+                index--;
+            }
+            Replace(node.ScriptTokenStream[index].Offset, End(node.Into), "");
+            _pending[node.Into.BaseIdentifier.Value] = First(node.QueryExpression) is QuerySpecification spec ? Outputs(spec) : throw Unsupported("SELECT … INTO from a UNION");
         }
     }
 }
