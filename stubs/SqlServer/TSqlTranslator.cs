@@ -827,7 +827,29 @@ namespace Stubs.SqlServer
             return TSqlKind.Unknown;
         }
 
+        // A column of a derived table or CTE that leads back to itself (recursion, or a name no table has) tells nothing.
+        private readonly HashSet<(Source, string)> _resolving = new HashSet<(Source, string)>();
+
         private TSqlKind? SourceColumnKind(Source source, string column)
+        {
+            if (source.Table == null && !_resolving.Add((source, column.ToUpperInvariant())))
+            {
+                return null;
+            }
+            try
+            {
+                return DerivedColumnKind(source, column);
+            }
+            finally
+            {
+                if (source.Table == null)
+                {
+                    _resolving.Remove((source, column.ToUpperInvariant()));
+                }
+            }
+        }
+
+        private TSqlKind? DerivedColumnKind(Source source, string column)
         {
             if (source.Table != null)
             {
