@@ -930,6 +930,7 @@ CREATE TABLE [水质报告模板表] (
     [预览路径] nvarchar(500) NOT NULL,
     [模板路径] nvarchar(500) NULL,
     [模板类型] nvarchar(50) NULL,
+    [默认值] nvarchar(500) NULL,
     [是否删除] bit NOT NULL,
     [录入时间] datetime NOT NULL
 )
@@ -955,6 +956,11 @@ CREATE TABLE [水质化验报告参数配置] (
     [方案ID] int NOT NULL,
     [参数名] nvarchar(100) NOT NULL,
     [值] nvarchar(500) NULL,
+    [参数名称] nvarchar(100) NULL,
+    [变量名] nvarchar(100) NULL,
+    [形态] nvarchar(50) NULL,
+    [赋值类型] nvarchar(50) NULL,
+    [说明] nvarchar(500) NULL,
     [是否删除] bit NOT NULL,
     [录入时间] datetime NOT NULL
 )
@@ -990,6 +996,7 @@ CREATE TABLE [水质采样记录表] (
     [采样方案ID] int NOT NULL,
     [附件路径] nvarchar(500) NULL,
     [是否已化验] int NULL,
+    [是否审核] int NULL,
     [是否删除] bit NOT NULL,
     [录入时间] datetime NOT NULL
 )
