@@ -1,0 +1,13 @@
+namespace Panda.Common
+{
+    /// <summary>
+    /// Granularity of SqlFunctionHelper.DATE_FORMAT.
+    /// </summary>
+    public enum TimeFormatType
+    {
+        Second,
+        Minute,
+        Hour,
+        Day
+    }
+}
