@@ -11,14 +11,16 @@ namespace Panda.Common
     {
         /// <summary>
         /// Reads the "ConfCenter" settings and registers the data access, the memory cache,
-        /// HttpClient and every IAutoDIable class of this program under each of its interfaces
-        /// (scoped for IScopedAutoDIable, else transient).
+        /// HttpClient, the HTTP context accessor and every IAutoDIable class of this program
+        /// under each of its interfaces (scoped for IScopedAutoDIable, else transient).
         /// </summary>
         public static IServiceCollection AddPandaCommon(this IServiceCollection services, IConfiguration configuration)
         {
             ConfigHelper.Init(configuration);
             services.AddMemoryCache();
             services.AddHttpClient();
+            // UnifiedAccessService takes the request's context.
+            services.AddHttpContextAccessor();
             services.AddScoped<IDapperService>(provider =>
             {
                 // LogHelper is static: it writes through the logging of the container that
