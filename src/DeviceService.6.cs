@@ -516,5 +516,53 @@ namespace Panda.Monitor.ApplicationCore
 			query.NameTypeList = types;
 			return await EquipmentDataReport(query);
 		}
+
+		/// <summary>
+		/// 多设备设备历史监测报表: EquipmentDataReport for each device, with the date type and user of the whole request
+		/// </summary>
+		public async Task<PagedList<EquipmentData>> EquipmentDataReports(Q_DeviceReports querys)
+		{
+			var result = new PagedList<EquipmentData>() { PageIndex = querys.pageIndex, PageSize = querys.pageSize };
+			foreach (var query in querys.q_DeviceReports)
+			{
+				query.DateType = querys.DateType;
+				query.UserID = querys.UserID;
+				query.UserAccess = querys.userAccess;
+				var page = await EquipmentDataReport(query);
+				result.list.AddRange(page.list);
+				result.TotalCount += page.TotalCount;
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// 历史数据统一接口: per device and indicator, the last reading of each period (SensorSql.Get_SensorHis) beside the one of the period before
+		/// </summary>
+		public async Task<PagedList<EquipmentHisData>> EquipmentDataHisReport(Q_DeviceHisReport querys)
+		{
+			var result = new PagedList<EquipmentHisData>() { PageIndex = querys.pageIndex, PageSize = querys.pageSize };
+			foreach (var query in querys.q_DeviceReport)
+			{
+				var config = await _businessService.GetSelfDeviceTypeConfig(query.AccountName);
+				var rows = (await _dapperService.QueryAsync(SensorSql.Get_SensorHis(config, query, querys.DateType), new { query.DateFrom, query.DateTo })).Rows.Cast<DataRow>();
+				var equip = new EquipmentHisData() { Code = query.DeviceCode };
+				foreach (var name in query.NameTypeList)
+				{
+					var nameData = new DNameHisData() { DName = name };
+					NameData last = null;
+					foreach (var period in rows.GroupBy(r => DBTool.ToString(r["统计时间"])))
+					{
+						var row = period.OrderByDescending(r => DBTool.ToString(r["采集时间"])).First();
+						var curr = row["采集时间"] == DBNull.Value ? null : new NameData() { Time = row["采集时间"].ToDateString(), Value = row[name].ToDoubleNull() };
+						nameData.NameDate.Add(new HisData() { StatTime = period.Key, LastData = last, CurrData = curr });
+						last = curr;
+					}
+					equip.dNameDataList.Add(nameData);
+				}
+				result.list.Add(equip);
+			}
+			result.TotalCount = result.list.Count;
+			return result;
+		}
 	}
 }

@@ -171,7 +171,7 @@ namespace Panda.Monitor.ApplicationCore
                          ";
 
             his.Append($@"
-                    select 采集时间, '{deviceCode}' 设备编码,累计流量,日期 统计时间 from ({dataSql})statTime
+                    select 采集时间, '{deviceCode}' 设备编码,{columns},日期 统计时间 from ({dataSql})statTime
                     left join 
                          ({sql})b
 						on statTime.日期 = b.统计时间

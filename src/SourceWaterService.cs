@@ -324,11 +324,8 @@ namespace Panda.Monitor.ApplicationCore
         /// <param name="deviceCode">设备编码</param>
         public async Task<SourceDeviceInfoModel> GetSourceDeviceInfo(string deviceCode)
         {
-            var existsColumns = await _dapperService.ExistColumns("设备_台账_水源井", "功率,扬程,下泵深度,井深,液位低限");
+            var existsColumns = await _dapperService.ExistColumns("设备_台账_水源井", "功率,扬程,下泵深度,井深,液位低限", true);
 
-            // The column sense is inverted: when ExistColumns reports a name, a constant is
-            // selected, and otherwise the real column is selected. This depends on what
-            // ExistColumns returns, which is not shown here.
             var column = existsColumns.Contains("功率") ? ",'' Power" : ",功率 Power";
             column += existsColumns.Contains("扬程") ? ",'' Lift" : ",扬程 Lift";
             column += existsColumns.Contains("下泵深度") ? ",0 PumpDepth" : ",下泵深度 PumpDepth";

@@ -113,7 +113,7 @@ namespace Panda.Monitor.ApplicationCore
         {
             // The names returned by ExistColumns are the columns to add. Each maps to its column
             // type, and all of them go into a single ALTER statement.
-            var existPropertys = await _dapper.ExistColumns("水质采样方案配置表", "方案编码,适用范围");
+            var existPropertys = await _dapper.ExistColumns("水质采样方案配置表", "方案编码,适用范围", true);
             string strSql = "";
             if (!string.IsNullOrWhiteSpace(existPropertys))
             {
@@ -140,7 +140,7 @@ namespace Panda.Monitor.ApplicationCore
         {
             // Each column name that ExistColumns returns is looked up in fields to get its type,
             // so every returned name must be one of the keys passed in.
-            var existPropertys = await _dapper.ExistColumns(tableName, string.Join(',', fields.Keys.ToList()));
+            var existPropertys = await _dapper.ExistColumns(tableName, string.Join(',', fields.Keys.ToList()), true);
             List<string> sqls = new List<string>();
             foreach (var p in existPropertys.Split(','))
             {
