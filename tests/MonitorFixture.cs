@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Panda.Common;
@@ -59,6 +60,21 @@ namespace Panda.Monitor.Tests
 
         public Task<int> Sql(string sql, object param = null) => Get<IDapperService>().ExecuteAsync(sql, param);
 
+        /// <summary>A value of 配置_系统信息表 (SiteCode, 设备状态优先级, 报警版本, 物联平台报警, 物联平台IP …).</summary>
+        public async Task SetConfig(string name, string value)
+        {
+            await Sql("DELETE FROM [配置_系统信息表] WHERE [配置项名称] = @name", new { name });
+            await Sql("INSERT INTO [配置_系统信息表] ([配置项名称], [配置项值], [是否启用]) VALUES (@name, @value, 1)", new { name, value });
+        }
+
+        /// <summary>An entry of the maintenance dictionary: node, child name and value.</summary>
+        public async Task AddDictionary(string node, string name, string value)
+        {
+            var parentId = await Get<IDapperService>().ExecuteScalarAsync<int?>("SELECT [NODEID] FROM [SYSDATADICTIONARY] WHERE [NODENAME] = @node AND [PARENTID] = -1", new { node })
+                ?? await Get<IDapperService>().ExecuteScalarAsync<int>("INSERT INTO [SYSDATADICTIONARY] ([NODENAME], [PARENTID]) VALUES (@node, -1); SELECT SCOPE_IDENTITY()", new { node });
+            await Sql("INSERT INTO [SYSDATADICTIONARY] ([NODENAME], [NODEVALUE], [PARENTID]) VALUES (@name, @value, @parentId)", new { name, value, parentId });
+        }
+
         /// <summary>
         /// A device type as 配置_物联设备类型配置表 describes it: its config row and its ledger, real-time, history and
         /// statistics tables (columns of db.md part 2), a point table with one entry per indicator, sensor types and,
@@ -100,6 +116,7 @@ namespace Panda.Monitor.Tests
                 await Sql(@"INSERT INTO [SCADA_Sensor] ([Name], [StationID], [SensorTypeID], [PointAddressID], [是否删除])
                     SELECT e.[名称], @stationId, e.[传感器类型id], e.[Id], 0 FROM [PointAddressEntry] e WHERE e.[版本id] = @schemeId", new { stationId, schemeId });
             }
+            ((MemoryCache)Get<IMemoryCache>()).Clear();
             return configId;
         }
 
