@@ -188,7 +188,7 @@ namespace Panda.Monitor.ApplicationCore
                     }
                 }
                 var sql = new StringBuilder();
-                sql.Append($" select case when a.设备简称 is null then a.设备名称 else a.设备简称 end as '设备名称',a.编码,b.采集时间,a.详细地址 " +(newCols.Count > 0?(","+string.Join(',',newCols)):"")+",b.是否在线,b.在线时长 from {deviceType.AccountTableName}  a\r\n                            {permissionSql}                             \r\n                            left join {deviceType.RealTimeTableName} b\r\n                             on a.编码 = b.设备编码  where 1 = 1 ");
+                sql.Append($" select case when a.设备简称 is null then a.设备名称 else a.设备简称 end as '设备名称',a.编码,b.采集时间,a.详细地址 " +(newCols.Count > 0?(","+string.Join(',',newCols)):"")+$",b.是否在线,b.在线时长 from {deviceType.AccountTableName}  a\r\n                            {permissionSql}                             \r\n                            left join {deviceType.RealTimeTableName} b\r\n                             on a.编码 = b.设备编码  where 1 = 1 ");
 
                 // Any other OnlineState value, including null, adds no online filter; a missing
                 // real-time row counts as 0.
