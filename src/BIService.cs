@@ -113,9 +113,9 @@ namespace Panda.Monitor.ApplicationCore
                     var klthisWeek = lastWeekMin / klWeek;
                     if (response.kl != 0)
                     {
-                        // minRate is always set here, because lastWeekMin is nonzero only after
-                        // minRate was computed.
-                        response.klRate = ((response.minRate.Value - klthisWeek)/klthisWeek).ToDoubleNull(2);
+                        // The change of kl against the earlier period's ratio: 0.7 against 0.5
+                        // gives 0.4.
+                        response.klRate = ((response.kl - klthisWeek)/klthisWeek).ToDoubleNull(2);
                     }
                 }
             }
