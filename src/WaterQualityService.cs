@@ -29,11 +29,11 @@ namespace Panda.Monitor.ApplicationCore
             Dictionary<string, string> dic = new Dictionary<string, string>();
             dic.Add("附件路径", "varchar(500)");
             AlterRecordTable("水质采样记录表", dic);
-            dic.Clear();
+            dic = new Dictionary<string, string>();
             dic.Add("是否评价", "varchar(255)");
             dic.Add("所属站点", "varchar(50)");
             AlterRecordTable("水质采样点台账表", dic);
-            dic.Clear();
+            dic = new Dictionary<string, string>();
             dic.Add("模板类型", "varchar(50)");
             AlterRecordTable("水质报告模板表", dic);
         }
@@ -142,7 +142,7 @@ namespace Panda.Monitor.ApplicationCore
             // so every returned name must be one of the keys passed in.
             var existPropertys = await _dapper.ExistColumns(tableName, string.Join(',', fields.Keys.ToList()), true);
             List<string> sqls = new List<string>();
-            foreach (var p in existPropertys.Split(','))
+            foreach (var p in existPropertys.Split(',', StringSplitOptions.RemoveEmptyEntries))
             {
                 sqls.Add("alter table " + tableName + " add " + p + " " + fields[p]);
             }
@@ -1094,7 +1094,7 @@ namespace Panda.Monitor.ApplicationCore
             // this scheme. It names both the export folder and the file.
             var companyName = template.Params?.FirstOrDefault(x => x.VariableName == "$CompanyName")?.DefaultValue;
             if (string.IsNullOrWhiteSpace(companyName)) { companyName = "清源环境集团"; }
-            var fileDir = Path.Combine(ConfigPath.Root, "BufFile\\OutFiles\\UpLoadFiles", companyName, "export");
+            var fileDir = Path.Combine(ConfigPath.Root, "BufFile", "OutFiles", "UpLoadFiles", companyName, "export");
             var tempPath = Path.Combine(ConfigPath.Root, template.TemplatePath);
             if (!Directory.Exists(fileDir)) { Directory.CreateDirectory(fileDir); }
             var date = DateTime.Now;
@@ -1102,9 +1102,9 @@ namespace Panda.Monitor.ApplicationCore
             // report for the same sample in the same month overwrites the earlier file after the
             // delete below.
             string fileName = $"{companyName}{date.Year}年{date.Month}月水质化验报告{record.RecordSampleCode}.docx";
-            var title = fileDir + "\\" + fileName;
+            var title = Path.Combine(fileDir, fileName);
             string pdfFileName = $"{companyName}{date.Year}年{date.Month}月水质化验报告{record.RecordSampleCode}.pdf";
-            var pdfTitle = fileDir + "\\" + pdfFileName;
+            var pdfTitle = Path.Combine(fileDir, pdfFileName);
             EnsureInsideDirectory(fileDir, title);
             EnsureInsideDirectory(fileDir, pdfTitle);
             if (isPdf)
@@ -1415,14 +1415,14 @@ namespace Panda.Monitor.ApplicationCore
             sampleConclusion = $"依据《生活饮用水卫生标准》 GB 5749-2022，对检测样品进行卫生安全评价。本次检测样品所检测项目的检验结果{(record.TestedResult == 1 ? "符合" : "不符合")}《生活饮用水卫生标准》 GB 5749-2022。";
             var companyName = template.Params?.FirstOrDefault(x => x.VariableName == "$CompanyName")?.DefaultValue;
             if (string.IsNullOrWhiteSpace(companyName)) { companyName = "清源环境集团"; }
-            var fileDir = Path.Combine(ConfigPath.Root, "BufFile\\OutFiles\\UpLoadFiles", companyName, "export");
+            var fileDir = Path.Combine(ConfigPath.Root, "BufFile", "OutFiles", "UpLoadFiles", companyName, "export");
             var tempPath = Path.Combine(ConfigPath.Root, template.TemplatePath);
             if (!Directory.Exists(fileDir)) { Directory.CreateDirectory(fileDir); }
             var date = DateTime.Now;
             string fileName = $"{companyName}{date.Year}年{date.Month}月水质化验报告{record.RecordSampleCode}.docx";
-            var title = fileDir + "\\" + fileName;
+            var title = Path.Combine(fileDir, fileName);
             string pdfFileName = $"{companyName}{date.Year}年{date.Month}月水质化验报告{record.RecordSampleCode}.pdf";
-            var pdfTitle = fileDir + "\\" + pdfFileName;
+            var pdfTitle = Path.Combine(fileDir, pdfFileName);
             EnsureInsideDirectory(fileDir, title);
             EnsureInsideDirectory(fileDir, pdfTitle);
             if (isPdf)
@@ -1642,14 +1642,14 @@ namespace Panda.Monitor.ApplicationCore
             // parameter, with the fixed default used when that parameter is blank.
             companyName = template.Params?.FirstOrDefault(x => x.VariableName == "$CompanyName")?.DefaultValue;
             if (string.IsNullOrWhiteSpace(companyName)) { companyName = "清源环境集团"; }
-            var fileDir = Path.Combine(ConfigPath.Root, "BufFile\\OutFiles\\UpLoadFiles", companyName, "export");
+            var fileDir = Path.Combine(ConfigPath.Root, "BufFile", "OutFiles", "UpLoadFiles", companyName, "export");
             var tempPath = Path.Combine(ConfigPath.Root, "CityInterface", "OfficeTemplate", "确山水利局", "榆林高新区水质化验报告模板_水源水.docx");
             if (!Directory.Exists(fileDir)) { Directory.CreateDirectory(fileDir); }
             var date = DateTime.Now;
             string fileName = $"{companyName}{date.Year}年{date.Month}月水质化验报告{record.RecordSampleCode}.docx";
-            var title = fileDir + "\\" + fileName;
+            var title = Path.Combine(fileDir, fileName);
             string pdfFileName = $"{companyName}{date.Year}年{date.Month}月水质化验报告{record.RecordSampleCode}.pdf";
-            var pdfTitle = fileDir + "\\" + pdfFileName;
+            var pdfTitle = Path.Combine(fileDir, pdfFileName);
             EnsureInsideDirectory(fileDir, title);
             EnsureInsideDirectory(fileDir, pdfTitle);
             if (isPdf)
@@ -1920,14 +1920,14 @@ namespace Panda.Monitor.ApplicationCore
             sampleConclusion = $"依据《生活饮用水卫生标准》 GB 5749-2022，对检测样品进行卫生安全评价。本次检测样品所检测项目的检验结果{(record.TestedResult == 1 ? "符合" : "不符合")}《生活饮用水卫生标准》 GB 5749-2022。";
             var companyName = template.Params?.FirstOrDefault(x => x.VariableName == "$CompanyName")?.DefaultValue;
             if (string.IsNullOrWhiteSpace(companyName)) { companyName = "清源环境集团"; }
-            var fileDir = Path.Combine(ConfigPath.Root, "BufFile\\OutFiles\\UpLoadFiles", companyName, "export");
+            var fileDir = Path.Combine(ConfigPath.Root, "BufFile", "OutFiles", "UpLoadFiles", companyName, "export");
             var tempPath = Path.Combine(ConfigPath.Root, template.TemplatePath);
             if (!Directory.Exists(fileDir)) { Directory.CreateDirectory(fileDir); }
             var date = DateTime.Now;
             string fileName = $"{companyName}{date.Year}年{date.Month}月水质化验报告{record.RecordSampleCode}.docx";
-            var title = fileDir + "\\" + fileName;
+            var title = Path.Combine(fileDir, fileName);
             string pdfFileName = $"{companyName}{date.Year}年{date.Month}月水质化验报告{record.RecordSampleCode}.pdf";
-            var pdfTitle = fileDir + "\\" + pdfFileName;
+            var pdfTitle = Path.Combine(fileDir, pdfFileName);
             EnsureInsideDirectory(fileDir, title);
             EnsureInsideDirectory(fileDir, pdfTitle);
             if (isPdf)
@@ -2231,12 +2231,12 @@ namespace Panda.Monitor.ApplicationCore
             // For Word output the stored attachment name is returned as is, without a file-system
             // check.
             if (!isPdf) { return fileName; }
-            string oldPath = Path.Combine(ConfigPath.Root, "BufFile\\OutFiles\\UpLoadFiles", fileName);
+            string oldPath = Path.Combine(ConfigPath.Root, "BufFile", "OutFiles", "UpLoadFiles", fileName);
             // Path.ChangeExtension already yields a full path, and Path.Combine returns a rooted
             // second argument unchanged, so newPath is the PDF beside the source file.
             string newFileName = Path.ChangeExtension(oldPath, "pdf");
-            string newPath = Path.Combine(ConfigPath.Root, "BufFile\\OutFiles\\UpLoadFiles", newFileName);
-            string uploadDir = Path.Combine(ConfigPath.Root, "BufFile\\OutFiles\\UpLoadFiles");
+            string newPath = Path.Combine(ConfigPath.Root, "BufFile", "OutFiles", "UpLoadFiles", newFileName);
+            string uploadDir = Path.Combine(ConfigPath.Root, "BufFile", "OutFiles", "UpLoadFiles");
             EnsureInsideDirectory(uploadDir, oldPath);
             EnsureInsideDirectory(uploadDir, newPath);
             if (File.Exists(newPath))
@@ -2383,7 +2383,7 @@ namespace Panda.Monitor.ApplicationCore
             string TestedResult = record.TestedResult == 1 ? "符合" : "不符合";
             string sampleConclusion = "";
             if (string.IsNullOrWhiteSpace(companyName)) { companyName = "清源环境集团"; }
-            var fileDir = Path.Combine(ConfigPath.Root, "BufFile\\OutFiles\\UpLoadFiles", companyName, "export");
+            var fileDir = Path.Combine(ConfigPath.Root, "BufFile", "OutFiles", "UpLoadFiles", companyName, "export");
             var tempPath = "";
             if (isRemark)
             {
@@ -2402,9 +2402,9 @@ namespace Panda.Monitor.ApplicationCore
             if (!Directory.Exists(fileDir)) { Directory.CreateDirectory(fileDir); }
             var date = DateTime.Now;
             string fileName = $"{companyName}{date.Year}年{date.Month}月水质化验报告{record.RecordSampleCode}.docx";
-            var title = fileDir + "\\" + fileName;
+            var title = Path.Combine(fileDir, fileName);
             string pdfFileName = $"{companyName}{date.Year}年{date.Month}月水质化验报告{record.RecordSampleCode}.pdf";
-            var pdfTitle = fileDir + "\\" + pdfFileName;
+            var pdfTitle = Path.Combine(fileDir, pdfFileName);
             EnsureInsideDirectory(fileDir, title);
             EnsureInsideDirectory(fileDir, pdfTitle);
             if (isPdf)
