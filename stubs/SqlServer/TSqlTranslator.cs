@@ -1279,16 +1279,32 @@ namespace Stubs.SqlServer
 
         public override void ExplicitVisit(DeleteSpecification node)
         {
-            if (node.TopRowFilter != null || node.FromClause != null)
+            if (node.TopRowFilter != null)
             {
-                throw Unsupported(node.FromClause != null ? "DELETE … FROM … JOIN" : "DELETE TOP");
-            }
-            if (NextToken(node.FirstTokenIndex, node).TokenType != TSqlTokenType.From)
-            {
-                Open(node.Target.StartOffset, "FROM ");
+                throw Unsupported("DELETE TOP");
             }
             var scope = new Scope { Parent = Top };
-            AddSources(node.Target, scope);
+            if (node.FromClause != null)
+            {
+                // "DELETE a FROM T a JOIN … WHERE …" deletes the rows of T that the join finds, by their rowid.
+                foreach (TableReference reference in node.FromClause.TableReferences)
+                {
+                    AddSources(reference, scope);
+                }
+                string target = (node.Target as NamedTableReference)?.SchemaObject.BaseIdentifier.Value;
+                Source source = scope.Sources.FirstOrDefault(s => s.Table != null && (Same(s.Alias, target) || Same(s.Table, target)))
+                    ?? throw Unsupported("DELETE … FROM of a table not in its FROM clause");
+                Replace(node.Target.StartOffset, node.FromClause.StartOffset, "FROM " + Quote(source.Table) + " WHERE rowid IN (SELECT " + Quote(source.Alias) + ".rowid ");
+                Close(End(node), ")");
+            }
+            else
+            {
+                if (NextToken(node.FirstTokenIndex, node).TokenType != TSqlTokenType.From)
+                {
+                    Open(node.Target.StartOffset, "FROM ");
+                }
+                AddSources(node.Target, scope);
+            }
             _scopes.Push(scope);
             base.ExplicitVisit(node);
             _scopes.Pop();
