@@ -538,8 +538,8 @@ namespace Panda.Monitor.ApplicationCore
         }
 
         /// <summary>
-        /// Soft delete: the row is kept with IsDel set, then the scheduler job is removed by scheme
-        /// name.
+        /// Soft delete: the row is kept with IsDel set, then the scheduler job is removed by the
+        /// name it was registered under.
         /// </summary>
         public async Task DelInspectionScheme(int id)
         {
@@ -552,7 +552,7 @@ namespace Panda.Monitor.ApplicationCore
                await _scheme.UpdateAsync(model);
 
             string url = await _businessService.GetOcelotDownUrl();
-            string deleteUrl = url + "/PandaOMS/OMS/MessageConfig/DeleteIISAgentConfig?agentName=" + model.SchemeName;
+            string deleteUrl = url + "/PandaOMS/OMS/MessageConfig/DeleteIISAgentConfig?agentName=" + "巡检定时任务-方案" + model.ID;
             string responseText = "";
             HttpHelper.HttpGet(deleteUrl, "", ref responseText);
             LogHelper.Info($@"删除巡检job,调用地址{deleteUrl}, 接口返回：{responseText}");
@@ -663,7 +663,7 @@ namespace Panda.Monitor.ApplicationCore
             if (model.Enable == 0)
             {
                 string url = await _businessService.GetOcelotDownUrl();
-                string deleteUrl = url + "/PandaOMS/OMS/MessageConfig/DeleteIISAgentConfig?agentName=" + model.SchemeName;
+                string deleteUrl = url + "/PandaOMS/OMS/MessageConfig/DeleteIISAgentConfig?agentName=" + "巡检定时任务-方案" + model.ID;
                 string responseText = "";
                 HttpHelper.HttpGet(deleteUrl, "", ref responseText);
                 LogHelper.Info($@"删除巡检job,调用地址{deleteUrl}, 接口返回：{responseText}");

@@ -19,7 +19,7 @@ namespace Panda.Monitor.ApplicationCore
             }
             if (!string.IsNullOrWhiteSpace(q.schemeName))
             {
-                whereBuilder.Append(" and 方案名称 in @name");
+                whereBuilder.Append(" and 方案名称 in @schemeName");
             }
             if (q.result.HasValue)
             {
