@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Panda.Common;
 using System.Threading.Tasks;
@@ -22,7 +23,11 @@ namespace Panda.Monitor.ApplicationCore
         {
             var builder = WebApplication.CreateBuilder(args);
             builder.Services.AddPandaCommon(builder.Configuration);
-            return builder.Build();
+            var app = builder.Build();
+            // The OMS scheduler calls each patrol scheme back here (PatrolService.EditInspectionScheme registers it).
+            app.MapGet("Monitor/Patrol/ExcutePatrolJob", (int schemeId, HttpContext context) =>
+                context.RequestServices.GetRequiredService<IPatrolService>().ExcutePatrolJob(schemeId));
+            return app;
         }
 
         /// <summary>
