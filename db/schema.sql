@@ -828,7 +828,6 @@ GO
 CREATE TABLE [安防_视频关注表] (
     [ID] nvarchar(32) PRIMARY KEY,
     [用户ID] int NULL,
-    [视频ID] nvarchar(100) NULL,
     [VMSID] nvarchar(100) NULL
 )
 GO

@@ -27,7 +27,7 @@ namespace Panda.Monitor.ApplicationCore
         /// <summary>
         /// 视频ID
         /// </summary>
-        [Column("视频ID")]
+        [Column("VMSID")]
         [StringLength(100)]
         public string VMSID { get; set; }
     }

@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Panda.Common;
+using Panda.Monitor.ApplicationCore;
+using Xunit;
+
+namespace Panda.Monitor.Tests
+{
+    /// <summary>Jobs J39–J50: menus, notices, follows, data correction, prediction, map tips and monitoring configuration.</summary>
+    public class ConfigurationTests : IClassFixture<MonitorFixture>
+    {
+        private readonly MonitorFixture fixture;
+
+        public ConfigurationTests(MonitorFixture fixture) => this.fixture = fixture;
+
+        private Task<T> Scalar<T>(string sql, object param = null) => fixture.Get<IDapperService>().ExecuteScalarAsync<T>(sql, param);
+
+        /// <summary>The bodies of the requests the IoT stand-in received on a path.</summary>
+        private async Task<JObject[]> IotRequests(string path)
+        {
+            using var http = new HttpClient();
+            var state = JObject.Parse(await http.GetStringAsync(fixture.PlatformsUrl + "/iot/State"));
+            return state["requests"].Where(r => (string)r["path"] == path).Select(r => (JObject)r["body"]).ToArray();
+        }
+
+        [Fact]
+        public async Task J39_UserMenuIsReplacedAndReadBackInOrder()
+        {
+            await fixture.Sql("INSERT INTO [配置_用户菜单表] ([菜单Id], [用户Id], [背景色], [序号]) VALUES ('old', 39, 'red', 0)");
+            var devices = fixture.Get<IDeviceService>();
+            await devices.SetUserMenuList(new UserMenuModel
+            {
+                userId = 39,
+                models = { new MenuModel { menuId = "m2", color = "blue" }, new MenuModel { menuId = "m1", color = "green" } }
+            });
+            var menu = await devices.GetUserMenuList(39);
+            Assert.Equal(new[] { "m2:blue", "m1:green" }, menu.models.Select(m => m.menuId + ":" + m.color));
+        }
+
+        [Fact]
+        public async Task J40_OpeningANoticeMarksItReadForTheUser()
+        {
+            var id = await Scalar<int>("INSERT INTO [台账_通知公告] ([标题], [内容], [是否删除]) VALUES ('停水', '明日停水', 0); SELECT SCOPE_IDENTITY()");
+            await fixture.Sql("INSERT INTO [台账_通知公告] ([标题], [内容], [是否删除]) VALUES ('旧', '已删', 1)");
+            await fixture.Sql("INSERT INTO [通知公告记录表] ([公告Id], [用户Id], [已读]) VALUES (@id, 5, 0), (@id, 6, 0), (@id, 7, 0)", new { id });
+            var devices = fixture.Get<IDeviceService>();
+            Assert.Equal(new[] { "停水" }, (await devices.GetNoticeList()).Select(n => n.title));
+            var notice = await devices.GetNoticeInfo(id, 5);
+            Assert.Equal(("明日停水", 1, 2), (notice.content, notice.read, notice.unread));
+        }
+
+        [Fact]
+        public async Task J41_FollowAndUnfollowDevicesAndCameras()
+        {
+            await fixture.AddDeviceType("关注泵房", new[] { "出水压力" }, new[] { "GZ001" });
+            var stationId = await Scalar<int>("SELECT [Id] FROM [SCADA_Station] WHERE [Code] = 'GZ001'");
+            Task<int> Follows(int user) => Scalar<int>("SELECT COUNT(1) FROM [SCADA_StationAttention] WHERE [UserID] = @user AND [StationID] = @stationId", new { user, stationId });
+
+            var devices = fixture.Get<IDeviceService>();
+            await devices.SetDeviceAttention(41, "GZ001");
+            Assert.Equal(1, await Follows(41));
+            await devices.SetDeviceAttention(41, "GZ001");
+            Assert.Equal(0, await Follows(41));
+
+            var attention = fixture.Get<IStationAttentionService>();
+            Assert.True(await attention.AddAttention(42, "GZ001"));
+            Assert.Equal(1, await Follows(42));
+            var twice = await Assert.ThrowsAsync<Exception>(() => attention.AddAttention(42, "GZ001"));
+            Assert.Equal("用户42已关注设备GZ001", twice.Message);
+            Assert.True(await attention.CancelAttention(42, "GZ001"));
+            Assert.Equal(0, await Follows(42));
+
+            var video = fixture.Get<IVideoService>();
+            await video.SaveVideoAttentionInfo(new SaveVideoAttentionParam { UserID = 41, VMSID = "cam-1" });
+            Assert.Equal(1, await Scalar<int>("SELECT COUNT(1) FROM [安防_视频关注表] WHERE [用户ID] = 41 AND [VMSID] = 'cam-1'"));
+            await video.SaveVideoAttentionInfo(new SaveVideoAttentionParam { UserID = 41, VMSID = "cam-1" });
+            Assert.Equal(0, await Scalar<int>("SELECT COUNT(1) FROM [安防_视频关注表] WHERE [用户ID] = 41"));
+        }
+    
+
+        [Fact]
+        public async Task J42_CorrectionsChangeTheDataAndLeaveAnAuditTrail()
+        {
+            await fixture.AddDeviceType("纠错泵房", new[] { "出水压力" }, new[] { "JC001" });
+            var userId = await Scalar<string>("INSERT INTO [FLOW_USERS] ([名称]) VALUES ('张三'); SELECT SCOPE_IDENTITY()");
+            await fixture.Sql("INSERT INTO [数据_历史_纠错泵房] ([设备编码], [采集时间], [出水压力]) VALUES ('JC001', '2024-05-01 10:00:00', 9.9)");
+            await fixture.Sql(@"INSERT INTO [数据_统计_纠错泵房] ([设备编码], [指标名称], [统计周期], [统计时间], [统计类型], [统计值], [统计值发生时间])
+                VALUES ('JC001', '累计流量', '日', '2024-05-01', 'Sub', 10, '2024-05-01'), ('JC001', '累计流量', '日', '2024-05-04', 'Sub', 30, '2024-05-04')");
+            var devices = fixture.Get<IDeviceService>();
+
+            await devices.UpdateHisRecord(new HisRecord
+            {
+                type = "update", deviceType = "纠错泵房", deviceCode = "JC001", userID = userId,
+                Data = new List<DeviceAttribute> { new DeviceAttribute { SensorName = "出水压力", PT = "2024-05-01 10:00:00", PV = "0.3", LastPV = "9.9" } }
+            });
+            Assert.Equal(0.3, await Scalar<double>("SELECT [出水压力] FROM [数据_历史_纠错泵房] WHERE [设备编码] = 'JC001'"));
+
+            // 05-02 and 05-03 are missing: the 30 of 05-04 is spread over the three days.
+            await devices.CorrectStatRecord(new CorrectStatModel
+            {
+                deviceType = "纠错泵房", deviceCode = "JC001", indicatorName = "累计流量", cycle = "日", dateFrom = "2024-05-01", dateTo = "2024-05-04", userID = userId
+            });
+            var spread = await fixture.Get<IDapperService>().QueryAsync<(string, double)>(
+                "SELECT [统计时间], [统计值] FROM [数据_统计_纠错泵房] WHERE [统计时间] > '2024-05-01' ORDER BY [统计时间]");
+            Assert.Equal(new[] { ("2024-05-02", 10.0), ("2024-05-03", 10.0), ("2024-05-04", 10.0) }, spread);
+
+            var status = await devices.UpdateStatByIot(new DateTime(2024, 5, 1), new DateTime(2024, 5, 31), "纠错泵房", "JC001", userId);
+            Assert.Equal("0000", status.statusCode);
+            Assert.Contains(await IotRequests("Statistic/ManualStatistic"), r => (string)r["deviceCodeList"] == "JC001" && (string)r["startTime"] == "2024-05-01 00:00:00");
+
+            var history = await devices.GetErrorCorrectionRecords("JC001", "修改历史数据", null, null, null, 1, 10);
+            var record = Assert.Single(history.list);
+            Assert.Equal(("出水压力", "张三", "9.9", "0.3"), (record.IndicatorName, record.Operator, record.BeforeValue, record.AfterValue));
+            var statistics = await devices.GetErrorCorrectionRecords("JC001", "修改统计数据", null, null, null, 1, 10);
+            Assert.Equal(3, statistics.TotalCount);
+        }
+
+        [Fact]
+        public async Task J43_StationAttributeChangeIsSentToThePlatformAndLogged()
+        {
+            await fixture.AddDeviceType("换表泵房", new[] { "累计流量" }, new[] { "HB001" });
+            await fixture.SetConfig("SiteCode", "S1");
+            var userId = await Scalar<string>("INSERT INTO [FLOW_USERS] ([名称]) VALUES ('李四'); SELECT SCOPE_IDENTITY()");
+            await fixture.Get<IDeviceService>().UpdateStationAttribute(new StationAttribute
+            {
+                DeviceType = "换表泵房", EquipLedgerCode = "HB001", SensorNames = "累计流量", Values = "100", LastValues = "9999",
+                StartTime = "2024-05-01 00:00:00", userID = userId
+            });
+            var sent = Assert.Single(await IotRequests("UpdateStationAttribute"), r => (string)r["equipNo"] == "HB001");
+            Assert.Equal(("累计流量", "100", "S1"), ((string)sent["propName"], (string)sent["value"], (string)sent["SiteCode"]));
+            var record = Assert.Single((await fixture.Get<IDeviceService>().GetErrorCorrectionRecords("HB001", "换表", null, null, null, 1, 10)).list);
+            Assert.Equal(("李四", "9999", "100", "2024-05-01 00:00:00"), (record.Operator, record.BeforeValue, record.AfterValue, record.HappenTime));
+        }
+
+        [Fact]
+        public async Task CorrectionGuardsRejectIncompleteOrUnsupportedRequests()
+        {
+            await fixture.AddDeviceType("守卫泵房", new[] { "出水压力" }, new[] { "SW001" });
+            var devices = fixture.Get<IDeviceService>();
+            var cycle = await Assert.ThrowsAsync<Exception>(() => devices.CorrectStatRecord(new CorrectStatModel
+            {
+                deviceType = "守卫泵房", deviceCode = "SW001", indicatorName = "出水压力", cycle = "月", dateFrom = "2024-05-01", dateTo = "2024-06-01"
+            }));
+            Assert.Equal("仅支持统计周期为'小时'或'日'!", cycle.Message);
+            var format = await Assert.ThrowsAsync<Exception>(() => devices.UpdateHisRecord(new HisRecord
+            {
+                type = "update", deviceType = "守卫泵房", deviceCode = "SW001", Data = new List<DeviceAttribute> { new DeviceAttribute { SensorName = "出水压力", PT = "昨天", PV = "0.3" } }
+            }));
+            Assert.Equal("请求参数列表数据格式不正确", format.Message);
+            var unknown = await Assert.ThrowsAsync<Exception>(() => devices.SetDeviceAttention(5, "NONE"));
+            Assert.Equal("设备不存在", unknown.Message);
+        }
+    }
+}
