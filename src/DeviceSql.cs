@@ -116,7 +116,7 @@ namespace Panda.Monitor.ApplicationCore
         /// <returns></returns>
         public static string Get_MonitorConfig(string cols)
         {
-            var condition = ConfigHelper.WorkflowDbType == DBType.Dm ? "Condition"  : "`Condition`" ;
+            var condition = ConfigHelper.WorkflowDbType == DBType.MySql ? "`Condition`" : "Condition";
 
             return $@"SELECT Id, 生效条件 {condition},设备类型简称 ShortName, 表格指标 TablePoints, 卡片指标 CardPoints,卡片重点指标 CardMainPoints, 列表指标 ListPoints, 单指标tip指标 STipPoints,
                          大tip指标 LTipPoints,设备类型 DeviceType, 设备图例 DeviceImage,配置规则 Type,画板名称 CName,画板设备类型 CPoints, 画板参数 CParam, 详情指标 DPoints, 历史曲线指标 HistoryPoints,
@@ -125,7 +125,7 @@ namespace Panda.Monitor.ApplicationCore
 
         public static string Get_MonitorConfigAll()
         {
-            var condition = ConfigHelper.WorkflowDbType == DBType.Dm ? "Condition" : "`Condition`";
+            var condition = ConfigHelper.WorkflowDbType == DBType.MySql ? "`Condition`" : "Condition";
 
             return $@"SELECT Id, 生效条件 {condition},设备类型简称 ShortName, 表格指标 TablePoints, 卡片指标 CardPoints,卡片重点指标 CardMainPoints, 列表指标 ListPoints, 单指标tip指标 STipPoints,
                          大tip指标 LTipPoints,设备类型 DeviceType, 设备图例 DeviceImage,配置规则 Type,画板名称 CName,画板设备类型 CPoints, 画板参数 CParam, 详情指标 DPoints,

@@ -154,5 +154,78 @@ namespace Panda.Monitor.Tests
             var unknown = await Assert.ThrowsAsync<Exception>(() => devices.SetDeviceAttention(5, "NONE"));
             Assert.Equal("设备不存在", unknown.Message);
         }
+    
+
+        [Fact]
+        public async Task J44_PredictionCurvesSetForecastsBesideActualValues()
+        {
+            await fixture.AddDeviceType("预测泵房", new[] { "出水压力" }, new[] { "YC001" });
+            await fixture.Sql(@"CREATE TABLE [数据_智能_预测_预测泵房] ([设备编码] nvarchar(100), [指标名称] nvarchar(100), [预测时间] datetime, [预测时间戳] bigint,
+                [预测周期] nvarchar(20), [预测周期值] int, [最大值] float, [最小值] float, [平均值] float)");
+            async Task Forecast(DateTime time, double max, double min, double avg) => await fixture.Sql(
+                "INSERT INTO [数据_智能_预测_预测泵房] VALUES ('YC001', '出水压力', @time, @stamp, '5分钟', 60, @max, @min, @avg)",
+                new { time = time.ToString("yyyy-MM-dd HH:mm:ss"), stamp = new DateTimeOffset(time).ToUnixTimeSeconds(), max, min, avg });
+            async Task History(DateTime time, double value) => await fixture.Sql(
+                "INSERT INTO [数据_历史_预测泵房] ([设备编码], [采集时间], [出水压力]) VALUES ('YC001', @time, @value)", new { time = time.ToString("yyyy-MM-dd HH:mm:ss"), value });
+
+            var day = new DateTime(2024, 5, 1);
+            await History(day.AddHours(1), 0.31);
+            await Forecast(day.AddHours(7), 0.4, 0.2, 0.3);
+            await Forecast(day.AddHours(13), 0.9, 0.1, 0.5);
+            var intelligent = await fixture.Get<IPredictionService>().GetIntelligentPredict(new Q_Predict
+            {
+                deviceType = "预测泵房", deviceCode = "YC001", sensorName = "出水压力", dateFrom = day, dateTo = day.AddHours(6)
+            });
+            Assert.Equal(new[] { "2024-05-01 07:00:00:0.4" }, intelligent.predicts.Select(p => p.time + ":" + p.Max));
+            Assert.Equal(new[] { "2024-05-01 01:00:00:0.31" }, intelligent.hisDatas.Select(h => h.time + ":" + h.value));
+
+            await fixture.Sql(@"INSERT INTO [AI_数据_预测历史] ([设备编码], [指标名称], [预测类型], [预测时间], [预测值], [预测周期])
+                VALUES ('YC001', '出水压力', 'Avg', '2024-05-01 00:00:00', 0.314, '日'), ('YC001', '出水压力', 'Avg', '2024-05-02 00:00:00', 0.325, '日')");
+            var stored = await fixture.Get<IDeviceService>().GetDevicePredictData(new PredictSearch
+            {
+                dateType = "month", startDate = day, endDate = day.AddDays(2), deviceCode = "YC001",
+                nameType = new List<NameType> { new NameType { Name = "出水压力", Type = "Avg" } }
+            });
+            Assert.Equal(new[] { "2024-05-01:0.31", "2024-05-02:0.33", "2024-05-03:" }, Assert.Single(stored.dataList).NameDate.Select(n => n.Time + ":" + n.Value));
+
+            var now = DateTime.Now;
+            await History(now.AddHours(-2), 0.3);
+            await History(now.AddHours(-1), 0.5);
+            await Forecast(now.AddHours(1), 3, 1, 2);
+            await Forecast(now.AddHours(2), 4, 0.5, 2.5);
+            await fixture.Sql(@"INSERT INTO [数据_统计_预测泵房] ([设备编码], [指标名称], [统计周期], [统计时间], [统计类型], [统计值], [更新时间])
+                VALUES ('YC001', '出水压力', '小时', @hour, 'Max', 0.5, @hour)", new { hour = now.AddHours(-1).ToString("yyyy-MM-dd HH") });
+            var schemeId = await Scalar<int>("INSERT INTO [报警_方案配置表] ([方案名称], [设备类型], [是否删除]) VALUES ('高压', '预测泵房', 0); SELECT SCOPE_IDENTITY()");
+            await fixture.Sql("INSERT INTO [报警_设备类型配置表] ([方案ID], [标签名], [报警高限], [是否删除]) VALUES (@schemeId, '出水压力', 0.45, 0)", new { schemeId });
+            var curve = Assert.Single(await fixture.Get<IPredictionService>().GetPredictCurve(new Q_PredictCurve
+            {
+                deviceType = "预测泵房", deviceCodes = new List<string> { "YC001" }, sensorName = "出水压力", timeType = "12小时"
+            }));
+            Assert.Equal((0.45, "MPa"), (curve.alarmHighLimit, curve.unit));
+            Assert.Equal(0.5, Assert.Single(curve.hisDetail).Max);
+            Assert.Equal(new double?[] { 0.5, 0.3, 0.4 }, curve.his.Select(h => h.val));
+            Assert.Equal(new double?[] { 4, 0.5, 2.25 }, curve.future.Select(f => f.val));
+            Assert.Equal(now.AddHours(2).ToString("yyyy-MM-dd HH:mm:ss"), curve.future[0].time);
+
+            await fixture.Sql("INSERT INTO [数据_实时_预测泵房] ([设备编码], [更新时间], [采集时间], [是否在线], [是否报警], [出水压力]) VALUES ('YC001', @now, @now, 1, 0, 0.456)", new { now });
+            var real = Assert.Single(await fixture.Get<IPredictionService>().GetRealDeviceList("预测泵房", "出水压力", 0, false, null, null));
+            Assert.Equal(("YC001号预测泵房", 0.46, "在线", "MPa"), (real.sName, real.realValue, real.status, real.unit));
+        }
+    
+
+        [Fact]
+        public async Task J45_MapTipsCarryCardIndicatorsAndWaterQualityState()
+        {
+            await fixture.AddDeviceType("地图泵房", new[] { "出水压力" }, new[] { "DT001" });
+            await fixture.AddDeviceType("地图水质", new[] { "浊度", "浊度标记" }, new[] { "SZ001", "SZ002" });
+            await fixture.Sql("INSERT INTO [数据_实时_地图泵房] ([设备编码], [出水压力]) VALUES ('DT001', 0.32)");
+            await fixture.Sql("INSERT INTO [数据_实时_地图水质] ([设备编码], [浊度], [浊度标记]) VALUES ('SZ001', 0.5, '正常'), ('SZ002', 3, '超标')");
+            await fixture.Sql(@"INSERT INTO [配置_设备监控模型配置表] ([设备类型], [卡片重点指标], [配置规则]) VALUES ('地图泵房', '出水压力', NULL), ('地图水质', '浊度', '')");
+            var tips = await fixture.Get<IFenmeViaService>().GetMapTipInfo(null, null);
+            var pump = JArray.Parse(Assert.Single(tips, t => t.type == "地图泵房").info);
+            Assert.Equal(("DT001号地图泵房", "120.1,30.2", 0.32), ((string)pump[0]["设备名称"], (string)pump[0]["坐标位置"], (double)pump[0]["卡片重点指标"][0]["出水压力"]));
+            var quality = JArray.Parse(Assert.Single(tips, t => t.type == "地图水质").info);
+            Assert.Equal(new[] { "SZ001号地图水质:达标", "SZ002号地图水质:不达标" }, quality.Select(q => (string)q["设备名称"] + ":" + (string)q["状态"]));
+        }
     }
 }
