@@ -47,7 +47,7 @@ namespace Panda.Monitor.ApplicationCore
             }
 
             var sql = $@"select a.ID,a.版本ID VersionID, a.名称 Name, a.数据源地址 DataSource, a.倍率 Rate, a.是否激活 IsActive,a.表格显示 InTable,
-                            a.是否写入 IsWritten, a.值描述 ValDesc, a.sort, a.传感器类型ID SensorTypeID, b.分组名称  GroupName {statusStr}
+                            a.是否写入 IsWrite, a.值描述 ValDesc, a.sort, a.传感器类型ID SensorTypeID, b.分组名称  GroupName {statusStr}
                             from PointAddressEntry a join PointAddress c on a.版本ID = c.ID
                             left join 配置_点表分组配置表 b on a.点位分组ID = b.ID 
                             {wstr}";

@@ -227,5 +227,117 @@ namespace Panda.Monitor.Tests
             var quality = JArray.Parse(Assert.Single(tips, t => t.type == "地图水质").info);
             Assert.Equal(new[] { "SZ001号地图水质:达标", "SZ002号地图水质:不达标" }, quality.Select(q => (string)q["设备名称"] + ":" + (string)q["状态"]));
         }
+    
+
+        [Fact]
+        public async Task J46_MonitorConfigurationIsMergedPerTypeAndTheme()
+        {
+            var service = fixture.Get<IDeviceMonitorConfigService>();
+            Task<int> Rows() => Scalar<int>("SELECT COUNT(1) FROM [配置_设备监控模型配置表] WHERE [设备类型] = '监控泵房'");
+            await service.AddOrUpdateMonitorConf(new DeviceMonitorConfig { DeviceType = "监控泵房", CardPoints = "出水压力,进水压力", ListPoints = "出水压力" });
+            await service.AddOrUpdateMonitorConf(new DeviceMonitorConfig { DeviceType = "监控泵房", CardPoints = "出水压力,进水压力,流量,液位", ListPoints = "流量" });
+            await service.AddOrUpdateMonitorConf(new DeviceMonitorConfig { DeviceType = "监控泵房", Type = "方案", Theme = "夜间", CardPoints = "液位" });
+            Assert.Equal(2, await Rows());
+            Assert.Equal(new[] { "夜间" }, await service.GetThemeConfigList("监控泵房"));
+
+            var generic = Assert.Single(await service.GetConfigsByDeviceTypeListAsync(new[] { "监控泵房" }, null, null, false));
+            Assert.Equal(("出水压力,进水压力,流量", "出水压力,进水压力,流量", "流量", "出水压力"), (generic.CardPoints, generic.TablePoints, generic.ListPoints, generic.STipPoints));
+            var night = Assert.Single(await service.GetConfigsByDeviceTypeListAsync(new[] { "监控泵房" }, "夜间", null, false));
+            Assert.Equal(("液位", "夜间"), (night.CardPoints, night.Theme));
+
+            await service.DeleteMonitorConf("监控泵房", "方案", "夜间");
+            Assert.Equal(1, await Rows());
+            await service.DeleteMonitorConf("监控泵房", "", null);
+            Assert.Equal(0, await Rows());
+        }
+    
+
+        [Fact]
+        public async Task J47_IndicatorMappingsAreAddedUpdatedAndDeleted()
+        {
+            var service = fixture.Get<IDeviceIndicatorConfigService>();
+            await service.AddRangeDeviceIndicatorConfig(new List<DeviceIndicatorConfig>
+            {
+                new DeviceIndicatorConfig { DeviceType = "映射水厂", BusinessIndicator = "供水量", IndicatorName = "出水累计流量" },
+                new DeviceIndicatorConfig { DeviceType = "映射水厂", BusinessIndicator = "液位指标", IndicatorName = "清水池液位" },
+            });
+            var added = (await service.GetDeviceIndicatorConfigs("映射水厂", 0, 0)).list;
+            Assert.Equal(new[] { "供水量:出水累计流量", "液位指标:清水池液位" }, added.Select(c => c.BusinessIndicator + ":" + c.IndicatorName));
+
+            await service.UpdateRangeDeviceIndicatorConfig(new List<DeviceIndicatorConfig>
+            {
+                new DeviceIndicatorConfig { Id = added[0].Id, DeviceType = "映射水厂", BusinessIndicator = "供水量", IndicatorName = "总出水累计流量" },
+                new DeviceIndicatorConfig { Id = 0, DeviceType = "映射水厂", BusinessIndicator = "累流指标", IndicatorName = "进水累计流量" },
+            });
+            await service.DeleteDeviceIndicatorConfig(added[1].Id);
+            var page = await service.GetDeviceIndicatorConfigs("映射水厂", 1, 1);
+            Assert.Equal(2, page.TotalCount);
+            Assert.Equal((added[0].Id, "总出水累计流量"), (Assert.Single(page.list).Id, page.list[0].IndicatorName));
+            var missing = await Assert.ThrowsAsync<Exception>(() => service.DeleteDeviceIndicatorConfig(added[1].Id));
+            Assert.Equal("设备指标不存在,请检查设备指标主键ID!", missing.Message);
+        }
+
+        [Fact]
+        public async Task J48_BusinessDefinitionsAreMergedNotDoubled()
+        {
+            var service = fixture.Get<IDeviceMonitorConfigService>();
+            BussinessConf Definition(string bizPoints, params (string biz, string name)[] points) => new BussinessConf
+            {
+                BizName = "供水", Product = "业务水厂",
+                Devices = new List<BussinessDevice>
+                {
+                    new BussinessDevice
+                    {
+                        BizDeviceType = "水厂", DeviceType = "业务水厂", BizPoints = bizPoints, InUse = true,
+                        Points = points.Select(p => new Point { Type = "业务水厂", BizName = p.biz, PName = p.name }).ToList()
+                    }
+                }
+            };
+            await service.SaveBussinessConfList(new List<BussinessConf> { Definition("供水量", ("供水量", "出水累计流量")) });
+            await service.SaveBussinessConfList(new List<BussinessConf> { Definition("供水量,液位", ("供水量", "总出水累计流量")) });
+            Assert.Equal(1, await Scalar<int>("SELECT COUNT(1) FROM [配置_设备类型业务定义表] WHERE [所属产品] = '业务水厂'"));
+            Assert.Equal(1, await Scalar<int>("SELECT COUNT(1) FROM [配置_设备指标配置表] WHERE [设备类型] = '业务水厂'"));
+
+            var device = Assert.Single(Assert.Single(await service.GetBussinessConf("业务水厂")).Devices);
+            Assert.Equal(("水厂", "业务水厂", true), (device.BizDeviceType, device.DeviceType, device.InUse));
+            Assert.Equal(new[] { "供水量:总出水累计流量", "液位:" }, device.Points.Select(p => p.BizName + ":" + p.PName));
+        }
+    
+
+        [Fact]
+        public async Task J49_IndicatorCatalogueOfADeviceType()
+        {
+            await fixture.AddDeviceType("目录泵房", new[] { "出水压力", "进水压力", "泵开关" }, new[] { "ML001" });
+            await fixture.Sql(@"UPDATE [PointAddressEntry] SET [数据类型] = CASE WHEN [名称] = '泵开关' THEN '开关量' ELSE 'float' END
+                WHERE [版本id] = (SELECT [ID] FROM [PointAddress] WHERE [FName] = '目录泵房点表')");
+            var sensors = Assert.Single(await fixture.Get<IDeviceIndicatorConfigService>().GetDeviceSensors("目录泵房", "压力"));
+            Assert.Equal("目录泵房", sensors.deviceType);
+            Assert.Equal(new[] { "出水压力", "进水压力" }, sensors.sensors);
+
+            var norms = await fixture.Get<IDeviceService>().GetQutaList("目录泵房", 0, true);
+            Assert.Equal(new[] { "出水压力:MPa:2", "进水压力:MPa:2" }, norms.Select(n => n.SensorName + ":" + n.Unit + ":" + n.DecimalPoint));
+            var quotas = await fixture.Get<IDeviceMonitorConfigService>().GetQuotaListByAccountNameAsync("目录泵房", null, false);
+            Assert.Equal(new[] { "出水压力", "进水压力", "泵开关" }, quotas.Select(q => q.Name));
+
+            var typeId = await Scalar<int>("SELECT [ID] FROM [SCADA_SensorType] WHERE [Name] = '泵开关'");
+            var type = Assert.Single(await fixture.Get<IScadaSensorTypeService>().GetSensorTypeListAsync(typeId));
+            Assert.Equal(("泵开关", "MPa"), (type.Name, type.Unit));
+        }
+
+        [Fact]
+        public async Task J50_StationAndPointSchemeLookUps()
+        {
+            await fixture.AddDeviceType("点表泵房", new[] { "出水压力", "控制阀" }, new[] { "DB001" });
+            var station = await fixture.Get<IStationService>().GetStationByCode("DB001");
+            Assert.Equal("DB001号点表泵房", station.Name);
+            var groupId = await Scalar<int>("INSERT INTO [配置_点表分组配置表] ([分组名称], [分组排序]) VALUES ('控制', 1); SELECT SCOPE_IDENTITY()");
+            await fixture.Sql("UPDATE [PointAddressEntry] SET [是否写入] = 1, [点位分组ID] = @groupId WHERE [名称] = '控制阀'", new { groupId });
+
+            var points = fixture.Get<IPointAddressEntryService>();
+            var scheme = Assert.Single(await points.GetPointAddressModelAsync("DB001", 0));
+            Assert.Equal(("DB001", station.AddrSchemeID, "点表泵房点表"), (scheme.Code, (int?)scheme.ID, scheme.Name));
+            var entries = await points.GetPointAddressEntryModelAsync(scheme.ID, 0, "点表泵房点表");
+            Assert.Equal(new[] { "出水压力::False", "控制阀:控制:True" }, entries.Select(e => e.Name + ":" + e.GroupName + ":" + e.IsWrite));
+        }
     }
 }
