@@ -254,7 +254,7 @@ namespace Panda.Monitor.ApplicationCore
                     //要修正的时间段 有相同的数据，要修正的数据段必须是连续的
                     var beforedate = Convert.ToDateTime(before.StatisticTime);
                     var seconds = Convert.ToDateTime(after.StatisticTime) - beforedate;
-                    if (before.StatisticTime == model.dateFrom && seconds.Days == collection.Count)//时间段不需要平均处理
+                    if (before.StatisticTime == model.dateFrom && seconds.Days + 1 == collection.Count)//时间段不需要平均处理
                     {
                         status.info = "该时间段内的统计数据是连续的,不需要平均处理";
                         return status;

@@ -89,7 +89,7 @@ namespace Panda.Monitor.Tests
             var userId = await Scalar<string>("INSERT INTO [FLOW_USERS] ([名称]) VALUES ('张三'); SELECT SCOPE_IDENTITY()");
             await fixture.Sql("INSERT INTO [数据_历史_纠错泵房] ([设备编码], [采集时间], [出水压力]) VALUES ('JC001', '2024-05-01 10:00:00', 9.9)");
             await fixture.Sql(@"INSERT INTO [数据_统计_纠错泵房] ([设备编码], [指标名称], [统计周期], [统计时间], [统计类型], [统计值], [统计值发生时间])
-                VALUES ('JC001', '累计流量', '日', '2024-05-01', 'Sub', 10, '2024-05-01'), ('JC001', '累计流量', '日', '2024-05-04', 'Sub', 30, '2024-05-04')");
+                VALUES ('JC001', '累计流量', '日', '2024-05-01', 'Sub', 10, '2024-05-01'), ('JC001', '累计流量', '日', '2024-05-03', 'Sub', 30, '2024-05-03')");
             var devices = fixture.Get<IDeviceService>();
 
             await devices.UpdateHisRecord(new HisRecord
@@ -99,14 +99,14 @@ namespace Panda.Monitor.Tests
             });
             Assert.Equal(0.3, await Scalar<double>("SELECT [出水压力] FROM [数据_历史_纠错泵房] WHERE [设备编码] = 'JC001'"));
 
-            // 05-02 and 05-03 are missing: the 30 of 05-04 is spread over the three days.
+            // 05-02 is missing: the 30 of 05-03 is spread over the two days.
             await devices.CorrectStatRecord(new CorrectStatModel
             {
-                deviceType = "纠错泵房", deviceCode = "JC001", indicatorName = "累计流量", cycle = "日", dateFrom = "2024-05-01", dateTo = "2024-05-04", userID = userId
+                deviceType = "纠错泵房", deviceCode = "JC001", indicatorName = "累计流量", cycle = "日", dateFrom = "2024-05-01", dateTo = "2024-05-03", userID = userId
             });
             var spread = await fixture.Get<IDapperService>().QueryAsync<(string, double)>(
                 "SELECT [统计时间], [统计值] FROM [数据_统计_纠错泵房] WHERE [统计时间] > '2024-05-01' ORDER BY [统计时间]");
-            Assert.Equal(new[] { ("2024-05-02", 10.0), ("2024-05-03", 10.0), ("2024-05-04", 10.0) }, spread);
+            Assert.Equal(new[] { ("2024-05-02", 15.0), ("2024-05-03", 15.0) }, spread);
 
             var status = await devices.UpdateStatByIot(new DateTime(2024, 5, 1), new DateTime(2024, 5, 31), "纠错泵房", "JC001", userId);
             Assert.Equal("0000", status.statusCode);
@@ -116,7 +116,7 @@ namespace Panda.Monitor.Tests
             var record = Assert.Single(history.list);
             Assert.Equal(("出水压力", "张三", "9.9", "0.3"), (record.IndicatorName, record.Operator, record.BeforeValue, record.AfterValue));
             var statistics = await devices.GetErrorCorrectionRecords("JC001", "修改统计数据", null, null, null, 1, 10);
-            Assert.Equal(3, statistics.TotalCount);
+            Assert.Equal(2, statistics.TotalCount);
         }
 
         [Fact]
