@@ -176,8 +176,9 @@ namespace Panda.Common
             {
                 return $"select * from ({sql}) PageTable order by {orderBy} limit {(pageIndex - 1) * pageSize},{pageSize}";
             }
-            // ROW_NUMBER rather than ORDER BY, so that the page can stand inside a subquery or CTE.
-            return $"select * from (select row_number() over(order by {orderBy}) PageRowNumber, * from ({sql}) PageTable) PageResult where PageRowNumber between {(pageIndex - 1) * pageSize + 1} and {pageIndex * pageSize}";
+            // ROW_NUMBER rather than ORDER BY, so that the page can stand inside a subquery or CTE; callers
+            // that wrap the page read its row number as column r (PipeManageService.GetPressureStaticList).
+            return $"select * from (select row_number() over(order by {orderBy}) r, * from ({sql}) PageTable) PageResult where r between {(pageIndex - 1) * pageSize + 1} and {pageIndex * pageSize}";
         }
     }
 }
