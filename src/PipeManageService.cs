@@ -88,7 +88,7 @@ namespace Panda.Monitor.ApplicationCore
             {
                 string dateTo = query.dateTo.ToString("yyyy-MM-dd HH:mm:ss");
                 string dateFrom = query.dateFrom.ToString("yyyy-MM-dd HH:mm:ss");
-                alarmInfo = await _dapperService.QueryAsync<T_Alarm_Dto>(AlarmSql.GetAlarmByDeviceCode(), new { deviceCode = allDeviceIDs, dateTo, dateFrom, query.sensorName });
+                alarmInfo = await _dapperService.QueryAsync<T_Alarm_Dto>(AlarmSql.GetAlarmByDeviceCode(), new { codes = allDeviceIDs, dateTo, dateFrom, query.sensorName });
             }
             foreach (var item in pages.list)
             {
