@@ -1538,6 +1538,18 @@ namespace Stubs.SqlServer
         {
             WrapDate(Infer(node.FirstExpression, Top), node.SecondExpression, Top);
             WrapDate(Infer(node.SecondExpression, Top), node.FirstExpression, Top);
+            WrapNumber(Infer(node.FirstExpression, Top), node.SecondExpression);
+            WrapNumber(Infer(node.SecondExpression, Top), node.FirstExpression);
+        }
+
+        // A string parameter compared with a number is converted to a number, as SQL Server does (SQLite compares
+        // a number with text as always smaller).
+        private void WrapNumber(TSqlKind target, ScalarExpression value)
+        {
+            if (TSqlKinds.IsNumber(target) && value is VariableReference && Infer(value, Top) == TSqlKind.String)
+            {
+                Wrap(value, "CAST(", " AS REAL)");
+            }
         }
 
         public override void Visit(BooleanTernaryExpression node)
