@@ -101,5 +101,75 @@ namespace Panda.Monitor.Tests
             var permit = Assert.Single(await fixture.Get<ISourceWaterService>().GetPermit("一号", null, null, 2024));
             Assert.Equal(("一号井取水点", "SJ001", 50000f, new DateTime(2026, 12, 31)), (permit.WaterIntakingName, permit.waterSourceCode, permit.TotalTonnage, permit.EndTime));
         }
+
+        [Fact]
+        public async Task J62_IotAndVideoDevicesAreCountedByTypeProtocolAndFactory()
+        {
+            await fixture.AddDeviceType("概览泵房", new[] { "出水压力" }, new[] { "GL001", "GL002", "GL003" });
+            await fixture.Sql("UPDATE [SCADA_Station] SET [采集类型] = 'OPC' WHERE [Code] LIKE 'GL%'");
+            await fixture.Sql("INSERT INTO [数据_实时_概览泵房] ([设备编码], [是否在线]) VALUES ('GL001', 1), ('GL002', 0)");
+            await fixture.SetConfig("SiteCode", "S1");
+            var service = fixture.Get<IUnifiedAccessService>();
+
+            var iot = await service.GetIotDevieSum(0, false);
+            var type = iot.DeviceTypeDetails.Single(x => x.Name == "概览泵房");
+            Assert.Equal((3, 1), (type.DeviceCount, type.OnlieCount));
+            var opc = iot.ProtocolDetails.Single(x => x.Name == "OPC");
+            Assert.Equal((3, 1), (opc.DeviceCount, opc.OnlieCount));
+
+            var vms = await service.GetVmsStatic(0, false);
+            Assert.Equal((6, "83.33%"), (vms.deviceTotalCount, vms.onlineRate));
+            var dahua = vms.factorylDetails.Single(x => x.Name == "大华");
+            Assert.Equal((3, 2), (dahua.DeviceCount, dahua.OnlieCount));
+            Assert.Equal(new[] { "c1", "c2", "c3", "c4", "c5", "c6" }, (await service.GetVmsList(0, false)).Select(x => x.id).OrderBy(x => x));
+        }
+
+        [Fact]
+        public async Task J63_PlatformSumCountsDevicesSensorsAndDatabaseGrowth()
+        {
+            await fixture.AddDeviceType("平台泵房", new[] { "出水压力", "进水压力" }, new[] { "PT001", "PT002" });
+            await fixture.Sql("INSERT INTO [数据_实时_平台泵房] ([设备编码], [是否在线]) VALUES ('PT001', 1), ('PT002', 1)");
+            await fixture.Sql("INSERT INTO [系统_数据库] ([static_date], [database_size]) VALUES (@yesterday, 100.5), (@today, 120.75)",
+                new { yesterday = DateTime.Today.AddHours(-12), today = DateTime.Today.AddHours(1) });
+            var service = fixture.Get<IUnifiedAccessService>();
+
+            var sum = await service.GetPlatformSum();
+            var type = sum.DeviceTypeDetails.Single(x => x.deviceType == "平台泵房");
+            Assert.Equal((2, 4, "100%"), (type.deviceCount, type.sensorCount, type.OnlineRate));
+            Assert.Equal("20.25 MB", sum.TodayIncrese);
+            Assert.EndsWith(" MB", sum.DataSize);
+
+            var performance = service.PerformanceMonitoring();
+            var memory = double.Parse(performance.Memory.TrimEnd('%'));
+            Assert.InRange(memory, 0.01, 100);
+            Assert.EndsWith("%", performance.Cpu);
+        }
+
+        [Fact]
+        public async Task J64_ReceiveLogMergesStationsDoorsCamerasAndTasks()
+        {
+            await fixture.AddDeviceType("日志泵房", new[] { "出水压力" }, new[] { "RZ001", "RZ002" });
+            await fixture.Sql("UPDATE [SCADA_Station] SET [采集类型] = 'MQTT' WHERE [Code] LIKE 'RZ%'");
+            await fixture.Sql("UPDATE [配置_物联设备类型配置表] SET [采集频率] = 300 WHERE [设备类型] = '日志泵房'");
+            await fixture.Sql("INSERT INTO [安防_门禁设备表] ([设备名称], [设备型号], [接入协议], [序列号], [门禁品牌], [录入时间], [是否删除]) VALUES ('日志门禁', 'DS-K1T', 'ISUP', 'SN1', '海康威视', GETDATE(), 0)");
+            using (var http = new System.Net.Http.HttpClient())
+            {
+                var task = new System.Net.Http.StringContent("{\"taskName\":\"日志同步任务\",\"sourceName\":\"营收\",\"sourceType\":\"MySQL\",\"jobId\":\"J1\",\"createTime\":\"" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\"}", System.Text.Encoding.UTF8, "application/json");
+                (await http.PostAsync(fixture.PlatformsUrl + "/CivData/DLTask/AddTask", task)).EnsureSuccessStatusCode();
+            }
+            await fixture.SetConfig("SiteCode", "S1");
+            var service = fixture.Get<IUnifiedAccessService>();
+
+            var log = await service.GetDeviceReciveLog(null, null, DateTime.Today, DateTime.Today.AddDays(1), "日志", 0, false);
+            Assert.Equal(4, log.TotalCount);
+            Assert.Equal(new[] { "平台", "物联", "物联", "门禁" }, log.list.Select(x => x.type).OrderBy(x => x));
+            Assert.Equal(("MQTT", "300", "日志泵房"), log.list.Where(x => x.type == "物联").Select(x => (x.protocal, x.frequency, x.content)).First());
+
+            var cameras = await service.GetDeviceReciveLog("视频", "大华", null, null, null, 0, false);
+            Assert.Equal(new[] { "二号泵房录像机", "二号泵房水泵间", "二号泵房水箱间" }, cameras.list.Select(x => x.name).OrderBy(x => x));
+
+            var platforms = (await service.GetLogSelect()).Single(x => x.type == "平台");
+            Assert.Equal(new[] { "营收系统MySQL", "管网GIS PostgreSQL" }, platforms.select.Select(x => x.value));
+        }
     }
 }
