@@ -171,5 +171,54 @@ namespace Panda.Monitor.Tests
             var platforms = (await service.GetLogSelect()).Single(x => x.type == "平台");
             Assert.Equal(new[] { "营收系统MySQL", "管网GIS PostgreSQL" }, platforms.select.Select(x => x.value));
         }
+
+        [Fact]
+        public async Task J65_CameraBindingsAreSavedListedAndRemoved()
+        {
+            await fixture.AddDeviceType("绑定泵房", new[] { "出水压力" }, new[] { "BD001", "BD002" });
+            await fixture.SetConfig("SiteCode", "S1");
+            var service = fixture.Get<IVideoService>();
+            await service.SaveDeviceVideoRelationship(new SaveDeviceVideoRelationshipParam { DeviceType = "绑定泵房", DeviceCode = "BD001", BindChannelIDs = { "c1", "c3" } });
+            await service.SaveDeviceVideoRelationship(new SaveDeviceVideoRelationshipParam { DeviceType = "绑定泵房", DeviceCode = "BD002", BindChannelIDs = { "c1" } });
+
+            var bound = (await service.GetVideoBandList("BD001")).OrderBy(x => x.VMSID).ToList();
+            Assert.Equal(new[] { ("c1", "通道1", 2, "BD001号绑定泵房,BD002号绑定泵房"), ("c3", "二号泵房水泵间", 1, "BD001号绑定泵房") },
+                bound.Select(x => (x.VMSID, x.ChannelName, x.BandNum, x.BandDeviceNames)));
+            await service.SaveDeviceVideoMenJin(new SaveDeviceVideoMenJinParam { ID = bound[0].ID, MenJinCode = "MJ01" });
+            Assert.Equal("MJ01", (await service.GetVideoBandList("BD001")).Single(x => x.VMSID == "c1").MenJinCode);
+
+            await service.SaveDeviceVideoRelationship(new SaveDeviceVideoRelationshipParam { DeviceType = "绑定泵房", DeviceCode = "BD001", BindChannelIDs = { "c3" } });
+            await service.DeleteDeviceVideoRelationship(bound[1].ID);
+            Assert.Empty(await service.GetVideoBandList("BD001"));
+            Assert.Equal((1, "BD002号绑定泵房"), (await service.GetVideoBandList("BD002")).Select(x => (x.BandNum, x.BandDeviceNames)).Single());
+        }
+
+        [Fact]
+        public async Task J66_CamerasAreBrowsedPerDeviceAndPaged()
+        {
+            await fixture.AddDeviceType("视频井", new[] { "液位" }, new[] { "SP001", "SP002" });
+            await fixture.Sql("UPDATE [设备_台账_视频井] SET [设备简称] = '二号井' WHERE [编码] = 'SP002'");
+            await fixture.Sql(@"INSERT INTO [安防_视频设备挂接表] ([ID], [设备类型], [设备编码], [VMSID], [是否删除]) VALUES
+                ('v1', '视频井', 'SP001', 'c2', 0), ('v2', '视频井', 'SP001', 'c4', 0), ('v3', '视频井', 'SP002', 'c5', 0), ('v4', '视频井', 'SP002', 'c8', 0), ('v5', '视频井', 'SP002', 'c6', 1)");
+            await fixture.Sql("INSERT INTO [配置_视频信息表] ([设备编码], [通道ID], [是否删除]) VALUES ('SP001', '1,2', 0)");
+            await fixture.SetConfig("SiteCode", "S1");
+            var service = fixture.Get<IVideoService>();
+
+            var tree = Assert.Single(await service.GetVideoDeviceListByDeviceType(new QueryVideoDeviceRelationshipParam { deviceType = "视频井" }));
+            Assert.Equal(new[] { ("SP001", "SP001号视频井", 2), ("SP002", "二号井", 2) }, tree.Devices.Select(x => (x.DeviceCode, x.DeviceName, x.BindVideoNum)).OrderBy(x => x.DeviceCode));
+
+            var play = await service.GetVideoPlayListByDeviceCode(new QueryPlayParam { UserID = 5, DeviceCode = "SP002" });
+            Assert.Equal(("c5", "水厂监控分组", "rtsp://127.0.0.1:554/c5"), play.Select(x => (x.VMS_DeviceID, x.ChannelName, x.address)).Single());
+
+            var counts = await service.GetVideoNumList(new QueryVideoNumParam { DeviceType = "视频井" });
+            Assert.Equal(new[] { ("SP001", 2, 2, 0), ("SP002", 2, 1, 1) }, counts.Select(x => (x.Code, x.Total, x.Good, x.Bad)).OrderBy(x => x.Item1));
+
+            var page = await service.GetVideoList(new QueryVideoParam { Factory = "大华", PageIndex = 1, PageSize = 10 });
+            Assert.Equal(3, page.TotalCount);
+            Assert.Equal(new[] { ("c3", "二号泵房水泵间", "NVR"), ("c4", "二号泵房水箱间", "NVR") }, page.list.Select(x => (x.id, x.ChannelName, x.DeviceType)));
+
+            var videos = await fixture.Get<IDeviceService>().GetDeviceVideoList("视频井", null, 0, 1, 10, 1);
+            Assert.Equal(("SP001", 2, true), videos.Select(x => (x.Code, x.Num, x.Flag)).Single());
+        }
     }
 }
