@@ -36,7 +36,7 @@ namespace Panda.Common
         }
 
         /// <summary>
-        /// The value rounded to Precison decimals.
+        /// The value rounded to Precison decimals (0: as it is).
         /// </summary>
         public static double ToDouble(this object obj, int Precison = 2)
         {
@@ -44,12 +44,13 @@ namespace Panda.Common
         }
 
         /// <summary>
-        /// The value rounded to Precison decimals, or null when there is none.
+        /// The value rounded to Precison decimals, or null when there is none. A Precison of 0 leaves the value
+        /// as it is: the callers that pass 0 round it themselves afterwards (Math.Round(DBTool.ToDouble(x, 0), 3)).
         /// </summary>
         public static double? ToDoubleNull(this object obj, int Precison = 2)
         {
             var value = ParseDouble(obj);
-            return value.HasValue ? Math.Round(value.Value, Precison) : null;
+            return value.HasValue && Precison > 0 ? Math.Round(value.Value, Precison) : value;
         }
 
         public static decimal ToDecimal(this object obj, int Precison = 2)
