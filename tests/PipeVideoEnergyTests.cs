@@ -16,6 +16,27 @@ namespace Panda.Monitor.Tests
 
         private Task<int> Scalar(string sql, object param = null) => fixture.Get<IDapperService>().ExecuteScalarAsync<int>(sql, param);
 
+        private const string EnergyNames = "出水累计流量,累计电量";
+
+        /// <summary>
+        /// Type 能耗泵房 (once per database): daily water and electricity used on 2024-05-01..03, EN001 300 and 150,
+        /// EN002 100.25 and 150, plus a row on June 1 (day 32).
+        /// </summary>
+        private async Task AddEnergyType()
+        {
+            if (await fixture.Get<IDapperService>().ExistTable("数据_统计_能耗泵房"))
+            {
+                return;
+            }
+            await fixture.AddDeviceType("能耗泵房", EnergyNames.Split(','), new[] { "EN001", "EN002" });
+            foreach (var (code, day, water, elect) in new[] { ("EN001", 1, 100, 50), ("EN001", 2, 120, 60), ("EN001", 3, 80, 40), ("EN002", 1, 50, 80), ("EN002", 2, 50.25, 70), ("EN002", 32, 999, 999) })
+            {
+                await fixture.Sql(@"INSERT INTO [数据_统计_能耗泵房] ([设备编码], [指标名称], [统计周期], [统计时间], [统计类型], [统计值])
+                    VALUES (@code, '出水累计流量', '日', @time, 'Sub', @water), (@code, '累计电量', '日', @time, 'Sub', @elect), (@code, '累计电量', '日', @time, 'Max', 1000)",
+                    new { code, time = new DateTime(2024, 5, 1).AddDays(day - 1).ToString("yyyy-MM-dd"), water, elect });
+            }
+        }
+
         [Fact]
         public async Task J58_PipePressureShowsAlarmsLimitsAndStatistics()
         {
@@ -55,7 +76,7 @@ namespace Panda.Monitor.Tests
             await fixture.Sql(@"CREATE TABLE [数据_触发_泵井数据表] ([触发器配置ID] int, [设备编码] nvarchar(100), [指标名称] nvarchar(100), [起始状态] int,
                 [开始时间] datetime, [结束时间] datetime, [持续时长] int, [取水量] float, [用电量] float, [总取水量] float, [总用电量] float)");
             var triggerId = await Scalar("INSERT INTO [数据_触发_配置表] ([设备类型名], [触发数据源], [触发类型]) VALUES ('泵井', '1#泵状态', 1); SELECT SCOPE_IDENTITY()");
-            foreach (var (code, day, seconds, water, elect) in new[] { ("SJ001", 1, 3600, 100.0, 40.0), ("SJ001", 2, 1800, 60.0, 20.0), ("SJ002", 3, 7200, 10.0, 5.0) })
+            foreach (var (code, day, seconds, water, elect) in new[] { ("SJ001", 1, 3600, 100.0, 40.0), ("SJ001", 2, 1800, 60.5, 20.0), ("SJ002", 3, 7200, 10.0, 5.0) })
             {
                 await fixture.Sql(@"INSERT INTO [数据_触发_泵井数据表] VALUES (@triggerId, @code, '1#泵状态', 1, @start, @end, @seconds, @water, @elect, 1000, 500)",
                     new { triggerId, code, start = new DateTime(2024, 5, day, 8, 0, 0), end = new DateTime(2024, 5, day, 8, 0, 0).AddSeconds(seconds), seconds, water, elect });
@@ -65,11 +86,11 @@ namespace Panda.Monitor.Tests
             var report = await service.GetDeviceRegulationSchemeReport("泵井", "1", "1#泵状态", "用电量", "取水量", "", 0, "2024-05-01", "2024-05-31", 1, 10, 0, false);
             Assert.Equal(2, report.TotalCount);
             var first = report.list.First();
-            Assert.Equal(("SJ001号泵井", 2, 160.0, 60.0, 1.5, 106.667, 0.375), (first.DeviceGroup, first.UsedNum, first.WaterUsed, first.ElectUsed, first.TimeRun, first.AvgFlow, first.DSDH));
+            Assert.Equal(("SJ001号泵井", 2, 160.5, 60.0, 1.5, 107.0, 0.374), (first.DeviceGroup, first.UsedNum, first.WaterUsed, first.ElectUsed, first.TimeRun, first.AvgFlow, first.DSDH));
 
             var runs = await service.GetDeviceRegulationSchemeList("泵井", "1", "1#泵状态", new[] { "用电量", "取水量", "总用电量", "总取水量" }, "SJ001", "2024-05-01", "2024-05-31", "110", "200", 1, 10, 0, false);
             var run = Assert.Single(runs.list);
-            Assert.Equal((60.0, 20.0, 120.0, 1000.0, 0.5), (run.WaterUsed, run.ElectUsed, run.AvgFlow, run.TotalWater, run.TimeRun));
+            Assert.Equal((60.5, 20.0, 121.0, 1000.0, 0.5), (run.WaterUsed, run.ElectUsed, run.AvgFlow, run.TotalWater, run.TimeRun));
         }
 
         [Fact]
@@ -219,6 +240,61 @@ namespace Panda.Monitor.Tests
 
             var videos = await fixture.Get<IDeviceService>().GetDeviceVideoList("视频井", null, 0, 1, 10, 1);
             Assert.Equal(("SP001", 2, true), videos.Select(x => (x.Code, x.Num, x.Flag)).Single());
+        }
+
+        [Fact]
+        public async Task J67_UnitEnergyIsSummedRankedAndBanded()
+        {
+            await AddEnergyType();
+            var service = fixture.Get<IWaterElecUsedService>();
+
+            var sum = await service.GetWaterElectUsedSum("能耗泵房", "month", "2024-05-01", "2024-05-31", 0, false, "", EnergyNames);
+            Assert.Equal((400.25, 300.0, 0.7495), (sum.WaterSum, sum.ElectSum, sum.DSDH));
+
+            var bands = await service.GetDeviceEnergyType("能耗泵房", new[] { 1f, 0.4f }, "month", "2024-05-01", "2024-05-31", 0, false, "", EnergyNames);
+            Assert.Equal(new[] { ("0.4", 0, 0.0), ("0.4-1", 1, 0.5), ("1", 1, 1.496) }, bands.Select(x => (x.Section, x.Num, x.AvgEnergy)));
+
+            var rank = await service.GetWaterElectRankReport("能耗泵房", "month", "2024-05-01", "2024-05-31", 0, false, null, null, "Energy desc", null, 1, 10, EnergyNames);
+            Assert.Equal(new[] { ("EN002", 100.25, 150.0, 1.496), ("EN001", 300.0, 150.0, 0.5) }, rank.list.Select(x => (x.DeviceCode, x.WaterUsed.Value, x.ElectUsed.Value, x.DSDH.Value)));
+
+            var series = Assert.Single(await service.WaterElectUsedInfos("能耗泵房", "month", "2024-05-01", "2024-05-31", 0, false, "EN001", null, EnergyNames));
+            Assert.Equal((300.0, 150.0, 0.5, 31), (series.WaterUsed, series.ElectUsed, series.DSDH, series.WaterList.Count));
+            Assert.Equal(new double?[] { 100, 120, 80, null }, series.WaterList.Take(4).Select(x => x.Value));
+        }
+
+        [Fact]
+        public async Task J68_RunSituationGivesUsageAlarmsAndRunTime()
+        {
+            await AddEnergyType();
+            var schemeId = await Scalar("INSERT INTO [报警_方案配置表] ([方案名称], [是否启用], [是否删除]) VALUES ('电量', 1, 0); SELECT SCOPE_IDENTITY()");
+            var configId = await Scalar("INSERT INTO [报警_设备类型配置表] ([方案ID], [是否删除]) VALUES (@schemeId, 0); SELECT SCOPE_IDENTITY()", new { schemeId });
+            await fixture.Sql(@"INSERT INTO [报警_记录表] ([方案ID], [配置ID], [Code], [SensorID], [开始时间], [是否删除])
+                SELECT @schemeId, @configId, s.[Code], e.[ID], @start, 0 FROM [SCADA_Sensor] e JOIN [SCADA_Station] s ON e.[StationID] = s.[ID] WHERE s.[Code] = 'EN001'",
+                new { schemeId, configId, start = new DateTime(2024, 5, 2, 9, 0, 0) });
+            await fixture.Sql(@"INSERT INTO [数据_触发_数据表] ([设备编码], [指标名称], [实时值], [开始时间], [结束时间]) VALUES
+                ('EN001', '1#泵状态', 0, '2024-04-30 22:00:00', '2024-05-01 04:00:00'), ('EN001', '1#泵状态', 0, '2024-05-02 08:00:00', '2024-05-02 09:30:00'),
+                ('EN001', '1#泵状态', 1, '2024-05-02 10:00:00', '2024-05-02 20:00:00')");
+            var service = fixture.Get<IWaterElecUsedService>();
+
+            var page = await service.GetRunSituationInfo(new RunSituationParam { deviceType = "能耗泵房", dateType = "month", dateFrom = "2024-05-01", dateTo = "2024-05-31", runTimeIndic = "1#泵状态", pageIndex = 1, pageSize = 10 });
+            Assert.Equal(new[] { ("EN001", 300.0, 0.5, 2, 5.5), ("EN002", 100.25, 1.496, 0, (double?)null) },
+                page.list.Select(x => (x.DeviceCode, x.WaterUsed.Value, x.DSDH.Value, x.AlarmNum ?? 0, x.RunTime)));
+
+            var chart = await service.GetRunSituationStaticResult(new RunSituationStaticParam { deviceType = "能耗泵房", dateType = "month", dateFrom = "2024-05-01", dateTo = "2024-05-03", codes = { "EN002" } });
+            Assert.Equal(new double?[] { 80, 70, null }, Assert.Single(chart).ElectList.Select(x => x.Value));
+        }
+
+        [Fact]
+        public async Task Guards_RejectUnknownTypesBadPagesAndNames()
+        {
+            var pipes = fixture.Get<IPipeManageService>();
+            Assert.Equal("当前设备类型不存在", (await Assert.ThrowsAsync<Exception>(() => pipes.GetRealPressureInfo(new Q_Pressure { deviceType = "无此类型", sensorName = "压力" }))).Message);
+            Assert.Equal("请先配置设备类型台账！", (await Assert.ThrowsAsync<Exception>(() => pipes.GetPressureStaticList(new Q_PressureStatic { DeviceType = "无此类型" }))).Message);
+            var videos = fixture.Get<IVideoService>();
+            Assert.Equal("请输入正确的分页参数值!", (await Assert.ThrowsAsync<Exception>(() => videos.GetVideoList(new QueryVideoParam { PageIndex = 0, PageSize = 10 }))).Message);
+            Assert.Equal("请输入正确的参数!", (await Assert.ThrowsAsync<Exception>(() => videos.GetVideoPlayListByDeviceCode(new QueryPlayParam { UserID = 0, DeviceCode = "SP001" }))).Message);
+            await AddEnergyType();
+            Assert.Equal("names参数错误", (await Assert.ThrowsAsync<Exception>(() => fixture.Get<IWaterElecUsedService>().WaterElectUsedInfos("能耗泵房", "month", "2024-05-01", "2024-05-31", 0, false, null, null, "出水累计流量"))).Message);
         }
     }
 }
