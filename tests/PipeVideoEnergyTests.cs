@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using Panda.Common;
 using Panda.Monitor.ApplicationCore;
 using Xunit;
@@ -173,10 +176,11 @@ namespace Panda.Monitor.Tests
             await fixture.Sql("UPDATE [SCADA_Station] SET [采集类型] = 'MQTT' WHERE [Code] LIKE 'RZ%'");
             await fixture.Sql("UPDATE [配置_物联设备类型配置表] SET [采集频率] = 300 WHERE [设备类型] = '日志泵房'");
             await fixture.Sql("INSERT INTO [安防_门禁设备表] ([设备名称], [设备型号], [接入协议], [序列号], [门禁品牌], [录入时间], [是否删除]) VALUES ('日志门禁', 'DS-K1T', 'ISUP', 'SN1', '海康威视', GETDATE(), 0)");
-            using (var http = new System.Net.Http.HttpClient())
+            using (var http = new HttpClient())
             {
-                var task = new System.Net.Http.StringContent("{\"taskName\":\"日志同步任务\",\"sourceName\":\"营收\",\"sourceType\":\"MySQL\",\"jobId\":\"J1\",\"createTime\":\"" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\"}", System.Text.Encoding.UTF8, "application/json");
-                (await http.PostAsync(fixture.PlatformsUrl + "/CivData/DLTask/AddTask", task)).EnsureSuccessStatusCode();
+                var task = new { taskName = "日志同步任务", sourceName = "营收", sourceType = "MySQL", jobId = "J1", createTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") };
+                var content = new StringContent(JsonConvert.SerializeObject(task), Encoding.UTF8, "application/json");
+                (await http.PostAsync(fixture.PlatformsUrl + "/CivData/DLTask/AddTask", content)).EnsureSuccessStatusCode();
             }
             await fixture.SetConfig("SiteCode", "S1");
             var service = fixture.Get<IUnifiedAccessService>();
