@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Panda.Common;
+using Panda.Monitor.ApplicationCore;
+using Xunit;
+
+namespace Panda.Monitor.Tests
+{
+    /// <summary>Jobs J25–J38: alarms.</summary>
+    public class AlarmTests : IClassFixture<MonitorFixture>
+    {
+        private readonly MonitorFixture fixture;
+
+        public AlarmTests(MonitorFixture fixture) => this.fixture = fixture;
+
+        private IAlarmService Alarms => fixture.Get<IAlarmService>();
+
+        private Task<int> Scalar(string sql, object param = null) => fixture.Get<IDapperService>().ExecuteScalarAsync<int>(sql, param);
+
+        /// <summary>
+        /// Once per class: device type 二供泵房 (BF001–BF004; 出水压力, 进水压力), a second type 水厂 (SC001) and an enabled alarm scheme for all its
+        /// devices with one rule line (出水压力, level 2, 直接取值, 0.1–0.6). Returns the scheme id.
+        /// </summary>
+        private async Task<(int scheme, int rule)> Pumps()
+        {
+            var scheme = await Scalar("SELECT ISNULL(MAX([Id]), 0) FROM [报警_方案配置表] WHERE [方案名称] = '泵房压力'");
+            if (scheme == 0)
+            {
+                await fixture.AddDeviceType("二供泵房", new[] { "出水压力", "进水压力" }, new[] { "BF001", "BF002", "BF003", "BF004" });
+                await fixture.AddDeviceType("水厂", new[] { "出水浊度" }, new[] { "SC001" });
+                scheme = await Scalar(@"INSERT INTO [报警_方案配置表] ([方案名称], [设备类型], [方案类型], [报警类型], [组合规则], [是否启用], [是否删除])
+                    VALUES ('泵房压力', '二供泵房', '针对所有设备有效', '报警', '', 1, 0); SELECT SCOPE_IDENTITY()");
+                await fixture.Sql(@"INSERT INTO [报警_设备类型配置表] ([方案ID], [标签名], [报警等级], [取值方式], [报警低限], [报警高限], [是否删除])
+                    VALUES (@scheme, '出水压力', 2, '直接取值', 0.1, 0.6, 0)", new { scheme });
+            }
+            var rule = await Scalar("SELECT [ID] FROM [报警_设备类型配置表] WHERE [方案ID] = @scheme", new { scheme });
+            return (scheme, rule);
+        }
+
+        private Task<int> Sensor(string code, string name) => Scalar(
+            "SELECT s.[ID] FROM [SCADA_Sensor] s JOIN [SCADA_Station] t ON t.[ID] = s.[StationID] WHERE t.[Code] = @code AND s.[Name] = @name", new { code, name });
+
+        /// <summary>An alarm row of the given table; returns its id.</summary>
+        private async Task<int> Alarm(string table, int scheme, int rule, string code, string sensor, int level, DateTime start, DateTime? end, string content = "出水压力偏高")
+        {
+            var sensorId = await Sensor(code, sensor);
+            return await Scalar($@"INSERT INTO [{table}] ([方案ID], [配置ID], [Code], [SensorID], [开始时间], [结束时间], [报警值], [报警内容], [报警限值], [报警等级], [是否删除])
+                VALUES (@scheme, @rule, @code, @sensorId, @start, @end, '0.71', @content, '0.6', @level, 0); SELECT SCOPE_IDENTITY()",
+                new { scheme, rule, code, sensorId, start, end, content, level });
+        }
+
+        [Fact]
+        public async Task J25_CurrentAlarmsAreListedPerStationWithTheirLevel()
+        {
+            var (scheme, rule) = await Pumps();
+            await Alarm("报警_记录表_实时表", scheme, rule, "BF001", "出水压力", 2, DateTime.Now.AddHours(-1), null, "出水压力过高");
+            var devices = fixture.Get<IDeviceService>();
+            var search = new AlarmRealTimeSearch { deviceType = "二供泵房", level = "1,2", type = "阈值报警", code = "BF001", pageIndex = 1, pageSize = 10 };
+
+            var station = Assert.Single((await devices.GetAlarmRealTime(search)).list);
+            Assert.Equal("BF001", station.StationCode);
+            var record = Assert.Single(station.AlarmRecords);
+            Assert.Equal(("紧急", "阈值报警", "出水压力", "0.71"), (record.AlertLevel, record.AlertType, record.SensorName, record.AlertValue));
+
+            var row = Assert.Single((await devices.GetAlarmListRealTime(search)).list);
+            Assert.Equal(("BF001", "出水压力", "BF001号二供泵房出水压力过高"), (row.StationCode, row.SensorName, row.AlertMsg));
+            Assert.Equal(new[] { "出水压力" }, await devices.GetAlarmSensorNameTotal(
+                new AlarmSensorNameSearch { deviceType = "二供泵房", level = "1,2", type = "阈值报警", code = "BF001", isRealData = true }));
+            var level = Assert.Single(await devices.GetAlarmRealLevelInfo(new List<string> { "BF001" }));
+            Assert.Equal(("BF001", "紧急"), (level.Name, level.Value));
+
+            search.level = "1,";
+            Assert.Equal("报警级别:,参数不合法", (await Assert.ThrowsAsync<Exception>(() => devices.GetAlarmListRealTime(search))).Message);
+        }
+        [Fact]
+        public async Task J26_RepositoryListsTheOpenAlarmsOfADevice()
+        {
+            var (scheme, rule) = await Pumps();
+            var id = await Alarm("报警_记录表_实时表", scheme, rule, "BF002", "出水压力", 1, DateTime.Now.AddMinutes(-5), null);
+
+            var record = Assert.Single(await Alarms.GetAlarmRealTime("二供泵房", "1,2", "阈值报警", 0, null, null, "BF002", false));
+            Assert.Equal((id, "阈值报警", "普通", "BF002号二供泵房出水压力偏高"), (record.LogID, record.Type, record.Level, record.Msg));
+            var page = await Alarms.GetAlarmRealTimeV3("二供泵房", "1", "阈值报警", 0, null, null, "BF002", false, false, 1, 10, "StartTime", "desc", false, "BF002", false);
+            Assert.Equal((1, id), (page.TotalCount, Assert.Single(page.list).LogID));
+
+            Assert.Equal("报警级别格式应为，隔开的数字", (await Assert.ThrowsAsync<Exception>(
+                () => Alarms.GetAlarmRealTime("二供泵房", "1,x", "阈值报警", 0, null, null, null, false))).Message);
+        }
+
+        [Fact]
+        public async Task J27_FeedbackIsStoredAndLinkedToTheAlarm()
+        {
+            var (scheme, rule) = await Pumps();
+            var id = await Alarm("报警_记录表_实时表", scheme, rule, "BF003", "出水压力", 1, DateTime.Now.AddMinutes(-5), null);
+
+            await Alarms.AddAlarmFeedBack(id, "张三", "已派人处理", true);
+
+            var linked = await Scalar("SELECT COUNT(*) FROM [报警_记录表_实时表] a JOIN [SCADA_AlertFeedBack] f ON f.[ID] = a.[反馈ID] " +
+                "WHERE a.[ID] = @id AND a.[IsTransWorkOrder] = 1 AND f.[反馈人] = '张三' AND f.[反馈内容] = '已派人处理'", new { id });
+            Assert.Equal(1, linked);
+        }
+
+        [Fact]
+        public async Task J28_HistoryListsPastAlarmsInTheWindowAndShowsTheirDetail()
+        {
+            var (scheme, rule) = await Pumps();
+            var id = await Alarm("报警_记录表", scheme, rule, "BF001", "出水压力", 2, new DateTime(2024, 3, 5, 8, 0, 0), new DateTime(2024, 3, 5, 9, 0, 0), "出水压力过高");
+            await Alarm("报警_记录表", scheme, rule, "BF002", "出水压力", 1, new DateTime(2024, 3, 6, 8, 0, 0), new DateTime(2024, 3, 6, 9, 0, 0));
+            await Alarm("报警_记录表", scheme, rule, "BF002", "出水压力", 1, new DateTime(2024, 4, 6, 8, 0, 0), new DateTime(2024, 4, 6, 9, 0, 0));
+            var devices = fixture.Get<IDeviceService>();
+            var search = new AlarmHistorySearch { deviceType = "二供泵房", level = "1,2", type = "阈值报警", pageIndex = 1, pageSize = 10,
+                dateFrom = new DateTime(2024, 3, 1), dateTo = new DateTime(2024, 3, 31) };
+
+            var page = await devices.GetAlarmHistoryByPage(search);
+            Assert.Equal(2, page.TotalCount);
+            Assert.Equal(new[] { "BF001", "BF002" }, page.list.Select(x => x.StationCode).OrderBy(x => x));
+            var list = await devices.GetAlarmListHistory(search);
+            Assert.Equal(new[] { "2024-03-06 08:00:00", "2024-03-05 08:00:00" }, list.list.Select(x => x.StartTime));
+
+            var info = await devices.GetAlarmInfo("二供泵房", id, false);
+            Assert.Equal(("BF001号二供泵房", "紧急", "0.1<指标取值<0.6", "泵房压力"), (info.DeviceName, info.AlarmLevel, info.AlarmRule, info.SchemeName));
+            Assert.Equal("报警数据不存在", (await Assert.ThrowsAsync<Exception>(() => devices.GetAlarmInfo("二供泵房", id + 100, false))).Message);
+        }
+    }
+}
