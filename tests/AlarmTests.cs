@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Panda.Common;
+using Panda.Monitor;
 using Panda.Monitor.ApplicationCore;
 using Xunit;
 
@@ -122,6 +123,48 @@ namespace Panda.Monitor.Tests
             var info = await devices.GetAlarmInfo("二供泵房", id, false);
             Assert.Equal(("BF001号二供泵房", "紧急", "0.1<指标取值<0.6", "泵房压力"), (info.DeviceName, info.AlarmLevel, info.AlarmRule, info.SchemeName));
             Assert.Equal("报警数据不存在", (await Assert.ThrowsAsync<Exception>(() => devices.GetAlarmInfo("二供泵房", id + 100, false))).Message);
+        }
+        [Fact]
+        public async Task J29_SchemeIsCreatedFilledEditedAndListed()
+        {
+            await Pumps();
+            await fixture.SetConfig("物联平台报警", "0");
+            var id = await Alarms.InsertAlarmSchemeName(new AlarmSchem { name = "泵房出水压力", deviceType = "二供泵房", type = "报警", creator = "admin" });
+            var detail = new AlarmInfoDetail { ID = id, name = "泵房出水压力", InfoType = "针对所有设备有效", Rule = "", StartDate = "2024-05-01" };
+            detail.DeviceTypeAlarms.Add(new DeviceTypeAlarm { TagName = "出水压力", Level = 1, ComputeMode = "直接取值", Lower = 0.1, Higher = 0.6 });
+            await Alarms.SaveAlarmInfoDetail(detail);
+
+            var line = Assert.Single(Assert.Single(await Alarms.GetAlarmSchemeDetail(id)).DeviceTypeAlarms);
+            Assert.Equal(("出水压力", 0.1, 0.6, "2024-05-01"), (line.TagName, line.Lower, line.Higher, (await Alarms.GetAlarmSchemeDetail(id))[0].StartDate));
+            line.Higher = 0.8;
+            detail.DeviceTypeAlarms = new List<DeviceTypeAlarm> { line, new DeviceTypeAlarm { Type = 2, TagName = "进水压力", Level = 2, ComputeMode = "直接取值", LLower = 0.05 } };
+            Assert.Equal("", await Alarms.UpdateAlarmInfoDetail(detail));
+
+            var lines = Assert.Single(await Alarms.GetAlarmSchemeDetail(id)).DeviceTypeAlarms.OrderBy(x => x.TagName).ToList();
+            Assert.Equal(new[] { "出水压力 0.1 0.8 ", "进水压力   0.05" }, lines.Select(x => $"{x.TagName} {x.Lower} {x.Higher} {x.LLower}"));
+            var listed = Assert.Single(await Alarms.GetAlarmSchemeList(null, "报警", "出水", null, null));
+            Assert.Equal(("二供泵房", "泵房出水压力"), (listed.DeviceType, Assert.Single(listed.SchemeList).Name));
+            Assert.Equal("方案名不能重复", (await Assert.ThrowsAsync<Exception>(
+                () => Alarms.InsertAlarmSchemeName(new AlarmSchem { name = "泵房出水压力", deviceType = "二供泵房", type = "报警" }))).Message);
+        }
+
+        [Fact]
+        public async Task J30_EditorLooksUpIndicatorsAndAlarmEventTypes()
+        {
+            await Pumps();
+            Assert.Equal(new[] { "出水压力", "进水压力" }, (await Alarms.GetTagNameList(new IndecatorM { type = "1", query = new List<string> { "二供泵房" } })).OrderBy(x => x));
+            Assert.Equal(new[] { "出水浊度" }, await Alarms.GetTagNameList(new IndecatorM { type = "3", query = new List<string> { "SC001" } }));
+            var fields = new[] { "报警记录ID", "报警级别", "报警来源", "报警站点", "报警指标", "报警数据", "报警类型", "报警内容", "报警时间", "备注" };
+            await fixture.Sql("INSERT INTO [工单事件配置表] ([事件名称], [事件主表]) VALUES ('系统报警', 'SCADA报警事件表'), ('管网巡检', '巡检事件表')");
+            foreach (var (table, field) in fields.Select(f => ("SCADA报警事件表", f)).Concat(fields.Skip(1).Select(f => ("巡检事件表", f))))
+            {
+                await fixture.Sql("INSERT INTO [工单表字段配置表] ([表名], [字段名]) VALUES (@table, @field)", new { table, field });
+            }
+
+            var alarmEvent = Assert.Single(await Alarms.GetAlarmEventTypeList());
+            Assert.Equal(("系统报警", "SCADA报警事件表"), (alarmEvent.EventName, alarmEvent.EventTable));
+            Assert.Equal("type、query参数不能为空", (await Assert.ThrowsAsync<Exception>(
+                () => Alarms.GetTagNameList(new IndecatorM { type = "1", query = new List<string>() }))).Message);
         }
     }
 }
