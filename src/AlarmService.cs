@@ -1253,7 +1253,7 @@ namespace Panda.Monitor.ApplicationCore
 							select 方案ID,ID 配置ID,取值方式,固定报警值 , 报警低低限 ,报警低限 ,报警高高限 ,报警高限,convert(varchar(50),pointAddressEntryID) sensor from 报警_地址方案配置表 where (是否删除=0 or 是否删除 is null)
 							union
 							select 方案ID,ID 配置ID,取值方式,固定报警值 , 报警低低限 ,报警低限 ,报警高高限 ,报警高限,convert(varchar(50),sensorid) sensor from 报警_传感器配置表 where (是否删除=0 or 是否删除 is null) 
-							)c on info.ID = c.方案ID  and ((c.sensor in @name ) OR (c.sensor=convert(varchar(50),sen.ID)) OR (convert(varchar(50),sen.PointAddressID)=c.sensor))
+							)c on info.ID = c.方案ID  and ((c.sensor = sen.Name) OR (c.sensor=convert(varchar(50),sen.ID)) OR (convert(varchar(50),sen.PointAddressID)=c.sensor))
 						group by sen.ID,sen.Name, info.ID, info.方案名称, c.取值方式 ,c.固定报警值 , c.报警低低限 ,c.报警低限 ,c.报警高高限 ,c.报警高限";
             return await _dapper.QueryAsync<SensorAlarmInfo>(sql, new { code = DBTool.ToStringArray(deviceCode), name = DBTool.ToStringArray(indexName) });
         }

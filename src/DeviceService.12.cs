@@ -265,7 +265,7 @@ namespace Panda.Monitor.ApplicationCore
             List<AlarmSchemeModel> models = new List<AlarmSchemeModel>();
 
             var deviceCodes = search.Select(w => w.deviceCode).ToArray();
-            var names = search.Select(w => w.sensorName).ToArray();
+            var names = search.SelectMany(w => w.sensorName.Split(",")).ToArray();
             var sql = $@"select m.方案名称 as SchemeName,m.设备类型 as DeviceType,
                            c.Code,c.PAId,c.标签名 as SensorName,取值方式 as GetValueType,
                            c.报警低限 as LLimit,c.报警高限 as HLimit,c.报警低低限 as LLLimit,

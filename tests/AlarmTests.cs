@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Panda.Common;
 using Panda.Monitor;
@@ -21,7 +23,7 @@ namespace Panda.Monitor.Tests
         private Task<int> Scalar(string sql, object param = null) => fixture.Get<IDapperService>().ExecuteScalarAsync<int>(sql, param);
 
         /// <summary>
-        /// Once per class: device type 二供泵房 (BF001–BF004; 出水压力, 进水压力), a second type 水厂 (SC001) and an enabled alarm scheme for all its
+        /// Once per class: device type 二供泵房 (BF001–BF004; 出水压力, 进水压力), a second type 水厂 (SC001; 出水浊度, 余氯) and an enabled alarm scheme for all its
         /// devices with one rule line (出水压力, level 2, 直接取值, 0.1–0.6). Returns the scheme id.
         /// </summary>
         private async Task<(int scheme, int rule)> Pumps()
@@ -30,7 +32,7 @@ namespace Panda.Monitor.Tests
             if (scheme == 0)
             {
                 await fixture.AddDeviceType("二供泵房", new[] { "出水压力", "进水压力" }, new[] { "BF001", "BF002", "BF003", "BF004" });
-                await fixture.AddDeviceType("水厂", new[] { "出水浊度" }, new[] { "SC001" });
+                await fixture.AddDeviceType("水厂", new[] { "出水浊度", "余氯" }, new[] { "SC001" });
                 scheme = await Scalar(@"INSERT INTO [报警_方案配置表] ([方案名称], [设备类型], [方案类型], [报警类型], [组合规则], [是否启用], [是否删除])
                     VALUES ('泵房压力', '二供泵房', '针对所有设备有效', '报警', '', 1, 0); SELECT SCOPE_IDENTITY()");
                 await fixture.Sql(@"INSERT INTO [报警_设备类型配置表] ([方案ID], [标签名], [报警等级], [取值方式], [报警低限], [报警高限], [是否删除])
@@ -129,23 +131,24 @@ namespace Panda.Monitor.Tests
         {
             await Pumps();
             await fixture.SetConfig("物联平台报警", "0");
-            var id = await Alarms.InsertAlarmSchemeName(new AlarmSchem { name = "泵房出水压力", deviceType = "二供泵房", type = "报警", creator = "admin" });
-            var detail = new AlarmInfoDetail { ID = id, name = "泵房出水压力", InfoType = "针对所有设备有效", Rule = "", StartDate = "2024-05-01" };
-            detail.DeviceTypeAlarms.Add(new DeviceTypeAlarm { TagName = "出水压力", Level = 1, ComputeMode = "直接取值", Lower = 0.1, Higher = 0.6 });
+            var id = await Alarms.InsertAlarmSchemeName(new AlarmSchem { name = "水厂出水水质", deviceType = "水厂", type = "报警", creator = "admin" });
+            var detail = new AlarmInfoDetail { ID = id, name = "水厂出水水质", InfoType = "针对所有设备有效", Rule = "", StartDate = "2024-05-01" };
+            detail.DeviceTypeAlarms.Add(new DeviceTypeAlarm { TagName = "出水浊度", Level = 1, ComputeMode = "直接取值", Higher = 1 });
             await Alarms.SaveAlarmInfoDetail(detail);
 
-            var line = Assert.Single(Assert.Single(await Alarms.GetAlarmSchemeDetail(id)).DeviceTypeAlarms);
-            Assert.Equal(("出水压力", 0.1, 0.6, "2024-05-01"), (line.TagName, line.Lower, line.Higher, (await Alarms.GetAlarmSchemeDetail(id))[0].StartDate));
+            var saved = Assert.Single(await Alarms.GetAlarmSchemeDetail(id));
+            var line = Assert.Single(saved.DeviceTypeAlarms);
+            Assert.Equal(("出水浊度", 1.0, "2024-05-01"), (line.TagName, line.Higher, saved.StartDate));
             line.Higher = 0.8;
-            detail.DeviceTypeAlarms = new List<DeviceTypeAlarm> { line, new DeviceTypeAlarm { Type = 2, TagName = "进水压力", Level = 2, ComputeMode = "直接取值", LLower = 0.05 } };
+            detail.DeviceTypeAlarms = new List<DeviceTypeAlarm> { line, new DeviceTypeAlarm { Type = 2, TagName = "余氯", Level = 2, ComputeMode = "直接取值", Lower = 0.05 } };
             Assert.Equal("", await Alarms.UpdateAlarmInfoDetail(detail));
 
-            var lines = Assert.Single(await Alarms.GetAlarmSchemeDetail(id)).DeviceTypeAlarms.OrderBy(x => x.TagName).ToList();
-            Assert.Equal(new[] { "出水压力 0.1 0.8 ", "进水压力   0.05" }, lines.Select(x => $"{x.TagName} {x.Lower} {x.Higher} {x.LLower}"));
-            var listed = Assert.Single(await Alarms.GetAlarmSchemeList(null, "报警", "出水", null, null));
-            Assert.Equal(("二供泵房", "泵房出水压力"), (listed.DeviceType, Assert.Single(listed.SchemeList).Name));
+            var lines = Assert.Single(await Alarms.GetAlarmSchemeDetail(id)).DeviceTypeAlarms.OrderBy(x => x.TagName);
+            Assert.Equal(new[] { "余氯 0.05 ", "出水浊度  0.8" }, lines.Select(x => $"{x.TagName} {x.Lower} {x.Higher}"));
+            var listed = Assert.Single(await Alarms.GetAlarmSchemeList(null, "报警", "出水水质", null, null));
+            Assert.Equal(("水厂", "水厂出水水质"), (listed.DeviceType, Assert.Single(listed.SchemeList).Name));
             Assert.Equal("方案名不能重复", (await Assert.ThrowsAsync<Exception>(
-                () => Alarms.InsertAlarmSchemeName(new AlarmSchem { name = "泵房出水压力", deviceType = "二供泵房", type = "报警" }))).Message);
+                () => Alarms.InsertAlarmSchemeName(new AlarmSchem { name = "水厂出水水质", deviceType = "水厂", type = "报警" }))).Message);
         }
 
         [Fact]
@@ -153,7 +156,7 @@ namespace Panda.Monitor.Tests
         {
             await Pumps();
             Assert.Equal(new[] { "出水压力", "进水压力" }, (await Alarms.GetTagNameList(new IndecatorM { type = "1", query = new List<string> { "二供泵房" } })).OrderBy(x => x));
-            Assert.Equal(new[] { "出水浊度" }, await Alarms.GetTagNameList(new IndecatorM { type = "3", query = new List<string> { "SC001" } }));
+            Assert.Equal(new[] { "余氯", "出水浊度" }, (await Alarms.GetTagNameList(new IndecatorM { type = "3", query = new List<string> { "SC001" } })).OrderBy(x => x));
             var fields = new[] { "报警记录ID", "报警级别", "报警来源", "报警站点", "报警指标", "报警数据", "报警类型", "报警内容", "报警时间", "备注" };
             await fixture.Sql("INSERT INTO [工单事件配置表] ([事件名称], [事件主表]) VALUES ('系统报警', 'SCADA报警事件表'), ('管网巡检', '巡检事件表')");
             foreach (var (table, field) in fields.Select(f => ("SCADA报警事件表", f)).Concat(fields.Skip(1).Select(f => ("巡检事件表", f))))
@@ -165,6 +168,59 @@ namespace Panda.Monitor.Tests
             Assert.Equal(("系统报警", "SCADA报警事件表"), (alarmEvent.EventName, alarmEvent.EventTable));
             Assert.Equal("type、query参数不能为空", (await Assert.ThrowsAsync<Exception>(
                 () => Alarms.GetTagNameList(new IndecatorM { type = "1", query = new List<string>() }))).Message);
+        }
+        private static readonly HttpClient http = new HttpClient();
+
+        /// <summary>The IoT stand-in's state of one site: active alarm schemes, alarm service, recipient cache refreshes.</summary>
+        private async Task<JsonNode> IotSite(string siteCode)
+        {
+            var state = JsonNode.Parse(await http.GetStringAsync(fixture.PlatformsUrl + "/iot/State"));
+            return state["sites"].AsArray().FirstOrDefault(x => (string)x["SiteCode"] == siteCode);
+        }
+
+        [Fact]
+        public async Task J31_SchemeIsSwitchedAndDeletedWithTheIotPlatformWhereTheSiteSyncs()
+        {
+            await Pumps();
+            var id = await Alarms.InsertAlarmSchemeName(new AlarmSchem { name = "水厂余氯", deviceType = "水厂", type = "报警", creator = "admin" });
+            await fixture.Sql("UPDATE [报警_方案配置表] SET [方案类型] = '针对所有设备有效' WHERE [Id] = @id", new { id });
+            var rule = await Scalar("INSERT INTO [报警_设备类型配置表] ([方案ID], [标签名], [报警等级], [取值方式], [是否删除]) VALUES (@id, '余氯', 1, '直接取值', 0); SELECT SCOPE_IDENTITY()", new { id });
+            var open = await Alarm("报警_记录表", id, rule, "SC001", "余氯", 1, DateTime.Now.AddHours(-1), null, "余氯偏低");
+            await fixture.SetConfig("物联平台报警", "1");
+            await fixture.SetConfig("SiteCode", "AlarmSite31");
+
+            await Alarms.StartAlarmScheme(id);
+            Assert.Contains(id, (await IotSite("AlarmSite31"))["ActiveCases"].AsArray().Select(x => (int)x));
+            await Alarms.StopAlarmScheme(id);
+            Assert.DoesNotContain(id, (await IotSite("AlarmSite31"))["ActiveCases"].AsArray().Select(x => (int)x));
+            Assert.Equal(1, await Scalar("SELECT COUNT(*) FROM [报警_记录表] WHERE [ID] = @open AND [结束时间] IS NOT NULL AND [备注] = '方案停用'", new { open }));
+            Assert.Equal(0, await Scalar("SELECT [是否启用] FROM [报警_方案配置表] WHERE [Id] = @id", new { id }));
+
+            await fixture.SetConfig("SiteCode", "");
+            Assert.Equal("获取不到siteCode导致同步物联平台状态失败", (await Assert.ThrowsAsync<Exception>(() => Alarms.StartAlarmScheme(id))).Message);
+            await fixture.SetConfig("物联平台报警", "0");
+            await Alarms.StartAlarmScheme(id);
+            await Alarms.DeleteAlarmScheme(id);
+            Assert.Empty((await IotSite("AlarmSite31"))["ActiveCases"].AsArray());
+            Assert.Equal(2, await Scalar("SELECT (SELECT [是否删除] FROM [报警_方案配置表] WHERE [Id] = @id) + (SELECT [是否删除] FROM [报警_设备类型配置表] WHERE [ID] = @rule)", new { id, rule }));
+        }
+
+        [Fact]
+        public async Task J32_RulesInForceAreTakenFromEachScope()
+        {
+            var (scheme, _) = await Pumps();
+            var own = await Scalar(@"INSERT INTO [报警_方案配置表] ([方案名称], [设备类型], [方案类型], [报警类型], [是否启用], [是否删除])
+                VALUES ('BF004进水压力', '二供泵房', '针对特定设备有效', '报警', 1, 0); SELECT SCOPE_IDENTITY()");
+            await fixture.Sql(@"INSERT INTO [报警_传感器配置表] ([方案ID], [sensorID], [报警等级], [取值方式], [报警低限], [报警高限], [是否删除])
+                VALUES (@own, @sensor, 1, '直接取值', 0.2, 0.5, 0)", new { own, sensor = await Sensor("BF004", "进水压力") });
+
+            var rules = await Alarms.GetSensorAlarmRule("BF004", "出水压力,进水压力");
+            Assert.Equal(new[] { "出水压力 0.1 0.6", "进水压力 0.2 0.5" }, rules.Select(x => $"{x.SenName} {x.AlarmLowLimit} {x.AlarmHighLimit}").OrderBy(x => x));
+            var device = Assert.Single(await Alarms.GetDeviceAlarmRule("二供泵房"));
+            Assert.Equal(("BF004", "进水压力"), (device.DeviceCode, Assert.Single(device.SensorAlarmInfos).SenName));
+            var schemes = await fixture.Get<IDeviceService>().GetDeviceAlarmScheme(new List<AlarmSchemeSearch>
+                { new AlarmSchemeSearch { deviceType = "二供泵房", deviceCode = "BF004", sensorName = "出水压力,进水压力" } });
+            Assert.Equal(new[] { "出水压力 0.6", "进水压力 0.5" }, schemes.Select(x => $"{x.sensorName} {x.HLimit}"));
         }
     }
 }
