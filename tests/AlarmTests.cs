@@ -222,5 +222,46 @@ namespace Panda.Monitor.Tests
                 { new AlarmSchemeSearch { deviceType = "二供泵房", deviceCode = "BF004", sensorName = "出水压力,进水压力" } });
             Assert.Equal(new[] { "出水压力 0.6", "进水压力 0.5" }, schemes.Select(x => $"{x.sensorName} {x.HLimit}"));
         }
+        [Fact]
+        public async Task J33_AlarmJobsAreSwitchedOnAndOffAndOpenAlarmsClosed()
+        {
+            var (scheme, rule) = await Pumps();
+            await fixture.SetConfig("报警版本", "4.0");
+            await fixture.SetConfig("物联平台报警", "0");
+            Assert.False(await Alarms.IsJobStart());
+
+            await Alarms.RegAlarmListener();
+            Assert.True(await Alarms.IsJobStart());
+            var again = await Alarms.StartDBJob();
+            Assert.Equal(("2001", "作业已是启用状态，启用作业失败！"), (again.statusCode, again.errMsg));
+            await Alarms.DeleteAlarmListener();
+            Assert.False(await Alarms.IsJobStart());
+            Assert.Equal(0, await Scalar("SELECT COUNT(*) FROM msdb.dbo.sysjobs WHERE enabled = 1"));
+
+            await Alarms.DisableTrigger();
+            await Alarm("报警_记录表", scheme, rule, "BF004", "出水压力", 1, DateTime.Now.AddHours(-1), null);
+            await Alarms.EndAlarm();
+            Assert.Equal(0, await Scalar("SELECT COUNT(*) FROM [报警_记录表] WHERE [结束时间] IS NULL"));
+        }
+
+        [Fact]
+        public async Task J34_IotAlarmServiceIsStartedStoppedAndRecachesRecipients()
+        {
+            await fixture.SetConfig("SiteCode", "AlarmSite34");
+            await fixture.SetConfig("报警版本", "4.1");
+            await fixture.SetConfig("物联平台报警", "0");
+            Assert.False(await Alarms.IsIOTAlarm());
+
+            await Alarms.RegAlarmListener();
+            Assert.True(await Alarms.IsIOTAlarm());
+            Assert.True((bool)(await IotSite("AlarmSite34"))["AlertServiceRunning"]);
+            await Alarms.DeleteAlarmListener();
+            Assert.False((bool)(await IotSite("AlarmSite34"))["AlertServiceRunning"]);
+            Assert.True(await Alarms.AlertCacheUsers());
+            Assert.Equal(1, (int)(await IotSite("AlarmSite34"))["CacheUserRefreshes"]);
+
+            await fixture.SetConfig("SiteCode", "");
+            Assert.Equal("获取siteCode失败!", (await Assert.ThrowsAsync<Exception>(() => Alarms.AlertCacheUsers())).Message);
+        }
     }
 }
