@@ -1697,7 +1697,7 @@ namespace Panda.Monitor.ApplicationCore
 
                 item.startTime = DBTool.ToDateString(item.startTime, "yyyy-MM-dd HH:mm:ss");
 
-                if (string.IsNullOrEmpty(item.sensorID))
+                if (!string.IsNullOrEmpty(item.sensorID))
                 {
                     if (item.autoOrder == "全部")
                     {

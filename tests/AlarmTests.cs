@@ -263,5 +263,25 @@ namespace Panda.Monitor.Tests
             await fixture.SetConfig("SiteCode", "");
             Assert.Equal("获取siteCode失败!", (await Assert.ThrowsAsync<Exception>(() => Alarms.AlertCacheUsers())).Message);
         }
+        [Fact]
+        public async Task J35_UrgentAlarmsOfASmartSchemeBecomeRepairCases()
+        {
+            var (_, rule) = await Pumps();
+            await fixture.Sql("INSERT INTO [FLOW_USERS] ([名称], [工号]) VALUES ('admin', 'admin')");
+            await fixture.AddDictionary("服务器信息", "WorkFlow服务", fixture.PlatformsUrl);
+            var scheme = await Scalar(@"INSERT INTO [报警_方案配置表] ([方案名称], [设备类型], [方案类型], [报警类型], [是否启用], [是否删除], [智能工单])
+                VALUES ('泵房智能工单', '二供泵房', '针对所有设备有效', '报警', 1, 0, '紧急'); SELECT SCOPE_IDENTITY()");
+            var urgent = await Alarm("报警_记录表", scheme, rule, "BF002", "出水压力", 2, new DateTime(2024, 2, 1, 8, 0, 0), null, "J35出水压力过高");
+            await Alarm("报警_记录表", scheme, rule, "BF002", "出水压力", 1, new DateTime(2024, 2, 1, 9, 0, 0), null, "J35出水压力偏高");
+
+            await Alarms.AutoTurnToRepairOrder();
+
+            var cases = JsonNode.Parse(await http.GetStringAsync(fixture.PlatformsUrl + "/PandaWorkFlow/WorkFlow/EventManage/Cases")).AsArray()
+                .Select(x => x["Post"]["flowNodeMeta"]["Values"].AsArray().ToDictionary(v => (string)v["FieldName"], v => (string)v["FieldValue"]))
+                .Where(x => x["报警内容"].StartsWith("J35")).ToList();
+            var posted = Assert.Single(cases);
+            Assert.Equal((urgent.ToString(), "紧急", "BF002号二供泵房", "出水压力", "2024-02-01 08:00:00"),
+                (posted["报警记录ID"], posted["报警级别"], posted["报警来源"], posted["报警指标"], posted["报警时间"]));
+        }
     }
 }
