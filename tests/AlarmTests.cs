@@ -111,7 +111,7 @@ namespace Panda.Monitor.Tests
             var (scheme, rule) = await Pumps();
             var id = await Alarm("报警_记录表", scheme, rule, "BF001", "出水压力", 2, new DateTime(2024, 3, 5, 8, 0, 0), new DateTime(2024, 3, 5, 9, 0, 0), "出水压力过高");
             await Alarm("报警_记录表", scheme, rule, "BF002", "出水压力", 1, new DateTime(2024, 3, 6, 8, 0, 0), new DateTime(2024, 3, 6, 9, 0, 0));
-            await Alarm("报警_记录表", scheme, rule, "BF002", "出水压力", 1, new DateTime(2024, 4, 6, 8, 0, 0), new DateTime(2024, 4, 6, 9, 0, 0));
+            await Alarm("报警_记录表", scheme, rule, "BF002", "出水压力", 1, new DateTime(2023, 3, 6, 8, 0, 0), new DateTime(2023, 3, 6, 9, 0, 0));
             var devices = fixture.Get<IDeviceService>();
             var search = new AlarmHistorySearch { deviceType = "二供泵房", level = "1,2", type = "阈值报警", pageIndex = 1, pageSize = 10,
                 dateFrom = new DateTime(2024, 3, 1), dateTo = new DateTime(2024, 3, 31) };
@@ -282,6 +282,80 @@ namespace Panda.Monitor.Tests
             var posted = Assert.Single(cases);
             Assert.Equal((urgent.ToString(), "紧急", "BF002号二供泵房", "出水压力", "2024-02-01 08:00:00"),
                 (posted["报警记录ID"], posted["报警级别"], posted["报警来源"], posted["报警指标"], posted["报警时间"]));
+        }
+        [Fact]
+        public async Task J36_DashboardCountsTheAlarmsOfEachDayLevelStatusAndDuration()
+        {
+            var (scheme, rule) = await Pumps();
+            await Alarm("报警_记录表", scheme, rule, "BF001", "出水压力", 1, new DateTime(2024, 4, 15, 8, 0, 0), new DateTime(2024, 4, 15, 9, 0, 0));
+            await Alarm("报警_记录表", scheme, rule, "BF001", "出水压力", 1, new DateTime(2024, 5, 3, 8, 0, 0), new DateTime(2024, 5, 3, 8, 10, 0));
+            var urgent = await Alarm("报警_记录表", scheme, rule, "BF001", "出水压力", 2, new DateTime(2024, 5, 10, 9, 0, 0), new DateTime(2024, 5, 11, 11, 0, 0), "出水压力过高");
+            await Alarm("报警_记录表", scheme, rule, "BF002", "出水压力", 1, new DateTime(2024, 5, 20, 10, 0, 0), null);
+            await fixture.Sql(@"INSERT INTO [SCADA_AlertFeedBack] ([反馈人], [反馈时间], [反馈内容]) VALUES ('张三', '2024-05-10 09:30:00', '已处理');
+                UPDATE [报警_记录表] SET [反馈ID] = SCOPE_IDENTITY() WHERE [ID] = @urgent", new { urgent });
+
+            var curve = (await Alarms.GetAlarmHistoryCurve("二供泵房", "2024-05-01", "2024-05-31", "month", 0, false)).ToList();
+            Assert.Equal(31, curve.Count);
+            Assert.Equal(new[] { "2024-05-03", "2024-05-10", "2024-05-20" }, curve.Where(x => x.Num == 1).Select(x => x.Time));
+            Assert.Equal(0.9, await Alarms.GetSensorPassRate("BF001", null, new DateTime(2024, 5, 1), new DateTime(2024, 5, 31)), 6);
+
+            var compare = await Alarms.GetAlarmCompare("二供泵房", "2024-05-01", "2024-05-31", "month", 0, false);
+            Assert.Equal((3, 1.0, 0.0, 200.0), (compare.Num, compare.HNum, compare.TNum, compare.HRatio));
+            Assert.Equal((31, 1, 1), (compare.list.Count, compare.list.Single(x => x.Time == "2024-05-10").Value["紧急"], compare.list.Single(x => x.Time == "2024-05-20").Value["普通"]));
+
+            var statics = await Alarms.GetAlarmTypeStatics("二供泵房", "2024-05-01", "2024-05-31", 0, false);
+            string Counts(List<AlarmTypeData> list) => string.Join(",", list.OrderBy(x => x.Type).Select(x => $"{x.Type}{x.Num}"));
+            Assert.Equal("报警总数3,阈值报警3", Counts(statics.TypeList));
+            Assert.Equal("普通2,紧急1", Counts(statics.DegreeList));
+            Assert.Equal("已恢复1,已确认1,未处理1", Counts(statics.StatusList));
+            Assert.Equal("0-10分钟1,1-7天1,7天以上1", Counts(statics.DurationList));
+            Assert.Equal(new[] { "BF001号二供泵房2", "BF002号二供泵房1" }, statics.FrequencyList.Select(x => x.Type + x.Num));
+
+            var evaluation = await Alarms.GetCapabilityEvaluation("二供泵房", "2024-05-01", "2024-05-31", 0, false);
+            Assert.Equal((3.0, 2, 1), (evaluation.TotalNum, evaluation.CommonNum, evaluation.UrgentNum));
+            Assert.Equal((785.0, 30.0, 1560.0, 0.67), (evaluation.Capability1.ExcuteRate, evaluation.Capability1.RsponseRate,
+                evaluation.Capability1.UrgentCapability, evaluation.Capability1.RepairCapability));
+            Assert.Equal("日期类型必填！", (await Assert.ThrowsAsync<Exception>(() => Alarms.GetAlarmHistoryCurve("二供泵房", "2024-05-01", "2024-05-31", null, 0, false))).Message);
+        }
+
+        [Fact]
+        public async Task J37_FaultsRisksAndAdviceAreRankedForTheWindow()
+        {
+            var (scheme, rule) = await Pumps();
+            var fault = await Scalar(@"INSERT INTO [报警_方案配置表] ([方案名称], [设备类型], [方案类型], [报警类型], [是否启用], [是否删除], [是否为故障], [防范建议], [自定义报警内容])
+                VALUES ('泵房故障', '二供泵房', '针对所有设备有效', '报警', 1, 0, 1, '定期检修水泵', '水泵故障'); SELECT SCOPE_IDENTITY()");
+            foreach (var day in new[] { 2, 3 })
+            {
+                var id = await Alarm("报警_记录表", fault, rule, "BF001", "进水压力", 2, new DateTime(2024, 6, day, 8, 0, 0), new DateTime(2024, 6, day, 9, 0, 0), "水泵停机");
+                await fixture.Sql("UPDATE [报警_记录表] SET [故障原因] = '轴承磨损' WHERE [ID] = @id", new { id });
+                await Alarm("报警_记录表", scheme, rule, "BF002", "出水压力", 1, new DateTime(2024, 6, day + 10, 8, 0, 0), new DateTime(2024, 6, day + 10, 9, 0, 0));
+            }
+            await fixture.Sql(@"INSERT INTO [台账_专家知识库] ([类型], [标题], [详情], [指标名称], [是否删除]) VALUES
+                ('设备', '压力异常', '检查减压阀和水泵', '出水压力,进水压力', 0), ('水质', '余氯低', '加氯', '余氯', 0)");
+            string Rank(IEnumerable<AlarmFaultModel> list) => string.Join(",", list.Select(x => $"{x.DeviceName} {x.Contnet} {x.Num}"));
+
+            Assert.Equal("BF001号二供泵房 轴承磨损 2", Rank(await Alarms.GetAlarmFaultRank("二供泵房", "2024-06-01", "2024-06-30", 0, false)));
+            Assert.Equal("BF002号二供泵房 出水压力偏高 2", Rank(await Alarms.GetAlarmRiskRank("二供泵房", "2024-06-01", "2024-06-30", 0, false)));
+            Assert.Equal("BF001号二供泵房 定期检修水泵 2", Rank(await Alarms.GetAlarmRiskSuggestions("二供泵房", "2024-06-01", "2024-06-30", 0, false)));
+            Assert.Equal(" 水泵故障 2", Rank(await Alarms.GetAlarmRiskFactor("二供泵房", "2024-06-01", "2024-06-30", 0, false)));
+            var advice = Assert.Single(await Alarms.GetAlarmAdvice("二供泵房", "2024-06-01", "2024-06-30", 0, false));
+            Assert.Equal(("压力异常", "检查减压阀和水泵", 4), (advice.Title, advice.Advice, advice.Num));
+            Assert.Equal("设备类型不存在!", (await Assert.ThrowsAsync<Exception>(() => Alarms.GetAlarmFaultRank("无此类型", "2024-06-01", "2024-06-30", 0, false))).Message);
+        }
+
+        [Fact]
+        public async Task J38_MobileCountsCommonAndUrgentAlarmsPerDevice()
+        {
+            var (scheme, rule) = await Pumps();
+            foreach (var (code, level, day) in new[] { ("BF003", 1, 2), ("BF003", 2, 3), ("BF003", 1, 4), ("BF004", 1, 5) })
+            {
+                await Alarm("报警_记录表", scheme, rule, code, "出水压力", level, new DateTime(2024, 7, day, 8, 0, 0), new DateTime(2024, 7, day, 9, 0, 0));
+            }
+
+            var page = await fixture.Get<IMobileDeviceService>().GetAlarmStatic(new Q_AlarmStatic
+                { DeviceTypes = "二供泵房", DateFrom = new DateTime(2024, 7, 1), DateTo = new DateTime(2024, 7, 31), pageIndex = 1, pageSize = 10 });
+            var device = Assert.Single(page.list);
+            Assert.Equal(("BF003", "BF003号二供泵房", 2, 1), (device.Code, device.Name, device.CommonNum, device.UrgentNum));
         }
     }
 }
