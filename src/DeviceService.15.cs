@@ -322,7 +322,8 @@ namespace Panda.Monitor.ApplicationCore
                             ";
             //查询总数量
 
-            var totalTuples = await _dapperService.QueryMultipeAsync<string, AlarmDto>(@" SELECT Count(*) as totalCount from (" + sql + $@") as t " + sql,
+            var pageSql = _dapperService.GetPageSql(sql, "StartDate desc", search.pageIndex, search.pageSize);
+            var totalTuples = await _dapperService.QueryMultipeAsync<string, AlarmDto>(@" SELECT Count(*) as totalCount from (" + sql + $@") as t " + pageSql,
             new
             {
                 name = $"%{search.stationName}%",
@@ -331,14 +332,13 @@ namespace Panda.Monitor.ApplicationCore
                 types = types
             });
             // The first result set holds the count over the full filtered query. The second holds
-            // the rows that are grouped below.
+            // the rows of the page, newest first, that are grouped below.
             int totalCount = DBTool.ToInt(totalTuples.list1.First());
             // When nothing matches, an empty page is returned without grouping.
             if (totalCount == 0)
             {
                 return new PagedList<AlarmRecordModel>();
             }
-            sql = _dapperService.GetPageSql(sql, "StartDate desc", search.pageIndex, search.pageSize);
             List<AlarmRecordModel> records = new List<AlarmRecordModel>();
             // Rows are grouped by parent and child station, parent device type and whether the
             // alarm became a work order. One station can therefore yield two groups, one for

@@ -119,6 +119,10 @@ namespace Panda.Monitor.Tests
             var page = await devices.GetAlarmHistoryByPage(search);
             Assert.Equal(2, page.TotalCount);
             Assert.Equal(new[] { "BF001", "BF002" }, page.list.Select(x => x.StationCode).OrderBy(x => x));
+            search.pageSize = 1;
+            var first = Assert.Single((await devices.GetAlarmHistoryByPage(search)).list);
+            Assert.Equal(("BF002", "2024-03-06 08:00:00"), (first.StationCode, Assert.Single(first.AlarmRecords).StartTime));
+            search.pageSize = 10;
             var list = await devices.GetAlarmListHistory(search);
             Assert.Equal(new[] { "2024-03-06 08:00:00", "2024-03-05 08:00:00" }, list.list.Select(x => x.StartTime));
 
