@@ -284,9 +284,9 @@ namespace Panda.Monitor.ApplicationCore
             }
             // Accounts of the selected device types form the candidate stations. Accounts of all
             // other types are used only to look up a parent's name, which gives the "parent_child"
-            // station name.
+            // station name; with every type selected there are none, and the lookup is empty.
             var selectTypeUnion = searchTypes.Select(w => $@"select 父设备编码,编码,设备名称,风貌图 from [{w.AccountTableName}]");
-            var selectNotTypeUnion = notSerachTypes.Select(w => $@"select 编码,设备名称 from [{w.AccountTableName}]");
+            var selectNotTypeUnion = notSerachTypes.Select(w => $@"select 编码,设备名称 from [{w.AccountTableName}]").DefaultIfEmpty("select '' 编码,'' 设备名称 where 1=0");
             // PCode falls back to the station's own code when there is no parent. The deviceCode
             // filter below therefore matches either a device or its parent.
             string getStationac = $@"SELECT C.ID,PID,A.编码 Code,ISNULL(A.父设备编码,A.编码) PCode,ISNULL(B.设备名称 + '_', '') + A.设备名称 Name

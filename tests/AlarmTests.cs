@@ -113,7 +113,7 @@ namespace Panda.Monitor.Tests
             await Alarm("报警_记录表", scheme, rule, "BF002", "出水压力", 1, new DateTime(2024, 3, 6, 8, 0, 0), new DateTime(2024, 3, 6, 9, 0, 0));
             await Alarm("报警_记录表", scheme, rule, "BF002", "出水压力", 1, new DateTime(2023, 3, 6, 8, 0, 0), new DateTime(2023, 3, 6, 9, 0, 0));
             var devices = fixture.Get<IDeviceService>();
-            var search = new AlarmHistorySearch { deviceType = "二供泵房", level = "1,2", type = "阈值报警", pageIndex = 1, pageSize = 10,
+            var search = new AlarmHistorySearch { deviceType = "二供泵房,水厂", level = "1,2", type = "阈值报警", pageIndex = 1, pageSize = 10,
                 dateFrom = new DateTime(2024, 3, 1), dateTo = new DateTime(2024, 3, 31) };
 
             var page = await devices.GetAlarmHistoryByPage(search);
@@ -238,6 +238,10 @@ namespace Panda.Monitor.Tests
             Assert.True(await Alarms.IsJobStart());
             var again = await Alarms.StartDBJob();
             Assert.Equal(("2001", "作业已是启用状态，启用作业失败！"), (again.statusCode, again.errMsg));
+            Assert.Null((await Alarms.StopDBJob()).statusCode);
+            Assert.False(await Alarms.IsJobStart());
+            Assert.Null((await Alarms.StartDBJob()).statusCode);
+            Assert.True(await Alarms.IsJobStart());
             await Alarms.DeleteAlarmListener();
             Assert.False(await Alarms.IsJobStart());
             Assert.Equal(0, await Scalar("SELECT COUNT(*) FROM msdb.dbo.sysjobs WHERE enabled = 1"));
