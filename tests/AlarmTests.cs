@@ -5,7 +5,6 @@ using System.Net.Http;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Panda.Common;
-using Panda.Monitor;
 using Panda.Monitor.ApplicationCore;
 using Xunit;
 
@@ -23,8 +22,9 @@ namespace Panda.Monitor.Tests
         private Task<int> Scalar(string sql, object param = null) => fixture.Get<IDapperService>().ExecuteScalarAsync<int>(sql, param);
 
         /// <summary>
-        /// Once per class: device type 二供泵房 (BF001–BF004; 出水压力, 进水压力), a second type 水厂 (SC001; 出水浊度, 余氯) and an enabled alarm scheme for all its
-        /// devices with one rule line (出水压力, level 2, 直接取值, 0.1–0.6). Returns the scheme id.
+        /// Once per class: device type 二供泵房 (BF001–BF004; 出水压力, 进水压力), a second type 水厂 (SC001; 出水浊度, 余氯)
+        /// and an enabled alarm scheme for all 二供泵房 devices with one rule line (出水压力, level 2, 直接取值, 0.1–0.6).
+        /// Each test keeps to its own devices, months or schemes. Returns the scheme and rule line ids.
         /// </summary>
         private async Task<(int scheme, int rule)> Pumps()
         {
@@ -77,6 +77,7 @@ namespace Panda.Monitor.Tests
             search.level = "1,";
             Assert.Equal("报警级别:,参数不合法", (await Assert.ThrowsAsync<Exception>(() => devices.GetAlarmListRealTime(search))).Message);
         }
+
         [Fact]
         public async Task J26_RepositoryListsTheOpenAlarmsOfADevice()
         {
@@ -130,6 +131,7 @@ namespace Panda.Monitor.Tests
             Assert.Equal(("BF001号二供泵房", "紧急", "0.1<指标取值<0.6", "泵房压力"), (info.DeviceName, info.AlarmLevel, info.AlarmRule, info.SchemeName));
             Assert.Equal("报警数据不存在", (await Assert.ThrowsAsync<Exception>(() => devices.GetAlarmInfo("二供泵房", id + 100, false))).Message);
         }
+
         [Fact]
         public async Task J29_SchemeIsCreatedFilledEditedAndListed()
         {
@@ -173,6 +175,7 @@ namespace Panda.Monitor.Tests
             Assert.Equal("type、query参数不能为空", (await Assert.ThrowsAsync<Exception>(
                 () => Alarms.GetTagNameList(new IndecatorM { type = "1", query = new List<string>() }))).Message);
         }
+
         private static readonly HttpClient http = new HttpClient();
 
         /// <summary>The IoT stand-in's state of one site: active alarm schemes, alarm service, recipient cache refreshes.</summary>
@@ -200,13 +203,15 @@ namespace Panda.Monitor.Tests
             Assert.Equal(1, await Scalar("SELECT COUNT(*) FROM [报警_记录表] WHERE [ID] = @open AND [结束时间] IS NOT NULL AND [备注] = '方案停用'", new { open }));
             Assert.Equal(0, await Scalar("SELECT [是否启用] FROM [报警_方案配置表] WHERE [Id] = @id", new { id }));
 
-            await fixture.SetConfig("SiteCode", "");
-            Assert.Equal("获取不到siteCode导致同步物联平台状态失败", (await Assert.ThrowsAsync<Exception>(() => Alarms.StartAlarmScheme(id))).Message);
             await fixture.SetConfig("物联平台报警", "0");
             await Alarms.StartAlarmScheme(id);
             await Alarms.DeleteAlarmScheme(id);
             Assert.Empty((await IotSite("AlarmSite31"))["ActiveCases"].AsArray());
             Assert.Equal(2, await Scalar("SELECT (SELECT [是否删除] FROM [报警_方案配置表] WHERE [Id] = @id) + (SELECT [是否删除] FROM [报警_设备类型配置表] WHERE [ID] = @rule)", new { id, rule }));
+
+            await fixture.SetConfig("物联平台报警", "1");
+            await fixture.SetConfig("SiteCode", "");
+            Assert.Equal("获取不到siteCode导致同步物联平台状态失败", (await Assert.ThrowsAsync<Exception>(() => Alarms.StartAlarmScheme(id))).Message);
         }
 
         [Fact]
@@ -226,6 +231,7 @@ namespace Panda.Monitor.Tests
                 { new AlarmSchemeSearch { deviceType = "二供泵房", deviceCode = "BF004", sensorName = "出水压力,进水压力" } });
             Assert.Equal(new[] { "出水压力 0.6", "进水压力 0.5" }, schemes.Select(x => $"{x.sensorName} {x.HLimit}"));
         }
+
         [Fact]
         public async Task J33_AlarmJobsAreSwitchedOnAndOffAndOpenAlarmsClosed()
         {
@@ -271,6 +277,7 @@ namespace Panda.Monitor.Tests
             await fixture.SetConfig("SiteCode", "");
             Assert.Equal("获取siteCode失败!", (await Assert.ThrowsAsync<Exception>(() => Alarms.AlertCacheUsers())).Message);
         }
+
         [Fact]
         public async Task J35_UrgentAlarmsOfASmartSchemeBecomeRepairCases()
         {
@@ -285,12 +292,13 @@ namespace Panda.Monitor.Tests
             await Alarms.AutoTurnToRepairOrder();
 
             var cases = JsonNode.Parse(await http.GetStringAsync(fixture.PlatformsUrl + "/PandaWorkFlow/WorkFlow/EventManage/Cases")).AsArray()
-                .Select(x => x["Post"]["flowNodeMeta"]["Values"].AsArray().ToDictionary(v => (string)v["FieldName"], v => (string)v["FieldValue"]))
-                .Where(x => x["报警内容"].StartsWith("J35")).ToList();
-            var posted = Assert.Single(cases);
+                .Select(x => x["Post"]?["flowNodeMeta"]?["Values"] as JsonArray)
+                .Where(x => x != null && x.Any(v => (string)v["FieldName"] == "报警内容" && ((string)v["FieldValue"])?.StartsWith("J35") == true));
+            var posted = Assert.Single(cases).ToDictionary(v => (string)v["FieldName"], v => (string)v["FieldValue"]);
             Assert.Equal((urgent.ToString(), "紧急", "BF002号二供泵房", "出水压力", "2024-02-01 08:00:00"),
                 (posted["报警记录ID"], posted["报警级别"], posted["报警来源"], posted["报警指标"], posted["报警时间"]));
         }
+
         [Fact]
         public async Task J36_DashboardCountsTheAlarmsOfEachDayLevelStatusAndDuration()
         {
