@@ -284,9 +284,9 @@ namespace Panda.Monitor.ApplicationCore
             }
             // Accounts of the selected device types form the candidate stations. Accounts of all
             // other types are used only to look up a parent's name, which gives the "parent_child"
-            // station name.
+            // station name; with every type selected there are none, and the lookup is empty.
             var selectTypeUnion = searchTypes.Select(w => $@"select 父设备编码,编码,设备名称,风貌图 from [{w.AccountTableName}]");
-            var selectNotTypeUnion = notSerachTypes.Select(w => $@"select 编码,设备名称 from [{w.AccountTableName}]");
+            var selectNotTypeUnion = notSerachTypes.Select(w => $@"select 编码,设备名称 from [{w.AccountTableName}]").DefaultIfEmpty("select '' 编码,'' 设备名称 where 1=0");
             // PCode falls back to the station's own code when there is no parent. The deviceCode
             // filter below therefore matches either a device or its parent.
             string getStationac = $@"SELECT C.ID,PID,A.编码 Code,ISNULL(A.父设备编码,A.编码) PCode,ISNULL(B.设备名称 + '_', '') + A.设备名称 Name
@@ -322,7 +322,8 @@ namespace Panda.Monitor.ApplicationCore
                             ";
             //查询总数量
 
-            var totalTuples = await _dapperService.QueryMultipeAsync<string, AlarmDto>(@" SELECT Count(*) as totalCount from (" + sql + $@") as t " + sql,
+            var pageSql = _dapperService.GetPageSql(sql, "StartDate desc", search.pageIndex, search.pageSize);
+            var totalTuples = await _dapperService.QueryMultipeAsync<string, AlarmDto>(@" SELECT Count(*) as totalCount from (" + sql + $@") as t " + pageSql,
             new
             {
                 name = $"%{search.stationName}%",
@@ -331,14 +332,13 @@ namespace Panda.Monitor.ApplicationCore
                 types = types
             });
             // The first result set holds the count over the full filtered query. The second holds
-            // the rows that are grouped below.
+            // the rows of the page, newest first, that are grouped below.
             int totalCount = DBTool.ToInt(totalTuples.list1.First());
             // When nothing matches, an empty page is returned without grouping.
             if (totalCount == 0)
             {
                 return new PagedList<AlarmRecordModel>();
             }
-            sql = _dapperService.GetPageSql(sql, "StartDate desc", search.pageIndex, search.pageSize);
             List<AlarmRecordModel> records = new List<AlarmRecordModel>();
             // Rows are grouped by parent and child station, parent device type and whether the
             // alarm became a work order. One station can therefore yield two groups, one for
