@@ -159,7 +159,7 @@ namespace Panda.Monitor.ApplicationCore
                 var pagedList = await _deviceService.DeviceRealInfo(query);
                 // Distinct type names decide which list-field configs to fetch; quotes are doubled
                 // because the names are put into the SQL text.
-                List<string> types = pagedList.list.Select(s => s.Name).Distinct().ToList();
+                List<string> types = pagedList.list.Select(s => s.AName).Distinct().ToList();
                 List<DeviceTarget> deviceTargets = new List<DeviceTarget>();
                 // With no devices on the page the config query is skipped and deviceTargets stays
                 // empty.

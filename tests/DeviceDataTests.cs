@@ -1,4 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using NPOI.HSSF.UserModel;
 using System.Threading.Tasks;
 using Panda.Monitor.ApplicationCore;
 using Xunit;
@@ -20,6 +24,51 @@ namespace Panda.Monitor.Tests
             var node = Assert.Single(tree.list);
             Assert.Equal("二供泵房", node.DeviceType);
             Assert.Equal(new[] { "BF001", "BF002" }, node.DeviceList.Select(d => d.Code).OrderBy(c => c));
+        }
+
+        [Fact]
+        public async Task J2_RealTimeListShowsStatusAndValuesAndExportsThem()
+        {
+            await fixture.AddDeviceType("二供泵房", new[] { "出水压力" }, new[] { "BF001", "BF002" });
+            await AddReal("二供泵房", "BF001", 1, 0, 0.3216);
+            await AddReal("二供泵房", "BF002", 0, 0, 0.1);
+            await fixture.Sql("INSERT INTO [配置_设备监控模型配置表] ([设备类型], [列表指标]) VALUES ('二供泵房', '出水压力')");
+            var query = new Q_DeviceRealInfo { accountFieldParams = new List<AccountFieldParam> { new AccountFieldParam { AName = "二供泵房" } }, pageIndex = 1, pageSize = 10 };
+            var page = await fixture.Get<IDeviceService>().DeviceRealInfo(query);
+            Assert.Equal(2, page.TotalCount);
+            Assert.Equal(new[] { "在线", "离线" }, page.list.Select(d => d.Status));
+            Assert.Equal(0.32, page.list[0].DataList.Single(d => d.DName == "出水压力").PV);
+
+            query.status = "离线";
+            var result = await fixture.Get<IFenmeViaService>().DeviceRealInfoNew(query);
+            Assert.Equal("BF002", Assert.Single(result.pagedList.list).Code);
+            Assert.Equal("出水压力", Assert.Single(result.deviceTargets).target);
+
+            var search = new DeviceRealInfoSearch { param = new List<DeviceFieldParam> { new DeviceFieldParam { deviceType = "二供泵房", normName = "列表指标" } }, pageIndex = 1, pageSize = 10 };
+            var infos = await fixture.Get<IDeviceService>().GetDeviceRealInfo(search);
+            Assert.Equal(2, infos.TotalCount);
+            Assert.Equal(0.3216, infos.list.Single(d => d.Code == "BF001").DataList.Single(d => d.DName == "出水压力").PV);
+
+            var file = await fixture.Get<IAcrossTableService>().ExportDeviceRealInfo(new AccountFieldParamData
+            {
+                tableName = "泵房",
+                fieldParams = new List<AccountFieldParam> { new AccountFieldParam { AName = "二供泵房", Fields = "出水压力" } },
+            });
+            var rows = ReadExcel(file);
+            Assert.Equal(new[] { "序号", "父设备", "名称", "采集时间", "出水压力" }, rows[0]);
+            Assert.Equal(new[] { "BF001号二供泵房", "0.3216" }, new[] { rows[1][2], rows[1][4] });
+            Assert.Equal(3, rows.Count);
+        }
+
+        private Task AddReal(string type, string code, int online, int alarm, double value, string indicator = "出水压力") =>
+            fixture.Sql($"INSERT INTO [数据_实时_{type}] ([设备编码], [更新时间], [采集时间], [是否在线], [是否报警], [{indicator}]) VALUES (@code, GETDATE(), GETDATE(), @online, @alarm, @value)",
+                new { code, online, alarm, value });
+
+        private List<string[]> ReadExcel(string file)
+        {
+            using var stream = File.OpenRead(Path.Combine(fixture.Folder, "temp", file));
+            var sheet = new HSSFWorkbook(stream).GetSheetAt(0);
+            return Enumerable.Range(0, sheet.LastRowNum + 1).Select(r => sheet.GetRow(r).Cells.Select(c => c.ToString()).ToArray()).ToList();
         }
     }
 }
