@@ -36,7 +36,8 @@ namespace Panda.Common
         }
 
         /// <summary>
-        /// The value rounded to Precison decimals.
+        /// The value rounded to Precison decimals; 0 leaves it unrounded (callers pass 0 for a
+        /// reading they then format with its own decimals, DeviceService.7.cs:574).
         /// </summary>
         public static double ToDouble(this object obj, int Precison = 2)
         {
@@ -44,12 +45,12 @@ namespace Panda.Common
         }
 
         /// <summary>
-        /// The value rounded to Precison decimals, or null when there is none.
+        /// The value rounded to Precison decimals (0: unrounded), or null when there is none.
         /// </summary>
         public static double? ToDoubleNull(this object obj, int Precison = 2)
         {
             var value = ParseDouble(obj);
-            return value.HasValue ? Math.Round(value.Value, Precison) : null;
+            return value.HasValue ? (Precison > 0 ? Math.Round(value.Value, Precison) : value) : null;
         }
 
         public static decimal ToDecimal(this object obj, int Precison = 2)
