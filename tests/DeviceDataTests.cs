@@ -29,11 +29,11 @@ namespace Panda.Monitor.Tests
         [Fact]
         public async Task J2_RealTimeListShowsStatusAndValuesAndExportsThem()
         {
-            await fixture.AddDeviceType("二供泵房", new[] { "出水压力" }, new[] { "BF001", "BF002" });
-            await AddReal("二供泵房", "BF001", 1, 0, 0.3216);
-            await AddReal("二供泵房", "BF002", 0, 0, 0.1);
-            await fixture.Sql("INSERT INTO [配置_设备监控模型配置表] ([设备类型], [列表指标]) VALUES ('二供泵房', '出水压力')");
-            var query = new Q_DeviceRealInfo { accountFieldParams = new List<AccountFieldParam> { new AccountFieldParam { AName = "二供泵房" } }, pageIndex = 1, pageSize = 10 };
+            await fixture.AddDeviceType("加压泵站", new[] { "出水压力" }, new[] { "JY001", "JY002" });
+            await AddReal("加压泵站", "JY001", 1, 0, 0.3216);
+            await AddReal("加压泵站", "JY002", 0, 0, 0.1);
+            await fixture.Sql("INSERT INTO [配置_设备监控模型配置表] ([设备类型], [列表指标]) VALUES ('加压泵站', '出水压力')");
+            var query = new Q_DeviceRealInfo { accountFieldParams = new List<AccountFieldParam> { new AccountFieldParam { AName = "加压泵站" } }, pageIndex = 1, pageSize = 10 };
             var page = await fixture.Get<IDeviceService>().DeviceRealInfo(query);
             Assert.Equal(2, page.TotalCount);
             Assert.Equal(new[] { "在线", "离线" }, page.list.Select(d => d.Status));
@@ -41,23 +41,44 @@ namespace Panda.Monitor.Tests
 
             query.status = "离线";
             var result = await fixture.Get<IFenmeViaService>().DeviceRealInfoNew(query);
-            Assert.Equal("BF002", Assert.Single(result.pagedList.list).Code);
+            Assert.Equal("JY002", Assert.Single(result.pagedList.list).Code);
             Assert.Equal("出水压力", Assert.Single(result.deviceTargets).target);
 
-            var search = new DeviceRealInfoSearch { param = new List<DeviceFieldParam> { new DeviceFieldParam { deviceType = "二供泵房", normName = "列表指标" } }, pageIndex = 1, pageSize = 10 };
+            var search = new DeviceRealInfoSearch { param = new List<DeviceFieldParam> { new DeviceFieldParam { deviceType = "加压泵站", normName = "列表指标" } }, pageIndex = 1, pageSize = 10 };
             var infos = await fixture.Get<IDeviceService>().GetDeviceRealInfo(search);
             Assert.Equal(2, infos.TotalCount);
-            Assert.Equal(0.3216, infos.list.Single(d => d.Code == "BF001").DataList.Single(d => d.DName == "出水压力").PV);
+            Assert.Equal(0.3216, infos.list.Single(d => d.Code == "JY001").DataList.Single(d => d.DName == "出水压力").PV);
 
             var file = await fixture.Get<IAcrossTableService>().ExportDeviceRealInfo(new AccountFieldParamData
             {
                 tableName = "泵房",
-                fieldParams = new List<AccountFieldParam> { new AccountFieldParam { AName = "二供泵房", Fields = "出水压力" } },
+                fieldParams = new List<AccountFieldParam> { new AccountFieldParam { AName = "加压泵站", Fields = "出水压力" } },
             });
             var rows = ReadExcel(file);
             Assert.Equal(new[] { "序号", "父设备", "名称", "采集时间", "出水压力" }, rows[0]);
-            Assert.Equal(new[] { "BF001号二供泵房", "0.3216" }, new[] { rows[1][2], rows[1][4] });
+            Assert.Equal(new[] { "JY001号加压泵站", "0.3216" }, new[] { rows[1][2], rows[1][4] });
             Assert.Equal(3, rows.Count);
+        }
+
+        [Fact]
+        public async Task J3_StatusStatisticsCountOnlineOfflineAlarmAndFollowed()
+        {
+            await fixture.AddDeviceType("二次供水", new[] { "出水压力" }, new[] { "EC001", "EC002", "EC003" });
+            await AddReal("二次供水", "EC001", 1, 0, 0.3);
+            await AddReal("二次供水", "EC002", 0, 0, 0.1);
+            await AddReal("二次供水", "EC003", 1, 1, 0.5);
+            await fixture.Sql("INSERT INTO [SCADA_StationAttention] ([StationID], [UserID]) SELECT [ID], 5 FROM [SCADA_Station] WHERE [Code] = 'EC001'");
+
+            var total = await fixture.Get<IDeviceService>().DevicesStatisAnalysis(new DeviceStatisSearch { userID = 5, param = new List<DeviceFieldParam> { new DeviceFieldParam { deviceType = "二次供水" } } });
+            Assert.Equal((1, 1, 1, 1, 3), (total.Normal, total.Offline, total.Alarm, total.Focus, total.Sum));
+
+            var sum = Assert.Single(await fixture.Get<IAcrossTableService>().DevicesStatisAnalysis(new Q_DevicesStatisAnalysis { DeviceType = "二次供水", UserID = 5, HasData = true }));
+            Assert.Equal((1, 1, 1, 1, 3), (sum.Normal, sum.Offline, sum.Alarm, sum.Focus, sum.Sum));
+            Assert.Equal("离线", sum.Data.Single(d => d.Code == "EC002").Status);
+
+            var online = await fixture.Get<IDeviceService>().GetDeviceOnLineStat("二次供水", 0, false);
+            Assert.Equal(3, online.count);
+            Assert.Equal(2 / 3.0, online.onlineRate.Value, 6);
         }
 
         private Task AddReal(string type, string code, int online, int alarm, double value, string indicator = "出水压力") =>
