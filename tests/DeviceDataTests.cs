@@ -81,6 +81,34 @@ namespace Panda.Monitor.Tests
             Assert.Equal(2 / 3.0, online.onlineRate.Value, 6);
         }
 
+        [Fact]
+        public async Task J4_LiveValuesOfOneIndicatorAcrossDevices()
+        {
+            await fixture.AddDeviceType("管网监测", new[] { "出水压力" }, new[] { "GW001", "GW002", "GW003" });
+            await AddReal("管网监测", "GW001", 1, 0, 0.3216);
+            await AddReal("管网监测", "GW002", 0, 0, 0.1);
+            await AddReal("管网监测", "GW003", 1, 1, 0.5);
+            await fixture.Sql("INSERT INTO [配置_设备指标配置表] ([设备类型], [业务指标], [指标名称]) VALUES ('管网监测', '压力', '出水压力')");
+            await fixture.Sql("INSERT INTO [SCADA_SensorType] ([Name], [DecimalPoint], [Unit]) VALUES ('压力', 3, 'kPa')");
+            await fixture.Sql(@"INSERT INTO [报警_记录表_实时表] ([Code], [SensorID], [开始时间]) SELECT s.[Code], n.[ID], GETDATE()
+                FROM [SCADA_Sensor] n JOIN [SCADA_Station] s ON s.[ID] = n.[StationID] WHERE s.[Code] = 'GW003'");
+            var service = fixture.Get<IDeviceService>();
+
+            var page = await service.RealDataBySensorType(new Q_RealDataBySensor { SensorType = "压力", pageIndex = 1, pageSize = 10 });
+            Assert.Equal(new[] { "在线", "离线", "报警" }, page.list.Select(d => d.Status));
+            var value = page.list[0].DataList.Single();
+            Assert.Equal(("出水压力", "0.3216", "kPa"), (value.DName, value.Pv, value.Unit));
+            var total = await service.RealStatAnalyBySensorType(new Q_RealDataBySensor { SensorType = "压力" });
+            Assert.Equal((1, 1, 1, 3), (total.Normal, total.Offline, total.Alarm, total.Sum));
+
+            var mobile = fixture.Get<IMobileDeviceService>();
+            var devices = await mobile.RealIndicatorDevice(new Q_RealIndicator { deviceTypes = new List<string> { "管网监测" }, IndicatorName = "出水压力", pageIndex = 1, pageSize = 10 });
+            Assert.Equal(new[] { "在线", "离线", "报警" }, devices.list.Select(d => d.Status));
+            Assert.Equal(0.32, devices.list[0].PV);
+            var statics = await mobile.DeviceStatusStatics(new IndicatorStatusStatic { deviceTypes = new List<string> { "管网监测" }, IndicatorName = "出水压力" });
+            Assert.Equal((1, 1, 1, 3), (statics.Normal, statics.Offline, statics.Alarm, statics.Sum));
+        }
+
         private Task AddReal(string type, string code, int online, int alarm, double value, string indicator = "出水压力") =>
             fixture.Sql($"INSERT INTO [数据_实时_{type}] ([设备编码], [更新时间], [采集时间], [是否在线], [是否报警], [{indicator}]) VALUES (@code, GETDATE(), GETDATE(), @online, @alarm, @value)",
                 new { code, online, alarm, value });
