@@ -3,6 +3,7 @@ using Panda.ConfCenter;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 namespace Panda.Monitor.ApplicationCore
@@ -30,7 +31,7 @@ namespace Panda.Monitor.ApplicationCore
                 string[] sensors = s.sensors.Split(',');
                 var time1 = Convert.ToDateTime(s.dateFrom).ToString("yyyy-MM-dd HH:mm:ss");
                 var time2 = Convert.ToDateTime(s.dateTo).ToString("yyyy-MM-dd HH:mm:ss");
-                var param = new { stations = DBTool.ToStringArray(s.stationCode), sensors = DBTool.ToStringArray(s.sensors) };
+                var param = new { stations = DBTool.ToStringArray(s.stationCode), sensorStr = DBTool.ToStringArray(s.sensors) };
                 if (!query.isVertical)
                 {
                     //判断列是否都存在 
@@ -106,7 +107,7 @@ namespace Panda.Monitor.ApplicationCore
                     List<AlarmHisList> alarmList = new List<AlarmHisList>();
                     foreach (var item in alarm)
                     {
-                        if (string.IsNullOrEmpty(item.结束时间) || item.结束时间.CompareTo(time1) > 0)
+                        if (string.IsNullOrEmpty(item.结束时间) || DateTime.Parse(item.结束时间, CultureInfo.InvariantCulture) > DateTime.Parse(time1, CultureInfo.InvariantCulture))
                         {
                             AlarmHisList aitem = new AlarmHisList();
                             aitem.StationCode = item.Code;
@@ -292,7 +293,7 @@ namespace Panda.Monitor.ApplicationCore
                     List<AlarmHisList> scadaAlarmList = new List<AlarmHisList>();
                     foreach (var item in scadaAlarm)
                     {
-                        if (string.IsNullOrEmpty(item.结束时间) || item.结束时间.CompareTo(time1) > 0)
+                        if (string.IsNullOrEmpty(item.结束时间) || DateTime.Parse(item.结束时间, CultureInfo.InvariantCulture) > DateTime.Parse(time1, CultureInfo.InvariantCulture))
                         {
                             AlarmHisList aitem = new AlarmHisList();
 
@@ -418,7 +419,7 @@ namespace Panda.Monitor.ApplicationCore
                     sql += "  order by his.开始时间";
                 }
             }
-            var alarm = await _dapperService.QueryAsync<HisAlarmM>(sql, new { dateFrom = time2, dateTo = time1, stations = DBTool.ToStringArray(stations), sensors = DBTool.ToStringArray(sensorStr) });
+            var alarm = await _dapperService.QueryAsync<HisAlarmM>(sql, new { time1, time2, stations = DBTool.ToStringArray(stations), sensorStr = DBTool.ToStringArray(sensorStr) });
             if (alarm == null)
             {
                 throw (new Exception("获取报警数据失败"));

@@ -449,7 +449,7 @@ namespace Panda.Monitor.ApplicationCore
 			}
 
 			string strsql = DeviceSql.Get_ParentInfo(Parent_field, config.AccountTableName, Parent_join);
-			var device = await _dapperService.QueryAsync(strsql, new { DeviceCode = exportRunLog.DeviceCode });
+			var device = await _dapperService.QueryAsync(strsql, new { Code = exportRunLog.DeviceCode });
 			if (device.Rows.Count <= 0)
 			{
 				throw new Exception("设备编码不存在");

@@ -33,7 +33,7 @@ namespace Panda.Monitor.ApplicationCore
         {
             return @"SELECT PV FROM (				
                     select distinct PV, ROW_NUMBER() OVER(ORDER BY PV) AS Row_Index from SCADA_SensorHistory  where SensorID in @sensorIds and pt>=@startTime and PT < @endTime
-                    ) t WHERE Row_Index in (@_tIndex1, @_tIndex1) order by Row_Index";
+                    ) t WHERE Row_Index in (@position1, @position2) order by Row_Index";
         }
 
         /// <summary>

@@ -109,9 +109,65 @@ namespace Panda.Monitor.Tests
             Assert.Equal((1, 1, 1, 3), (statics.Normal, statics.Offline, statics.Alarm, statics.Sum));
         }
 
+        [Fact]
+        public async Task J5_HistoryCurvesThinOutAndCarryTheAlarms()
+        {
+            await fixture.AddDeviceType("压力监测", new[] { "出水压力" }, new[] { "YL001" });
+            await AddHistory("压力监测", "YL001", 10, 13, "0.3 + number * 0.01");
+            await fixture.Sql(@"INSERT INTO [报警_方案配置表] ([方案名称], [是否启用], [是否删除]) VALUES ('压力方案', 1, 0);
+                INSERT INTO [报警_设备类型配置表] ([方案ID], [是否删除]) SELECT MAX([Id]), 0 FROM [报警_方案配置表];
+                INSERT INTO [报警_记录表] ([方案ID], [配置ID], [Code], [SensorID], [开始时间], [结束时间], [报警内容], [是否删除])
+                SELECT (SELECT MAX([Id]) FROM [报警_方案配置表]), (SELECT MAX([ID]) FROM [报警_设备类型配置表]), 'YL001', n.[ID], '2024-05-01 01:00', '2024-05-01 01:30', '压力高', 0
+                FROM [SCADA_Sensor] n JOIN [SCADA_Station] s ON s.[ID] = n.[StationID] WHERE s.[Code] = 'YL001'");
+            var service = fixture.Get<IDeviceService>();
+
+            var curves = await service.SensorsDataForStation(new Q_SensorsData
+            {
+                zoom = "30", unit = "min",
+                stream = new List<AcrossTableAbout> { new AcrossTableAbout { stationCode = "YL001", sensors = "出水压力", pointVersions = "压力监测", dateFrom = "2024-05-01 00:00", dateTo = "2024-05-01 02:00" } },
+            });
+            var curve = Assert.Single(curves);
+            Assert.Equal(("YL001号压力监测", "MPa"), (curve.EquipmentName, curve.unit));
+            Assert.Equal(new[] { "00:20", "00:50", "01:20", "01:50" }, curve.dataModel.Select(d => d.PT.Substring(11, 5)));
+            Assert.Equal(0.32, curve.dataModel[0].PV);
+            Assert.Equal("压力高", Assert.Single(curve.alarmHisList).AlarmInfo);
+
+            var series = Assert.Single(await service.GetSensorsDataForStation(new SensorsStationSearch
+            {
+                dateFrom = new DateTime(2024, 5, 1), dateTo = new DateTime(2024, 5, 1, 1, 0, 0), isDilute = false,
+                acrossTables = new List<AcrossTable> { new AcrossTable { deviceType = "压力监测", deviceCode = "YL001", sensors = "出水压力" } },
+            }));
+            Assert.Equal(7, series.dataModel.Count);
+            Assert.Equal(0.36, series.dataModel.Last().PV);
+        }
+
+        [Fact]
+        public async Task J5_VerticalHistoryPutsValuesOutsideTheQuartileRangeAside()
+        {
+            await fixture.AddDeviceType("流量监测", new[] { "瞬时流量" }, new[] { "LL001" });
+            await fixture.Sql("UPDATE [配置_物联设备类型配置表] SET [采集频率] = 60 WHERE [设备类型] = '流量监测'");
+            await fixture.Sql(@"INSERT INTO [SCADA_SensorHistory] ([SensorID], [PV], [PT])
+                SELECT n.[ID], v.[number], DATEADD(minute, v.[number], '2024-05-01') FROM [SCADA_Sensor] n JOIN [SCADA_Station] s ON s.[ID] = n.[StationID]
+                CROSS JOIN master..spt_values v WHERE s.[Code] = 'LL001' AND v.[type] = 'P' AND v.[number] BETWEEN 1 AND 100");
+
+            var curve = Assert.Single(await fixture.Get<IDeviceService>().SensorsDataForStation(new Q_SensorsData
+            {
+                isVertical = true, ignoreOutliers = true,
+                stream = new List<AcrossTableAbout> { new AcrossTableAbout { stationCode = "LL001", sensors = "瞬时流量", pointVersions = "流量监测", dateFrom = "2024-05-01", dateTo = "2024-05-02" } },
+            }));
+            Assert.Equal(Enumerable.Range(3, 95).Select(v => (double?)v), curve.dataModel.Select(d => d.PV));
+            Assert.Equal(new double?[] { 1, 2, 98, 99, 100 }, curve.dataModelAbnormal.Select(d => d.PV));
+        }
+
         private Task AddReal(string type, string code, int online, int alarm, double value, string indicator = "出水压力") =>
             fixture.Sql($"INSERT INTO [数据_实时_{type}] ([设备编码], [更新时间], [采集时间], [是否在线], [是否报警], [{indicator}]) VALUES (@code, GETDATE(), GETDATE(), @online, @alarm, @value)",
                 new { code, online, alarm, value });
+
+        /// <summary>History rows of one device from 2024-05-01 00:00, one every <paramref name="minutes"/>, the value an expression of spt_values.number (0…).</summary>
+        private Task AddHistory(string type, string code, int minutes, int count, string value, string indicator = "出水压力") =>
+            fixture.Sql($@"INSERT INTO [数据_历史_{type}] ([设备编码], [采集时间], [是否在线], [{indicator}])
+                SELECT @code, DATEADD(minute, number * @minutes, '2024-05-01'), 1, {value} FROM master..spt_values WHERE type = 'P' AND number < @count",
+                new { code, minutes, count });
 
         private List<string[]> ReadExcel(string file)
         {
