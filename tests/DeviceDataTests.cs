@@ -159,6 +159,28 @@ namespace Panda.Monitor.Tests
             Assert.Equal(new double?[] { 1, 2, 98, 99, 100 }, curve.dataModelAbnormal.Select(d => d.PV));
         }
 
+        [Fact]
+        public async Task J6_CleanedHistorySetsTheOutlierApartAndDefaultsThePaging()
+        {
+            await fixture.AddDeviceType("水质监测", new[] { "余氯" }, new[] { "SZ001" });
+            await AddHistory("水质监测", "SZ001", 10, 20, "CASE WHEN number = 5 THEN 5 ELSE 0.5 + number % 2 * 0.1 END", "余氯");
+            var service = fixture.Get<IDeviceService>();
+
+            var page = await service.GetDevicesCleanHisotryDatas(new DeviceMonitorSerach { DeviceType = "水质监测", SensorName = "余氯", BTime = "2024-05-01", ETime = "2024-05-02" });
+            Assert.Equal((1, 5), (page.PageIndex, page.PageSize));
+            var device = Assert.Single(page.list);
+            Assert.Equal((0.55, 0.1), (device.AvgValue, device.AmplitudeValue));
+            Assert.Equal(new double?[] { 0.6, 0.6, 0.6, 0.6 }, device.deviceMonitorSensorDatas.Select(h => h.MaxValue));
+
+            var series = Assert.Single(await service.GetSensorsCleanDataForStation(new SensorsStationCleanSearch
+            {
+                dateFrom = new DateTime(2024, 5, 1), dateTo = new DateTime(2024, 5, 2),
+                acrossTables = new List<AcrossCleanTable> { new AcrossCleanTable { deviceType = "水质监测", deviceCode = "SZ001", sensors = "余氯" } },
+            }));
+            Assert.Equal((19, 95.0), (series.dataModel.Count, series.goodRate));
+            Assert.Equal(5, Assert.Single(series.dataAbnormalModel).PV);
+        }
+
         private Task AddReal(string type, string code, int online, int alarm, double value, string indicator = "出水压力") =>
             fixture.Sql($"INSERT INTO [数据_实时_{type}] ([设备编码], [更新时间], [采集时间], [是否在线], [是否报警], [{indicator}]) VALUES (@code, GETDATE(), GETDATE(), @online, @alarm, @value)",
                 new { code, online, alarm, value });
