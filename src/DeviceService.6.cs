@@ -264,9 +264,9 @@ namespace Panda.Monitor.ApplicationCore
 				levelArr = query.Level.Split(',');
 				levelWhereClause = " and 设备等级 in @levels";
 			}
-			// A single parameter object serves the count, the page and the union query, so every
-			// clause above must use only these names.
-			var whereParam = new { deviceCodes = deviceCodeArr, queryInfo = "%" + query.QueryInfo + "%", levels = levelArr };
+			// A single parameter object serves the count, the page and the union query, whose date
+			// series and conditions (DateSql.Get_DateTypeSql) read the dates and hour part too.
+			var whereParam = new { deviceCodes = deviceCodeArr, queryInfo = "%" + query.QueryInfo + "%", levels = levelArr, query.DateFrom, query.DateTo, query.PartFrom, query.PartTo };
 
 			//获取指定设备类型名的类型定义
 			var config = await _businessService.GetSelfDeviceTypeConfig(query.AccountName);

@@ -146,23 +146,23 @@ namespace Panda.Monitor.ApplicationCore
                               FROM master..spt_values WHERE TYPE = 'P' AND DATEADD(HOUR, number, @DateFrom) <= @DateTo";
                     break;
                 case "month":
-                    cutCount = 8;
+                    cutCount = 11;
                     dataSql = @"SELECT SUBSTRING(CONVERT(varchar,DATEADD(DAY,number,@DateFrom),120),1,10) AS 日期           
                               FROM master..spt_values WHERE TYPE = 'P' AND DATEADD(DAY,number,@DateFrom) <= @DateTo";
                     break;
                 case "year":
-                    cutCount = 5;
+                    cutCount = 8;
                     dataSql = @"SELECT SUBSTRING(CONVERT(varchar,DATEADD(MONTH,number,@DateFrom),120),1,7) AS 日期        
                               FROM master..spt_values WHERE TYPE = 'P' AND DATEADD(MONTH,number,@DateFrom) <= @DateTo";
                     break;
             }
             sql = $@"  select 采集时间,设备编码,{columns},统计时间 from
-                         ( SELECT ROW_NUMBER() OVER (PARTITION BY substring(Convert(varchar(100),采集时间,120),0,{cutCount}) ORDER BY substring(Convert(varchar(100),采集时间,120),0,{cutCount}) desc) AS num,采集时间,设备编码
+                         ( SELECT ROW_NUMBER() OVER (PARTITION BY substring(Convert(varchar(100),采集时间,120),0,{cutCount}) ORDER BY 采集时间 desc) AS num,采集时间,设备编码
                          ,{columns},substring(Convert(varchar(100),采集时间,120),0,{cutCount}) 统计时间
                         FROM {config.HistoryTableName}
                          where 设备编码 = '{deviceCode}'  and 采集时间 >=@DateFrom and 采集时间 <=@DateTo  
                          union
-                         SELECT ROW_NUMBER() OVER (PARTITION BY substring(Convert(varchar(100),采集时间,120),0,{cutCount}) ORDER BY substring(Convert(varchar(100),采集时间,120),0,{cutCount}) asc) AS num,采集时间,设备编码
+                         SELECT ROW_NUMBER() OVER (PARTITION BY substring(Convert(varchar(100),采集时间,120),0,{cutCount}) ORDER BY 采集时间 asc) AS num,采集时间,设备编码
                          ,{columns},substring(Convert(varchar(100),采集时间,120),0,{cutCount}) 统计时间
                         FROM {config.HistoryTableName}
                          where 设备编码  = '{deviceCode}'  and 采集时间 >=@DateFrom and 采集时间 <= @DateTo  

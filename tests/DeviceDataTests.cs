@@ -181,6 +181,59 @@ namespace Panda.Monitor.Tests
             Assert.Equal(5, Assert.Single(series.dataAbnormalModel).PV);
         }
 
+        [Fact]
+        public async Task J7_StatisticsReportTabulatesEachIndicatorPerPeriod()
+        {
+            await fixture.AddDeviceType("水厂", new[] { "出水累计流量", "出水压力" }, new[] { "SC001" });
+            await AddStat("水厂", "SC001", "出水累计流量", "日", "Sub", "2024-05-01", 1200);
+            await AddStat("水厂", "SC001", "出水累计流量", "日", "Sub", "2024-05-02", 1300.456);
+            await AddStat("水厂", "SC001", "出水压力", "日", "Avg", "2024-05-02", 0.31);
+            await AddStat("水厂", "SC001", "出水压力", "小时", "Avg", DateTime.Now.ToString("yyyy-MM-dd HH"), 0.33);
+            await fixture.Sql("INSERT INTO [数据_统计_配置表] ([设备类型名], [数据源集], [字段集]) VALUES ('水厂', '压力,供水量', '出水压力.Avg,出水累计流量.Sub')");
+            var service = fixture.Get<IDeviceService>();
+            Q_DeviceReport Query(string name, string type) => new Q_DeviceReport
+            {
+                AccountName = "水厂", DateType = "month", DateFrom = "2024-05-01", DateTo = "2024-05-03", pageIndex = 1, pageSize = 10,
+                NameTypeList = new List<NameType> { new NameType { Name = name, Type = type } },
+            };
+
+            void AssertFlow(EquipmentData equip)
+            {
+                var flow = Assert.Single(equip.dNameDataList);
+                Assert.Equal(new[] { "2024-05-01", "2024-05-02", "2024-05-03" }, flow.NameDate.Select(d => d.Time));
+                Assert.Equal(new double?[] { 1200, 1300.46, null }, flow.NameDate.Select(d => d.Value));
+                Assert.Equal((1300.46, 1200.0, 1250.23), (flow.Max_PV, flow.Min_PV, flow.Avg_PV));
+            }
+            var report = await service.EquipmentDataReport(Query("出水累计流量", "Sub"));
+            Assert.Equal(1, report.TotalCount);
+            AssertFlow(Assert.Single(report.list));
+            AssertFlow(Assert.Single((await service.EquipmentDataReportV2(Query("出水累计流量", "Sub"))).list));
+            AssertFlow(Assert.Single((await service.EquipmentDataReportByBack(Query("供水量", "any"))).list));
+            AssertFlow(Assert.Single(Assert.Single(await fixture.Get<IFenmeViaService>().GetRunLogHistorys(new List<Q_DeviceReport> { Query("出水累计流量", "Sub") })).list));
+
+            var both = await service.EquipmentDataReports(new Q_DeviceReports { DateType = "month", q_DeviceReports = new List<Q_DeviceReport> { Query("出水累计流量", "Sub"), Query("出水压力", "Avg") } });
+            Assert.Equal(new double?[] { null, 0.31, null }, both.list[1].dNameDataList.Single().NameDate.Select(d => d.Value));
+
+            var hours = await service.GetRunHourDataReport("水厂", "SC001", "出水压力", "Avg");
+            Assert.Equal(0.33, Assert.Single(hours).Value);
+        }
+
+        [Fact]
+        public async Task J7_HistoryReportPairsEachPeriodsLastReadingWithThePreviousOne()
+        {
+            await fixture.AddDeviceType("水源井", new[] { "累计流量" }, new[] { "SY001" });
+            await AddHistory("水源井", "SY001", 360, 12, "100 + number * 10", "累计流量");
+            var report = await fixture.Get<IDeviceService>().EquipmentDataHisReport(new Q_DeviceHisReport
+            {
+                DateType = "month",
+                q_DeviceReport = new List<Q_DeviceHis> { new Q_DeviceHis { AccountName = "水源井", DeviceCode = "SY001", DateFrom = "2024-05-01", DateTo = "2024-05-03 23:59:59", NameTypeList = new List<string> { "累计流量" } } },
+            });
+            var days = Assert.Single(Assert.Single(report.list).dNameDataList).NameDate;
+            Assert.Equal(new[] { "2024-05-01", "2024-05-02", "2024-05-03" }, days.Select(d => d.StatTime));
+            Assert.Equal(new double?[] { 130, 170, 210 }, days.Select(d => d.CurrData?.Value));
+            Assert.Equal(new double?[] { null, 130, 170 }, days.Select(d => d.LastData?.Value));
+        }
+
         private Task AddReal(string type, string code, int online, int alarm, double value, string indicator = "出水压力") =>
             fixture.Sql($"INSERT INTO [数据_实时_{type}] ([设备编码], [更新时间], [采集时间], [是否在线], [是否报警], [{indicator}]) VALUES (@code, GETDATE(), GETDATE(), @online, @alarm, @value)",
                 new { code, online, alarm, value });
@@ -190,6 +243,10 @@ namespace Panda.Monitor.Tests
             fixture.Sql($@"INSERT INTO [数据_历史_{type}] ([设备编码], [采集时间], [是否在线], [{indicator}])
                 SELECT @code, DATEADD(minute, number * @minutes, '2024-05-01'), 1, {value} FROM master..spt_values WHERE type = 'P' AND number < @count",
                 new { code, minutes, count });
+
+        private Task AddStat(string type, string code, string indicator, string period, string statType, string time, double value) =>
+            fixture.Sql($@"INSERT INTO [数据_统计_{type}] ([设备编码], [指标名称], [统计周期], [统计类型], [统计时间], [统计值], [统计值发生时间], [更新时间])
+                VALUES (@code, @indicator, @period, @statType, @time, @value, GETDATE(), GETDATE())", new { code, indicator, period, statType, time, value });
 
         private List<string[]> ReadExcel(string file)
         {
