@@ -234,6 +234,23 @@ namespace Panda.Monitor.Tests
             Assert.Equal(new double?[] { null, 130, 170 }, days.Select(d => d.LastData?.Value));
         }
 
+        [Fact]
+        public async Task J8_RunDataReportFillsTheWholeTimeAxis()
+        {
+            await fixture.AddDeviceType("加压站", new[] { "出水累计流量" }, new[] { "JZ001" });
+            await AddStat("加压站", "JZ001", "出水累计流量", "日", "Sub", "2024-05-01", 1200);
+            await AddStat("加压站", "JZ001", "出水累计流量", "日", "Sub", "2024-05-03", 900);
+            var page = await fixture.Get<IDeviceService>().GetEquipmentDataReport(new EquipmentReportSearch
+            {
+                accountName = "加压站", dateType = "month", startDate = new DateTime(2024, 5, 1), endDate = new DateTime(2024, 5, 3), pageIndex = 1, pageSize = 10,
+                nameType = new List<NameType> { new NameType { Name = "出水累计流量", Type = "Sub" } },
+            });
+            var flow = Assert.Single(Assert.Single(page.list).dNameDataList);
+            Assert.Equal(new[] { "2024-05-01", "2024-05-02", "2024-05-03" }, flow.NameDate.Select(d => d.Time));
+            Assert.Equal(new double?[] { 1200, null, 900 }, flow.NameDate.Select(d => d.Value));
+            Assert.Equal((1200.0, 900.0, 1050.0), (flow.Max_PV, flow.Min_PV, flow.Avg_PV));
+        }
+
         private Task AddReal(string type, string code, int online, int alarm, double value, string indicator = "出水压力") =>
             fixture.Sql($"INSERT INTO [数据_实时_{type}] ([设备编码], [更新时间], [采集时间], [是否在线], [是否报警], [{indicator}]) VALUES (@code, GETDATE(), GETDATE(), @online, @alarm, @value)",
                 new { code, online, alarm, value });
