@@ -251,6 +251,29 @@ namespace Panda.Monitor.Tests
             Assert.Equal((1200.0, 900.0, 1050.0), (flow.Max_PV, flow.Min_PV, flow.Avg_PV));
         }
 
+        [Fact]
+        public async Task J9_RawHistoryPagesExportsAndSeriesOfOneDevice()
+        {
+            await fixture.AddDeviceType("供水泵房", new[] { "出水压力" }, new[] { "GS001" });
+            await AddHistory("供水泵房", "GS001", 10, 7, "0.3 + number * 0.01");
+            var service = fixture.Get<IDeviceService>();
+            var query = new ExportRunLog { DeviceType = "供水泵房", DeviceCode = "GS001", Quotas = "出水压力", StartTime = "2024-05-01", EndTime = "2024-05-01 00:30", PageIndex = 1, PageSize = 2 };
+
+            var page = await service.GetRunLogHistory(query);
+            Assert.Equal(4, page.TotalCount);
+            Assert.Equal(new[] { "0.33", "0.32" }, page.list.Select(r => r.RunLogList.Single().FieldValue));
+
+            query.PageIndex = 0;
+            query.FileName = "GS001压力";
+            var rows = ReadExcel(await service.ExportDeviceHistoryInfo(query));
+            Assert.Equal(new[] { "序号", "父设备", "名称", "采集时间", "出水压力" }, rows[0]);
+            Assert.Equal(new[] { "GS001号供水泵房", "0.33" }, new[] { rows[1][2], rows[1][4] });
+            Assert.Equal(new[] { "4", "0.30" }, new[] { rows[4][0], rows[4][4] });
+
+            var series = await service.GetDeviceHisData(new DeviceHisSearch { deviceType = "供水泵房", deviceCode = "GS001", sensorName = "出水压力", startDate = new DateTime(2024, 5, 1, 0, 10, 0), endDate = new DateTime(2024, 5, 1, 0, 30, 0) });
+            Assert.Equal(new[] { 0.31, 0.32, 0.33 }, series.Select(v => Math.Round(v.value.Value, 2)));
+        }
+
         private Task AddReal(string type, string code, int online, int alarm, double value, string indicator = "出水压力") =>
             fixture.Sql($"INSERT INTO [数据_实时_{type}] ([设备编码], [更新时间], [采集时间], [是否在线], [是否报警], [{indicator}]) VALUES (@code, GETDATE(), GETDATE(), @online, @alarm, @value)",
                 new { code, online, alarm, value });
