@@ -143,7 +143,7 @@ namespace Panda.Monitor.ApplicationCore
                         // month's last day is listed, for example 30 rows for "2020-06".
                         strTimeSql = strTimeSql + @"  SELECT SUBSTRING(CONVERT(varchar,DATEADD(Day,number,'" + lt + @"-01'),120),1,10) AS 日期                                                                               
                                      FROM master..spt_values WHERE TYPE = 'P' 
-                                     AND DATEADD(Day, number,'" + lt + @"-01') <= substring(convert(varchar, DATEADD(MONTH, 1, DATEADD(Day, -1,  '" + lt + @"-01')), 120), 1, 10) union";
+                                     AND DATEADD(Day, number,'" + lt + @"-01') <= substring(convert(varchar, DATEADD(Day, -1, DATEADD(MONTH, 1,  '" + lt + @"-01')), 120), 1, 10) union";
                     }
                     break;
                 case "day":

@@ -274,6 +274,34 @@ namespace Panda.Monitor.Tests
             Assert.Equal(new[] { 0.31, 0.32, 0.33 }, series.Select(v => Math.Round(v.value.Value, 2)));
         }
 
+        [Fact]
+        public async Task J10_BusinessIndicatorStatisticsAndMonthComparison()
+        {
+            await fixture.AddDeviceType("净水厂", new[] { "出水累计流量" }, new[] { "JS001", "JS002" });
+            await fixture.Sql("INSERT INTO [配置_设备指标配置表] ([设备类型], [业务指标], [指标名称]) VALUES ('净水厂', '供水量', '出水累计流量')");
+            await AddStat("净水厂", "JS001", "出水累计流量", "日", "Sub", "2024-05-01", 1200);
+            await AddStat("净水厂", "JS001", "出水累计流量", "日", "Sub", "2024-05-02", 1300);
+            await AddStat("净水厂", "JS001", "出水累计流量", "日", "Sub", "2024-05-03", 1100);
+            await AddStat("净水厂", "JS002", "出水累计流量", "日", "Sub", "2024-05-01", 500);
+            await fixture.Sql(@"UPDATE [SCADA_Sensor] SET [ShortName] = [Name];
+                INSERT INTO [报警_记录表] ([Code], [SensorID], [开始时间], [结束时间]) SELECT 'JS001', n.[ID], '2024-05-10', '2024-05-11'
+                FROM [SCADA_Sensor] n JOIN [SCADA_Station] s ON s.[ID] = n.[StationID] WHERE s.[Code] = 'JS001'");
+            var service = fixture.Get<IDeviceService>();
+
+            var sum = await service.GetIndexStat("供水量", "净水厂", "", "sum", "2024-05-01", "2024-05-03", "日", "Sub", 0, false);
+            Assert.Equal(("供水量", 4100.0), (sum.indexName, sum.value));
+            var max = await service.GetIndexStat("供水量", "净水厂", "JS001", "max", "2024-05-01", "2024-05-03", "日", "Sub", 0, false);
+            Assert.Equal(1300, max.value);
+
+            var compare = await service.GetSensorDataCompare("净水厂", "供水量", "Sub", "month", "2024/05", null, null, "Code", "asc", 0, false);
+            Assert.Equal(new[] { "JS001", "JS002" }, compare.Select(c => c.Code));
+            var may = Assert.Single(compare[0].dNameDataList);
+            Assert.Equal(31, may.NameData.Count);
+            Assert.Equal((1300.0, 116.129), (may.Max_PV, may.Avg_PV));
+            Assert.Equal(96.77, may.Good_Rate);
+            Assert.Equal(100, compare[1].dNameDataList[0].Good_Rate);
+        }
+
         private Task AddReal(string type, string code, int online, int alarm, double value, string indicator = "出水压力") =>
             fixture.Sql($"INSERT INTO [数据_实时_{type}] ([设备编码], [更新时间], [采集时间], [是否在线], [是否报警], [{indicator}]) VALUES (@code, GETDATE(), GETDATE(), @online, @alarm, @value)",
                 new { code, online, alarm, value });
