@@ -302,6 +302,19 @@ namespace Panda.Monitor.Tests
             Assert.Equal(100, compare[1].dNameDataList[0].Good_Rate);
         }
 
+        [Fact]
+        public async Task J11_SensorStateSegmentsSumRunningAndStoppedHours()
+        {
+            await fixture.AddDeviceType("提升泵站", new[] { "1#泵状态" }, new[] { "TS001" });
+            await fixture.Sql(@"INSERT INTO [数据_触发_数据表] ([设备编码], [触发器配置ID], [指标名称], [实时值], [开始时间], [结束时间], [持续时长], [起始状态]) VALUES
+                ('TS001', 1, '1#泵状态', 1, '2024-05-01 08:00', '2024-05-01 10:00', 7200, 1), ('TS001', 1, '1#泵状态', 0, '2024-05-01 10:00', '2024-05-01 14:00', 14400, 0)");
+            var device = Assert.Single(await fixture.Get<IDeviceService>().GetDeviceSensorStatus("提升泵站", "TS001", "1#泵状态", "2024-05-01 00:00:00", "2024-05-02 00:00:00", null, 0, false, null));
+            var pump = Assert.Single(device.SensorModel);
+            Assert.Equal(new[] { "2024-05-01 00:00:00", "2024-05-01 08:00:00", "2024-05-01 10:00:00", "2024-05-01 14:00:00" }, pump.SensorValue.Select(v => v.DateFrom));
+            Assert.Equal(new[] { 8.0, 2, 4 }, pump.SensorValue.Take(3).Select(v => v.Time));
+            Assert.Equal(10, pump.OnTime);
+        }
+
         private Task AddReal(string type, string code, int online, int alarm, double value, string indicator = "出水压力") =>
             fixture.Sql($"INSERT INTO [数据_实时_{type}] ([设备编码], [更新时间], [采集时间], [是否在线], [是否报警], [{indicator}]) VALUES (@code, GETDATE(), GETDATE(), @online, @alarm, @value)",
                 new { code, online, alarm, value });
