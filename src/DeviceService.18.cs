@@ -592,8 +592,8 @@ namespace Panda.Monitor.ApplicationCore
             {
                 deviceType = search.deviceType?.Split(','),
                 Name = "%" + search.deviceName + "%",
-                dateFrom = search.dateFrom.ToString(),
-                dateTo = search.dateTo.ToString(),
+                dateFrom = search.dateFrom?.ToString(),
+                dateTo = search.dateTo?.ToString(),
                 indicator = search.indicator?.Split(','),
                 Code = search.deviceCode
             };

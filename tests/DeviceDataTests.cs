@@ -315,6 +315,38 @@ namespace Panda.Monitor.Tests
             Assert.Equal(10, pump.OnTime);
         }
 
+        [Fact]
+        public async Task J12_TriggerLogListsTheFiredEventsWithTheirNotice()
+        {
+            await fixture.AddDeviceType("排涝泵站", new[] { "1#泵状态" }, new[] { "PL001", "PL002" });
+            await fixture.Sql(@"INSERT INTO [数据_触发_配置表] ([设备类型名], [触发数据源]) VALUES ('排涝泵站', '1#泵状态'), ('排涝泵站', '2#泵状态');
+                INSERT INTO [数据_触发_数据表] ([设备编码], [触发器配置ID], [指标名称], [实时值], [开始时间], [结束时间])
+                SELECT v.[code], c.[ID], '1#泵状态', v.[value], '2024-05-01 08:00', v.[ended] FROM [数据_触发_配置表] c
+                CROSS JOIN (SELECT 'PL001' [code], 1 [value], '2024-05-01 10:00' [ended] UNION ALL SELECT 'PL002', 0, '2024-05-01 12:00') v WHERE c.[触发数据源] = '1#泵状态';
+                INSERT INTO [数据_触发_通知表] ([触发配置ID], [推送人], [指标值描述]) SELECT [ID], '张三', '停泵' FROM [数据_触发_配置表] WHERE [触发数据源] = '1#泵状态'");
+            var service = fixture.Get<IDeviceService>();
+
+            var indicators = Assert.Single(await service.GetTriggerIndicator("排涝泵站"));
+            Assert.Equal(new[] { "1#泵状态", "2#泵状态" }, indicators.Indicator);
+
+            var log = await service.GetTiggerLog(new DeviceRunLogSearch { deviceType = "排涝泵站" });
+            Assert.Equal((2, 1, 50), (log.TotalCount, log.PageIndex, log.PageSize));
+            Assert.Equal(new[] { "PL002号排涝泵站", "PL001号排涝泵站" }, log.list.Select(l => l.DeviceName));
+            Assert.Equal(("张三", "停泵", 1.0), (log.list[1].Pusher, log.list[1].ValueDescription, log.list[1].RealTimeValue));
+        }
+
+        [Fact]
+        public async Task Guard_RealTimeExportRefusesFieldsThatAreNotPlainNames()
+        {
+            await fixture.AddDeviceType("导出泵房", new[] { "出水压力" }, new[] { "DC001" });
+            var error = await Assert.ThrowsAsync<Exception>(() => fixture.Get<IAcrossTableService>().ExportDeviceRealInfo(new AccountFieldParamData
+            {
+                tableName = "泵房",
+                fieldParams = new List<AccountFieldParam> { new AccountFieldParam { AName = "导出泵房", Fields = "出水压力,1 from SCADA_Station --" } },
+            }));
+            Assert.Equal("查询字段不合法", error.Message);
+        }
+
         private Task AddReal(string type, string code, int online, int alarm, double value, string indicator = "出水压力") =>
             fixture.Sql($"INSERT INTO [数据_实时_{type}] ([设备编码], [更新时间], [采集时间], [是否在线], [是否报警], [{indicator}]) VALUES (@code, GETDATE(), GETDATE(), @online, @alarm, @value)",
                 new { code, online, alarm, value });
