@@ -29,24 +29,33 @@ namespace Panda.Monitor.ApplicationCore
                 info.GroupId = await _dapperService.ExecuteScalarAsync<int>("insert into FLOW_GROUPS (名称,描述,类型,级别,VISIBLE) values (@Name,@Description,3,1,'all'); select @@identity",
                     new { info.Name, info.Description });
             }
-            var bound = await _dapperService.QueryAsync<string>("select 设备编码 from 配置_设备分组关系表 where 机构ID = @GroupId", new { info.GroupId });
+            await RelateDevices(_dapperService, "配置_设备分组关系表", "机构ID", info.GroupId, info);
+        }
+
+        /// <summary>
+        /// Adds the devices of AddDeviceCodes not yet related to the owner (a group or a user: the table and its owner
+        /// column) and removes those of DelDeviceCodes, in one transaction.
+        /// </summary>
+        internal static async Task RelateDevices(IDapperService dapperService, string table, string ownerColumn, int owner, DeviceAccessGroup info)
+        {
+            var bound = await dapperService.QueryAsync<string>($"select 设备编码 from {table} where {ownerColumn} = @owner", new { owner });
             var sql = "";
-            var parameters = new Dictionary<string, object> { ["owner"] = info.GroupId };
+            var parameters = new Dictionary<string, object> { ["owner"] = owner };
             if (info.DelDeviceCodes != null && info.DelDeviceCodes.Any())
             {
                 parameters["removed"] = info.DelDeviceCodes.ToArray();
-                sql += "delete from 配置_设备分组关系表 where 机构ID = @owner and 设备编码 in @removed;";
+                sql += $"delete from {table} where {ownerColumn} = @owner and 设备编码 in @removed;";
             }
             var index = 0;
             foreach (var code in (info.AddDeviceCodes ?? new List<string>()).Distinct().Except(bound))
             {
                 var name = "code" + index++;
                 parameters[name] = code;
-                sql += $" insert into 配置_设备分组关系表 (设备编码,机构ID) values (@{name},@owner);";
+                sql += $" insert into {table} (设备编码,{ownerColumn}) values (@{name},@owner);";
             }
             if (sql != "")
             {
-                await _dapperService.ExecuteTransactionAsync(sql, parameters);
+                await dapperService.ExecuteTransactionAsync(sql, parameters);
             }
         }
     }

@@ -23,25 +23,7 @@ namespace Panda.Monitor.ApplicationCore
         /// </summary>
         public async Task UserRelateDevices(DeviceAccessGroup info)
         {
-            var bound = await _dapperService.QueryAsync<string>("select 设备编码 from 配置_设备用户关系表 where 用户ID = @UserId", new { info.UserId });
-            var sql = "";
-            var parameters = new Dictionary<string, object> { ["user"] = info.UserId };
-            if (info.DelDeviceCodes != null && info.DelDeviceCodes.Any())
-            {
-                parameters["removed"] = info.DelDeviceCodes.ToArray();
-                sql += "delete from 配置_设备用户关系表 where 用户ID = @user and 设备编码 in @removed;";
-            }
-            var index = 0;
-            foreach (var code in (info.AddDeviceCodes ?? new List<string>()).Distinct().Except(bound))
-            {
-                var name = "code" + index++;
-                parameters[name] = code;
-                sql += $" insert into 配置_设备用户关系表 (设备编码,用户ID) values (@{name},@user);";
-            }
-            if (sql != "")
-            {
-                await _dapperService.ExecuteTransactionAsync(sql, parameters);
-            }
+            await DeviceGroupAccessRepository.RelateDevices(_dapperService, "配置_设备用户关系表", "用户ID", info.UserId, info);
         }
 
         /// <summary>
