@@ -19,7 +19,7 @@ namespace Panda.Monitor.ApplicationCore
         /// <returns></returns>
         public static string FilePath()
         {
-            return Path.Combine(ConfigPath.Root, "BufFile\\OutFiles\\UpLoadFiles");
+            return Path.Combine(ConfigPath.Root, "BufFile", "OutFiles", "UpLoadFiles");
         }
 
         /// <summary>

@@ -466,7 +466,7 @@ namespace Panda.Monitor.ApplicationCore
                 }
                 sb.AppendLine($@"select 2 dataType, c.采样点类型 type, r.化验结果 result, count(c.ID) total, count(r.ID) testCount  from 水质采样点台账表 c
                                             left join (
-	                                            select * from (select row_number() over(partition by 采样点ID order by 采样时间 desc) as num, * from 水质采样记录表) t where t.num = 1
+	                                            select * from (select row_number() over(partition by 采样点ID order by 采样时间 desc) as num, * from 水质采样记录表 where isnull(是否删除,0) = 0) t where t.num = 1
                                             ) r on r.采样点ID = c.ID
                                             where isnull(c.是否删除,0)=0 {authSql2}
                                             GROUP BY c.采样点类型, r.化验结果");
@@ -572,10 +572,10 @@ namespace Panda.Monitor.ApplicationCore
                             tempate.模板名称 templateName,c.是否评价 as 'isRemark'
                             from 水质采样点台账表 c
                             LEFT join (
-	                            select * from (select row_number() over(partition by 采样点ID order by 采样时间 desc) as num, * from 水质采样记录表) t where t.num = 1  and isnull(是否删除,0) = 0
+	                            select * from (select row_number() over(partition by 采样点ID order by 采样时间 desc) as num, * from 水质采样记录表 where isnull(是否删除,0) = 0) t where t.num = 1
                             ) r on r.采样点ID = c.ID
                             left join 水质采样化验结果表 s on s.采样编码 = r.采样编码
-                            left join 水质化验报告参数配置 config on config.方案ID = r.采样方案ID 
+                            left join (select distinct 方案ID, 模板ID from 水质化验报告参数配置) config on config.方案ID = r.采样方案ID 
                             left join 水质报告模板表 tempate on tempate.ID = config.模板ID
                             where isnull(c.是否删除,0)=0 { (!string.IsNullOrWhiteSpace(q.query) ? " and  (c.采样点名称 like @query  or  c.采样点类型 like @query )" : "") }
                             { (!string.IsNullOrWhiteSpace(q.waterType) ? " and c.采样点类型  in @waterType" : "") } { authSql2 }
@@ -592,7 +592,7 @@ namespace Panda.Monitor.ApplicationCore
             }
             else
             {
-                var datas = await _dapper.QueryPageAsync<WaterStaicDetail>(sb.ToString(), " recordTime desc", q.pageIndex, q.pageSize, new { query = $"%{q.query}%", waterType = q.waterType });
+                var datas = await _dapper.QueryPageAsync<WaterStaicDetail>(sb.ToString(), " recordTime desc", q.pageIndex, q.pageSize, new { query = $"%{q.query}%", waterType = q.waterType.ToStringArray() });
                 return datas;
             }
         }
@@ -1288,7 +1288,7 @@ namespace Panda.Monitor.ApplicationCore
                 doc.Write(ms1);
                 FileStream file1 = new FileStream(title, FileMode.Create);
                 BinaryWriter bw = new BinaryWriter(file1);
-                bw.Write(ms1.GetBuffer());
+                bw.Write(ms1.ToArray());
                 bw.Dispose();
                 file1.Dispose();
                 doc.Close();
@@ -1593,7 +1593,7 @@ namespace Panda.Monitor.ApplicationCore
                 doc.Write(ms1);
                 FileStream file1 = new FileStream(title, FileMode.Create);
                 BinaryWriter bw = new BinaryWriter(file1);
-                bw.Write(ms1.GetBuffer());
+                bw.Write(ms1.ToArray());
                 bw.Dispose();
                 file1.Dispose();
                 doc.Close();
@@ -1806,7 +1806,7 @@ namespace Panda.Monitor.ApplicationCore
                 doc.Write(ms1);
                 FileStream file1 = new FileStream(title, FileMode.Create);
                 BinaryWriter bw = new BinaryWriter(file1);
-                bw.Write(ms1.GetBuffer());
+                bw.Write(ms1.ToArray());
                 bw.Dispose();
                 file1.Dispose();
                 doc.Close();
@@ -2197,7 +2197,7 @@ namespace Panda.Monitor.ApplicationCore
                 doc.Write(ms1);
                 FileStream file1 = new FileStream(title, FileMode.Create);
                 BinaryWriter bw = new BinaryWriter(file1);
-                bw.Write(ms1.GetBuffer());
+                bw.Write(ms1.ToArray());
                 bw.Dispose();
                 file1.Dispose();
                 doc.Close();
@@ -2604,7 +2604,7 @@ namespace Panda.Monitor.ApplicationCore
                 doc.Write(ms1);
                 FileStream file1 = new FileStream(title, FileMode.Create);
                 BinaryWriter bw = new BinaryWriter(file1);
-                bw.Write(ms1.GetBuffer());
+                bw.Write(ms1.ToArray());
                 bw.Dispose();
                 file1.Dispose();
                 doc.Close();

@@ -477,13 +477,13 @@ namespace Panda.Monitor.ApplicationCore
             {
                 // Loss = intake − supply − reservoir change. A null supply or reservoir change
                 // makes the loss null.
-                result.totalLoss = (result.totalWaterIntak - result.totalWaterSupply - result.reservoirChange).ToDouble();
+                result.totalLoss = (result.totalWaterIntak - result.totalWaterSupply - result.reservoirChange).ToDoubleNull();
             }
             if (result.totalWaterIntak.HasValue && result.totalWaterIntak.Value > 0)
             {
                 // The loss rate is only set when intake is positive, which avoids dividing by
                 // zero.
-                result.lossRate = (result.totalLoss / result.totalWaterIntak).ToDouble();
+                result.lossRate = (result.totalLoss / result.totalWaterIntak).ToDoubleNull();
             }
             //同比计算
             var wats = infos.Where(x =>
@@ -496,10 +496,10 @@ namespace Panda.Monitor.ApplicationCore
                 {
                     if (result.totalLoss.HasValue)
                     {
-                        // The earlier loss is built from previous supply, intake and reservoir
-                        // volume, converted with the current period's total level and total
-                        // volume.
-                        Nullable<double> t = lastSupply - lastIntak - tt * volume / level;
+                        // The earlier loss is built as totalLoss is: previous intake − supply −
+                        // reservoir volume, converted with the current period's total level and
+                        // total volume.
+                        Nullable<double> t = lastIntak - lastSupply - tt * volume / level;
                         result.lossYOY = ((result.totalLoss - t) / t).ToDouble();
                     }
                 }

@@ -115,6 +115,7 @@ namespace Panda.Monitor.Tests
             Assert.StartsWith("%PDF", text);
             // The cells are written as UCS-2 codes.
             Assert.Contains(string.Concat("二号泵房".Select(ch => ((int)ch).ToString("X4"))), text);
+            Assert.Equal(Path.Combine(fixture.Folder, "files", "BufFile", "OutFiles", "UpLoadFiles"), FileTool.FilePath());
         }
 
         private class Reading

@@ -158,8 +158,13 @@ namespace Panda.Monitor.Tests
             Assert.Equal((2, 50.0), (monitor.MonitorCount, monitor.PassRate));
             Assert.Equal(new Dictionary<string, double?> { ["出厂水"] = 100, ["管网水"] = 0 }, monitor.TypePassRate);
 
-            var page = await Water.GetWaterTestPageList(new WaterStaticQuery { deviceType = "水质监测J72", sensors = "浊度", query = "J72", pageIndex = 1, pageSize = 10 });
-            Assert.Equal(3, page.TotalCount);
+            // A later failing record that was deleted counts nowhere; a template with two parameters multiplies no result.
+            await Water.DelSampleRecord((await AddRecord(scheme, point, "S-724", 1.5f, 9)).ID);
+            Assert.Equal(100, (await Water.GetWaterTestStaic("采样点", null, false, 0)).TypePassRate["J72出厂水"]);
+            await Assign(scheme, "J72.docx", "1", "二水厂");
+            await fixture.Sql("INSERT INTO [水质化验报告参数配置] ([模板ID], [方案ID], [参数名], [是否删除], [录入时间]) SELECT [模板ID], [方案ID], '$Date', 0, GETDATE() FROM [水质化验报告参数配置] WHERE [方案ID] = @id", new { id = scheme.ID });
+            var page = await Water.GetWaterTestPageList(new WaterStaticQuery { deviceType = "水质监测J72", sensors = "浊度", query = "J72", waterType = "出厂水,J72出厂水", pageIndex = 1, pageSize = 10 });
+            Assert.Equal(2, page.TotalCount);
             Assert.Equal(("0.3", 1), page.list.Where(d => d.deviceCode == "SZ01").Select(d => (d.sensors, d.result.Value)).Single());
             var sampled = page.list.Single(d => d.type == "采样点");
             Assert.Equal(("二水厂J72", "S-723", "1,1", 1), (sampled.name, sampled.deviceCode, sampled.sensors, sampled.result.Value));
@@ -177,10 +182,10 @@ namespace Panda.Monitor.Tests
         /// <summary>The cells of a row of a table of the Word file a report job wrote.</summary>
         private string[] Cells(string report, int table, int row)
         {
-            using (var stream = File.OpenRead(Path.Combine(fixture.Folder, "files", "BufFile", "OutFiles", "UpLoadFiles", report)))
-            {
-                return new XWPFDocument(stream).Tables[table].GetRow(row).GetTableCells().Select(c => c.GetText()).ToArray();
-            }
+            var bytes = File.ReadAllBytes(Path.Combine(fixture.Folder, "files", "BufFile", "OutFiles", "UpLoadFiles", report));
+            // The zip's end record (22 bytes, no comment) closes the file: no spare bytes follow it.
+            Assert.Equal(new byte[] { 0x50, 0x4B, 5, 6 }, bytes[^22..^18]);
+            return new XWPFDocument(new MemoryStream(bytes)).Tables[table].GetRow(row).GetTableCells().Select(c => c.GetText()).ToArray();
         }
 
         [Fact]
@@ -237,6 +242,7 @@ namespace Panda.Monitor.Tests
                 ('SC00000002', '供水流量', '日', '2024-05-02', 'Sub', 900), ('SC00000002', '供水流量', '日', '2024-05-03', 'Sub', 1000),
                 ('SC00000002', '清水池液位', '日', '2024-05-02', 'Sub', 2.0), ('SC00000002', '清水池液位', '日', '2024-05-03', 'Sub', 2.5),
                 ('SC00000002', '取水流量', '日', '2024-04-25', 'Sub', 2000), ('SC00000002', '供水流量', '日', '2024-04-25', 'Sub', 1900),
+                ('SC00000002', '清水池液位', '日', '2024-04-25', 'Sub', 0.1),
                 ('SC00000002', '取水流量', '小时', '2024-05-02 01', 'Sub', 50)");
             var loss = await fixture.Get<IWaterWorksService>().GetWaterLossStatic(new Q_WaterWorks
             {
@@ -245,8 +251,16 @@ namespace Panda.Monitor.Tests
             Assert.Equal((2200.0, 1900.0, 200.0), (loss.totalWaterIntak.Value, loss.totalWaterSupply.Value, loss.reservoirChange.Value));
             Assert.Equal((100.0, 0.05), (loss.totalLoss.Value, loss.lossRate.Value));
             Assert.Equal((0.1, 0.0), (loss.intakYOY.Value, loss.supplyYOY.Value));
+            // The earlier loss is 2000 − 1900 − 0.1 / 5 × 2000 = 60, so the loss rose by (100 − 60) / 60.
+            Assert.Equal(0.67, loss.lossYOY.Value);
             Assert.Equal(("取水流量", 2200.0, "MPa"), (loss.waterIntakingList.Single().name, loss.waterIntakingList.Single().details[0].value.Value, loss.waterIntakingList.Single().details[0].unit));
             Assert.Equal(new[] { "2024-05-02", "2024-05-03" }, loss.curveDatas.Select(c => c.time).OrderBy(t => t));
+            // An hour with intake and no supply has no loss.
+            loss = await fixture.Get<IWaterWorksService>().GetWaterLossStatic(new Q_WaterWorks
+            {
+                waterWorksType = "水厂", code = "SC00000002", dateType = "day", dateFrom = new DateTime(2024, 5, 2), dateTo = new DateTime(2024, 5, 2, 23, 0, 0),
+            });
+            Assert.Equal((50.0, null, null), (loss.totalWaterIntak.Value, loss.totalLoss, loss.lossRate));
         }
 
         [Fact]
