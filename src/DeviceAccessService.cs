@@ -103,7 +103,7 @@ namespace Panda.Monitor.ApplicationCore
                 configs = await _businessService.GetSelfDeviceTypeConfigByDeviceTypes(deviceType);
             else
                 configs = await _businessService.GetDeviceTypeConfigList();
-            if (configs == null)
+            if (configs == null || configs.Count == 0)
                 throw new Exception("请输入正确的DeviceType!");
             var sqlList = new List<string>();
             foreach (var item in configs)
@@ -315,7 +315,7 @@ namespace Panda.Monitor.ApplicationCore
                 configs = await _businessService.GetSelfDeviceTypeConfigByDeviceTypes(deviceType);
             else
                 configs = await _businessService.GetDeviceTypeConfigList();
-            if (configs == null)
+            if (configs == null || configs.Count == 0)
                 throw new Exception("请输入正确的DeviceType!");
             var sqlList = new List<string>();
             foreach (var item in configs)
@@ -436,7 +436,7 @@ namespace Panda.Monitor.ApplicationCore
                 configs = await _businessService.GetSelfDeviceTypeConfigByDeviceTypes(deviceType);
             else
                 configs = await _businessService.GetDeviceTypeConfigList();
-            if (configs == null)
+            if (configs == null || configs.Count == 0)
                 throw new Exception("请输入正确的DeviceType!");
             var sqlList = new List<string>();
             foreach (var item in configs)

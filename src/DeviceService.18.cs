@@ -521,7 +521,7 @@ namespace Panda.Monitor.ApplicationCore
             {
                 devicetypes = await _businessService.GetSelfDeviceTypeConfigByDeviceTypes(search.deviceType);
             }
-            if (devicetypes == null)
+            if (devicetypes == null || devicetypes.Count == 0)
             {
                 throw new Exception("请输入正确的DeviceType!");
             }

@@ -215,7 +215,7 @@ namespace Panda.Monitor.ApplicationCore
 
             // 一次请求获取所有状态下的设备类型配置
             var configs = await _businessService.GetSelfDeviceTypeConfigByDeviceTypes(query.DeviceTypes);
-            if (configs == null)
+            if (configs == null || configs.Count == 0)
             {
                 throw new System.Exception("请输入正确的DeviceType!");
             }

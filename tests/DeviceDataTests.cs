@@ -333,6 +333,8 @@ namespace Panda.Monitor.Tests
             Assert.Equal((2, 1, 50), (log.TotalCount, log.PageIndex, log.PageSize));
             Assert.Equal(new[] { "PL002号排涝泵站", "PL001号排涝泵站" }, log.list.Select(l => l.DeviceName));
             Assert.Equal(("张三", "停泵", 1.0), (log.list[1].Pusher, log.list[1].ValueDescription, log.list[1].RealTimeValue));
+            var unknown = await Assert.ThrowsAsync<Exception>(() => service.GetTiggerLog(new DeviceRunLogSearch { deviceType = "无此类型" }));
+            Assert.Equal("请输入正确的DeviceType!", unknown.Message);
         }
 
         [Fact]

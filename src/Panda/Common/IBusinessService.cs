@@ -21,7 +21,7 @@ namespace Panda.Common
         Task<IotDeviceTypeConfig> GetSelfDeviceTypeConfig(string deviceType, string connectionString = null);
 
         /// <summary>
-        /// The configs of a comma list of device types.
+        /// The configs of a comma list of device types; empty, never null, when none is known.
         /// </summary>
         Task<List<IotDeviceTypeConfig>> GetSelfDeviceTypeConfigByDeviceTypes(string deviceTypes, string connectionString = null);
 
