@@ -130,7 +130,7 @@ namespace Panda.Monitor.Tests
         {
             await Scene();
             var page = await Devices.GetEquipmentInfo(new EquipmentInfoSearch { deviceTypes = "二供泵房", getChild = true, pageIndex = 1, pageSize = 10 });
-            Assert.Equal(2, page.TotalCount);
+            Assert.Equal((2, 1), (page.TotalCount, page.TotalPages));
             Assert.Equal(new[] { "BF001", "BF002" }, page.list.Select(d => d.Code));
             var unit = Assert.Single(page.list[0].children);
             Assert.Equal(("JZ001", "机组", "BF001"), (unit.Code, unit.DeviceType, unit.FatherCode));

@@ -35,10 +35,6 @@ namespace Panda.Common
             {
                 TotalPages = 1;
             }
-            else if (pageSize > 0)
-            {
-                TotalPages = (totalCount + pageSize - 1) / pageSize;
-            }
         }
 
         public List<T> list { get; set; }
@@ -49,7 +45,16 @@ namespace Panda.Common
 
         public int TotalCount { get; set; }
 
-        public int TotalPages { get; set; }
+        private int? totalPages;
+
+        /// <summary>
+        /// As set, else the pages TotalCount fills at PageSize.
+        /// </summary>
+        public int TotalPages
+        {
+            get => totalPages ?? (PageSize > 0 ? (TotalCount + PageSize - 1) / PageSize : 0);
+            set => totalPages = value;
+        }
     }
 
     public static class PagedListExtensions
