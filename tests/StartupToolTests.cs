@@ -32,6 +32,8 @@ namespace Panda.Monitor.Tests
             Assert.Equal("0000", status.statusCode);
             Assert.Equal("站点J76启用的报警方案：7", status.info);
 
+            var bad = await Assert.ThrowsAsync<Exception>(() => iot.IotInternalCallInfluxdb("J76/query", "x"));
+            Assert.StartsWith("调用物联方法【J76/query】失败：", bad.Message);
             await fixture.SetConfig("物联平台IP", "127.0.0.1");
             var answer = JObject.Parse(await iot.IotInternalCallInfluxdb("J76/query", "select last(压力) from P1"));
             Assert.Equal("J76/query", (string)answer["url"]);

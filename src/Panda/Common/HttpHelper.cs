@@ -25,12 +25,12 @@ namespace Panda.Common
         /// </summary>
         public static string HttpGet(string url, string contentType, out string error, Dictionary<string, string> headers = null)
         {
-            var request = new HttpRequestMessage(HttpMethod.Get, url);
+            var request = new HttpRequestMessage { Method = HttpMethod.Get };
             if (!string.IsNullOrEmpty(contentType))
             {
                 request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue(contentType));
             }
-            return Send(request, headers, out error);
+            return Send(request, url, headers, out error);
         }
 
         public static string HttpPost(string url, string contentType, string content, out string error)
@@ -44,14 +44,15 @@ namespace Panda.Common
         /// </summary>
         public static string HttpPost(string url, string contentType, string content, ref string error, Dictionary<string, string> headers = null)
         {
-            var request = new HttpRequestMessage(HttpMethod.Post, url)
+            var request = new HttpRequestMessage
             {
+                Method = HttpMethod.Post,
                 Content = new StringContent(content ?? "", Encoding.UTF8, string.IsNullOrEmpty(contentType) ? "application/json" : contentType)
             };
-            return Send(request, headers, out error);
+            return Send(request, url, headers, out error);
         }
 
-        private static string Send(HttpRequestMessage request, Dictionary<string, string> headers, out string error)
+        private static string Send(HttpRequestMessage request, string url, Dictionary<string, string> headers, out string error)
         {
             foreach (var header in headers ?? new Dictionary<string, string>())
             {
@@ -59,6 +60,8 @@ namespace Panda.Common
             }
             try
             {
+                // The address is read here, so that a bad one is reported in error too.
+                request.RequestUri = new Uri(url, UriKind.RelativeOrAbsolute);
                 using (var response = Client.Send(request))
                 {
                     var body = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
