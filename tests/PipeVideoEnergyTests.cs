@@ -143,7 +143,7 @@ namespace Panda.Monitor.Tests
 
             var vms = await service.GetVmsStatic(0, false);
             Assert.Equal((6, "83.33%"), (vms.deviceTotalCount, vms.onlineRate));
-            var dahua = vms.factorylDetails.Single(x => x.Name == "大华");
+            var dahua = vms.factorylDetails.Single(x => x.Name == "Dahua");
             Assert.Equal((3, 2), (dahua.DeviceCount, dahua.OnlieCount));
             Assert.Equal(new[] { "c1", "c2", "c3", "c4", "c5", "c6" }, (await service.GetVmsList(0, false)).Select(x => x.id).OrderBy(x => x));
         }
@@ -190,7 +190,7 @@ namespace Panda.Monitor.Tests
             Assert.Equal(new[] { "平台", "物联", "物联", "门禁" }, log.list.Select(x => x.type).OrderBy(x => x));
             Assert.Equal(("MQTT", "300", "日志泵房"), log.list.Where(x => x.type == "物联").Select(x => (x.protocal, x.frequency, x.content)).First());
 
-            var cameras = await service.GetDeviceReciveLog("视频", "大华", null, null, null, 0, false);
+            var cameras = await service.GetDeviceReciveLog("视频", "Dahua", null, null, null, 0, false);
             Assert.Equal(new[] { "二号泵房录像机", "二号泵房水泵间", "二号泵房水箱间" }, cameras.list.Select(x => x.name).OrderBy(x => x));
 
             var platforms = (await service.GetLogSelect()).Single(x => x.type == "平台");
@@ -238,7 +238,7 @@ namespace Panda.Monitor.Tests
             var counts = await service.GetVideoNumList(new QueryVideoNumParam { DeviceType = "视频井" });
             Assert.Equal(new[] { ("SP001", 2, 2, 0), ("SP002", 2, 1, 1) }, counts.Select(x => (x.Code, x.Total, x.Good, x.Bad)).OrderBy(x => x.Item1));
 
-            var page = await service.GetVideoList(new QueryVideoParam { Factory = "大华", PageIndex = 1, PageSize = 10 });
+            var page = await service.GetVideoList(new QueryVideoParam { Factory = "Dahua", PageIndex = 1, PageSize = 10 });
             Assert.Equal(3, page.TotalCount);
             Assert.Equal(new[] { ("c3", "二号泵房水泵间", "NVR"), ("c4", "二号泵房水箱间", "NVR") }, page.list.Select(x => (x.id, x.ChannelName, x.DeviceType)));
 

@@ -1,6 +1,6 @@
-// Stand-in for the other servers the service calls over HTTP and that cannot be had here
-// (shared/external.md section 1): the IoT platform with its restful service and Influxdb port, the
-// workflow service, the video platform, CivData and the OMS scheduler. It answers the paths the code
+// Stand-in for the other servers the service calls over HTTP and that cannot be had here: the IoT
+// platform with its restful service and Influxdb port, the workflow service, the video platform,
+// CivData and the OMS scheduler. It answers the paths the code
 // calls from what it is sent and what it was told before, keeping its state in memory.
 using System;
 using System.IO;

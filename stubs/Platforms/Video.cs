@@ -1,6 +1,7 @@
 // Stand-in for the video platform (GetOcelotDownUrl("pandavms")): it keeps the cameras of cameras.json
 // in memory and lists or counts those of a site code (header or query "site-code"), filtered and paged
-// as asked, answering {code, msg, data} with code 200 and msg "" on success.
+// as asked, answering {code, msg, data} with code 200 and msg "" on success. A camera's factory is the
+// maker's code (Hikvision, Dahua, Yushi), which is what the code sends as factory.
 using System;
 using System.Collections.Generic;
 using System.Linq;
