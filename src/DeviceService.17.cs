@@ -321,11 +321,11 @@ namespace Panda.Monitor.ApplicationCore
                     from (
                       select convert(date,开始时间,120)[Date],开始时间,结束时间 
                       from [dbo].[报警_记录表] 
-                      where Code=@deviceCode and 开始时间 between @startDate and @endDate
+                      where Code=@deviceCode and isnull(是否删除,0)=0 and 开始时间 between @startDate and @endDate
                       union all
                       select convert(date,开始时间,120)[Date],开始时间,结束时间 
                       from [dbo].[报警_记录表_实时表] 
-                      where Code=@deviceCode and 开始时间 between @startDate and @endDate
+                      where Code=@deviceCode and isnull(是否删除,0)=0 and 开始时间 between @startDate and @endDate
                     )A group by [Date]";
             var alarmData = await _dapperService.QueryAsync(sql, new
             {

@@ -188,7 +188,7 @@ namespace Panda.Monitor.ApplicationCore
                     }
                 }
                 var sql = new StringBuilder();
-                sql.Append($" select case when a.设备简称 is null then a.设备名称 else a.设备简称 end as '设备名称',a.编码,b.采集时间,a.详细地址 " +(newCols.Count > 0?(","+string.Join(',',newCols)):"")+$",b.是否在线,b.在线时长 from {deviceType.AccountTableName}  a\r\n                            {permissionSql}                             \r\n                            left join {deviceType.RealTimeTableName} b\r\n                             on a.编码 = b.设备编码  where 1 = 1 ");
+                sql.Append($" select case when a.设备简称 is null then a.设备名称 else a.设备简称 end as '设备名称',a.编码,b.采集时间,a.详细地址 " +(newCols.Count > 0?(","+string.Join(',',newCols)):"")+$",b.是否在线,b.在线时长 from {deviceType.AccountTableName}  a\r\n                            {permissionSql}                             \r\n                            left join {deviceType.RealTimeTableName} b\r\n                             on a.编码 = b.设备编码  where isnull(a.是否删除,0) = 0 ");
 
                 // Any other OnlineState value, including null, adds no online filter; a missing
                 // real-time row counts as 0.
@@ -279,6 +279,8 @@ namespace Panda.Monitor.ApplicationCore
             }
 
             var dt = await _dapperService.QueryAsync(sql.ToString());
+            // The paging SQL's row number r is no column of the report.
+            if (dt != null && dt.Columns.Contains("r")) dt.Columns.Remove("r");
             var path = await Export2Excel(dt, query.DeviceType + "_" + DateTime.Now.ToString("yyyy-MM-dd"),
                 ConfigPath.CityTempSolutionPath);
             // Export2Excel returns a path relative to the base folder, so it is joined back to the

@@ -397,7 +397,7 @@ namespace Panda.Monitor.ApplicationCore
                 LEFT JOIN FLOW_GROUPS r ON r.[机构ID] = t.[控制角色]
                 LEFT JOIN ({string.Join(" UNION ", sqls)}) sta on sta.编码 = t.设备编码
                 LEFT JOIN ({string.Join(" UNION ", sqls)}) pSta on sta.父设备编码 = pSta.编码			
-				LEFT JOIN (SELECT StationID,Name,PointAddressID FROM SCADA_Sensor WHERE ISNULL(是否删除,0) != 1) sen on t.控制点位 = sen.PointAddressID
+				LEFT JOIN (SELECT StationID,Name,PointAddressID FROM SCADA_Sensor WHERE ISNULL(是否删除,0) != 1) sen on t.控制点位 = sen.PointAddressID and sen.StationID in (SELECT ID FROM SCADA_Station WHERE Code = t.设备编码)
                 WHERE t.设备编码 != '设备通用' {where}";
             var dtos = await _dapperService.QueryAsync<ControllerRoleDto>(query, param);
             foreach (var item in dtos)

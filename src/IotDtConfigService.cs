@@ -51,7 +51,7 @@ namespace Panda.Monitor.ApplicationCore
                 }
             }
             IEnumerable<DeviceType> counts = null;
-            if (IsShowCount)
+            if (IsShowCount && types.Count > 0)
             {  
                 var sb = new StringBuilder();
                 foreach (var item in types)
@@ -64,8 +64,8 @@ namespace Panda.Monitor.ApplicationCore
                                         where s.是否删除 = 0 union");
                 }           
                 // Each per-type select ends in " union" plus the newline AppendLine adds, 7
-                // characters in all, so cutting the last 7 leaves a valid statement. With every
-                // type filtered out by the query the builder is empty and Substring throws.
+                // characters in all, so cutting the last 7 leaves a valid statement; with every
+                // type filtered out by the query there is nothing to count.
                 counts=await _db.QueryAsync<DeviceType>(sb.ToString().Substring(0,sb.Length-7));
             }
             List<DeviceType> deviceTypes = types.Select(w => new DeviceType()

@@ -98,7 +98,7 @@ namespace Panda.Monitor.ApplicationCore
                 model.Code = item.设备编码;
                 model.RealValue = item.实时数据;
                 model.Level = item.Level;
-                model.UpdateDate = item.采集时间.ToString("yyyy-MM-dd HH:mm:ss");
+                model.UpdateDate = item.采集时间?.ToString("yyyy-MM-dd HH:mm:ss");
                 if (alarmInfo != null && alarmInfo.Count() > 0)
                 {
                     var currentAlarm = alarmInfo.FirstOrDefault(x => x.Code == item.设备编码);
@@ -150,7 +150,7 @@ namespace Panda.Monitor.ApplicationCore
                 string dateTo = query.dateTo.ToString("yyyy-MM-dd HH:mm:ss");
                 string dateFrom = query.dateFrom.ToString("yyyy-MM-dd HH:mm:ss");
                 string sqlStr = $@"select 设备编码 DeviceCode,采集时间 as Date,[{query.sensorName?.Replace("]", "]]")}] as sensor
-                                from  数据_历史_熊猫压力表 with(nolock) 
+                                from  {config.HistoryTableName} with(nolock) 
                                 WHERE [设备编码] in @codes  AND 采集时间 >= @dateFrom AND 采集时间 <= @dateTo ";
                 var allHistory = await _dapperService.QueryAsync<HisD>(sqlStr, new { codes = query.codes, dateTo, dateFrom });
                 // The average, count and extremes are worked out over all readings in range,

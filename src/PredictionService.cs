@@ -109,8 +109,7 @@ namespace Panda.Monitor.ApplicationCore
                             wheresql = " and ((是否在线=0 and ISNULL(是否报警,0) != 1) or 采集时间 is null)";
                         }
                         break;
-                    // Only meaningful when the attention join is restricted to the user; with
-                    // userId 0 any user's attention row matches.
+                    // The attention join is restricted to the user, so userId 0 follows nothing.
                     case "关注":
                         wheresql = "  and att.Id is not null";
                         break;
@@ -136,8 +135,8 @@ namespace Panda.Monitor.ApplicationCore
             // account subquery, so it narrows rows before the joins.
             string nameSQL = !string.IsNullOrWhiteSpace(deviceName) ? " AND (设备名称 like '%' + @deviceName + '%' OR 设备简称 like '%' + @deviceName + '%') " : "";
             // The user filter sits in the LEFT JOIN condition rather than WHERE, so devices
-            // without attention still appear with isFocus 0.
-            string attentionSQL = userId > 0 ? $" AND att.UserId={userId}" : "";
+            // without attention still appear with isFocus 0; with no user (0) nothing is followed.
+            string attentionSQL = $" AND att.UserId={userId}";
 
             string sql = "";
             // Device types with a parent type prefix each name with the parent device name and an

@@ -63,6 +63,7 @@ namespace Panda.Monitor.ApplicationCore
                     "select b.* from 数据_触发_配置表 a join " + QuoteName("数据_触发_" + deviceType + "数据表") + @" b on a.ID = b.触发器配置ID
                         where a.设备类型名 = @deviceType and a.触发数据源 = @field and a.触发类型 = 1 and b.指标名称 = @field  and b.起始状态 = @status
                         )T where 1=1 " + whereStr + " group by 设备编码 ";
+            var nameDic = await GetDeviceName(deviceType);
             var obj = new
             {
                 deviceCode = "%"+ deviceCode+ "%",
@@ -84,8 +85,6 @@ namespace Panda.Monitor.ApplicationCore
             }
 
             var dt = await _dapperService.QueryAsync(sql, obj);
-
-            var nameDic = await GetDeviceName(deviceType);
 
             foreach (DataRow dr in dt.Rows)
             {
@@ -230,6 +229,7 @@ namespace Panda.Monitor.ApplicationCore
 
             sql = "select * from (" + sql + ")T where 1=1 " + whereStr2;
 
+            var nameDic = await GetDeviceName(deviceType);
             var obj = new
             {
                 deviceCode = deviceCode,
@@ -249,8 +249,6 @@ namespace Panda.Monitor.ApplicationCore
             }
 
             var dt = await _dapperService.QueryAsync(sql, obj);
-
-            var nameDic = await GetDeviceName(deviceType);
 
             foreach (DataRow dr in dt.Rows)
             {

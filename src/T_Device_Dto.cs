@@ -30,7 +30,7 @@ namespace Panda.Monitor.ApplicationCore
         /// <summary>
         /// 采集时间
         /// </summary>
-        public DateTime 采集时间 { get; set; }
+        public DateTime? 采集时间 { get; set; }
 
         /// <summary>
         /// 报警状态

@@ -208,6 +208,7 @@ namespace Panda.Monitor.Tests
             Assert.Equal(now.AddHours(2).ToString("yyyy-MM-dd HH:mm:ss"), curve.future[0].time);
 
             await fixture.Sql("INSERT INTO [数据_实时_预测泵房] ([设备编码], [更新时间], [采集时间], [是否在线], [是否报警], [出水压力]) VALUES ('YC001', @now, @now, 1, 0, 0.456)", new { now });
+            await fixture.Sql("INSERT INTO [SCADA_StationAttention] ([StationID], [UserID]) SELECT [Id], 1 FROM [SCADA_Station] WHERE [Code] = 'YC001' UNION ALL SELECT [Id], 2 FROM [SCADA_Station] WHERE [Code] = 'YC001'");
             var real = Assert.Single(await fixture.Get<IPredictionService>().GetRealDeviceList("预测泵房", "出水压力", 0, false, null, null));
             Assert.Equal(("YC001号预测泵房", 0.46, "在线", "MPa"), (real.sName, real.realValue, real.status, real.unit));
         }

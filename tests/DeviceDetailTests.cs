@@ -53,6 +53,7 @@ namespace Panda.Monitor.Tests
                 "ALTER TABLE [设备_台账_二供泵房] ADD [地址方案版本] nvarchar(50)",
                 "ALTER TABLE [设备_台账_二供泵房] ADD [水箱个数] int",
                 "UPDATE [设备_台账_二供泵房] SET [厂家] = 'X', [地址方案版本] = 'V2', [水箱个数] = 2, [风貌图] = 'a.jpg,b.jpg' WHERE [编码] = 'BF001'",
+                "INSERT INTO [设备_台账_二供泵房] ([编码], [设备名称], [是否删除]) VALUES ('BF003', '已删泵房', 1)",
                 @"INSERT INTO [数据_实时_二供泵房] ([设备编码], [采集时间], [是否在线], [在线时长], [出水压力]) VALUES ('BF001', @today, 1, 5, 0.3);
                   INSERT INTO [数据_实时_二供泵房] ([设备编码], [采集时间], [是否在线], [在线时长]) VALUES ('BF002', @today, 0, 0)",
                 "INSERT INTO [数据_历史_二供泵房] ([设备编码], [采集时间], [是否在线]) VALUES ('BF001', @ago30, 1)",
@@ -69,9 +70,10 @@ namespace Panda.Monitor.Tests
                   INSERT INTO [SCADA_远程控制_远程控制操作日志] ([操作人], [操作时间], [设备编码], [控制点位], [控制结果], [目标状态])
                   VALUES ('admin', @start, 'JZ001', '1#泵启停', '成功', '1')",
                 "INSERT INTO [设备_日志表] ([设备编码], [操作人], [操作时间], [描述], [操作类型]) VALUES ('BF001', 'admin', @ago3, '新增设备', '新增')",
-                // a closed alarm of BF001 two days ago and an open one of its unit today
+                // a closed alarm of BF001 two days ago (and a deleted one three days ago) and an open one of its unit today
                 @"INSERT INTO [报警_方案配置表] ([方案名称]) VALUES ('压力方案');
                   INSERT INTO [报警_记录表] ([方案ID], [Code], [开始时间], [结束时间], [报警内容], [报警等级], [是否删除]) VALUES (1, 'BF001', @ago2, @ago2End, '出水压力低', 1, 0);
+                  INSERT INTO [报警_记录表] ([方案ID], [Code], [开始时间], [结束时间], [报警内容], [报警等级], [是否删除]) VALUES (1, 'BF001', DATEADD(hour, 1, @ago3), DATEADD(hour, 2, @ago3), '误报', 1, 1);
                   INSERT INTO [报警_记录表_实时表] ([方案ID], [Code], [开始时间], [报警内容], [报警等级], [是否删除]) VALUES (1, 'JZ001', @start, '频率高', 2, 0)",
                 // a work-order event table with two repairs of BF001, and done inspection/maintenance tasks
                 @"CREATE TABLE [工单_设备维修] ([所属泵房] nvarchar(100), [故障类型] nvarchar(50), [维修时间] datetime, [维修类型] nvarchar(50),
@@ -123,6 +125,8 @@ namespace Panda.Monitor.Tests
             Assert.Equal(1, sheet.LastRowNum);
             Assert.Equal("编码", sheet.GetRow(0).GetCell(1).StringCellValue);
             Assert.Equal("BF001", sheet.GetRow(1).GetCell(1).StringCellValue);
+            using var page = await Devices.ExportDeviceStateReport("二供泵房", 0, false, "", "", "", 1, 1, "", false, "", "");
+            Assert.Equal("设备名称", new HSSFWorkbook(page).GetSheetAt(0).GetRow(0).GetCell(0).StringCellValue);
         }
 
         [Fact]
@@ -147,6 +151,7 @@ namespace Panda.Monitor.Tests
             Assert.Equal(("二供泵房", 2), (root.TypeName, root.Count));
             var child = Assert.Single(root.Children);
             Assert.Equal(("机组", 1, true), (child.TypeName, child.Count, child.IsLeaf));
+            Assert.Empty(await fixture.Get<IIotDtConfigService>().GetDeviceTypes("无此类型", false, 0, false, true, false));
         }
 
         [Fact]
@@ -191,7 +196,7 @@ namespace Panda.Monitor.Tests
             var week = await Devices.GetDeviceOperatingCondition("BF001", "二供泵房");
             Assert.Equal(7, week.Count);
             Assert.Equal((21.5m, 0m, 2.5m), (week[5].Online, week[5].Offline, week[5].Alarm));
-            Assert.Equal((20m, 4m), (week[4].Online, week[4].Offline));
+            Assert.Equal((20m, 4m, 0m), (week[4].Online, week[4].Offline, week[4].Alarm));
             Assert.Equal(24m, week[6].Offline);
         }
 
@@ -231,6 +236,9 @@ namespace Panda.Monitor.Tests
         {
             await Scene();
             var pointId = await fixture.Get<IDapperService>().ExecuteScalarAsync<int>("SELECT [Id] FROM [PointAddressEntry] WHERE [名称] = '1#泵启停' AND [版本id] <> 99");
+            // another station whose sensor uses the same point entry
+            await fixture.Sql(@"INSERT INTO [SCADA_Station] ([Name], [Code], [是否删除]) VALUES ('JZ009', 'JZ009', 0);
+                INSERT INTO [SCADA_Sensor] ([Name], [StationID], [PointAddressID], [是否删除]) SELECT '1#泵启停', [Id], @pointId, 0 FROM [SCADA_Station] WHERE [Code] = 'JZ009'", new { pointId });
             await Devices.SaveControlRole(new ControlRole
             {
                 UserId = 1, UserName = "admin", Mark = "泵控",

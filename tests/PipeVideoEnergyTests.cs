@@ -70,6 +70,12 @@ namespace Panda.Monitor.Tests
 
             var stat = Assert.Single((await service.GetPressureStaticList(new Q_PressureStatic { DeviceType = "熊猫压力表", SensorName = "压力", DateType = "day", CurrentTime = today, PageIndex = 1, PageSize = 10 })).list);
             Assert.Equal((0.28, 0.3, 0.4, 0.25, 0.2, 0.25), (stat.RealValue, stat.CurrentAvgValue, stat.CurrentMaxValue, stat.PreviousAvgValue, stat.CurrentAmplitude, stat.PreviousAmplitude));
+
+            // a point of another type that never reported: offline, its history read from its own table
+            await fixture.AddDeviceType("管网压力点", new[] { "压力" }, new[] { "GW001" });
+            await fixture.Sql("INSERT INTO [数据_历史_管网压力点] ([设备编码], [采集时间], [压力]) VALUES ('GW001', @time, 0.2)", new { time = today.AddHours(1) });
+            Assert.Equal("离线", Assert.Single((await service.GetRealPressureInfo(new Q_Pressure { deviceType = "管网压力点", sensorName = "压力", dateFrom = today, pageIndex = 1, pageSize = 10 })).list).Status);
+            Assert.Equal(1, Assert.Single(await service.GetRealPressureStaticResult(new RealPressureParam { deviceType = "管网压力点", sensorName = "压力", dateFrom = today, dateTo = today.AddDays(1), codes = { "GW001" } })).HistoryCount);
         }
 
         [Fact]
@@ -94,6 +100,8 @@ namespace Panda.Monitor.Tests
             var runs = await service.GetDeviceRegulationSchemeList("泵井", "1", "1#泵状态", new[] { "用电量", "取水量", "总用电量", "总取水量" }, "SJ001", "2024-05-01", "2024-05-31", "110", "200", 1, 10, 0, false);
             var run = Assert.Single(runs.list);
             Assert.Equal((60.5, 20.0, 121.0, 1000.0, 0.5), (run.WaterUsed, run.ElectUsed, run.AvgFlow, run.TotalWater, run.TimeRun));
+            Assert.Equal("设备类型不能为空", (await Assert.ThrowsAsync<Exception>(() => service.GetDeviceRegulationSchemeReport("", "1", "1#泵状态", "用电量", "取水量", "", 0, null, null, 1, 10, 0, false))).Message);
+            Assert.Equal("设备类型不能为空", (await Assert.ThrowsAsync<Exception>(() => service.GetDeviceRegulationSchemeList("", "1", "1#泵状态", new[] { "用电量", "取水量" }, "", null, null, null, null, 1, 10, 0, false))).Message);
         }
 
         [Fact]
@@ -238,8 +246,8 @@ namespace Panda.Monitor.Tests
             var counts = await service.GetVideoNumList(new QueryVideoNumParam { DeviceType = "视频井" });
             Assert.Equal(new[] { ("SP001", 2, 2, 0), ("SP002", 2, 1, 1) }, counts.Select(x => (x.Code, x.Total, x.Good, x.Bad)).OrderBy(x => x.Item1));
 
-            var page = await service.GetVideoList(new QueryVideoParam { Factory = "大华", PageIndex = 1, PageSize = 10 });
-            Assert.Equal(3, page.TotalCount);
+            var page = await service.GetVideoList(new QueryVideoParam { Factory = "大华", PageIndex = 1, PageSize = 3 });
+            Assert.Equal((3, 1), (page.TotalCount, page.TotalPages));
             Assert.Equal(new[] { ("c3", "二号泵房水泵间", "NVR"), ("c4", "二号泵房水箱间", "NVR") }, page.list.Select(x => (x.id, x.ChannelName, x.DeviceType)));
 
             var videos = await fixture.Get<IDeviceService>().GetDeviceVideoList("视频井", null, 0, 1, 10, 1);
@@ -258,7 +266,8 @@ namespace Panda.Monitor.Tests
             var bands = await service.GetDeviceEnergyType("能耗泵房", new[] { 1f, 0.4f }, "month", "2024-05-01", "2024-05-31", 0, false, "", EnergyNames);
             Assert.Equal(new[] { ("0.4", 0, 0.0), ("0.4-1", 1, 0.5), ("1", 1, 1.496) }, bands.Select(x => (x.Section, x.Num, x.AvgEnergy)));
 
-            var rank = await service.GetWaterElectRankReport("能耗泵房", "month", "2024-05-01", "2024-05-31", 0, false, null, null, "Energy desc", null, 1, 10, EnergyNames);
+            var rank = await service.GetWaterElectRankReport("能耗泵房", "month", "2024-05-01", "2024-05-31", 0, false, null, null, "Energy desc", "坐标位置", 1, 10, EnergyNames);
+            Assert.Equal("120.1,30.2", rank.list[0].Info["坐标位置"]);
             Assert.Equal(new[] { ("EN002", 100.25, 150.0, 1.496), ("EN001", 300.0, 150.0, 0.5) }, rank.list.Select(x => (x.DeviceCode, x.WaterUsed.Value, x.ElectUsed.Value, x.DSDH.Value)));
 
             var series = Assert.Single(await service.WaterElectUsedInfos("能耗泵房", "month", "2024-05-01", "2024-05-31", 0, false, "EN001", null, EnergyNames));
