@@ -401,7 +401,7 @@ namespace Panda.Monitor.ApplicationCore
                             NData nData = new NData()
                             {
                                 DName = dName,
-                                PV = Convert.ToDouble(dr[dName])
+                                PV = DBTool.ToDouble(dr[dName], 0)
                             };
                             eDevice.DataList.Add(nData);
                         }

@@ -192,31 +192,29 @@ namespace Panda.Monitor.ApplicationCore
                         {
                             foreach (var item in group.Where(w => w.count > (totalCount * 3)).ToList())
                             {
-                                if (search.isBoxPlots)
+                                for (int i = 1; i < totalCount + 1; i++)
                                 {
-                                    ///箱线图模式
-                                    for (int i = 1; i < totalCount + 1; i++)
+                                    // Each bucket keeps its first point, flagged; it carries the bucket's first/last/max/min, which box-plot mode reads.
+                                    deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / totalCount)).Take(item.count / totalCount).First().isFILO = true;
+                                    var cols = deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / totalCount)).Take(item.count / totalCount).Select(y => y.Value).ToList();
+                                    cols = cols.Where(w => w != null).ToList();
+                                    if (cols.Any())
                                     {
-                                        var cols = deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / totalCount)).Take(item.count / totalCount).Select(y => y.Value).ToList();
-                                        cols = cols.Where(w => w != null).ToList();
-                                        if (cols.Any())
+                                        var firtPV = cols.First();
+                                        var lastPV = cols.Last();
+                                        var maxPV = cols.Max();
+                                        var minPV = cols.Min();
+                                        var deviceNormDatas = deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / totalCount)).Take(item.count / totalCount);
+                                        if (deviceNormDatas.FirstOrDefault(w => w.isFILO) != null)
                                         {
-                                            var firtPV = cols.First();
-                                            var lastPV = cols.Last();
-                                            var maxPV = cols.Max();
-                                            var minPV = cols.Min();
-                                            var deviceNormDatas = deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / totalCount)).Take(item.count / totalCount);
-                                            if (deviceNormDatas.FirstOrDefault(w => w.isFILO) != null)
-                                            {
-                                                deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / totalCount)).Take(item.count / totalCount).FirstOrDefault().FirstPV = firtPV;
-                                                deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / totalCount)).Take(item.count / totalCount).FirstOrDefault().LastPV = lastPV;
-                                                deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / totalCount)).Take(item.count / totalCount).FirstOrDefault().MaxPV = maxPV;
-                                                deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / totalCount)).Take(item.count / totalCount).FirstOrDefault().MinPV = minPV;
-                                            }
+                                            deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / totalCount)).Take(item.count / totalCount).FirstOrDefault().FirstPV = firtPV;
+                                            deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / totalCount)).Take(item.count / totalCount).FirstOrDefault().LastPV = lastPV;
+                                            deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / totalCount)).Take(item.count / totalCount).FirstOrDefault().MaxPV = maxPV;
+                                            deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / totalCount)).Take(item.count / totalCount).FirstOrDefault().MinPV = minPV;
                                         }
                                     }
                                 }
-                                deviceNormInfos.RemoveAll(w => w.deviceCode == item.deviceCode && w.normName == item.normName);
+                                deviceNormInfos.RemoveAll(w => w.deviceCode == item.deviceCode && w.normName == item.normName && !w.isFILO);
                             }
                         }
                     }

@@ -423,7 +423,7 @@ namespace Panda.Monitor.ApplicationCore
                                     // is rounded to DecimalPoint places, e.g. 12.3456 with 2 gives
                                     // 12.35.
                                     station.realValueDic.TryGetValue(sendata, out object pv);
-                                    data.PV = pv == null ? 0 : Math.Round(DBTool.ToDouble(pv), no);
+                                    data.PV = pv == null ? 0 : Math.Round(DBTool.ToDouble(pv, 0), no);
                                     data.TypeID = DBTool.ToInt(dr["TypeID"]);
                                     station.DataList.Add(data);
                                     // An alarm is attached only when the sensor name equals the

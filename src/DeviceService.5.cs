@@ -157,8 +157,8 @@ namespace Panda.Monitor.ApplicationCore
                                 NormalData.SensorName = item;
                                 NormalData.AVGData = Math.Round(DBTool.ToDouble(dr[item + "1"], 0), SensorsDataModel.decimalPoint);
                                 NormalData.StandardDeviationData = Math.Round(DBTool.ToDouble(dr[item + "2"], 0), SensorsDataModel.decimalPoint);
-                                int num1 = DBTool.ToInt(dr["num"]) / 100 * 3;
-                                int num2 = DBTool.ToInt(dr["num"]) / 100 * 97;
+                                int num1 = (int)Math.Ceiling(DBTool.ToInt(dr["num"]) * 3 / 100.0);
+                                int num2 = (int)Math.Ceiling(DBTool.ToInt(dr["num"]) * 97 / 100.0);
                                 var q1q3sql = string.Format(@"SELECT {0} FROM (					
                         select distinct {1}, ROW_NUMBER() OVER(ORDER BY {2}) AS Row_Index from {3}  
                         where 设备编码 = @stationCode AND 采集时间 >= '{4}' AND 采集时间 < '{5}' {6}
@@ -171,8 +171,8 @@ namespace Panda.Monitor.ApplicationCore
                                     q1 = Math.Round(DBTool.ToDouble(dt2.Rows[0][item], 0), SensorsDataModel.decimalPoint);
                                     q3 = Math.Round(DBTool.ToDouble(dt2.Rows[1][item], 0), SensorsDataModel.decimalPoint);
                                     iqr = Math.Round(q3 - q1, SensorsDataModel.decimalPoint);
-                                    NormalData.QuarterData = iqr == 0 ? 0 : q1 - 1.5 / iqr;
-                                    NormalData.HQuarterData = iqr == 0 ? 0 : q3 + 1.5 / iqr;
+                                    NormalData.QuarterData = iqr == 0 ? 0 : q1 - 1.5 * iqr;
+                                    NormalData.HQuarterData = iqr == 0 ? 0 : q3 + 1.5 * iqr;
                                 }
                                 else
                                 {

@@ -88,8 +88,8 @@ namespace Panda.Monitor.ApplicationCore
 						curHisSensor.StandardDeviationData = Math.Round(dr.jfcPV, curHisSensor.decimalPoint);
 
 						//排序后，取中间position1和position2对应的值
-						var position1 = (dr.num.ToInt() / 100) * 3;
-						var position2 = (dr.num.ToInt() / 100) * 97;
+						var position1 = (int)Math.Ceiling(dr.num.ToInt() * 3 / 100.0);
+						var position2 = (int)Math.Ceiling(dr.num.ToInt() * 97 / 100.0);
 						var midSql = ScadaSql.Get_midSQL();
 						var midDataSensor = await _dapperService.QueryAsync<HisSensorLine2M>(midSql, new { startTime, endTime, sensorIds = sensorIds.ToStringArray(), position1, position2 });
 						if (midDataSensor.Any() && midDataSensor.Count() >= 2)
@@ -98,8 +98,8 @@ namespace Panda.Monitor.ApplicationCore
 							double position2Val = Math.Round(midDataSensor.ElementAt(1).PV, curHisSensor.decimalPoint);
 							double subVal = Math.Round(position2Val - position1Val, curHisSensor.decimalPoint);
 							//中间值（1.5的四分之一原则的实现）
-							curHisSensor.QuarterData = subVal == 0 ? 0 : (position1Val - 1.5 / subVal);
-							curHisSensor.HQuarterData = subVal == 0 ? 0 : (position2Val + 1.5 / subVal);
+							curHisSensor.QuarterData = subVal == 0 ? 0 : (position1Val - 1.5 * subVal);
+							curHisSensor.HQuarterData = subVal == 0 ? 0 : (position2Val + 1.5 * subVal);
 						}
 						else
 						{
@@ -415,7 +415,7 @@ namespace Panda.Monitor.ApplicationCore
 							//数值四舍五入
 							if (dr["统计值"] != DBNull.Value)
 							{
-								data.Value = Math.Round(dr["统计值"].ToDouble(), nameData.DecimalPoint);
+								data.Value = Math.Round(dr["统计值"].ToDouble(0), nameData.DecimalPoint);
 							}
 							// The upper limit is checked first; when it is set, the lower limit is
 							// never checked for that row.

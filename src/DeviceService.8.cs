@@ -260,13 +260,14 @@ public partial class DeviceService : IDeviceService, IScopedAutoDIable, IAutoDIa
                     }
                     //添加最后一条数据
                     var _sensorValue2 = new SensorValue();
-                    // A trailing segment is added from the last recorded end up to now. It is
-                    // counted in the last segment's state, so the totals reach the present moment.
+                    // A trailing segment is added from the last recorded end up to dateTo, or up to
+                    // now when dateTo is later or not given. It is counted in the last segment's state.
+                    var _end = DateTime.TryParse(dateTo, out var _to) && _to < DateTime.Now ? _to : DateTime.Now;
                     _sensorValue2.DateFrom = date!;
-                    _sensorValue2.DateTo = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                    _sensorValue2.DateTo = _end.ToString("yyyy-MM-dd HH:mm:ss");
 
                     _sensorValue2.Value = value == 0 ? 1 : 0;
-                    var _time2 = DateTime.Now.Subtract(Convert.ToDateTime(date)).TotalHours;
+                    var _time2 = _end.Subtract(Convert.ToDateTime(date)).TotalHours;
                     _sensorValue2.Time = Math.Round(_time2, 1);
                     _sensorValue2.Status = value;
                     _sensor.SensorValue.Add(_sensorValue2);

@@ -30,6 +30,7 @@ namespace Panda.Monitor.Tests
         public async Task J2_RealTimeListShowsStatusAndValuesAndExportsThem()
         {
             await fixture.AddDeviceType("加压泵站", new[] { "出水压力" }, new[] { "JY001", "JY002" });
+            await fixture.Sql("UPDATE [SCADA_SensorType] SET [DecimalPoint] = 3 WHERE [ID] = (SELECT MAX([ID]) FROM [SCADA_SensorType])");
             await AddReal("加压泵站", "JY001", 1, 0, 0.3216);
             await AddReal("加压泵站", "JY002", 0, 0, 0.1);
             await fixture.Sql("INSERT INTO [配置_设备监控模型配置表] ([设备类型], [列表指标]) VALUES ('加压泵站', '出水压力')");
@@ -37,7 +38,7 @@ namespace Panda.Monitor.Tests
             var page = await fixture.Get<IDeviceService>().DeviceRealInfo(query);
             Assert.Equal(2, page.TotalCount);
             Assert.Equal(new[] { "在线", "离线" }, page.list.Select(d => d.Status));
-            Assert.Equal(0.32, page.list[0].DataList.Single(d => d.DName == "出水压力").PV);
+            Assert.Equal(0.322, page.list[0].DataList.Single(d => d.DName == "出水压力").PV);
 
             query.status = "离线";
             var result = await fixture.Get<IFenmeViaService>().DeviceRealInfoNew(query);
@@ -49,6 +50,7 @@ namespace Panda.Monitor.Tests
             Assert.Equal(2, infos.TotalCount);
             Assert.Equal(0.3216, infos.list.Single(d => d.Code == "JY001").DataList.Single(d => d.DName == "出水压力").PV);
 
+            await fixture.Sql("UPDATE [数据_实时_加压泵站] SET [出水压力] = NULL WHERE [设备编码] = 'JY002'");
             var file = await fixture.Get<IAcrossTableService>().ExportDeviceRealInfo(new AccountFieldParamData
             {
                 tableName = "泵房",
@@ -58,6 +60,7 @@ namespace Panda.Monitor.Tests
             Assert.Equal(new[] { "序号", "父设备", "名称", "采集时间", "出水压力" }, rows[0]);
             Assert.Equal(new[] { "JY001号加压泵站", "0.3216" }, new[] { rows[1][2], rows[1][4] });
             Assert.Equal(3, rows.Count);
+            Assert.Equal("0", rows[2][4]);
         }
 
         [Fact]
@@ -114,6 +117,7 @@ namespace Panda.Monitor.Tests
         {
             await fixture.AddDeviceType("压力监测", new[] { "出水压力" }, new[] { "YL001" });
             await AddHistory("压力监测", "YL001", 10, 13, "0.3 + number * 0.01");
+            await fixture.Sql("INSERT INTO [数据_历史_压力监测] ([设备编码], [采集时间], [是否在线], [出水压力]) VALUES ('YL001', '2024-05-01 01:45', 1, 5)");
             await fixture.Sql(@"INSERT INTO [报警_方案配置表] ([方案名称], [是否启用], [是否删除]) VALUES ('压力方案', 1, 0);
                 INSERT INTO [报警_设备类型配置表] ([方案ID], [是否删除]) SELECT MAX([Id]), 0 FROM [报警_方案配置表];
                 INSERT INTO [报警_记录表] ([方案ID], [配置ID], [Code], [SensorID], [开始时间], [结束时间], [报警内容], [是否删除])
@@ -121,16 +125,15 @@ namespace Panda.Monitor.Tests
                 FROM [SCADA_Sensor] n JOIN [SCADA_Station] s ON s.[ID] = n.[StationID] WHERE s.[Code] = 'YL001'");
             var service = fixture.Get<IDeviceService>();
 
-            var curves = await service.SensorsDataForStation(new Q_SensorsData
-            {
-                zoom = "30", unit = "min",
-                stream = new List<AcrossTableAbout> { new AcrossTableAbout { stationCode = "YL001", sensors = "出水压力", pointVersions = "压力监测", dateFrom = "2024-05-01 00:00", dateTo = "2024-05-01 02:00" } },
-            });
+            var stream = new List<AcrossTableAbout> { new AcrossTableAbout { stationCode = "YL001", sensors = "出水压力", pointVersions = "压力监测", dateFrom = "2024-05-01 00:00", dateTo = "2024-05-01 02:00" } };
+            var curves = await service.SensorsDataForStation(new Q_SensorsData { zoom = "30", unit = "min", stream = stream });
             var curve = Assert.Single(curves);
             Assert.Equal(("YL001号压力监测", "MPa"), (curve.EquipmentName, curve.unit));
             Assert.Equal(new[] { "00:20", "00:50", "01:20", "01:50" }, curve.dataModel.Select(d => d.PT.Substring(11, 5)));
             Assert.Equal(0.32, curve.dataModel[0].PV);
             Assert.Equal("压力高", Assert.Single(curve.alarmHisList).AlarmInfo);
+            var outliers = Assert.Single(await service.SensorsDataForStation(new Q_SensorsData { ignoreOutliers = true, stream = stream }));
+            Assert.Equal((12, 5.0), (outliers.dataModel.Count, Assert.Single(outliers.dataModelAbnormal).PV));
 
             var series = Assert.Single(await service.GetSensorsDataForStation(new SensorsStationSearch
             {
@@ -139,6 +142,13 @@ namespace Panda.Monitor.Tests
             }));
             Assert.Equal(7, series.dataModel.Count);
             Assert.Equal(0.36, series.dataModel.Last().PV);
+            var zoomed = Assert.Single(await service.GetSensorsDataForStation(new SensorsStationSearch
+            {
+                dateFrom = new DateTime(2024, 5, 1), dateTo = new DateTime(2024, 5, 1, 2, 0, 0), isDilute = true, zoom = "30", unit = "min", isBoxPlots = true,
+                acrossTables = new List<AcrossTable> { new AcrossTable { deviceType = "压力监测", deviceCode = "YL001", sensors = "出水压力" } },
+            }));
+            Assert.Equal(new[] { "00:00", "00:30", "01:00", "01:30" }, zoomed.dataModel.Select(d => d.PT.Substring(11, 5)));
+            Assert.Equal(new double?[] { 0.32, 0.35, 0.38, 0.41 }, zoomed.dataModel.Select(d => d.MaxPV));
         }
 
         [Fact]
@@ -147,16 +157,16 @@ namespace Panda.Monitor.Tests
             await fixture.AddDeviceType("流量监测", new[] { "瞬时流量" }, new[] { "LL001" });
             await fixture.Sql("UPDATE [配置_物联设备类型配置表] SET [采集频率] = 60 WHERE [设备类型] = '流量监测'");
             await fixture.Sql(@"INSERT INTO [SCADA_SensorHistory] ([SensorID], [PV], [PT])
-                SELECT n.[ID], v.[number], DATEADD(minute, v.[number], '2024-05-01') FROM [SCADA_Sensor] n JOIN [SCADA_Station] s ON s.[ID] = n.[StationID]
-                CROSS JOIN master..spt_values v WHERE s.[Code] = 'LL001' AND v.[type] = 'P' AND v.[number] BETWEEN 1 AND 100");
+                SELECT n.[ID], CASE WHEN v.[number] = 60 THEN 1000 ELSE v.[number] END, DATEADD(minute, v.[number], '2024-05-01') FROM [SCADA_Sensor] n JOIN [SCADA_Station] s ON s.[ID] = n.[StationID]
+                CROSS JOIN master..spt_values v WHERE s.[Code] = 'LL001' AND v.[type] = 'P' AND v.[number] BETWEEN 1 AND 60");
 
             var curve = Assert.Single(await fixture.Get<IDeviceService>().SensorsDataForStation(new Q_SensorsData
             {
                 isVertical = true, ignoreOutliers = true,
                 stream = new List<AcrossTableAbout> { new AcrossTableAbout { stationCode = "LL001", sensors = "瞬时流量", pointVersions = "流量监测", dateFrom = "2024-05-01", dateTo = "2024-05-02" } },
             }));
-            Assert.Equal(Enumerable.Range(3, 95).Select(v => (double?)v), curve.dataModel.Select(d => d.PV));
-            Assert.Equal(new double?[] { 1, 2, 98, 99, 100 }, curve.dataModelAbnormal.Select(d => d.PV));
+            Assert.Equal(Enumerable.Range(1, 59).Select(v => (double?)v), curve.dataModel.Select(d => d.PV));
+            Assert.Equal(1000, Assert.Single(curve.dataModelAbnormal).PV);
         }
 
         [Fact]
@@ -185,9 +195,10 @@ namespace Panda.Monitor.Tests
         public async Task J7_StatisticsReportTabulatesEachIndicatorPerPeriod()
         {
             await fixture.AddDeviceType("水厂", new[] { "出水累计流量", "出水压力" }, new[] { "SC001" });
+            await fixture.Sql("UPDATE [SCADA_SensorType] SET [DecimalPoint] = 3 WHERE [ID] = (SELECT MAX([ID]) FROM [SCADA_SensorType])");
             await AddStat("水厂", "SC001", "出水累计流量", "日", "Sub", "2024-05-01", 1200);
             await AddStat("水厂", "SC001", "出水累计流量", "日", "Sub", "2024-05-02", 1300.456);
-            await AddStat("水厂", "SC001", "出水压力", "日", "Avg", "2024-05-02", 0.31);
+            await AddStat("水厂", "SC001", "出水压力", "日", "Avg", "2024-05-02", 0.3125);
             await AddStat("水厂", "SC001", "出水压力", "小时", "Avg", DateTime.Now.ToString("yyyy-MM-dd HH"), 0.33);
             await fixture.Sql("INSERT INTO [数据_统计_配置表] ([设备类型名], [数据源集], [字段集]) VALUES ('水厂', '压力,供水量', '出水压力.Avg,出水累计流量.Sub')");
             var service = fixture.Get<IDeviceService>();
@@ -212,7 +223,7 @@ namespace Panda.Monitor.Tests
             AssertFlow(Assert.Single(Assert.Single(await fixture.Get<IFenmeViaService>().GetRunLogHistorys(new List<Q_DeviceReport> { Query("出水累计流量", "Sub") })).list));
 
             var both = await service.EquipmentDataReports(new Q_DeviceReports { DateType = "month", q_DeviceReports = new List<Q_DeviceReport> { Query("出水累计流量", "Sub"), Query("出水压力", "Avg") } });
-            Assert.Equal(new double?[] { null, 0.31, null }, both.list[1].dNameDataList.Single().NameDate.Select(d => d.Value));
+            Assert.Equal(new double?[] { null, 0.312, null }, both.list[1].dNameDataList.Single().NameDate.Select(d => d.Value));
 
             var hours = await service.GetRunHourDataReport("水厂", "SC001", "出水压力", "Avg");
             Assert.Equal(0.33, Assert.Single(hours).Value);
@@ -313,6 +324,7 @@ namespace Panda.Monitor.Tests
             Assert.Equal(new[] { "2024-05-01 00:00:00", "2024-05-01 08:00:00", "2024-05-01 10:00:00", "2024-05-01 14:00:00" }, pump.SensorValue.Select(v => v.DateFrom));
             Assert.Equal(new[] { 8.0, 2, 4 }, pump.SensorValue.Take(3).Select(v => v.Time));
             Assert.Equal(10, pump.OnTime);
+            Assert.Equal(("2024-05-02 00:00:00", 10.0, 14.0), (pump.SensorValue.Last().DateTo, pump.SensorValue.Last().Time, pump.OffTime));
         }
 
         [Fact]
