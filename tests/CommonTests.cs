@@ -112,5 +112,21 @@ namespace Panda.Monitor.Tests
             var ex = await Assert.ThrowsAsync<NotSupportedException>(() => db.QueryAsync("SELECT [编码], 值 FROM [设备_台账_泵站] UNPIVOT (值 FOR 列 IN ([设备名称], [详细地址])) u"));
             Assert.Contains("UNPIVOT", ex.Message);
         }
+
+        [Fact]
+        public async Task StandInReadsANumberTouchingAKeywordAsTwoTokens() =>
+            Assert.Equal(1, await fixture.Get<IDapperService>().ExecuteScalarAsync<int>("SELECT CASE WHEN 1 = 1AND 2 = 2 THEN 1 ELSE 0 END"));
+
+        [Fact]
+        public async Task StandInComparesTextWithoutCase() =>
+            Assert.Equal(1, await fixture.Get<IDapperService>().ExecuteScalarAsync<int>("SELECT CASE WHEN @name = 'ABC' THEN 1 ELSE 0 END", new { name = "abc" }));
+
+        [Fact]
+        public async Task StandInTypesCaseByItsBranchOfHighestPrecedence() =>
+            Assert.Equal(2.5, await fixture.Get<IDapperService>().ExecuteScalarAsync<double>("SELECT CASE WHEN @v IS NULL THEN 0 ELSE @v END", new { v = 2.5 }));
+
+        [Fact]
+        public async Task StandInOrdersByTheSelectedColumnOfThatName() =>
+            Assert.Equal(new[] { 2, 1 }, await fixture.Get<IDapperService>().QueryAsync<int>("SELECT a.n FROM (VALUES (1), (2)) a(n) JOIN (VALUES (1), (2)) b(n) ON b.n = a.n ORDER BY n DESC"));
     }
 }

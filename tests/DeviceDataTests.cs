@@ -58,6 +58,11 @@ namespace Panda.Monitor.Tests
             Assert.Equal(new[] { "序号", "父设备", "名称", "采集时间", "出水压力" }, rows[0]);
             Assert.Equal(new[] { "JY001号加压泵站", "0.3216" }, new[] { rows[1][2], rows[1][4] });
             Assert.Equal(3, rows.Count);
+
+            await fixture.AddDeviceType("加压泵站子", new[] { "出水压力" }, new[] { "JZ001" }, "加压泵站");
+            await fixture.Sql("UPDATE [设备_台账_加压泵站子] SET [父设备编码] = 'JY001'");
+            var child = await fixture.Get<IDeviceService>().DeviceRealInfo(new Q_DeviceRealInfo { accountFieldParams = new List<AccountFieldParam> { new AccountFieldParam { AName = "加压泵站子" } }, pageIndex = 1, pageSize = 10 });
+            Assert.Contains("\"父设备名称\":\"JY001号加压泵站\"", Assert.Single(child.list).Properties);
         }
 
         [Fact]
@@ -282,14 +287,14 @@ namespace Panda.Monitor.Tests
             await AddStat("净水厂", "JS001", "出水累计流量", "日", "Sub", "2024-05-01", 1200);
             await AddStat("净水厂", "JS001", "出水累计流量", "日", "Sub", "2024-05-02", 1300);
             await AddStat("净水厂", "JS001", "出水累计流量", "日", "Sub", "2024-05-03", 1100);
-            await AddStat("净水厂", "JS002", "出水累计流量", "日", "Sub", "2024-05-01", 500);
+            await AddStat("净水厂", "JS002", "出水累计流量", "日", "Sub", "2024-05-01", 500.54);
             await fixture.Sql(@"UPDATE [SCADA_Sensor] SET [ShortName] = [Name];
                 INSERT INTO [报警_记录表] ([Code], [SensorID], [开始时间], [结束时间]) SELECT 'JS001', n.[ID], '2024-05-10', '2024-05-11'
                 FROM [SCADA_Sensor] n JOIN [SCADA_Station] s ON s.[ID] = n.[StationID] WHERE s.[Code] = 'JS001'");
             var service = fixture.Get<IDeviceService>();
 
             var sum = await service.GetIndexStat("供水量", "净水厂", "", "sum", "2024-05-01", "2024-05-03", "日", "Sub", 0, false);
-            Assert.Equal(("供水量", 4100.0), (sum.indexName, sum.value));
+            Assert.Equal(("供水量", 4100.54), (sum.indexName, sum.value));
             var max = await service.GetIndexStat("供水量", "净水厂", "JS001", "max", "2024-05-01", "2024-05-03", "日", "Sub", 0, false);
             Assert.Equal(1300, max.value);
 

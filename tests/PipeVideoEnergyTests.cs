@@ -232,6 +232,9 @@ namespace Panda.Monitor.Tests
             var tree = Assert.Single(await service.GetVideoDeviceListByDeviceType(new QueryVideoDeviceRelationshipParam { deviceType = "视频井" }));
             Assert.Equal(new[] { ("SP001", "SP001号视频井", 2), ("SP002", "二号井", 2) }, tree.Devices.Select(x => (x.DeviceCode, x.DeviceName, x.BindVideoNum)).OrderBy(x => x.DeviceCode));
 
+            var named = Assert.Single(await service.GetVideoDeviceListByDeviceType(new QueryVideoDeviceRelationshipParam { deviceType = "视频井", keyWord = "二号" }));
+            Assert.Equal("SP002", Assert.Single(named.Devices).DeviceCode);
+
             var play = await service.GetVideoPlayListByDeviceCode(new QueryPlayParam { UserID = 5, DeviceCode = "SP002" });
             Assert.Equal(("c5", "水厂监控分组", "rtsp://127.0.0.1:554/c5"), play.Select(x => (x.VMS_DeviceID, x.ChannelName, x.address)).Single());
 

@@ -122,6 +122,9 @@ namespace Panda.Monitor.Tests
             Assert.Equal(0, byCode["S-072"].record.TestedResult);
             var detail = Assert.Single(byCode["S-072"].details);
             Assert.Equal((1.5f, 0), (detail.TestedValue.Value, detail.TestedConclusion.Value));
+            await fixture.Sql("UPDATE [水质采样点台账表] SET [所属站点] = '一水厂J71' WHERE [ID] = @point", new { point });
+            await fixture.Sql("INSERT INTO [FLOW_GROUPS] ([名称]) VALUES ('一水厂J71'); INSERT INTO [FLOW_USER_ROLE] ([用户ID], [机构ID]) VALUES (71, SCOPE_IDENTITY())");
+            Assert.Equal(2, (await Water.GetSampleRecord(new Q_Record { schemeID = scheme.ID, pageIndex = 1, pageSize = 10, userAccess = true, userID = 71 })).TotalCount);
 
             await Water.DelSampleRecord(bad.ID);
             page = await Water.GetSampleRecord(new Q_Record { schemeID = scheme.ID, pageIndex = 1, pageSize = 10 });

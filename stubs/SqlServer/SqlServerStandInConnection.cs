@@ -117,12 +117,12 @@ namespace Stubs.SqlServer
             return new SqlServerStandInCommand { Connection = this };
         }
 
-        // master..spt_values (type 'P': the numbers 0 to 2047), a temporary table of this connection.
+        // master..spt_values (type 'P': the numbers 0 to 2047), a temporary table of this connection; its text compares without case.
         internal void EnsureNumbers()
         {
             if (!_hasNumbers)
             {
-                Pragma("CREATE TEMP TABLE IF NOT EXISTS spt_values (name TEXT, number INTEGER, type TEXT, low INTEGER, high INTEGER, status INTEGER);" +
+                Pragma("CREATE TEMP TABLE IF NOT EXISTS spt_values (name TEXT COLLATE NOCASE, number INTEGER, type TEXT COLLATE NOCASE, low INTEGER, high INTEGER, status INTEGER);" +
                        "INSERT INTO temp.spt_values (number, type, status) WITH RECURSIVE n(x) AS (SELECT 0 UNION ALL SELECT x + 1 FROM n WHERE x < 2047) " +
                        "SELECT x, 'P', 0 FROM n WHERE NOT EXISTS (SELECT 1 FROM temp.spt_values);");
                 _hasNumbers = true;

@@ -240,6 +240,15 @@ namespace Stubs.SqlServer
                 throw new InvalidOperationException("Incorrect T-SQL syntax near line " + errors[0].Line + ": " + errors[0].Message);
             }
             var translator = new TSqlTranslator(sql, catalog, parameterKind);
+            // Two tokens that touch and would read as one to SQLite ("0AND": a number, then a keyword) get a space between them.
+            IList<TSqlParserToken> tokens = script.ScriptTokenStream;
+            for (int i = 1; i < tokens.Count; i++)
+            {
+                if (tokens[i - 1].Text?.Length > 0 && tokens[i].Text?.Length > 0 && Word(tokens[i - 1].Text[tokens[i - 1].Text.Length - 1]) && Word(tokens[i].Text[0]))
+                {
+                    translator.Open(tokens[i].Offset, " ");
+                }
+            }
             script.Accept(translator);
             var steps = new List<TSqlStep>();
             foreach (TSqlBatch batch in script.Batches)
@@ -543,6 +552,11 @@ namespace Stubs.SqlServer
         private static string Quote(string name)
         {
             return "[" + name + "]";
+        }
+
+        private static bool Word(char c)
+        {
+            return char.IsLetterOrDigit(c) || c == '_' || c == '$' || c > 127;
         }
 
         private static bool Same(string a, string b)
@@ -954,15 +968,15 @@ namespace Stubs.SqlServer
                 case ConvertCall convert:
                     return TSqlKinds.OfTypeName(TypeText(convert.DataType, false));
                 case SearchedCaseExpression searched:
-                    return FirstKnown(searched.WhenClauses.Select(w => w.ThenExpression).Append(searched.ElseExpression), scope);
+                    return Highest(searched.WhenClauses.Select(w => w.ThenExpression).Append(searched.ElseExpression), scope);
                 case SimpleCaseExpression simple:
-                    return FirstKnown(simple.WhenClauses.Select(w => w.ThenExpression).Append(simple.ElseExpression), scope);
+                    return Highest(simple.WhenClauses.Select(w => w.ThenExpression).Append(simple.ElseExpression), scope);
                 case CoalesceExpression coalesce:
-                    return FirstKnown(coalesce.Expressions, scope);
+                    return Highest(coalesce.Expressions, scope);
                 case NullIfExpression nullIf:
                     return Infer(nullIf.FirstExpression, scope);
                 case IIfCall iif:
-                    return FirstKnown(new[] { iif.ThenExpression, iif.ElseExpression }, scope);
+                    return Highest(new[] { iif.ThenExpression, iif.ElseExpression }, scope);
                 case LeftFunctionCall _:
                 case RightFunctionCall _:
                     return TSqlKind.String;
@@ -987,6 +1001,18 @@ namespace Stubs.SqlServer
                 }
             }
             return TSqlKind.Unknown;
+        }
+
+        // The kinds from lowest to highest precedence in SQL Server's conversions.
+        private static readonly TSqlKind[] Precedence =
+        {
+            TSqlKind.Unknown, TSqlKind.String, TSqlKind.Guid, TSqlKind.Bit, TSqlKind.Int, TSqlKind.Long, TSqlKind.Decimal, TSqlKind.Float, TSqlKind.DateTime
+        };
+
+        // The type of a CASE or COALESCE: that of highest precedence among its branches (int with float gives float).
+        private TSqlKind Highest(IEnumerable<ScalarExpression> expressions, Scope scope)
+        {
+            return expressions.Select(e => e == null ? TSqlKind.Unknown : Infer(e, scope)).OrderBy(k => Array.IndexOf(Precedence, k)).LastOrDefault();
         }
 
         private TSqlKind FunctionKind(FunctionCall call, Scope scope)
@@ -1091,6 +1117,17 @@ namespace Stubs.SqlServer
                 foreach (TableReference reference in node.FromClause.TableReferences)
                 {
                     Apply(reference);
+                }
+            }
+            // A plain ORDER BY name is the select list's column of that name, which SQL Server binds first (SQLite looks in the tables).
+            foreach (ExpressionWithSortOrder order in node.OrderByClause?.OrderByElements ?? new List<ExpressionWithSortOrder>())
+            {
+                IList<Identifier> name = (order.Expression as ColumnReferenceExpression)?.MultiPartIdentifier?.Identifiers;
+                IList<Identifier> column = name?.Count != 1 ? null : node.SelectElements.OfType<SelectScalarExpression>().Where(e => e.ColumnName == null)
+                    .Select(e => (e.Expression as ColumnReferenceExpression)?.MultiPartIdentifier?.Identifiers).FirstOrDefault(c => c?.Count > 1 && Same(c.Last().Value, name[0].Value));
+                if (column != null)
+                {
+                    Replace(order.Expression, Quote(column[column.Count - 2].Value) + "." + Quote(column.Last().Value));
                 }
             }
             foreach (SelectElement element in node.SelectElements)
@@ -1556,6 +1593,12 @@ namespace Stubs.SqlServer
             WrapDate(Infer(node.SecondExpression, Top), node.FirstExpression, Top);
             WrapNumber(Infer(node.FirstExpression, Top), node.SecondExpression);
             WrapNumber(Infer(node.SecondExpression, Top), node.FirstExpression);
+            // Text compares without case, as SQL Server's default collation does, literals and parameters too.
+            var kinds = new[] { Infer(node.FirstExpression, Top), Infer(node.SecondExpression, Top) };
+            if (kinds.Contains(TSqlKind.String) && kinds.All(k => k == TSqlKind.String || k == TSqlKind.Unknown))
+            {
+                Close(End(node.SecondExpression), " COLLATE NOCASE");
+            }
         }
 
         // A string parameter compared with a number is converted to a number, as SQL Server does (SQLite compares
