@@ -752,7 +752,7 @@ namespace Panda.Monitor.ApplicationCore
                                     string updateSql = $@"select a.sensorID from 报警_传感器配置表 a
                                             left join SCADA_Sensor b on a.sensorID = b.ID
                                             where a.方案ID = {detail.ID}
-                                            and b.Name = '{EscapeSqlString(sensorAlarm.Key)}'";
+                                            and b.Name = '{EscapeSqlString(sensorAlarm.Key)}' and b.StationID = (select StationID from SCADA_Sensor where ID = {sensorId})";
 
 
                                     if (sensorAlarm.Type == 0)
@@ -760,7 +760,7 @@ namespace Panda.Monitor.ApplicationCore
 
                                         #region 通过sensorID 视角  把sensor -字段值的处理变为一个一个的处理
 
-                                        AlarmSchemAddSql(sensorAlarm, codeSensors, insertSb, detail);
+                                        AlarmSchemAddSql(sensorAlarm, codeSensors.Where(x => x.Code == device), insertSb, detail);
 
                                         #endregion
 
@@ -824,7 +824,7 @@ namespace Panda.Monitor.ApplicationCore
                                         {
                                             sb.Append("固定报警值=NULL");
                                         }
-                                        sb.Append($" where  sensorID in (\n                                           {updateSql}\n                                            ); ");
+                                        sb.Append($" where  sensorID in (\n                                           {updateSql}\n                                            ) and 方案ID={detail.ID}; ");
                                         sb.Append($" update 报警_记录表 set 结束时间=GETDATE() where 方案ID={detail.ID} and 配置ID in ({updateSql}) and 结束时间 is null;");
                                         value_sql += sb.ToString();
                                     }
@@ -838,7 +838,7 @@ namespace Panda.Monitor.ApplicationCore
 
                                         tableSql = "";
 
-                                        foreach (string deviceCode in detail.DeviceCodes)
+                                        foreach (string deviceCode in detail.DeviceCodes.Where(x => x == device))
                                         {
                                             sql = "select ID from SCADA_Sensor where Name=@tagName and StationID = (select ID from SCADA_Station where Code = @code) and (是否删除=0 or 是否删除 is null)";
                                             DataTable sensorData = await _dapper.QueryAsync(sql, new { tagName = sensorAlarm.TagName, code = deviceCode });
@@ -915,7 +915,7 @@ namespace Panda.Monitor.ApplicationCore
                             if(insertSb.Length > 0)
                             {
                                 string insertSql = insertSb.ToString().Substring(0, insertSb.Length - 10);
-                                value_sql += "insert into 报警_传感器配置表(方案ID,sensorID,报警等级,生效开始日期,生效结束日期,生效开始时间段,生效结束时间段,取值方式,报警低限,\n                                      报警高限,报警低低限,报警高高限,固定报警值,是否删除,强制结束)\n                                 select 方案ID,sensorID,报警等级,生效开始日期,生效结束日期,生效开始时间段,生效结束时间段,取值方式,报警低限,\n                                      报警高限,报警低低限,报警高高限,固定报警值,0 是否删除,强制结束 from (" + insertSql + ") T;";
+                                value_sql += "insert into 报警_传感器配置表(方案ID,sensorID,报警等级,生效开始日期,生效结束日期,生效开始时间段,生效结束时间段,取值方式,报警低限,\n                                      报警高限,报警低低限,报警高高限,固定报警值,是否删除,强制结束)\n                                 select 方案ID,sensorID,报警等级,生效开始日期,生效结束日期,生效开始时间段,生效结束时间段,取值方式,报警低限,\n                                      报警高限,报警低低限,报警高高限,固定报警值,0 是否删除,强制结束 from (" + insertSql + ") T where not exists (select 1 from 报警_传感器配置表 c where c.方案ID = T.方案ID and c.sensorID = T.sensorID);";
 
                             }
                         }

@@ -155,6 +155,22 @@ namespace Panda.Monitor.Tests
             Assert.Equal(("水厂", "水厂出水水质"), (listed.DeviceType, Assert.Single(listed.SchemeList).Name));
             Assert.Equal("方案名不能重复", (await Assert.ThrowsAsync<Exception>(
                 () => Alarms.InsertAlarmSchemeName(new AlarmSchem { name = "水厂出水水质", deviceType = "水厂", type = "报警" }))).Message);
+
+            // a device-specific scheme: each device keeps its own one line per indicator through an edit and an add
+            var pair = new AlarmInfoDetail { ID = await Alarms.InsertAlarmSchemeName(new AlarmSchem { name = "泵房进水", deviceType = "二供泵房", type = "报警" }),
+                name = "泵房进水", InfoType = "针对特定设备有效", Rule = "", DeviceCodes = new List<string> { "BF001", "BF002" } };
+            pair.SensorAlarms.Add(new SensorAlarm { TagName = "进水压力", Level = 1, ComputeMode = "直接取值", Higher = 0.35 });
+            await Alarms.SaveAlarmInfoDetail(pair);
+            var other = new AlarmInfoDetail { ID = await Alarms.InsertAlarmSchemeName(new AlarmSchem { name = "泵房进水二", deviceType = "二供泵房", type = "报警" }),
+                name = "泵房进水二", InfoType = "针对特定设备有效", Rule = "", DeviceCodes = pair.DeviceCodes, SensorAlarms = pair.SensorAlarms };
+            await Alarms.SaveAlarmInfoDetail(other);
+            pair.SensorAlarms = new List<SensorAlarm> { new SensorAlarm { Key = "进水压力", TagName = "进水压力", Level = 1, ComputeMode = "直接取值", Higher = 0.4 },
+                new SensorAlarm { Type = 2, TagName = "出水压力", Level = 2, ComputeMode = "直接取值", Higher = 0.6 } };
+            await Alarms.UpdateAlarmInfoDetail(pair);
+            Assert.Equal(new[] { "BF001 出水压力 0.6", "BF001 进水压力 0.4", "BF002 出水压力 0.6", "BF002 进水压力 0.4" }, await fixture.Get<IDapperService>().QueryAsync<string>(
+                @"SELECT t.[Code] + ' ' + s.[Name] + ' ' + CAST(a.[报警高限] AS varchar(10)) FROM [报警_传感器配置表] a JOIN [SCADA_Sensor] s ON s.[ID] = a.[sensorID]
+                  JOIN [SCADA_Station] t ON t.[ID] = s.[StationID] WHERE a.[方案ID] = @ID ORDER BY 1", pair));
+            Assert.Equal(new[] { 0.35, 0.35 }, await fixture.Get<IDapperService>().QueryAsync<double>("SELECT [报警高限] FROM [报警_传感器配置表] WHERE [方案ID] = @ID", other));
         }
 
         [Fact]
