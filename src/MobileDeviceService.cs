@@ -240,13 +240,13 @@ namespace Panda.Monitor.ApplicationCore
 					                    (
 					                    SELECT code ,报警等级 FROM [报警_记录表] WHERE 开始时间 >=  '{Tools.ToTimeString(query.DateFrom, "yyyy-MM-dd HH:mm:ss")}' AND 结束时间 <= '{Tools.ToTimeString(query.DateTo, "yyyy-MM-dd HH:mm:ss")}'
 					                    union all
-					                    SELECT code ,报警等级 FROM [报警_记录表_实时表] WHERE 开始时间 >=  '{Tools.ToTimeString(query.DateFrom, "yyyy-MM-dd HH:mm:ss")}' AND 结束时间 <= '{Tools.ToTimeString(query.DateTo, "yyyy-MM-dd HH:mm:ss")}'
+					                    SELECT code ,报警等级 FROM [报警_记录表_实时表] WHERE 开始时间 >=  '{Tools.ToTimeString(query.DateFrom, "yyyy-MM-dd HH:mm:ss")}' AND 开始时间 <= '{Tools.ToTimeString(query.DateTo, "yyyy-MM-dd HH:mm:ss")}'
 					                    ) his ON sta.code = his.Code 
 		                            WHERE sta.是否删除=0 AND config.设备类型 in @deviceTypes
 						                 {(string.IsNullOrWhiteSpace(query.queryInfo) ? "" : " AND (acc.设备名称 like @info or acc.设备简称 like @info)")}
                                          {(string.IsNullOrWhiteSpace(query.deviceCode) ? "" : " AND sta.Code = @code")}
 		                            group by config.设备类型 , sta.code, acc.设备名称, acc.设备简称,  Staa.Id,报警等级
-			                    ) t2 GROUP BY DeviceType, code, Name, ShortName ,IsFocus) T WHERE CommonNum !=0 and UrgentNum !=0";
+			                    ) t2 GROUP BY DeviceType, code, Name, ShortName ,IsFocus) T WHERE CommonNum !=0 or UrgentNum !=0";
 
             PagedList<AlarmStatic> result;
             if (query.pageIndex > 0 && query.pageSize > 0)
