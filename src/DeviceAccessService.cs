@@ -168,7 +168,7 @@ namespace Panda.Monitor.ApplicationCore
         {
             var success = await _groupRepository.DeleteGroup(groupId);
             LogHelper.AddBussinessLog("删除设备分组", success, string.Format("用户{0}删除设备分组{1}", userID, groupId),
-                DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"));
+                DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             return success;
         }
 
@@ -300,7 +300,7 @@ namespace Panda.Monitor.ApplicationCore
                 }
             }
             LogHelper.AddBussinessLog("添加设备分组", success, string.Format("用户{0}编辑了设备分组:{1}的信息", userID, data.Name),
-                DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"));
+                DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             return 0;
         }
 
@@ -465,7 +465,8 @@ namespace Panda.Monitor.ApplicationCore
                     sql = sql + (userID <= 0 ? " and r.机构ID = @groupID" : " and 用户ID = @userID");
                     break;
                 case "未选":
-                    sql = sql + (userID > 0 ? " and 用户ID != @userID" : " and r.机构ID != @groupID");
+                    sql = sql + (userID > 0 ? " and s.CODE not in (select 设备编码 from 配置_设备用户关系表 where 用户ID = @userID and 设备编码 is not null)"
+                        : " and s.CODE not in (select 设备编码 from 配置_设备分组关系表 where 机构ID = @groupID and 设备编码 is not null)");
                     break;
             }
             sql += " order by l.设备类型 ";
@@ -529,7 +530,7 @@ namespace Panda.Monitor.ApplicationCore
                 values.Add(string.Format("( '{0}', {1})", devicecode.Replace("'", "''"), groupID > 0 ? groupID : userID));
             }
             await _dapperService.ExecuteAsync("INSERT INTO " + (groupID > 0 ? "[配置_设备分组关系表]" : "配置_设备用户关系表") + "  VALUES " + string.Join(",", values));
-            LogHelper.AddBussinessLog("设备绑定导入", success, $"导入设备{newCodes.Count}条", DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"));
+            LogHelper.AddBussinessLog("设备绑定导入", success, $"导入设备{newCodes.Count}条", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             return $"成功导入设备{newCodes.Count}条";
 
         }

@@ -128,6 +128,13 @@ namespace Panda.Monitor.Tests
                 Assert.Equal(new[] { "BF003", "BF004" }, new[] { 1, 2 }.Select(r => sheet.GetRow(r).GetCell(1).StringCellValue).OrderBy(c => c));
                 Assert.Equal("三厂", sheet.GetRow(1).GetCell(4).StringCellValue);
             }
+            file = await access.ExportAccessDeviceList(group, 0, "二供泵房", null, "未选", null);
+            using (file.stream)
+            {
+                // also the devices in no group (BF002), as the 未选 list of GetGroupDevicesInfo
+                var sheet = new HSSFWorkbook(file.stream).GetSheetAt(0);
+                Assert.Equal(new[] { "BF001", "BF002" }, Enumerable.Range(1, sheet.LastRowNum).Select(r => sheet.GetRow(r).GetCell(1).StringCellValue).Distinct().OrderBy(c => c));
+            }
         }
 
         [Fact]
