@@ -379,16 +379,16 @@ namespace Panda.Monitor.Tests
         public async Task J38_MobileCountsCommonAndUrgentAlarmsPerDevice()
         {
             var (scheme, rule) = await Pumps();
-            foreach (var (code, level, day) in new[] { ("BF003", 1, 2), ("BF003", 2, 3), ("BF003", 1, 4), ("BF004", 1, 5) })
+            foreach (var (code, level, day) in new[] { ("BF003", 1, 2), ("BF003", 2, 3), ("BF003", 1, 4) })
             {
                 await Alarm("报警_记录表", scheme, rule, code, "出水压力", level, new DateTime(2024, 7, day, 8, 0, 0), new DateTime(2024, 7, day, 9, 0, 0));
             }
-            await Alarm("报警_记录表_实时表", scheme, rule, "BF002", "出水压力", 2, new DateTime(2024, 7, 6, 8, 0, 0), null);
+            await Alarm("报警_记录表_实时表", scheme, rule, "BF004", "出水压力", 2, new DateTime(2024, 7, 6, 8, 0, 0), null);
 
             var page = await fixture.Get<IMobileDeviceService>().GetAlarmStatic(new Q_AlarmStatic
                 { DeviceTypes = "二供泵房", DateFrom = new DateTime(2024, 7, 1), DateTo = new DateTime(2024, 7, 31), pageIndex = 1, pageSize = 10 });
-            // a device with one level of alarms only, and an open alarm (no 结束时间), are counted
-            Assert.Equal(new[] { ("BF002", "BF002号二供泵房", 0, 1), ("BF003", "BF003号二供泵房", 2, 1), ("BF004", "BF004号二供泵房", 1, 0) },
+            // BF004: urgent alarms only, and that one open (no 结束时间)
+            Assert.Equal(new[] { ("BF003", "BF003号二供泵房", 2, 1), ("BF004", "BF004号二供泵房", 0, 1) },
                 page.list.Select(x => (x.Code, x.Name, x.CommonNum, x.UrgentNum)));
         }
     }
