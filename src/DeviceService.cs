@@ -220,7 +220,8 @@ namespace Panda.Monitor.ApplicationCore
             }
             string tSql = DeviceSql.Get_DeviceTree(psql, queryWhere);
             var queryParam = new { QueryInfo = "%" + query.QueryInfo + "%", Factory = query.Factory ?? "", Lift = query.Lift ?? "", CustomerName = "%" + query.CustomerName + "%" };
-            int tcount = await _dapperService.QueryCountAsync(tSql, queryParam);
+            // With no known device type there is nothing to count.
+            int tcount = psqls.Count == 0 ? 0 : await _dapperService.QueryCountAsync(tSql, queryParam);
             if (tcount == 0)
             {
                 return new PagedList<DeviceTreeModel>(null, query.pageIndex, query.pageSize, 0, false, "");

@@ -24,6 +24,7 @@ namespace Panda.Monitor.Tests
             var node = Assert.Single(tree.list);
             Assert.Equal("二供泵房", node.DeviceType);
             Assert.Equal(new[] { "BF001", "BF002" }, node.DeviceList.Select(d => d.Code).OrderBy(c => c));
+            Assert.Equal(0, (await fixture.Get<IDeviceService>().DeviceTree(new Q_DeviceTree { DeviceTypes = "无此类型", pageIndex = 1, pageSize = 20 })).TotalCount);
         }
 
         [Fact]
