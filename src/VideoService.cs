@@ -502,7 +502,6 @@ namespace Panda.Monitor.ApplicationCore
             result.TotalCount = await GetCameraCount(param.Factory, param.Protocol, param.KeyWord);
             result.PageIndex = param.PageIndex;
             result.PageSize = param.PageSize;
-            result.TotalPages = (result.TotalCount + result.PageSize - 1) / result.PageSize;
             if (cameras != null)
             {
                 result.list.AddRange(cameras.Where(x => x.is_active == 1 && x.device_type == "IPC").Select(x => new VideoListResult

@@ -1589,12 +1589,12 @@ namespace Stubs.SqlServer
 
         public override void Visit(BooleanComparisonExpression node)
         {
-            WrapDate(Infer(node.FirstExpression, Top), node.SecondExpression, Top);
-            WrapDate(Infer(node.SecondExpression, Top), node.FirstExpression, Top);
-            WrapNumber(Infer(node.FirstExpression, Top), node.SecondExpression);
-            WrapNumber(Infer(node.SecondExpression, Top), node.FirstExpression);
-            // Text compares without case, as SQL Server's default collation does, literals and parameters too.
             var kinds = new[] { Infer(node.FirstExpression, Top), Infer(node.SecondExpression, Top) };
+            WrapDate(kinds[0], node.SecondExpression, Top);
+            WrapDate(kinds[1], node.FirstExpression, Top);
+            WrapNumber(kinds[0], node.SecondExpression);
+            WrapNumber(kinds[1], node.FirstExpression);
+            // Text compares without case, as SQL Server's default collation does, literals and parameters too.
             if (kinds.Contains(TSqlKind.String) && kinds.All(k => k == TSqlKind.String || k == TSqlKind.Unknown))
             {
                 Close(End(node.SecondExpression), " COLLATE NOCASE");
