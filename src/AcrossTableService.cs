@@ -390,9 +390,7 @@ namespace Panda.Monitor.ApplicationCore
                                 eDevice.PCode = dr["父设备编码"].ToString();
                                 eDevice.PName = dr["父设备简称"].ToString() == "" ? dr["父设备名称"].ToString() : dr["父设备简称"].ToString();
                             }
-                            // A null collection time fails here, and the catch below rethrows it,
-                            // ending the whole export.
-                            eDevice.PT = Convert.ToDateTime(dr["采集时间"]).ToString("yyyy-MM-dd HH:mm:ss");
+                            eDevice.PT = DBTool.ToDateString(dr["采集时间"], "yyyy-MM-dd HH:mm:ss");
                             response.Add(eDevice);
                         }
                         string[] fieldInfos = sDic[i].Fields.Split(',');

@@ -825,13 +825,13 @@ namespace Panda.Monitor.ApplicationCore
                                             sb.Append("固定报警值=NULL");
                                         }
                                         sb.Append($" where  sensorID in (\n                                           {updateSql}\n                                            ) and 方案ID={detail.ID}; ");
-                                        sb.Append($" update 报警_记录表 set 结束时间=GETDATE() where 方案ID={detail.ID} and 配置ID in ({updateSql}) and 结束时间 is null;");
+                                        sb.Append($" update 报警_记录表 set 结束时间=GETDATE() where 方案ID={detail.ID} and SensorID in ({updateSql}) and 结束时间 is null;");
                                         value_sql += sb.ToString();
                                     }
                                     else if (sensorAlarm.Type == 1)
                                     {
+                                        value_sql += $@"update 报警_记录表 set 结束时间=GETDATE(),是否删除=1 where 方案ID={detail.ID} and SensorID in ({updateSql}) and 结束时间 is null;";
                                         value_sql += $" delete 报警_传感器配置表 where sensorID in ({updateSql}) and 方案ID={detail.ID};";
-                                        value_sql += $@"update 报警_记录表 set 结束时间=GETDATE(),是否删除=1 where 方案ID={detail.ID} and 配置ID in ({updateSql}) and 结束时间 is null;";
                                     }
                                     else if (sensorAlarm.Type == 2)
                                     {

@@ -399,7 +399,7 @@ namespace Panda.Monitor.ApplicationCore
             else if (!string.IsNullOrEmpty(query) && !string.IsNullOrEmpty(queryField))
             {
                 var deviceCodeSql = new List<string>();
-                var configs = await _businessService.GetSelfDeviceTypeConfigByDeviceTypes(deviceType);
+                var configs = string.IsNullOrEmpty(deviceType) ? await _businessService.GetDeviceTypeConfigList() : await _businessService.GetSelfDeviceTypeConfigByDeviceTypes(deviceType);
                 foreach (var item in configs)
                 {
                     deviceCodeSql.Add("select 编码 from " + item.AccountTableName + " where [" + queryField.Replace("]", "]]") + "] = @query ");

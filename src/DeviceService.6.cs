@@ -91,7 +91,7 @@ namespace Panda.Monitor.ApplicationCore
 						var position1 = (int)Math.Ceiling(dr.num.ToInt() * 3 / 100.0);
 						var position2 = (int)Math.Ceiling(dr.num.ToInt() * 97 / 100.0);
 						var midSql = ScadaSql.Get_midSQL();
-						var midDataSensor = await _dapperService.QueryAsync<HisSensorLine2M>(midSql, new { startTime, endTime, sensorIds = sensorIds.ToStringArray(), position1, position2 });
+						var midDataSensor = await _dapperService.QueryAsync<HisSensorLine2M>(midSql, new { startTime, endTime, sensorIds = new[] { dr.SensorID }, position1, position2 });
 						if (midDataSensor.Any() && midDataSensor.Count() >= 2)
 						{
 							double position1Val = Math.Round(midDataSensor.ElementAt(0).PV, curHisSensor.decimalPoint);

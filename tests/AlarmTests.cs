@@ -164,13 +164,24 @@ namespace Panda.Monitor.Tests
             var other = new AlarmInfoDetail { ID = await Alarms.InsertAlarmSchemeName(new AlarmSchem { name = "泵房进水二", deviceType = "二供泵房", type = "报警" }),
                 name = "泵房进水二", InfoType = "针对特定设备有效", Rule = "", DeviceCodes = pair.DeviceCodes, SensorAlarms = pair.SensorAlarms };
             await Alarms.SaveAlarmInfoDetail(other);
+            // open alarms of the scheme are matched to an edited line by their sensor: the edited one ends, one whose 配置ID is that sensor's id does not
+            var inletLine = await Scalar("SELECT [ID] FROM [报警_传感器配置表] WHERE [方案ID] = @ID AND [sensorID] = @sensor", new { pair.ID, sensor = await Sensor("BF001", "进水压力") });
+            await Alarm("报警_记录表", pair.ID, inletLine, "BF001", "进水压力", 1, DateTime.Now.AddHours(-1), null);
+            var untouched = await Alarm("报警_记录表", pair.ID, await Sensor("BF001", "进水压力"), "BF001", "出水压力", 1, DateTime.Now.AddHours(-1), null);
             pair.SensorAlarms = new List<SensorAlarm> { new SensorAlarm { Key = "进水压力", TagName = "进水压力", Level = 1, ComputeMode = "直接取值", Higher = 0.4 },
                 new SensorAlarm { Type = 2, TagName = "出水压力", Level = 2, ComputeMode = "直接取值", Higher = 0.6 } };
             await Alarms.UpdateAlarmInfoDetail(pair);
+            Assert.Equal(new[] { untouched }, await fixture.Get<IDapperService>().QueryAsync<int>("SELECT [ID] FROM [报警_记录表] WHERE [方案ID] = @ID AND [结束时间] IS NULL ORDER BY [ID]", pair));
             Assert.Equal(new[] { "BF001 出水压力 0.6", "BF001 进水压力 0.4", "BF002 出水压力 0.6", "BF002 进水压力 0.4" }, await fixture.Get<IDapperService>().QueryAsync<string>(
                 @"SELECT t.[Code] + ' ' + s.[Name] + ' ' + CAST(a.[报警高限] AS varchar(10)) FROM [报警_传感器配置表] a JOIN [SCADA_Sensor] s ON s.[ID] = a.[sensorID]
                   JOIN [SCADA_Station] t ON t.[ID] = s.[StationID] WHERE a.[方案ID] = @ID ORDER BY 1", pair));
             Assert.Equal(new[] { 0.35, 0.35 }, await fixture.Get<IDapperService>().QueryAsync<double>("SELECT [报警高限] FROM [报警_传感器配置表] WHERE [方案ID] = @ID", other));
+            // a deleted line ends (and deletes) its open alarms before it goes
+            var removed = await Alarm("报警_记录表", pair.ID, inletLine, "BF001", "进水压力", 1, DateTime.Now.AddHours(-1), null);
+            pair.SensorAlarms = new List<SensorAlarm> { new SensorAlarm { Type = 1, Key = "进水压力", TagName = "进水压力" } };
+            await Alarms.UpdateAlarmInfoDetail(pair);
+            Assert.Equal(1, await Scalar("SELECT COUNT(1) FROM [报警_记录表] WHERE [ID] = @removed AND [结束时间] IS NOT NULL AND [是否删除] = 1", new { removed }));
+            Assert.Equal(0, await Scalar("SELECT COUNT(1) FROM [报警_传感器配置表] a JOIN [SCADA_Sensor] s ON s.[ID] = a.[sensorID] WHERE a.[方案ID] = @ID AND s.[Name] = '进水压力'", pair));
         }
 
         [Fact]

@@ -51,7 +51,7 @@ namespace Panda.Monitor.Tests
             Assert.Equal(2, infos.TotalCount);
             Assert.Equal(0.3216, infos.list.Single(d => d.Code == "JY001").DataList.Single(d => d.DName == "出水压力").PV);
 
-            await fixture.Sql("UPDATE [数据_实时_加压泵站] SET [出水压力] = NULL WHERE [设备编码] = 'JY002'");
+            await fixture.Sql("DELETE FROM [数据_实时_加压泵站] WHERE [设备编码] = 'JY002'");
             var file = await fixture.Get<IAcrossTableService>().ExportDeviceRealInfo(new AccountFieldParamData
             {
                 tableName = "泵房",
@@ -61,7 +61,7 @@ namespace Panda.Monitor.Tests
             Assert.Equal(new[] { "序号", "父设备", "名称", "采集时间", "出水压力" }, rows[0]);
             Assert.Equal(new[] { "JY001号加压泵站", "0.3216" }, new[] { rows[1][2], rows[1][4] });
             Assert.Equal(3, rows.Count);
-            Assert.Equal("0", rows[2][4]);
+            Assert.Equal(new[] { "", "0" }, new[] { rows[2][3], rows[2][4] });
 
             await fixture.AddDeviceType("加压泵站子", new[] { "出水压力" }, new[] { "JZ001" }, "加压泵站");
             await fixture.Sql("UPDATE [设备_台账_加压泵站子] SET [父设备编码] = 'JY001'");
@@ -160,19 +160,24 @@ namespace Panda.Monitor.Tests
         [Fact]
         public async Task J5_VerticalHistoryPutsValuesOutsideTheQuartileRangeAside()
         {
-            await fixture.AddDeviceType("流量监测", new[] { "瞬时流量" }, new[] { "LL001" });
+            await fixture.AddDeviceType("流量监测", new[] { "瞬时流量" }, new[] { "LL001", "LL002" });
             await fixture.Sql("UPDATE [配置_物联设备类型配置表] SET [采集频率] = 60 WHERE [设备类型] = '流量监测'");
             await fixture.Sql(@"INSERT INTO [SCADA_SensorHistory] ([SensorID], [PV], [PT])
-                SELECT n.[ID], CASE WHEN v.[number] = 60 THEN 1000 ELSE v.[number] END, DATEADD(minute, v.[number], '2024-05-01') FROM [SCADA_Sensor] n JOIN [SCADA_Station] s ON s.[ID] = n.[StationID]
-                CROSS JOIN master..spt_values v WHERE s.[Code] = 'LL001' AND v.[type] = 'P' AND v.[number] BETWEEN 1 AND 60");
+                SELECT n.[ID], CASE WHEN s.[Code] = 'LL002' THEN 1000 + 10 * v.[number] WHEN v.[number] = 60 THEN 1000 ELSE v.[number] END, DATEADD(minute, v.[number], '2024-05-01')
+                FROM [SCADA_Sensor] n JOIN [SCADA_Station] s ON s.[ID] = n.[StationID]
+                CROSS JOIN master..spt_values v WHERE s.[Code] IN ('LL001', 'LL002') AND v.[type] = 'P' AND v.[number] BETWEEN 1 AND 60");
 
-            var curve = Assert.Single(await fixture.Get<IDeviceService>().SensorsDataForStation(new Q_SensorsData
+            // each sensor's quartiles come from its own readings
+            var curves = await fixture.Get<IDeviceService>().SensorsDataForStation(new Q_SensorsData
             {
                 isVertical = true, ignoreOutliers = true,
-                stream = new List<AcrossTableAbout> { new AcrossTableAbout { stationCode = "LL001", sensors = "瞬时流量", pointVersions = "流量监测", dateFrom = "2024-05-01", dateTo = "2024-05-02" } },
-            }));
+                stream = new List<AcrossTableAbout> { new AcrossTableAbout { stationCode = "LL001,LL002", sensors = "瞬时流量", pointVersions = "流量监测", dateFrom = "2024-05-01", dateTo = "2024-05-02" } },
+            });
+            var curve = curves.Single(c => c.stationCode == "LL001");
             Assert.Equal(Enumerable.Range(1, 59).Select(v => (double?)v), curve.dataModel.Select(d => d.PV));
             Assert.Equal(1000, Assert.Single(curve.dataModelAbnormal).PV);
+            var other = curves.Single(c => c.stationCode == "LL002");
+            Assert.Equal((60, 0), (other.dataModel.Count, other.dataModelAbnormal.Count));
         }
 
         [Fact]

@@ -135,6 +135,13 @@ namespace Panda.Monitor.Tests
                 var sheet = new HSSFWorkbook(file.stream).GetSheetAt(0);
                 Assert.Equal(new[] { "BF001", "BF002" }, Enumerable.Range(1, sheet.LastRowNum).Select(r => sheet.GetRow(r).GetCell(1).StringCellValue).Distinct().OrderBy(c => c));
             }
+
+            // a query field with no device type looks in every type's ledger
+            await fixture.AddDeviceType("远传流量计", new[] { "瞬时流量" }, new[] { "YC001" });
+            await fixture.Sql("UPDATE [设备_台账_远传流量计] SET [详细地址] = '北环路9号'");
+            await fixture.Sql("INSERT INTO [配置_设备分组关系表] ([设备编码], [机构ID]) VALUES ('YC001', @group)", new { group });
+            var byAddress = Assert.Single(await access.GetDeiceTypeStatistic(group, 0, 0, false, null, "北环路9号", "详细地址"));
+            Assert.Equal(("远传流量计", 1, 1), (byAddress.Type, byAddress.Total, byAddress.Checked));
         }
 
         [Fact]
