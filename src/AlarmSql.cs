@@ -27,7 +27,7 @@ namespace Panda.Monitor.ApplicationCore
                                      select ID,方案ID,报警低限,报警低低限,报警高限,报警高高限 from 报警_传感器配置表 where  {SqlFunctionHelper.ISNULL("是否删除", "0")}= 0
                                  ) c  on his.配置ID = c.ID and his.方案ID = c.方案ID
                                 WHERE his.Code in @codes and ISNULL(his.是否删除,0)=0 and his.反馈ID is null 
-                                AND sen.Name =@sensorName AND (his.开始时间 <= @dateTo or his.结束时间 >= @dateFrom) 
+                                AND sen.Name =@sensorName AND (his.开始时间 <= @dateTo AND (his.结束时间 >= @dateFrom or his.结束时间 is null)) 
                                 group by his.Code, c.报警低限,  c.报警低低限,  c.报警高限,  c.报警高高限
                                 ";
         }
@@ -38,7 +38,7 @@ namespace Panda.Monitor.ApplicationCore
                                 LEFT JOIN SCADA_Sensor sen on sen.ID = ah.SensorID
                                 LEFT JOIN SCADA_station sta on sta.ID = sen.StationID
                                 LEFT JOIN SCADA_AlertValue av on av.ID = ah.AlertFlag
-                                WHERE sta.CODE in @stations AND sen.Name in @sensorStr AND (ah.StartTime <= @time2 or ah.EndTime >= @time1)";
+                                WHERE sta.CODE in @stations AND sen.Name in @sensorStr AND (ah.StartTime <= @time2 AND (ah.EndTime >= @time1 or ah.EndTime is null))";
         }
         public static string Get_AlarmData()
         {
@@ -50,7 +50,7 @@ namespace Panda.Monitor.ApplicationCore
 	                            LEFT JOIN SCADA_Sensor sen ON his.SensorID = sen.ID
 	                            WHERE his.Code in @stations and {SqlFunctionHelper.ISNULL("his.是否删除", "0")} =0 and his.反馈ID is null and his.备注 is null 
                                 AND  {SqlFunctionHelper.ISNULL("b.是否删除", "0")}=0 and b.是否启用=1
-                                AND sen.Name in @sensorStr AND (开始时间 <= @time2 or 结束时间 >= @time1)";
+                                AND sen.Name in @sensorStr AND (开始时间 <= @time2 AND (结束时间 >= @time1 or 结束时间 is null))";
         }
 
 
@@ -67,8 +67,8 @@ namespace Panda.Monitor.ApplicationCore
                                 LEFT JOIN SCADA_SensorType stype ON sen.SensorTypeID = stype.ID
                                 LEFT JOIN (
                                 SELECT * FROM SCADA_AlertHistory 
-                                WHERE (StartTime >= @startTime AND StartTime <= @endTime) 
-                                OR (EndTime >= @startTime AND EndTime <= @endTime)
+                                WHERE StartTime <= @endTime 
+                                AND (EndTime >= @startTime OR EndTime IS NULL)
                                 ) sa ON sen.ID = sa.SensorID
                                 LEFT JOIN SCADA_AlertValue saVal ON sa.AlertFlag = saVal.ID
                                 LEFT JOIN SCADA_AlertInfo saInfo ON saInfo.ID = saVal.AlertID
