@@ -11,7 +11,7 @@ namespace Panda.Monitor.ApplicationCore
         /// <returns></returns>
         public static string Get_ModelType(string sqlwhere)
         {
-            var sql = $@"select t.ID as ID,t.类型名称 as Name,count(*) as Number,
+            var sql = $@"select t.ID as ID,t.类型名称 as Name,count(m.类型名称) as Number,
                            t.创建人 as People,t.创建日期 as CreateTime
                            from 组态_模型类型表 t
                            left join 组态_模型表 m on t.类型名称 = m.类型名称
