@@ -171,8 +171,8 @@ namespace Panda.Monitor.ApplicationCore
                         // The year condition compares the first 4 characters, 'yyyy', of the
                         // parameters.
                         dateCondition += @" and 统计周期='年' and 统计时间 >= SUBSTRING(@DateFrom,1,4) and 统计时间 <= SUBSTRING(@DateTo,1,4)";
-                        dateSql = @"SELECT SUBSTRING(CONVERT(varchar,DATEADD(MONTH,number,@DateFrom),120),1,4) AS 日期        " +
-                              @"FROM master..spt_values WHERE TYPE = 'P' AND DATEADD(MONTH,number,@DateFrom) <= @DateTo";
+                        dateSql = @"SELECT SUBSTRING(CONVERT(varchar,DATEADD(YEAR,number,@DateFrom),120),1,4) AS 日期        " +
+                              @"FROM master..spt_values WHERE TYPE = 'P' AND DATEADD(YEAR,number,@DateFrom) <= @DateTo";
                         break;
                     case "month":
                         dateCondition += @" and 统计周期='月' and 统计时间 >= SUBSTRING(@DateFrom,1,7) and 统计时间 <= SUBSTRING(@DateTo,1,7)";
@@ -204,9 +204,9 @@ namespace Panda.Monitor.ApplicationCore
                         if (!string.IsNullOrWhiteSpace(query.PartFrom) && !string.IsNullOrWhiteSpace(query.PartTo))
                         {
                             dateCondition += @" and DATEPART(HH,统计值发生时间) >= @PartFrom and DATEPART(HH,统计值发生时间) < @PartTo";
-                            // Characters 15 and 16 of 'yyyy-mm-dd hh:mi' are the minutes.
+                            // Characters 12 and 13 of 'yyyy-mm-dd hh:mi' are the hour.
                             dateSql = @"select * from ( " + dateSql + " )T " +
-                                  @"where subString(日期,15,2)>=@PartFrom and Substring(日期,15,2)<@PartTo";
+                                  @"where subString(日期,12,2)>=@PartFrom and Substring(日期,12,2)<@PartTo";
                         }
                         break;
                     default://week 7  month  
@@ -254,7 +254,7 @@ namespace Panda.Monitor.ApplicationCore
                         {
                             dateCondition += @" and DATE_FORMAT(统计值发生时间, '%H') >= @PartFrom and DATE_FORMAT(统计值发生时间, '%H') < @PartTo";
                             dateSql2 = @"select * from ( " + dateSql2 + " )T " +
-                                  @"where DATE_FORMAT(日期, '%i')>=@PartFrom and DATE_FORMAT(日期, '%i')<@PartTo";
+                                  @"where DATE_FORMAT(日期, '%H')>=@PartFrom and DATE_FORMAT(日期, '%H')<@PartTo";
                         }
                         return new List<string>() { dateSql2, dateCondition };
                     // An unknown or null DateType is reported as daily statistics.
