@@ -529,7 +529,8 @@ namespace Panda.Monitor.ApplicationCore
             {
                 values.Add(string.Format("( '{0}', {1})", devicecode.Replace("'", "''"), groupID > 0 ? groupID : userID));
             }
-            await _dapperService.ExecuteAsync("INSERT INTO " + (groupID > 0 ? "[配置_设备分组关系表]" : "配置_设备用户关系表") + "  VALUES " + string.Join(",", values));
+            for (var i = 0; i < values.Count; i += 1000)
+                await _dapperService.ExecuteAsync("INSERT INTO " + (groupID > 0 ? "[配置_设备分组关系表]" : "配置_设备用户关系表") + "  VALUES " + string.Join(",", values.Skip(i).Take(1000)));
             LogHelper.AddBussinessLog("设备绑定导入", success, $"导入设备{newCodes.Count}条", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             return $"成功导入设备{newCodes.Count}条";
 
