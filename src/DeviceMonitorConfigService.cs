@@ -263,6 +263,11 @@ namespace Panda.Monitor.ApplicationCore
                     matchEquals.Add("A.生效条件 = B.生效条件");
                 }
             }
+            else
+            {
+                matchSqls.Add(@"@Type as 配置规则");
+                matchEquals.Add("ISNULL(A.配置规则,'') = ISNULL(B.配置规则,'')");
+            }
 
             var col = await _dapperService.ExistColumns("配置_设备监控模型配置表", "详情模板2,数据展示方式");
             updateSqls.Add("设备类型简称=@ShortName");
@@ -475,8 +480,8 @@ namespace Panda.Monitor.ApplicationCore
                         var p = pointDato.FirstOrDefault(po => po.Type == device.DeviceType && po.BizName == point.BizName);
                         if (p != null)
                         {
-                            var localNames = p.PName.Split(',').ToList();
-                            var remoteNames = point.PName.Split(',').ToList();
+                            var localNames = p.PName?.Split(',').ToList() ?? new List<string>();
+                            var remoteNames = point.PName?.Split(',').ToList() ?? new List<string>();
                             p.PName = string.Join<string>(',', localNames.Concat(remoteNames).Distinct());
                         }
                         else
