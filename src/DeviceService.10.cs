@@ -496,7 +496,7 @@ namespace Panda.Monitor.ApplicationCore
 
             List<DeviceIndicatorType> DeviceIndicators = new List<DeviceIndicatorType>();
 
-            bool IsHasNorm = false;
+            List<string> normTypes = new List<string>();
 
             //批量获取指标信息
             foreach (var device in norms)
@@ -533,6 +533,7 @@ namespace Panda.Monitor.ApplicationCore
                 if (normArr.Any())
                 {
                     where += " and(PAE.名称 in @IndicatorData or ST.Format = '合并')";
+                    normTypes.Add(device.deviceType);
                 }
 
                 string addChildNorms = "";
@@ -626,12 +627,9 @@ namespace Panda.Monitor.ApplicationCore
                 DeviceIndicators.AddRange(await _dapperService.QueryAsync<DeviceIndicatorType>(sql2, new { DeviceType = allNorms.Select(x => x.deviceType) }));
             }
             //默认指标
-            if (IsHasNorm)
-            {
-                return Data;
-            }
+            // A type whose indicators were named keeps only the indicators in Data.
             //方式三  按照默认种类返回指标
-            return DeviceIndicators.GroupBy(x => new { x.FName, x.FVersion, x.DeviceType, x.IndicatorName, x.PAID, x.TypeID, x.AddrSchemeId }).Select(w => new DeviceIndicator
+            return DeviceIndicators.Where(x => !normTypes.Contains(x.DeviceType) || Data.Any(d => d.deviceType == x.DeviceType && d.PAID == x.PAID)).GroupBy(x => new { x.FName, x.FVersion, x.DeviceType, x.IndicatorName, x.PAID, x.TypeID, x.AddrSchemeId }).Select(w => new DeviceIndicator
             {
                 FVersion = w.Key.FVersion,
                 FName = w.Key.FName,
