@@ -270,9 +270,9 @@ public partial class DeviceService : IDeviceService, IScopedAutoDIable, IAutoDIa
     private void GetChildDeviceSql(string mainName, int level, DeviceRelationship main, List<DeviceRelationship> childs, List<string> childBuild, List<string> childNames, bool isOrder = false, string extraField = "")
     {
         var built = new List<string>();
-        // Each level gets one CTE, named "childs" plus the level. For example, level 1 is childs1
-        // and its sub-level is childs2.
-        var currentName="childs" + level;
+        // Each call gets one CTE, named "childs" plus the level and the number of CTEs already
+        // named. For example, level 1 may be childs1_0 and its sub-level childs2_0.
+        var currentName="childs" + level + "_" + childNames.Count;
         foreach (var item in childs)
         {
             built.Add(@"select '" + item.DeviceType + "' as 设备类型,'" + main.DeviceType + "' as 父设备类型,'" + item.GroupName + @"' as 分组名称,
@@ -281,7 +281,7 @@ public partial class DeviceService : IDeviceService, IScopedAutoDIable, IAutoDIa
                                 from " + item.AccountTableName + "  where isnull(是否删除,0)=0");
             // Each child's own children read from this level's CTE, so their level must be one
             // deeper.
-            GetChildDeviceSql(currentName, level + 1, item, item.Childs, childBuild, childNames, isOrder);
+            GetChildDeviceSql(currentName, level + 1, item, item.Childs, childBuild, childNames, isOrder, extraField);
         }
 
         if (built.Any())
