@@ -196,7 +196,8 @@ namespace Panda.Monitor.ApplicationCore
                     }
                     // An inner join keeps only alarms whose parent device code is online in one of
                     // those tables.
-                    statuSql = $" inner join ({string.Join(" union ", statusTableList)}) status on status.设备编码 = sta.PCode";
+                    if (statusTableList.Count > 0)
+                        statuSql = $" inner join ({string.Join(" union ", statusTableList)}) status on status.设备编码 = sta.PCode";
                 }
             }
             List<int> levels = new List<int>();
@@ -442,12 +443,15 @@ namespace Panda.Monitor.ApplicationCore
                     List<string> statusTableList = new List<string>();
                     foreach (var config in deviceTypeConfigs)
                     {
-                        if (string.IsNullOrWhiteSpace(config.ParentDeviceType))
+                        // A child type reads its parent type's real-time table, because alarms are matched on the parent code (PCode).
+                        var statusConfig = string.IsNullOrWhiteSpace(config.ParentDeviceType) ? config : allDeviceTypes.FirstOrDefault(x => x.DeviceType == config.ParentDeviceType);
+                        if (statusConfig != null)
                         {
-                            statusTableList.Add($"select 设备编码 from {config.RealTimeTableName} where 是否在线=1 ");
+                            statusTableList.Add($"select 设备编码 from {statusConfig.RealTimeTableName} where 是否在线=1 ");
                         }
                     }
-                    statuSql = $" inner join ({string.Join(" union ", statusTableList)}) status on status.设备编码 = sta.PCode";
+                    if (statusTableList.Count > 0)
+                        statuSql = $" inner join ({string.Join(" union ", statusTableList)}) status on status.设备编码 = sta.PCode";
                 }
             }
             List<int> levels = new List<int>();
@@ -730,12 +734,14 @@ namespace Panda.Monitor.ApplicationCore
                 List<string> statusTableList = new List<string>();
                 foreach (var config in configs)
                 {
-                    if (string.IsNullOrWhiteSpace(config.ParentDeviceType))
+                    var statusConfig = string.IsNullOrWhiteSpace(config.ParentDeviceType) ? config : allDeviceTypes.FirstOrDefault(x => x.DeviceType == config.ParentDeviceType);
+                    if (statusConfig != null)
                     {
-                        statusTableList.Add($"select 设备编码 from {config.RealTimeTableName} where 是否在线=1 ");
+                        statusTableList.Add($"select 设备编码 from {statusConfig.RealTimeTableName} where 是否在线=1 ");
                     }
                 }
-                statuSql = $" inner join ({string.Join(" union ", statusTableList)}) status on status.设备编码 = sta.PCode";
+                if (statusTableList.Count > 0)
+                    statuSql = $" inner join ({string.Join(" union ", statusTableList)}) status on status.设备编码 = sta.PCode";
             }
             string fieldSql = ""; //筛选字段
             string[] deviceTypes = new string[0];
