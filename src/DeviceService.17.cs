@@ -425,8 +425,9 @@ namespace Panda.Monitor.ApplicationCore
                 }
                 else
                 {
-                    if (24 == model.Alarm)
+                    if (model.Alarm >= 24)
                     {//报警
+                        model.Alarm = 24;
                         model.Offline = 0;
                         model.Online = 0;
                     }
