@@ -43,10 +43,10 @@ namespace Panda.Monitor.ApplicationCore
                     throw new Exception("未找到当前台账信息");
                 }
 
-                // The sort field is accepted only if the current account table has that column;
-                // otherwise every branch selects an empty string as 顺序 so all unioned selects keep
-                // the same column list.
-                if (!string.IsNullOrWhiteSpace(query.sortFields) && await _dapperService.ExistColumn(config.AccountTableName, query.sortFields))
+                // The sort field is accepted only if every account table the select reads has that
+                // column; otherwise every branch selects an empty string as 顺序 so all unioned
+                // selects keep the same column list.
+                if (!string.IsNullOrWhiteSpace(query.sortFields) && (string.IsNullOrWhiteSpace(query.queryInfo) ? await _dapperService.ExistColumn(config.AccountTableName, query.sortFields) : await ExistColumnInAll(accounts, configs, query.sortFields)))
                 {
                     orderStr = $",Device.{query.sortFields} 顺序";
                 }
@@ -65,7 +65,7 @@ namespace Panda.Monitor.ApplicationCore
                         foreach (string field in query.queryFields.Split(','))
                         {
                             string fieldName = field.Trim();
-                            if (fieldName != "" && await _dapperService.ExistColumn(config.AccountTableName, fieldName))
+                            if (fieldName != "" && await ExistColumnInAll(accounts, configs, fieldName))
                             {
                                 queryFields.Add(fieldName);
                             }
@@ -85,11 +85,11 @@ namespace Panda.Monitor.ApplicationCore
                     else
                     {
                         whereSql1.Append(" and (" + $"Device.设备名称 like '%{queryInfo}%' or B.GUID like '%{queryInfo}%'");
-                        if (await _dapperService.ExistColumn(config.AccountTableName, "SN码"))
+                        if (await ExistColumnInAll(accounts, configs, "SN码"))
                         {
                             whereSql1.Append($" or Device.SN码 like '%{queryInfo}%'");
                         }
-                        if (await _dapperService.ExistColumn(config.AccountTableName, "采集编码"))
+                        if (await ExistColumnInAll(accounts, configs, "采集编码"))
                         {
                             whereSql1.Append($" or Device.采集编码 like '%{queryInfo}%'");
                         }
@@ -157,6 +157,19 @@ namespace Panda.Monitor.ApplicationCore
             // Returns two items: index 0 is the combined SQL, index 1 is the accumulated where
             // text, which the caller can reuse as tempsql.
             return new List<string>() { sql, whereSql1.ToString() };
+        }
+
+        private async Task<bool> ExistColumnInAll(List<AccountFieldParam> accounts, List<IotDeviceTypeConfig> configs, string column)
+        {
+            foreach (var account in accounts)
+            {
+                var accountConfig = configs.First(x => x.DeviceType == account.AName);
+                if (!await _dapperService.ExistColumn(accountConfig.AccountTableName, column))
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         /// <summary>
@@ -350,7 +363,7 @@ namespace Panda.Monitor.ApplicationCore
                         }
                         if (!string.IsNullOrWhiteSpace(config.ParentDeviceType))
                         {
-                            pDic.Add("父设备编码", DBTool.ToString(row["父设备编码"]));
+                            pDic["父设备编码"] = DBTool.ToString(row["父设备编码"]);
                             pDic.Add("父设备名称", DBTool.ToString(row["父设备名称"]));
                         }
                         if (pDic.Count != 0)
