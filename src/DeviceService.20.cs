@@ -178,9 +178,9 @@ namespace Panda.Monitor.ApplicationCore
             if (!string.IsNullOrWhiteSpace(search.code))
             {
                 if (isDeviceTypeChange)
-                    where += "and sta.PCode in @Code";
+                    where += " and sta.PCode in @Code";
                 else
-                    where += "and sta.Code in @Code";
+                    where += " and sta.Code in @Code";
             }
 
             var sortSql = $"StartDate desc";
