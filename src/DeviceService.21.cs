@@ -34,7 +34,7 @@ namespace Panda.Monitor.ApplicationCore
                 var alarmRelieve = await _alarmRelieve.GetListAsync(l => l.StationCode == search.userStationCode || l.CenterCode == search.userStationCode || l.RelievePerson == search.loginer);
                 models = (from l in alarmRelieve
                           where (search.alarmLevel.Length > 0 ? search.alarmLevel.Contains(l.Level.ToString()) : true) &&
-                              (deviceTypes.Any(s => search.DeviceType.Contains(l.DeviceTypeCode))) &&
+                              (deviceTypes.Contains(l.DeviceTypeCode)) &&
                               (search.EquipLedgerCode == null ? true : l.EquipLedgerCode == search.EquipLedgerCode) &&
                               (search.EquipName == null ? true : l.EquipName == search.EquipName) &&
                               (search.DeviceClass == null ? true : l.DeviceClass == search.DeviceClass) &&
@@ -87,7 +87,7 @@ namespace Panda.Monitor.ApplicationCore
                 }
                 if (search.DeviceType.Length > 0)
                 {
-                    result = result.Where(w => search.DeviceType.Contains(w.DeviceTypeCode)).ToList();
+                    result = result.Where(w => deviceTypes.Contains(w.DeviceTypeCode)).ToList();
                 }
                 if (search.EquipLedgerCode != null && search.EquipLedgerCode.Length > 0)
                 {
