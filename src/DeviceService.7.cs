@@ -196,6 +196,7 @@ namespace Panda.Monitor.ApplicationCore
                     }
                 }
             }
+            Dictionary<DNameData, int> outLimitCounts = new Dictionary<DNameData, int>();
             foreach (DataRow row in dt.Rows)
             {
                 string code = DBTool.ToString(row["编码"]);
@@ -215,9 +216,8 @@ namespace Panda.Monitor.ApplicationCore
                 string featureName = DBTool.ToString(row["名称"]) == "" ? DBTool.ToString(row["指标名称"]) : DBTool.ToString(row["名称"]);
                 if (string.IsNullOrEmpty(featureName))
                 {
-                    // An empty name ends the whole row loop, not just this row, so rows after it
-                    // are never processed.
-                    break;
+                    // An empty name skips only this row; rows after it are still processed.
+                    continue;
                 }
                 string type = DBTool.ToString(row["类型"]);
                 #region 2. 存储名称数据
@@ -233,7 +233,7 @@ namespace Panda.Monitor.ApplicationCore
                 }
                 #endregion
                 #region 3. 存储日期数据
-                int num = 0;
+                int num = outLimitCounts.TryGetValue(dName, out int prevNum) ? prevNum : 0;
                 string time = DBTool.ToString(row["日期"]);
                 // A date is stored once per indicator and type; later rows with the same date are
                 // not added again, but the statistics below are still recalculated for every row.
@@ -257,7 +257,7 @@ namespace Panda.Monitor.ApplicationCore
                                     // places, for example 3.14159 with DecimalPoint 2 gives 3.14.
                                     temp.Value = Math.Round(DBTool.ToDouble(row["统计值"], 0), dName.DecimalPoint);
                                 }
-                                // The lower limit is checked only when no upper limit is set; a
+                                // The lower limit is checked independently of the upper limit; a
                                 // null value compares as 0.
                                 if (!string.IsNullOrWhiteSpace(row["阀值上限"].ToString()))
                                 {
@@ -266,7 +266,7 @@ namespace Panda.Monitor.ApplicationCore
                                         num++;
                                     }
                                 }
-                                else if (!string.IsNullOrWhiteSpace(row["阀值下限"].ToString()) && DBTool.ToDouble(row["统计值"], 0) < DBTool.ToDouble(row["阀值下限"], 0))
+                                if (!string.IsNullOrWhiteSpace(row["阀值下限"].ToString()) && DBTool.ToDouble(row["统计值"], 0) < DBTool.ToDouble(row["阀值下限"], 0))
                                 {
                                     num++;
                                 }
@@ -289,7 +289,7 @@ namespace Panda.Monitor.ApplicationCore
                                 num++;
                             }
                         }
-                        else if (!string.IsNullOrWhiteSpace(row["阀值下限"].ToString()) && DBTool.ToDouble(row["统计值"], 0) < DBTool.ToDouble(row["阀值下限"], 0))
+                        if (!string.IsNullOrWhiteSpace(row["阀值下限"].ToString()) && DBTool.ToDouble(row["统计值"], 0) < DBTool.ToDouble(row["阀值下限"], 0))
                         {
                             num++;
                         }
@@ -299,8 +299,8 @@ namespace Panda.Monitor.ApplicationCore
                 }
                 #endregion
                 #region 4. 合格率计算
-                // num counts the out-of-limit readings of the current row only, since it is reset
-                // for every row.
+                // num counts the out-of-limit readings of all rows of this indicator so far.
+                outLimitCounts[dName] = num;
                 int n = 0;
                 //系统总值
                 double sum = 0;
@@ -341,8 +341,8 @@ namespace Panda.Monitor.ApplicationCore
                     dName.Avg_PV = (dName.NameDate.Count > 0) ? Math.Round((sum / n),dName.DecimalPoint) : 0;
                 }
                 // The rate is 100 minus the rounded share of out-of-limit readings among dates;
-                // for example 1 out of 4 dates gives 100 - Math.Round(0.25) = 100.
-                dName.Good_Rate = (dName.NameDate.Count > 0) ? 100 - Math.Round((num / (dName.NameDate.Count * 1.0))) : 100;
+                // for example 1 out of 4 dates gives 100 - Math.Round(25.0) = 75.
+                dName.Good_Rate = (dName.NameDate.Count > 0) ? 100 - Math.Round((num * 100 / (dName.NameDate.Count * 1.0))) : 100;
                 #endregion 
             }
 
