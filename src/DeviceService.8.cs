@@ -159,15 +159,18 @@ public partial class DeviceService : IDeviceService, IScopedAutoDIable, IAutoDIa
         }
         foreach (var item in devices)
         {
-            // These trackers are declared per device, not per sensor. Across all sensors of a
-            // device they hold the latest end and the earliest start seen so far, with the Value
-            // of that segment.
+            // These trackers are reset for each sensor. They hold the latest end and the earliest
+            // start of that sensor's segments, with the Value of that segment.
             string? date = null;
             string? dateStart = null;
             double value = -1;
             double valueStart = -1;
             foreach (var _sensor in item.SensorModel)
             {
+                date = null;
+                dateStart = null;
+                value = -1;
+                valueStart = -1;
                 _sensor.OnTime = Math.Round(_sensor.OnTime, 1);
                 _sensor.OffTime = Math.Round(_sensor.OffTime, 1);
                 _sensor.SensorValue.ForEach(t =>
@@ -207,17 +210,18 @@ public partial class DeviceService : IDeviceService, IScopedAutoDIable, IAutoDIa
                     //当前最后一条数据 当前状态取反
                     if (dd.Value == dd.Status)
                     {
+                        var _oldTime = Convert.ToDateTime(dd.DateTo).Subtract(Convert.ToDateTime(dd.DateFrom)).TotalHours;
                         dd.DateTo = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                         var _time = Convert.ToDateTime(dd.DateTo).Subtract(Convert.ToDateTime(dd.DateFrom)).TotalHours;
                         dd.Time = Math.Round(_time, 2);
                         if (dd.Status == 0 && dd.Value == 0)
                         {
-                            _sensor.OffTime = Math.Round(_time, 2);
+                            _sensor.OffTime = Math.Round(_sensor.OffTime - _oldTime + _time, 2);
                         }
                         else
                     if (dd.Status == 1 && dd.Value == 1)
                         {
-                            _sensor.OnTime = Math.Round(_time, 2);
+                            _sensor.OnTime = Math.Round(_sensor.OnTime - _oldTime + _time, 2);
                         }
 
                         if (!string.IsNullOrWhiteSpace(direction))
@@ -237,6 +241,8 @@ public partial class DeviceService : IDeviceService, IScopedAutoDIable, IAutoDIa
                 else
                 {
                     //添加第一条数据
+                    if (!string.IsNullOrWhiteSpace(dateFrom))
+                    {
                     var _sensorValue1 = new SensorValue();
                     // A leading segment is added that covers the gap from the requested start to
                     // the first recorded start. Its Value is the opposite of the first segment's
@@ -257,6 +263,7 @@ public partial class DeviceService : IDeviceService, IScopedAutoDIable, IAutoDIa
                     if (valueStart == 0)
                     {
                         _sensor.OffTime = _sensor.OffTime + _time1;
+                    }
                     }
                     //添加最后一条数据
                     var _sensorValue2 = new SensorValue();
