@@ -134,7 +134,7 @@ namespace Panda.Monitor.ApplicationCore
                 {
                     psqls.Add($@" select '{conf.DeviceType}' as 设备类型,'' as 父设备类型,'{conf.GroupName}' as 分组名称,'{conf.AccountTableName}' as 台账表名, {mlevel} as mlevel,  
 					    rd.设备名称,rd.设备简称, fl.设备名称 父设备名称,fl.设备简称 父设备简称{collectColumnName},rd.编码,rd.父设备编码,rd.坐标位置,rd.录入时间,rd.设备分类,sta.GUID,sta.ID stationID, AddrSchemeID PointAddressID
-					    {orderStr}     
+					    {orderStr.Replace(",", ",rd.")}     
 					    from {parentConf.AccountTableName} fl  
 					    right join {conf.AccountTableName} rd  on fl.编码=rd.父设备编码   
 					   left join scada_station sta on rd.编码=sta.CODE  where {SqlFunctionHelper.ISNULL("rd.是否删除", "0")}=0 {queryAppend}");
@@ -148,7 +148,7 @@ namespace Panda.Monitor.ApplicationCore
                         {
                             psqls.Add($@"select '{conf.DeviceType}' as 设备类型,'{conf.ParentDeviceType}' as 父设备类型,'{conf.GroupName}' as 分组名称,'{conf.AccountTableName}' as 台账表名, {mlevel} as mlevel, 
 					    rd.设备名称,rd.设备简称, fl.设备名称 父设备名称,fl.设备简称 父设备简称{collectColumnName}, rd.编码,rd.父设备编码,rd.坐标位置,rd.录入时间,rd.设备分类,sta.GUID,sta.ID stationID, AddrSchemeID PointAddressID 
-					    {orderStr}                               
+					    {orderStr.Replace(",", ",rd.")}                               
 					    from {conf.AccountTableName}  rd 
                         left join {parentConf.AccountTableName} fl  on fl.编码=rd.父设备编码 
 					   left  join scada_station sta on rd.编码=sta.CODE  where {SqlFunctionHelper.ISNULL("rd.是否删除", "0")}=0 {queryAppend}");
@@ -157,7 +157,7 @@ namespace Panda.Monitor.ApplicationCore
                         {
                             psqls.Add($@"select '{conf.DeviceType}' as 设备类型,'{conf.ParentDeviceType}' as 父设备类型,'{conf.GroupName}' as 分组名称,'{conf.AccountTableName}' as 台账表名, {mlevel} as mlevel, 
 					    rd.设备名称,rd.设备简称, '' 父设备名称,'' 父设备简称{collectColumnName}, rd.编码,rd.父设备编码,rd.坐标位置,rd.录入时间,rd.设备分类,sta.GUID,sta.ID stationID, AddrSchemeID PointAddressID 
-					    {orderStr}                               
+					    {orderStr.Replace(",", ",rd.")}                               
 					    from {conf.AccountTableName}  rd 
 					   left  join scada_station sta on rd.编码=sta.CODE  where {SqlFunctionHelper.ISNULL("rd.是否删除", "0")}=0 {queryAppend}");
                         }
@@ -169,7 +169,7 @@ namespace Panda.Monitor.ApplicationCore
                         {
                             csqls.Add($@"select '{conf.DeviceType}' as 设备类型,'{conf.ParentDeviceType}' as 父设备类型,'{conf.GroupName}' as 分组名称,'{conf.AccountTableName}' as 台账表名, {mlevel} as mlevel, 
 					    rd.设备名称,rd.设备简称, fl.设备名称 父设备名称,fl.设备简称 父设备简称{collectColumnName}, rd.编码,rd.父设备编码,rd.坐标位置,rd.录入时间,rd.设备分类,sta.GUID,sta.ID stationID, AddrSchemeID PointAddressID 
-					    {orderStr}
+					    {orderStr.Replace(",", ",rd.")}
 					    from {conf.AccountTableName}  rd 
                         left join {parentConf.AccountTableName} fl  on fl.编码=rd.父设备编码 
 					   left  join scada_station sta on rd.编码=sta.CODE  where {SqlFunctionHelper.ISNULL("rd.是否删除", "0")}=0 ");
@@ -178,7 +178,7 @@ namespace Panda.Monitor.ApplicationCore
                         {
                             csqls.Add($@"select '{conf.DeviceType}' as 设备类型,'{conf.ParentDeviceType}' as 父设备类型,'{conf.GroupName}' as 分组名称,'{conf.AccountTableName}' as 台账表名, {mlevel} as mlevel, 
 					    rd.设备名称,rd.设备简称, '' 父设备名称,'' 父设备简称{collectColumnName}, rd.编码,rd.父设备编码,rd.坐标位置,rd.录入时间,rd.设备分类,sta.GUID,sta.ID stationID, AddrSchemeID PointAddressID 
-					    {orderStr}
+					    {orderStr.Replace(",", ",rd.")}
 					    from {conf.AccountTableName}  rd 
 					   left  join scada_station sta on rd.编码=sta.CODE  where {SqlFunctionHelper.ISNULL("rd.是否删除", "0")}=0 ");
                         }
@@ -241,10 +241,10 @@ namespace Panda.Monitor.ApplicationCore
                     msql = _dapperService.GetPageSql(tSql, query.SortFields, query.pageIndex, query.pageSize);
 
                 }
-                string cols = orderStr;
-                if (!cols.Contains("采集编码"))
+                string cols = "";
+                if (!orderStr.Contains("采集编码"))
                     cols += ",采集编码";
-                if (!cols.Contains("顺序"))
+                if (!orderStr.Contains("顺序"))
                     cols += ",顺序";
 
                 msql = "select 设备类型,父设备类型,分组名称,台账表名,mlevel,设备名称,设备简称,父设备名称,父设备简称 " + cols + ",编码,父设备编码,坐标位置,录入时间,设备分类"
@@ -257,6 +257,10 @@ namespace Panda.Monitor.ApplicationCore
                 if (query.IsTop == true)
                 {
                     msql = ConfigHelper.WorkflowDbType == DBType.SqlServer ? "select Top 500 * from (" + psql + ") T where " + queryWhere : "select * from (" + psql + ") T where " + queryWhere + " limit 0, 500";
+                }
+                else
+                {
+                    msql = "select * from (" + psql + ") T where " + queryWhere;
                 }
 
 
