@@ -473,7 +473,7 @@ namespace Panda.Monitor.ApplicationCore
                 //入库的sql数据
                 if (type.Equals("update"))
                 {
-                    sql.Add($@"update {HistoryTableName} set {row.SensorName} = {row.PV}
+                    sql.Add($@"update {HistoryTableName} set {row.SensorName} = '{EscapeSql(row.PV)}'
                         where 采集时间 = '{EscapeSql(row.PT)}' and 设备编码 = '{EscapeSql(deviceCode)}'");
                 }
                 else if (type.Equals("insert"))
