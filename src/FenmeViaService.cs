@@ -70,10 +70,13 @@ namespace Panda.Monitor.ApplicationCore
                         sqlList.Add(sqlStr);
                     }
                 }
-                // If no type has card points the list is empty and the joined SQL is an empty
-                // string.
-                var devicedt = await _dapperService.QueryAsync(string.Join(" union ", sqlList));
+                // If no type has card points the list is empty and an empty result is returned.
                 List<DeviceTypeInfo> tables = new List<DeviceTypeInfo>();
+                if (sqlList.Count == 0)
+                {
+                    return tables;
+                }
+                var devicedt = await _dapperService.QueryAsync(string.Join(" union ", sqlList));
                 if (devicedt == null || devicedt.Rows.Count < 1)
                 {
                     return tables;
@@ -105,7 +108,7 @@ namespace Panda.Monitor.ApplicationCore
                         {
                             // FOR JSON AUTO nests the joined realtime row under the "水质" alias,
                             // which is why each device's item holds a "水质" array.
-                            List<Dictionary<string, object>> res = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(dataRow["result"].ToString());
+                            List<Dictionary<string, object>> res = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(dataRow["result"].ToString()) ?? new List<Dictionary<string, object>>();
                             List<Dictionary<string, string>> xinxis = new List<Dictionary<string, string>>();
                             foreach (Dictionary<string, object> item in res)
                             {
