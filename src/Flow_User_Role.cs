@@ -21,11 +21,11 @@ namespace Panda.Monitor.ApplicationCore
         /// <summary>
         /// 角色ID,主键，外键，关联到Flow_Groups属性ID
         /// </summary>
-        [SugarColumn(IsOnlyIgnoreUpdate = true)]
+        [SugarColumn(IsPrimaryKey = true, IsOnlyIgnoreUpdate = true)]
         [ForeignKey("Flow_Groups")]
         public int 机构ID { get; set; }
         /// <summary>
-        /// Navigation objects for 用户ID and 机构ID. Only 用户ID is marked as primary key for SqlSugar,
+        /// Navigation objects for 用户ID and 机构ID. 用户ID and 机构ID together form the primary key for SqlSugar,
         /// and both keys are left out of updates.
         /// </summary>
         public Flow_Users User { get; set; }
