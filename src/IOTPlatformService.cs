@@ -60,7 +60,7 @@ namespace Panda.Monitor.ApplicationCore
             // identifiers.
             pAccountTables.AddRange(pAccounts.Select(x => x.AccountTableName));
 
-            sqlAccount = " select distinct 台账表名, 设备类型 from 配置_物联设备类型配置表 where (台账表名 is not null or 台账表名 != '') and 父类型名称 in @accountTypes";
+            sqlAccount = " select distinct 台账表名, 设备类型 from 配置_物联设备类型配置表 where (台账表名 is not null and 台账表名 != '') and 父类型名称 in @accountTypes";
             var dResult = await _dapperService.QueryAsync(sqlAccount, new { accountTypes = accountTypes.ToStringArray() });
             //该父设备类型的数据记录的台账表
             foreach (DataRow typeRow in dResult.Rows)
@@ -110,7 +110,7 @@ namespace Panda.Monitor.ApplicationCore
             // 检索父设备
             if (userID > 0 & userAccess || !string.IsNullOrWhiteSpace(queryWhere))
             {
-                deviceTs = await _dapperService.QueryAsync<DeviceT>($"select DISTINCT 设备名称,编码 from ({mainSql}) k {pPermissionSql}", new { queryWhere = "%" + queryWhere + "%" });
+                deviceTs = string.IsNullOrWhiteSpace(mainSql) ? Enumerable.Empty<DeviceT>() : await _dapperService.QueryAsync<DeviceT>($"select DISTINCT 设备名称,编码 from ({mainSql}) k {pPermissionSql}", new { queryWhere = "%" + queryWhere + "%" });
                 if (!deviceTs.Any())
                 {
                     return new PagedList<DeviceControlInfo>(result, pageIndex, pageSize, 0);
@@ -191,7 +191,7 @@ namespace Panda.Monitor.ApplicationCore
                 {
                     k.Add($" select CASE WHEN ISNULL(设备简称,'') != '' THEN 设备简称 ELSE 设备名称 END AS 设备名称,编码 from {pAccountTables[i]} where ISNULL(是否删除,0) != 1 ");
                 }
-                deviceTs = await _dapperService.QueryAsync<DeviceT>($"select * from ({string.Join(" \n union \n", k)}) k where k.编码 in ('{string.Join("','", pCodes.Select(EscapeSql))}')");
+                deviceTs = k.Count == 0 ? Enumerable.Empty<DeviceT>() : await _dapperService.QueryAsync<DeviceT>($"select * from ({string.Join(" \n union \n", k)}) k where k.编码 in ('{string.Join("','", pCodes.Select(EscapeSql))}')");
             }
 
             for (int i = 0; i < cAccountTables.Count; i++)
@@ -199,12 +199,13 @@ namespace Panda.Monitor.ApplicationCore
                 cSqls.Add($" (select CASE WHEN ISNULL(设备简称,'') != '' THEN 设备简称 ELSE 设备名称 END AS 设备名称, 编码,父设备编码 from {cAccountTables[i]} where ISNULL(是否删除,0) != 1\r\n                                    and 父设备编码 in ('{string.Join("','", pCodes.Select(EscapeSql))}')) ");
             }
             var cMainSql2 = string.Join(" \n union \n", cSqls);
-            if (!string.IsNullOrWhiteSpace(cMainSql2))
+            if (!string.IsNullOrWhiteSpace(cMainSql2) && !string.IsNullOrWhiteSpace(mainSql))
             {
                 // The leading "union" lets the child selects follow the parent select inside the
                 // account subquery in t1.
                 cMainSql2 = "union  " + cMainSql2 + " ";
             }
+            var pAccountSql = string.IsNullOrWhiteSpace(mainSql) ? "" : $"select * from ( {mainSql}) k where k.编码 in ('{string.Join("','", pCodes.Select(EscapeSql))}')";
             // The left joins keep devices that have no station, sensor or writable point. Those
             // rows arrive with a null 数据源地址 and add a device without any control entry.
             var t1 = $@"select * from (
@@ -214,7 +215,7 @@ namespace Panda.Monitor.ApplicationCore
 	                        point.数据源地址, point.是否写入 
 	                        from 
 	                        (
-	                          select * from ( {mainSql}) k where k.编码 in ('{string.Join("','", pCodes.Select(EscapeSql))}') {cMainSql2} 
+	                          {pAccountSql} {cMainSql2} 
 	                        ) account 
 	                        left join  (select * from SCADA_Station where ISNULL(是否删除,0) != 1) sta on sta.CODE = account.编码
                             left join (select * from SCADA_Sensor where ISNULL(是否删除,0) != 1) sen on sen.StationID = sta.ID 
