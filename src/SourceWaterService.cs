@@ -398,16 +398,16 @@ namespace Panda.Monitor.ApplicationCore
 
             #region 计算每日变化率
             // Whole days between the full DateFrom and DateTo strings, while the query above uses
-            // only their first 10 characters. If both fall on the same day, day is 0, and dividing
-            // a double by zero gives Infinity or NaN instead of throwing.
+            // only their first 10 characters. If both fall on the same day, day is 0 and no daily
+            // rate is computed.
             int day = (DateTime.Parse(param.DateTo) - DateTime.Parse(param.DateFrom)).Days;
-            if (result.Sub_DynamicWater.HasValue)
+            if (result.Sub_DynamicWater.HasValue && day != 0)
                 result.Rate_DynamicWater = Math.Round(result.Sub_DynamicWater.Value / day, 2);
             //静水位每日变化率
-            if (result.Sub_StaticWater.HasValue)
+            if (result.Sub_StaticWater.HasValue && day != 0)
                 result.Rate_StaticWater = Math.Round(result.Sub_StaticWater.Value / day, 2);
             //水位降深每日变化率
-            if (result.Sub_SubWater.HasValue)
+            if (result.Sub_SubWater.HasValue && day != 0)
                 result.Rate_SubWater = Math.Round(result.Sub_SubWater.Value / day, 2);
             #endregion 
 
