@@ -546,7 +546,7 @@ namespace Panda.Monitor.ApplicationCore
                 if (!string.IsNullOrWhiteSpace(downUrl))
                 {
                     var siteCode = await _businessService.GetSysConfigurateValue("SiteCode");
-                    downUrl = downUrl + "/pandavms/camera/list?site-code=" + siteCode + "&startTime=" + Tools.ToTimeString(dateFrom, "yyyy-MM-dd HH:mm:ss") + "&endTime=" + Tools.ToTimeString(dateTo, "yyyy-MM-dd HH:mm:ss") + "&factory=" + subclass + "&name=" + name;
+                    downUrl = downUrl + "/pandavms/camera/list?site-code=" + siteCode + "&startTime=" + Tools.ToTimeString(dateFrom, "yyyy-MM-dd HH:mm:ss") + "&endTime=" + Tools.ToTimeString(dateTo, "yyyy-MM-dd HH:mm:ss") + "&factory=" + Uri.EscapeDataString(subclass ?? "") + "&name=" + Uri.EscapeDataString(name ?? "");
                     var result = HttpHelper.HttpGet(downUrl, "", out string exceptionMsg);
                     logBuilder.AppendLine("视频调用地址：" + downUrl);
                     if (!string.IsNullOrWhiteSpace(result) && string.IsNullOrWhiteSpace(exceptionMsg))
@@ -611,7 +611,7 @@ namespace Panda.Monitor.ApplicationCore
                     string sourceId = type == "平台" ? subclass : "";
                     string queryInfo = type == "平台" || string.IsNullOrWhiteSpace(type) ? name : "";
                     logBuilder.AppendLine("平台调用地址：" + downUrl + "/DLTask/GetTaskList");
-                    var result = HttpHelper.HttpGet(downUrl + $"/DLTask/GetTaskList?QueryInfo={queryInfo}&SourceId={sourceId}&PageSize={pageSize1}&Current={index1}&dateFrom={Tools.ToTimeString(dateFrom, "yyyy-MM-dd HH:mm:ss")}&dateTo={Tools.ToTimeString(dateTo, "yyyy-MM-dd HH:mm:ss")}&userID={userID}&userAccess={userAccess}"
+                    var result = HttpHelper.HttpGet(downUrl + $"/DLTask/GetTaskList?QueryInfo={Uri.EscapeDataString(queryInfo ?? "")}&SourceId={Uri.EscapeDataString(sourceId ?? "")}&PageSize={pageSize1}&Current={index1}&dateFrom={Tools.ToTimeString(dateFrom, "yyyy-MM-dd HH:mm:ss")}&dateTo={Tools.ToTimeString(dateTo, "yyyy-MM-dd HH:mm:ss")}&userID={userID}&userAccess={userAccess}"
                         , "", out string exc);
                     if (!string.IsNullOrWhiteSpace(result) && string.IsNullOrWhiteSpace(exc))
                     {
