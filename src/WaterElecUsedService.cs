@@ -710,13 +710,13 @@ namespace Panda.Monitor.ApplicationCore
             switch (param.dateType)
             {
                 case "year":
-                    filter += " and 统计周期 = '月' and 统计时间 >=@dateFrom and 统计时间 <= @dateTo and 统计类型 = 'Sub'";
+                    filter += " and 统计周期 = '月' and 统计时间 >= SUBSTRING(@dateFrom,1,7) and 统计时间 <= SUBSTRING(@dateTo,1,7) and 统计类型 = 'Sub'";
                     break;
                 case "day":
-                    filter += " and 统计周期='小时' and 统计时间 >=@dateFrom and 统计时间 <= @dateTo and 统计类型 = 'Sub'";
+                    filter += " and 统计周期='小时' and 统计时间 >= SUBSTRING(@dateFrom,1,13) and 统计时间 <= SUBSTRING(@dateTo,1,13) and 统计类型 = 'Sub'";
                     break;
                 default:
-                    filter += " and 统计周期='日' and 统计时间 >=@dateFrom and 统计时间 <= @dateTo and 统计类型 = 'Sub'";
+                    filter += " and 统计周期='日' and 统计时间 >= SUBSTRING(@dateFrom,1,10) and 统计时间 <= SUBSTRING(@dateTo,1,10) and 统计类型 = 'Sub'";
                     break;
             }
             if (!string.IsNullOrWhiteSpace(param.queryInfo))
@@ -751,7 +751,7 @@ namespace Panda.Monitor.ApplicationCore
                       where ISNULL(sta.是否删除,0)=0 and ISNULL(sen.是否删除,0)=0 and sta.LedgerTable='" + config.AccountTableName + @"'
                       and ISNULL(ah.是否删除,0)=0 and ah.反馈ID is null and ah.备注 is null and ISNULL(b.是否删除,0)=0 and b.是否启用=1
                       " + alarmFilter + @" group by sta.Code
-                      union
+                      union all
                      select sta.Code,count(ah.ID) Num from SCADA_Station sta 
                       left join SCADA_Station staS on sta.ID = staS.PID
                       left join SCADA_Sensor sen on staS.ID = sen.stationID
@@ -918,17 +918,17 @@ namespace Panda.Monitor.ApplicationCore
             switch (param.dateType)
             {
                 case "year":
-                    filter += " and 统计周期 = '月' and 统计时间 >=@dateFrom and 统计时间 <= @dateTo and 统计类型 = 'Sub'";
+                    filter += " and 统计周期 = '月' and 统计时间 >= SUBSTRING(@dateFrom,1,7) and 统计时间 <= SUBSTRING(@dateTo,1,7) and 统计类型 = 'Sub'";
                     dateStr = @"SELECT SUBSTRING(CONVERT(varchar,DATEADD(MONTH,number,@dateFrom),120),1,7) AS 日期                                                                               
                               FROM master..spt_values WHERE TYPE = 'P' AND DATEADD(MONTH,number,@dateFrom) <= @dateTo";
                     break;
                 case "day":
-                    filter += " and 统计周期='小时' and 统计时间 >=@dateFrom and 统计时间 <= @dateTo and 统计类型 = 'Sub'";
+                    filter += " and 统计周期='小时' and 统计时间 >= SUBSTRING(@dateFrom,1,13) and 统计时间 <= SUBSTRING(@dateTo,1,13) and 统计类型 = 'Sub'";
                     dateStr = @"SELECT SUBSTRING(CONVERT(varchar,DATEADD(HOUR,number,@dateFrom),120),1,13) AS 日期                                                                               
                               FROM master..spt_values WHERE TYPE = 'P' AND DATEADD(HOUR,number,@dateFrom) <=  @dateTo";
                     break;
                 default:
-                    filter += " and 统计周期='日' and 统计时间 >=@dateFrom and 统计时间 <= @dateTo and 统计类型 = 'Sub'";
+                    filter += " and 统计周期='日' and 统计时间 >= SUBSTRING(@dateFrom,1,10) and 统计时间 <= SUBSTRING(@dateTo,1,10) and 统计类型 = 'Sub'";
                     dateStr = @"SELECT SUBSTRING(CONVERT(varchar,DATEADD(DAY,number,@dateFrom),120),1,10) AS 日期                                                                               
                               FROM master..spt_values WHERE TYPE = 'P' AND DATEADD(DAY,number,@dateFrom) <=  @dateTo";
                     break;
