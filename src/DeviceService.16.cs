@@ -100,18 +100,21 @@ namespace Panda.Monitor.ApplicationCore
                 //离线查询
                 List<string> onlineSql = new List<string>();
 
+                var allDeviceTypes = await GetDeviceTypeConfigList();
                 foreach (var item in configs)
                 {
-                    if (string.IsNullOrWhiteSpace(item.ParentDeviceType))
+                    // A child type reads its parent type's real-time table, because alarms are matched on the parent code (PCode).
+                    var statusConfig = string.IsNullOrWhiteSpace(item.ParentDeviceType) ? item : allDeviceTypes.FirstOrDefault(w => w.DeviceType == item.ParentDeviceType);
+                    if (statusConfig != null)
                     {
-                        onlineSql.Add($"select 设备编码 from {item.RealTimeTableName} where 是否在线=1 ");
+                        onlineSql.Add($"select 设备编码 from {statusConfig.RealTimeTableName} where 是否在线=1 ");
                     }
 
                 }
-                // With priority "离线", only devices whose root-type real-time table has 是否在线=1 are
-                // kept. If no config has an empty ParentDeviceType, the join list is empty and the
-                // generated SQL is invalid.
-                statuSql = $" inner join ({string.Join(" union ", onlineSql)}) status on status.设备编码 = sta.PCode";
+                // With priority "离线", only devices whose parent-type real-time table has 是否在线=1 are
+                // kept.
+                if (onlineSql.Count > 0)
+                    statuSql = $" inner join ({string.Join(" union ", onlineSql)}) status on status.设备编码 = sta.PCode";
             }
 
             //sta查询条件---站点名称查询条件
@@ -168,7 +171,7 @@ namespace Panda.Monitor.ApplicationCore
                            )Alarm
                            inner join (
                              select Sta.* from (
-                             select sta.Code,sta.ID,acc.设备名称 Name,isnull(psta.Id,sta.Id) as PId,pAcc.编码 as PCode, isnull(pAcc.设备名称,'') PName,acc.详细地址
+                             select sta.Code,sta.ID,acc.设备名称 Name,isnull(psta.Id,sta.Id) as PId,isnull(acc.父设备编码,acc.编码) as PCode, isnull(pAcc.设备名称,'') PName,acc.详细地址
                              from SCADA_Station sta 
                              JOIN ({acAllSql}) acc ON sta.Code = acc.编码
                              left join ({acAllSql}) pAcc on acc.父设备编码 = pAcc.编码
