@@ -370,6 +370,7 @@ namespace Panda.Monitor.ApplicationCore
 					queryNameList.Add(item.Name);
 				}
 			}
+			Dictionary<DNameData, int> alarmNums = new Dictionary<DNameData, int>();
 			foreach (DataRow dr in dataTable.Rows)
 			{
 				//设备主表信息
@@ -399,7 +400,7 @@ namespace Panda.Monitor.ApplicationCore
 				}
 
 				//时间对应的统计值
-				int alarmNum = 0;
+				int alarmNum = alarmNums.TryGetValue(nameData, out int prevNum) ? prevNum : 0;
 				string time = DBTool.ToString(dr["日期"]);
 				NameData data = nameData.NameDate.Find(a => a.Time == time);
 				// Rows with an empty date still register the device and metric but add no point.
@@ -417,12 +418,10 @@ namespace Panda.Monitor.ApplicationCore
 							{
 								data.Value = Math.Round(dr["统计值"].ToDouble(0), nameData.DecimalPoint);
 							}
-							// The upper limit is checked first; when it is set, the lower limit is
-							// never checked for that row.
+							// The upper limit is checked first, then the lower limit.
 							if (!string.IsNullOrWhiteSpace(dr["阀值上限"].ToString()))
 							{
 								if (dr["统计值"].ToDouble() > dr["阀值上限"].ToDouble()){alarmNum += 1; }
-								break;
 							}
 							if (!string.IsNullOrWhiteSpace(dr["阀值下限"].ToString()))
 							{
@@ -465,9 +464,9 @@ namespace Panda.Monitor.ApplicationCore
 				{
 					nameData.Avg_PV = nameData.NameDate.Count > 0 ? Math.Round(sum / num, nameData.DecimalPoint) : 0;
 				}
-				// Example: one alarm over 4 dates gives 100 - round(0.25) = 100, so a single alarm
-				// only lowers the rate when there are at most two dates.
-				nameData.Good_Rate = nameData.NameDate.Count > 0 ? 100 - Math.Round(alarmNum/(nameData.NameDate.Count * 1.0)) : 100;
+				// Example: one alarm over 4 dates gives 100 - round(25.0) = 75.
+				alarmNums[nameData] = alarmNum;
+				nameData.Good_Rate = nameData.NameDate.Count > 0 ? 100 - Math.Round(alarmNum * 100 / (nameData.NameDate.Count * 1.0)) : 100;
 			}
 
 			response.ForEach(equip =>
