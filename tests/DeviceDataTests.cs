@@ -25,6 +25,8 @@ namespace Panda.Monitor.Tests
             Assert.Equal("二供泵房", node.DeviceType);
             Assert.Equal(new[] { "BF001", "BF002" }, node.DeviceList.Select(d => d.Code).OrderBy(c => c));
             Assert.Equal(0, (await fixture.Get<IDeviceService>().DeviceTree(new Q_DeviceTree { DeviceTypes = "无此类型", pageIndex = 1, pageSize = 20 })).TotalCount);
+            var unpaged = await fixture.Get<IDeviceService>().DeviceTree(new Q_DeviceTree { DeviceTypes = "二供泵房", IsTop = false });
+            Assert.Equal(2, Assert.Single(unpaged.list).DeviceList.Count);
         }
 
         [Fact]
@@ -67,6 +69,22 @@ namespace Panda.Monitor.Tests
             await fixture.Sql("UPDATE [设备_台账_加压泵站子] SET [父设备编码] = 'JY001'");
             var child = await fixture.Get<IDeviceService>().DeviceRealInfo(new Q_DeviceRealInfo { accountFieldParams = new List<AccountFieldParam> { new AccountFieldParam { AName = "加压泵站子" } }, pageIndex = 1, pageSize = 10 });
             Assert.Contains("\"父设备名称\":\"JY001号加压泵站\"", Assert.Single(child.list).Properties);
+
+            // a search field that only one of the unioned ledgers has falls back to the name search
+            await fixture.AddDeviceType("调压泵站", new[] { "出水压力", "进水压力" }, new[] { "TY001" });
+            await fixture.Sql("ALTER TABLE [设备_台账_调压泵站] ADD [品牌] nvarchar(50)");
+            var found = await fixture.Get<IDeviceService>().DeviceRealInfo(new Q_DeviceRealInfo
+            {
+                accountFieldParams = new List<AccountFieldParam> { new AccountFieldParam { AName = "加压泵站" }, new AccountFieldParam { AName = "调压泵站" } },
+                queryInfo = "泵站", queryFields = "品牌", pageIndex = 1, pageSize = 10,
+            });
+            Assert.Equal(new[] { "JY001", "JY002", "TY001" }, found.list.Select(d => d.Code).OrderBy(c => c));
+
+            // named indicators only, not the type's merged ones besides
+            await fixture.Sql("UPDATE [SCADA_SensorType] SET [Format] = '合并' WHERE [Name] = '进水压力'");
+            await fixture.Sql("INSERT INTO [配置_设备监控模型配置表] ([设备类型], [列表指标]) VALUES ('调压泵站', '出水压力')");
+            var named = await fixture.Get<IDeviceService>().GetDeviceRealInfo(new DeviceRealInfoSearch { param = new List<DeviceFieldParam> { new DeviceFieldParam { deviceType = "调压泵站", normName = "列表指标" } }, pageIndex = 1, pageSize = 10 });
+            Assert.Equal(new[] { "出水压力" }, Assert.Single(named.list).DataList.Select(d => d.DName));
         }
 
         [Fact]
@@ -129,6 +147,9 @@ namespace Panda.Monitor.Tests
                 INSERT INTO [报警_记录表] ([方案ID], [配置ID], [Code], [SensorID], [开始时间], [结束时间], [报警内容], [是否删除])
                 SELECT (SELECT MAX([Id]) FROM [报警_方案配置表]), (SELECT MAX([ID]) FROM [报警_设备类型配置表]), 'YL001', n.[ID], '2024-05-01 01:00', '2024-05-01 01:30', '压力高', 0
                 FROM [SCADA_Sensor] n JOIN [SCADA_Station] s ON s.[ID] = n.[StationID] WHERE s.[Code] = 'YL001'");
+            // an alarm wholly after the requested range stays out of the curve
+            await fixture.Sql(@"INSERT INTO [报警_记录表] ([方案ID], [配置ID], [Code], [SensorID], [开始时间], [结束时间], [报警内容], [是否删除])
+                SELECT [方案ID], [配置ID], [Code], [SensorID], '2024-05-02 01:00', '2024-05-02 01:30', '次日压力低', 0 FROM [报警_记录表] WHERE [Code] = 'YL001'");
             var service = fixture.Get<IDeviceService>();
 
             var stream = new List<AcrossTableAbout> { new AcrossTableAbout { stationCode = "YL001", sensors = "出水压力", pointVersions = "压力监测", dateFrom = "2024-05-01 00:00", dateTo = "2024-05-01 02:00" } };
@@ -238,6 +259,13 @@ namespace Panda.Monitor.Tests
 
             var hours = await service.GetRunHourDataReport("水厂", "SC001", "出水压力", "Avg");
             Assert.Equal(0.33, Assert.Single(hours).Value);
+
+            // one of two days below the lower limit: half the readings are good
+            await fixture.Sql("UPDATE [PointAddressEntry] SET [阀值上限] = 0.5, [阀值下限] = 0.2 WHERE [名称] = '出水压力' AND [版本id] = (SELECT [Id] FROM [PointAddress] WHERE [FName] = '水厂点表')");
+            await AddStat("水厂", "SC001", "出水压力", "日", "Avg", "2024-05-01", 0.1);
+            Q_DeviceReport TwoDays() { var q = Query("出水压力", "Avg"); q.DateTo = "2024-05-02"; return q; }
+            Assert.Equal(50, Assert.Single(Assert.Single((await service.EquipmentDataReportV2(TwoDays())).list).dNameDataList).Good_Rate);
+            Assert.Equal(50, Assert.Single(Assert.Single((await service.EquipmentDataReport(TwoDays())).list).dNameDataList).Good_Rate);
         }
 
         [Fact]
@@ -336,6 +364,15 @@ namespace Panda.Monitor.Tests
             Assert.Equal(new[] { 8.0, 2, 4 }, pump.SensorValue.Take(3).Select(v => v.Time));
             Assert.Equal(10, pump.OnTime);
             Assert.Equal(("2024-05-02 00:00:00", 10.0, 14.0), (pump.SensorValue.Last().DateTo, pump.SensorValue.Last().Time, pump.OffTime));
+
+            // a second pump that stopped reporting earlier keeps its own last segment
+            await fixture.Sql(@"INSERT INTO [数据_触发_数据表] ([设备编码], [触发器配置ID], [指标名称], [实时值], [开始时间], [结束时间], [持续时长], [起始状态]) VALUES
+                ('TS001', 2, '2#泵状态', 1, '2024-05-01 09:00', '2024-05-01 12:00', 10800, 1)");
+            var pumps = Assert.Single(await fixture.Get<IDeviceService>().GetDeviceSensorStatus("提升泵站", "TS001", null, "2024-05-01 00:00:00", "2024-05-02 00:00:00", null, 0, false, null)).SensorModel;
+            Assert.Equal("2024-05-01 12:00:00", pumps.Single(s => s.SensorName == "2#泵状态").SensorValue.Last().DateFrom);
+            // no date window: no leading segment
+            var open = Assert.Single(await fixture.Get<IDeviceService>().GetDeviceSensorStatus("提升泵站", "TS001", "1#泵状态", null, null, null, 0, false, null));
+            Assert.Equal("2024-05-01 08:00:00", open.SensorModel.Single().SensorValue.First().DateFrom);
         }
 
         [Fact]
