@@ -27,6 +27,9 @@ namespace Panda.Monitor.Tests
             Assert.Equal(0, (await fixture.Get<IDeviceService>().DeviceTree(new Q_DeviceTree { DeviceTypes = "无此类型", pageIndex = 1, pageSize = 20 })).TotalCount);
             var unpaged = await fixture.Get<IDeviceService>().DeviceTree(new Q_DeviceTree { DeviceTypes = "二供泵房", IsTop = false });
             Assert.Equal(2, Assert.Single(unpaged.list).DeviceList.Count);
+            await fixture.AddDeviceType("二供水泵", new[] { "频率" }, new[] { "BF001-1" }, "二供泵房");
+            var sorted = await fixture.Get<IDeviceService>().DeviceTree(new Q_DeviceTree { DeviceTypes = "二供泵房", GetChild = true, SortFields = "顺序 desc", pageIndex = 1, pageSize = 20 });
+            Assert.Equal(2, sorted.list.Single(n => n.DeviceType == "二供泵房").DeviceList.Count);
         }
 
         [Fact]
