@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Microsoft.Extensions.Caching.Memory;
 using NPOI.HSSF.UserModel;
 using Panda.Common;
 using Panda.Monitor.ApplicationCore;
@@ -92,6 +93,14 @@ namespace Panda.Monitor.Tests
             await fixture.AddDictionary("二供全生命周期配置关系", "设备维修", "维修");
         }
 
+        /// <summary>Takes a device type added by a test out of the catalogue again (J16 lists every type).</summary>
+        private async Task RemoveDeviceType(string type)
+        {
+            await fixture.Sql("DELETE FROM [配置_物联设备类型配置表] WHERE [设备类型] = @type; DELETE FROM [SCADA_Station] WHERE [LedgerTable] = @ledger",
+                new { type, ledger = "设备_台账_" + type });
+            ((MemoryCache)fixture.Get<IMemoryCache>()).Clear();
+        }
+
         [Fact]
         public async Task J13_OperationLogsNameTheUnitUnderItsPumpRoom()
         {
@@ -139,6 +148,14 @@ namespace Panda.Monitor.Tests
             var unit = Assert.Single(page.list[0].children);
             Assert.Equal(("JZ001", "机组", "BF001"), (unit.Code, unit.DeviceType, unit.FatherCode));
             Assert.Empty(page.list[1].children);
+
+            // a third level (pump SB001 under unit JZ001) with a classification field other than the type
+            await fixture.AddDeviceType("水泵", new[] { "电流" }, new[] { "SB001" }, "机组");
+            await fixture.Sql("UPDATE [设备_台账_水泵] SET [父设备编码] = 'JZ001'");
+            page = await Devices.GetEquipmentInfo(new EquipmentInfoSearch { deviceTypes = "二供泵房", getChild = true, classField = "详细地址", pageIndex = 1, pageSize = 10 });
+            await RemoveDeviceType("水泵");
+            Assert.Equal("一号路", page.list[0].DeviceClass);
+            Assert.Equal(("SB001", "JZ001"), (Assert.Single(page.list[0].children[0].children).Code, page.list[0].children[0].children[0].FatherCode));
         }
 
         [Fact]
@@ -198,6 +215,13 @@ namespace Panda.Monitor.Tests
             Assert.Equal((21.5m, 0m, 2.5m), (week[5].Online, week[5].Offline, week[5].Alarm));
             Assert.Equal((20m, 4m, 0m), (week[4].Online, week[4].Offline, week[4].Alarm));
             Assert.Equal(24m, week[6].Offline);
+
+            // BF002, four days ago: an alarm of the whole day and one ending that morning make more than 24 alarm hours
+            await fixture.Sql(@"INSERT INTO [报警_记录表] ([方案ID], [Code], [开始时间], [结束时间], [报警内容], [报警等级], [是否删除]) VALUES (1, 'BF002', @from, @morning, '出水压力低', 1, 0);
+                INSERT INTO [报警_记录表] ([方案ID], [Code], [开始时间], [结束时间], [报警内容], [报警等级], [是否删除]) VALUES (1, 'BF002', @day, @next, '出水压力低', 1, 0)",
+                new { from = DateTime.Today.AddDays(-5).AddHours(20), morning = DateTime.Today.AddDays(-4).AddHours(6), day = DateTime.Today.AddDays(-4), next = DateTime.Today.AddDays(-3).AddHours(1) });
+            var day = (await Devices.GetDeviceOperatingCondition("BF002", "二供泵房"))[3];
+            Assert.Equal((0m, 0m, 24m), (day.Online, day.Offline, day.Alarm));
         }
 
         [Fact]
@@ -271,6 +295,12 @@ namespace Panda.Monitor.Tests
             var unit = Assert.Single(room.ChildList);
             Assert.Equal(("JZ001", "JZ001号机组-BF001号二供泵房"), (unit.Code, unit.EquipmentName));
             Assert.Equal("1#泵启停", Assert.Single(unit.ControlList).Name);
+
+            // a child type configured without a ledger table is left out
+            await fixture.Sql("INSERT INTO [配置_物联设备类型配置表] ([设备类型], [父类型名称], [台账表名]) VALUES ('泵组', '二供泵房', '')");
+            var listed = await fixture.Get<IIOTPlatformService>().DeviceControlList("二供泵房", "", "", 1, 10, 0, false);
+            await RemoveDeviceType("泵组");
+            Assert.Equal(new[] { "BF001", "BF002" }, listed.list.Select(d => d.Code).OrderBy(c => c));
         }
 
         [Fact]
