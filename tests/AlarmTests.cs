@@ -22,8 +22,9 @@ namespace Panda.Monitor.Tests
         private Task<int> Scalar(string sql, object param = null) => fixture.Get<IDapperService>().ExecuteScalarAsync<int>(sql, param);
 
         /// <summary>
-        /// Once per class: device type 二供泵房 (BF001–BF004; 出水压力, 进水压力), a second type 水厂 (SC001; 出水浊度, 余氯)
-        /// and an enabled alarm scheme for all 二供泵房 devices with one rule line (出水压力, level 2, 直接取值, 0.1–0.6).
+        /// Once per class: device type 二供泵房 (BF001–BF004; 出水压力, 进水压力), a second type 水厂 (SC001; 出水浊度, 余氯),
+        /// an enabled alarm scheme for all 二供泵房 devices with one rule line (出水压力, level 2, 直接取值, 0.1–0.6),
+        /// and a child type 机组 (JZ001 under BF001, which is online; 频率) with its scheme 机组频率 (频率, level 2, 直接取值).
         /// Each test keeps to its own devices, months or schemes. Returns the scheme and rule line ids.
         /// </summary>
         private async Task<(int scheme, int rule)> Pumps()
@@ -37,6 +38,11 @@ namespace Panda.Monitor.Tests
                     VALUES ('泵房压力', '二供泵房', '针对所有设备有效', '报警', '', 1, 0); SELECT SCOPE_IDENTITY()");
                 await fixture.Sql(@"INSERT INTO [报警_设备类型配置表] ([方案ID], [标签名], [报警等级], [取值方式], [报警低限], [报警高限], [是否删除])
                     VALUES (@scheme, '出水压力', 2, '直接取值', 0.1, 0.6, 0)", new { scheme });
+                await fixture.AddDeviceType("机组", new[] { "频率" }, new[] { "JZ001" }, "二供泵房");
+                await fixture.Sql(@"UPDATE [设备_台账_机组] SET [父设备编码] = 'BF001';
+                    INSERT INTO [数据_实时_二供泵房] ([设备编码], [是否在线]) VALUES ('BF001', 1);
+                    INSERT INTO [报警_方案配置表] ([方案名称], [设备类型], [方案类型], [报警类型], [组合规则], [是否启用], [是否删除]) VALUES ('机组频率', '机组', '针对所有设备有效', '报警', '', 1, 0);
+                    INSERT INTO [报警_设备类型配置表] ([方案ID], [标签名], [报警等级], [取值方式], [报警高限], [是否删除]) VALUES (SCOPE_IDENTITY(), '频率', 2, '直接取值', 50, 0)");
             }
             var rule = await Scalar("SELECT [ID] FROM [报警_设备类型配置表] WHERE [方案ID] = @scheme", new { scheme });
             return (scheme, rule);
@@ -73,6 +79,18 @@ namespace Panda.Monitor.Tests
                 new AlarmSensorNameSearch { deviceType = "二供泵房", level = "1,2", type = "阈值报警", code = "BF001", isRealData = true }));
             var level = Assert.Single(await devices.GetAlarmRealLevelInfo(new List<string> { "BF001" }));
             Assert.Equal(("BF001", "紧急"), (level.Name, level.Value));
+            search.name = "二供泵房";
+            Assert.Equal("BF001", Assert.Single((await devices.GetAlarmRealTime(search)).list).StationCode);
+
+            // priority 离线 with only the child type asked: the unit's alarm is listed while its pump room is online
+            var unitScheme = await Scalar("SELECT [Id] FROM [报警_方案配置表] WHERE [方案名称] = '机组频率'");
+            await Alarm("报警_记录表_实时表", unitScheme, await Scalar("SELECT [ID] FROM [报警_设备类型配置表] WHERE [方案ID] = @unitScheme", new { unitScheme }), "JZ001", "频率", 2, DateTime.Now.AddHours(-1), null, "频率过高");
+            await fixture.SetConfig("设备状态优先级", "离线");
+            var unit = new AlarmRealTimeSearch { deviceType = "机组", level = "1,2", type = "阈值报警", pageIndex = 1, pageSize = 10 };
+            row = Assert.Single((await devices.GetAlarmListRealTime(unit)).list);
+            Assert.Equal(("JZ001", "BF001"), (row.StationCode, row.PCode));
+            Assert.Equal(new[] { "频率" }, await devices.GetAlarmSensorNameTotal(new AlarmSensorNameSearch { deviceType = "机组", level = "1,2", type = "阈值报警", isRealData = true }));
+            await fixture.SetConfig("设备状态优先级", "");
 
             search.level = "1,";
             Assert.Equal("报警级别:,参数不合法", (await Assert.ThrowsAsync<Exception>(() => devices.GetAlarmListRealTime(search))).Message);
@@ -126,6 +144,12 @@ namespace Panda.Monitor.Tests
             search.pageSize = 10;
             var list = await devices.GetAlarmListHistory(search);
             Assert.Equal(new[] { "2024-03-06 08:00:00", "2024-03-05 08:00:00" }, list.list.Select(x => x.StartTime));
+            // priority 离线 with only the child type asked: the list is still made
+            await fixture.SetConfig("设备状态优先级", "离线");
+            search.deviceType = "机组";
+            var units = await devices.GetAlarmListHistory(search);
+            await fixture.SetConfig("设备状态优先级", "");
+            Assert.NotNull(units.list);
 
             var info = await devices.GetAlarmInfo("二供泵房", id, false);
             Assert.Equal(("BF001号二供泵房", "紧急", "0.1<指标取值<0.6", "泵房压力"), (info.DeviceName, info.AlarmLevel, info.AlarmRule, info.SchemeName));
