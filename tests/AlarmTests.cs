@@ -144,12 +144,14 @@ namespace Panda.Monitor.Tests
             search.pageSize = 10;
             var list = await devices.GetAlarmListHistory(search);
             Assert.Equal(new[] { "2024-03-06 08:00:00", "2024-03-05 08:00:00" }, list.list.Select(x => x.StartTime));
-            // priority 离线 with only the child type asked: the list is still made
+            // priority 离线 with only the child type asked: the unit's alarm is listed while its pump room is online
+            var unitScheme = await Scalar("SELECT [Id] FROM [报警_方案配置表] WHERE [方案名称] = '机组频率'");
+            await Alarm("报警_记录表", unitScheme, await Scalar("SELECT [ID] FROM [报警_设备类型配置表] WHERE [方案ID] = @unitScheme", new { unitScheme }), "JZ001", "频率", 2, new DateTime(2024, 3, 7, 8, 0, 0), new DateTime(2024, 3, 7, 9, 0, 0));
             await fixture.SetConfig("设备状态优先级", "离线");
             search.deviceType = "机组";
             var units = await devices.GetAlarmListHistory(search);
             await fixture.SetConfig("设备状态优先级", "");
-            Assert.NotNull(units.list);
+            Assert.Equal("JZ001", Assert.Single(units.list).StationCode);
 
             var info = await devices.GetAlarmInfo("二供泵房", id, false);
             Assert.Equal(("BF001号二供泵房", "紧急", "0.1<指标取值<0.6", "泵房压力"), (info.DeviceName, info.AlarmLevel, info.AlarmRule, info.SchemeName));
