@@ -217,16 +217,19 @@ namespace Panda.Monitor.Tests
         [Fact]
         public async Task J45_MapTipsCarryCardIndicatorsAndWaterQualityState()
         {
+            Assert.Empty(await fixture.Get<IFenmeViaService>().GetMapTipInfo(null, null)); // no type has card points yet
             await fixture.AddDeviceType("地图泵房", new[] { "出水压力" }, new[] { "DT001" });
             await fixture.AddDeviceType("地图水质", new[] { "浊度", "浊度标记" }, new[] { "SZ001", "SZ002" });
+            await fixture.AddDeviceType("地图空水质", new[] { "浊度" }, new string[0]);
             await fixture.Sql("INSERT INTO [数据_实时_地图泵房] ([设备编码], [出水压力]) VALUES ('DT001', 0.32)");
             await fixture.Sql("INSERT INTO [数据_实时_地图水质] ([设备编码], [浊度], [浊度标记]) VALUES ('SZ001', 0.5, '正常'), ('SZ002', 3, '超标')");
-            await fixture.Sql(@"INSERT INTO [配置_设备监控模型配置表] ([设备类型], [卡片重点指标], [配置规则]) VALUES ('地图泵房', '出水压力', NULL), ('地图水质', '浊度', '')");
+            await fixture.Sql(@"INSERT INTO [配置_设备监控模型配置表] ([设备类型], [卡片重点指标], [配置规则]) VALUES ('地图泵房', '出水压力', NULL), ('地图水质', '浊度', ''), ('地图空水质', '浊度', NULL)");
             var tips = await fixture.Get<IFenmeViaService>().GetMapTipInfo(null, null);
             var pump = JArray.Parse(Assert.Single(tips, t => t.type == "地图泵房").info);
             Assert.Equal(("DT001号地图泵房", "120.1,30.2", 0.32), ((string)pump[0]["设备名称"], (string)pump[0]["坐标位置"], (double)pump[0]["卡片重点指标"][0]["出水压力"]));
             var quality = JArray.Parse(Assert.Single(tips, t => t.type == "地图水质").info);
             Assert.Equal(new[] { "SZ001号地图水质:达标", "SZ002号地图水质:不达标" }, quality.Select(q => (string)q["设备名称"] + ":" + (string)q["状态"]));
+            Assert.Equal("[]", Assert.Single(tips, t => t.type == "地图空水质").info); // a water-quality ledger with no devices
         }
     
 
@@ -238,6 +241,8 @@ namespace Panda.Monitor.Tests
             await service.AddOrUpdateMonitorConf(new DeviceMonitorConfig { DeviceType = "监控泵房", CardPoints = "出水压力,进水压力", ListPoints = "出水压力" });
             await service.AddOrUpdateMonitorConf(new DeviceMonitorConfig { DeviceType = "监控泵房", CardPoints = "出水压力,进水压力,流量,液位", ListPoints = "流量" });
             await service.AddOrUpdateMonitorConf(new DeviceMonitorConfig { DeviceType = "监控泵房", Type = "方案", Theme = "夜间", CardPoints = "液位" });
+            // Saving the generic config again leaves the scheme's row alone.
+            await service.AddOrUpdateMonitorConf(new DeviceMonitorConfig { DeviceType = "监控泵房", CardPoints = "出水压力,进水压力,流量,液位", ListPoints = "流量" });
             Assert.Equal(2, await Rows());
             Assert.Equal(new[] { "夜间" }, await service.GetThemeConfigList("监控泵房"));
 
@@ -302,6 +307,12 @@ namespace Panda.Monitor.Tests
             var device = Assert.Single(Assert.Single(await service.GetBussinessConf("业务水厂")).Devices);
             Assert.Equal(("水厂", "业务水厂", true), (device.BizDeviceType, device.DeviceType, device.InUse));
             Assert.Equal(new[] { "供水量:总出水累计流量", "液位:" }, device.Points.Select(p => p.BizName + ":" + p.PName));
+
+            // Saved back as read, with a second business device of the same real type: the placeholder points have no PName.
+            var read = await service.GetBussinessConf("业务水厂");
+            read[0].Devices.Add(new BussinessDevice { BizDeviceType = "水池", DeviceType = "业务水厂", BizPoints = "液位", InUse = true, Points = new List<Point> { new Point { BizName = "液位" } } });
+            await service.SaveBussinessConfList(read);
+            Assert.Equal(new[] { "水厂", "水池" }, Assert.Single(await service.GetBussinessConf("业务水厂")).Devices.Select(d => d.BizDeviceType));
         }
     
 
