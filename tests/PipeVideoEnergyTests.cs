@@ -122,6 +122,8 @@ namespace Panda.Monitor.Tests
             Assert.Equal((12.5, 9.3, 3.2), (result.datas[1].StaticWater, result.datas[1].DynamicWater, result.datas[1].SubWater));
             Assert.Equal((12.25, 0.5, 0.05, "静水位回升"), (result.Avg_StaticWater, result.Sub_StaticWater, result.Rate_StaticWater, result.Result_StaticWater));
             Assert.Equal((-0.2, "动水位下降，需警惕供水不足风险， 建议适当降低该井供水压力。"), (result.Sub_DynamicWater, result.Result_DynamicWater));
+            var sameDay = await service.GetFlowRealTimeResult(new FlowRealTimeParam { DeviceCode = "SJ101", DateFrom = yesterday.ToString("yyyy-MM-dd 00:00:00"), DateTo = yesterday.ToString("yyyy-MM-dd 23:59:59") });
+            Assert.Equal((0.0, (double?)null), (sameDay.Sub_StaticWater, sameDay.Rate_StaticWater)); // no daily rate within one day
         }
 
         [Fact]
@@ -200,6 +202,15 @@ namespace Panda.Monitor.Tests
 
             var cameras = await service.GetDeviceReciveLog("视频", "Dahua", null, null, null, 0, false);
             Assert.Equal(new[] { "二号泵房录像机", "二号泵房水泵间", "二号泵房水箱间" }, cameras.list.Select(x => x.name).OrderBy(x => x));
+
+            foreach (var taskName in new[] { "1#泵房同步任务", "1#水厂同步任务" })
+            {
+                using var http = new HttpClient();
+                var content = new StringContent(JsonConvert.SerializeObject(new { taskName, createTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") }), Encoding.UTF8, "application/json");
+                (await http.PostAsync(fixture.PlatformsUrl + "/CivData/DLTask/AddTask", content)).EnsureSuccessStatusCode();
+            }
+            var byName = await service.GetDeviceReciveLog("平台", null, null, null, "1#泵房", 0, false);
+            Assert.Equal(new[] { "1#泵房同步任务" }, byName.list.Select(x => x.name)); // the name reaches the platform whole
 
             var platforms = (await service.GetLogSelect()).Single(x => x.type == "平台");
             Assert.Equal(new[] { "营收系统MySQL", "管网GIS PostgreSQL" }, platforms.select.Select(x => x.value));
@@ -298,6 +309,14 @@ namespace Panda.Monitor.Tests
 
             var chart = await service.GetRunSituationStaticResult(new RunSituationStaticParam { deviceType = "能耗泵房", dateType = "month", dateFrom = "2024-05-01", dateTo = "2024-05-03", codes = { "EN002" } });
             Assert.Equal(new double?[] { 80, 70, null }, Assert.Single(chart).ElectList.Select(x => x.Value));
+
+            // Full date-time bounds keep May 1; a child station's 2 alarms add to the 2 of EN001's own station.
+            var childId = await Scalar("INSERT INTO [SCADA_Station] ([Name], [Code], [PId], [是否删除]) SELECT 'EN001子站', 'EN001-1', [Id], 0 FROM [SCADA_Station] WHERE [Code] = 'EN001'; SELECT SCOPE_IDENTITY()");
+            var sensorId = await Scalar("INSERT INTO [SCADA_Sensor] ([Name], [StationID], [是否删除]) VALUES ('子站压力', @childId, 0); SELECT SCOPE_IDENTITY()", new { childId });
+            await fixture.Sql("INSERT INTO [报警_记录表] ([方案ID], [配置ID], [Code], [SensorID], [开始时间], [是否删除]) VALUES (@schemeId, @configId, 'EN001-1', @sensorId, @start, 0), (@schemeId, @configId, 'EN001-1', @sensorId, @start, 0)",
+                new { schemeId, configId, sensorId, start = new DateTime(2024, 5, 3, 9, 0, 0) });
+            var full = await service.GetRunSituationInfo(new RunSituationParam { deviceType = "能耗泵房", dateType = "month", dateFrom = "2024-05-01 00:00:00", dateTo = "2024-05-31 23:59:59", pageIndex = 1, pageSize = 10 });
+            Assert.Equal(new[] { ("EN001", 300.0, 4), ("EN002", 100.25, 0) }, full.list.Select(x => (x.DeviceCode, x.WaterUsed.Value, x.AlarmNum ?? 0)));
         }
 
         [Fact]
