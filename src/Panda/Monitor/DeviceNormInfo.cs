@@ -49,7 +49,7 @@ namespace Panda.Monitor
         public double? MinPV { get; set; }
         public decimal? CollectFrequency { get; set; }
         /// <summary>
-        /// Read by the box-plot dilution of GetSensorsDataForStation (DeviceService.13.cs); nothing in
+        /// Read by the box-plot dilution of GetSensorsDataForStation (DeviceService.StationSensorCurves.cs); nothing in
         /// this program sets it, so it stays false.
         /// </summary>
         public bool isFILO { get; set; }

@@ -161,7 +161,7 @@ namespace Panda.Monitor.ApplicationCore
             return result;
         }
 
-#if DEVICESERVICE_14_GETALARMREALTIME // out of the build: it fills AlarmListModel members into AlarmRecordModel; the DeviceService.20.cs copy is built (gaps C-4)
+#if DEVICESERVICE_REALTIMEALARMLIST_GETALARMREALTIME // out of the build: it fills AlarmListModel members into AlarmRecordModel; the DeviceService.RealTimeAlarms.cs copy is built
         public async Task<PagedList<AlarmRecordModel>> GetAlarmRealTime(AlarmRealTimeSearch search)
         {
             //获取之前的优先级表

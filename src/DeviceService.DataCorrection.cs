@@ -50,7 +50,7 @@ namespace Panda.Monitor.ApplicationCore
 
             return result;
         }
-#if DEVICESERVICE_18_UPDATESTATIONATTRIBUTE // out of the build: the DeviceService.21.cs copy of UpdateStationAttribute is the one built (gaps C-3)
+#if DEVICESERVICE_DATACORRECTION_UPDATESTATIONATTRIBUTE // out of the build: the DeviceService.StationAttributeAndMenu.cs copy of UpdateStationAttribute is the one built
         /// <summary>
         /// 修正设备 站点属性
         /// </summary>

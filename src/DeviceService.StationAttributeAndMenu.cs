@@ -16,7 +16,7 @@ namespace Panda.Monitor.ApplicationCore
 
     public partial class DeviceService : IDeviceService, IScopedAutoDIable, IAutoDIable
     {
-#if DEVICESERVICE_21_GETALARMRECORD // out of the build: from another version of DeviceService (four fields and members declared nowhere); nothing calls it (gaps C-9)
+#if DEVICESERVICE_STATIONATTRIBUTEANDMENU_GETALARMRECORD // out of the build: from another version of DeviceService (four fields and members declared nowhere); nothing calls it
         public async Task<PagedList<AlarmRecordModel>> GetAlarmRecord(AlarmHistorySearch search)
         {
             var deviceTypes = search.DeviceType.Split(',');
