@@ -306,11 +306,11 @@ namespace Panda.Monitor.ApplicationCore
         }
         private async Task AlterTable()
         {
-            var table = await _dapper.ExistColumns("报警_方案配置表", "事件类型,是否为故障,防范建议,自定义报警内容,自动转工单", true);
+            var missingColumns = await _dapper.ExistColumns("报警_方案配置表", "事件类型,是否为故障,防范建议,自定义报警内容,自动转工单", true);
             string alterSql = "";
-            if (!string.IsNullOrWhiteSpace(table))
+            if (!string.IsNullOrWhiteSpace(missingColumns))
             {
-                foreach (var item in table.Split(','))
+                foreach (var item in missingColumns.Split(','))
                 {
                     switch (item.Trim())
                     {
@@ -2220,11 +2220,11 @@ namespace Panda.Monitor.ApplicationCore
         /// <returns></returns>
         private async Task CheckTableFields()
         {
-            var table = await _dapper.ExistColumns("报警_记录表", "报警反馈,故障原因,反馈时间", true);
+            var missingColumns = await _dapper.ExistColumns("报警_记录表", "报警反馈,故障原因,反馈时间", true);
             string alterSql = "";
-            if (!string.IsNullOrWhiteSpace(table))
+            if (!string.IsNullOrWhiteSpace(missingColumns))
             {
-                foreach (var item in table.Split(','))
+                foreach (var item in missingColumns.Split(','))
                 {
                     switch (item.Trim())
                     {

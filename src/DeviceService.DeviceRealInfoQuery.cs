@@ -261,16 +261,16 @@ namespace Panda.Monitor.ApplicationCore
             // A column is read from the table only when its name is absent from the string that
             // ExistColumns returns. Otherwise a constant 0 is selected under the same alias.
             // Either way the row readers always find PumpNum, Order and TankNum.
-            string s = await _dapperService.ExistColumns(DeviceData.AccountTableName, "泵个数,供水顺序,水箱个数", true);
-            if (!s.Contains("泵个数"))
+            string missingColumns = await _dapperService.ExistColumns(DeviceData.AccountTableName, "泵个数,供水顺序,水箱个数", true);
+            if (!missingColumns.Contains("泵个数"))
             {
                 _pumpNum = "泵个数 as PumpNum";
             }
-            if (!s.Contains("供水顺序"))
+            if (!missingColumns.Contains("供水顺序"))
             {
                 _supplyOrder = "供水顺序 as [Order]";
             }
-            if (!s.Contains("水箱个数"))
+            if (!missingColumns.Contains("水箱个数"))
             {
                 _tankNum = "水箱个数 as [TankNum]";
             }

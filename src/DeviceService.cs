@@ -67,7 +67,7 @@ namespace Panda.Monitor.ApplicationCore
         public async Task<PagedList<DeviceTreeModel>> DeviceTree(Q_DeviceTree query)
         {
             List<DeviceTreeModel> response = new List<DeviceTreeModel>();
-            List<string> sss = new List<string>();
+            List<string> extraSortFields = new List<string>();
             string sql = "";
             //子设备有父设备列表的拼接sql串
             List<string> psqls = new List<string>();
@@ -80,24 +80,24 @@ namespace Panda.Monitor.ApplicationCore
             //排序处理
             if (!string.IsNullOrEmpty(query.SortFields))
             {
-                var ad = ("设备类型,父设备类型,分组名称,台账表名,mlevel,设备名称,设备简称,采集编码,编码,父设备编码,坐标位置,录入时间,设备分类,GUID,stationID, PointAddressID").Split(',');
-                sss = query.SortFields.Split(',').Select(s => s.Replace("asc", "", StringComparison.OrdinalIgnoreCase)
+                var fixedColumns = ("设备类型,父设备类型,分组名称,台账表名,mlevel,设备名称,设备简称,采集编码,编码,父设备编码,坐标位置,录入时间,设备分类,GUID,stationID, PointAddressID").Split(',');
+                extraSortFields = query.SortFields.Split(',').Select(s => s.Replace("asc", "", StringComparison.OrdinalIgnoreCase)
                                 .Replace("desc", "", StringComparison.OrdinalIgnoreCase).Trim()).ToList();
-                for (var i = sss.Count - 1; i >= 0; i--)
+                for (var i = extraSortFields.Count - 1; i >= 0; i--)
                 {
-                    if (ad.Contains(sss[i]))
+                    if (fixedColumns.Contains(extraSortFields[i]))
                     {
-                        sss.RemoveAt(i);
+                        extraSortFields.RemoveAt(i);
                     }
                 }
             }
             var orderStr = "";
-            if (sss.Count > 0)
+            if (extraSortFields.Count > 0)
             {
-                orderStr = "," + string.Join(",", sss);
+                orderStr = "," + string.Join(",", extraSortFields);
             }
 
-            var q = "";
+            var missingColumns = "";
 
             List<IotDeviceTypeConfig> configs = await _businessService.GetParentAndSelfDeviceTypeConfig(query.DeviceTypes);
             //判断查询的设备类型是否没有父类型，如果是，表示是顶级
@@ -114,16 +114,16 @@ namespace Panda.Monitor.ApplicationCore
             var childSort = deviceTypes.Length + 1;
             foreach (var conf in configs)
             {
-                q = await _dapperService.ExistColumns(conf.AccountTableName, "采集编码,顺序", true);
+                missingColumns = await _dapperService.ExistColumns(conf.AccountTableName, "采集编码,顺序", true);
                 string collectColumnName = "";
                 //是否排序台账中存在采集编码，顺序，如果存在就不用赋值
                 if (!orderStr.Contains("采集编码"))
                 {
-                    collectColumnName = !q.Contains("采集编码") ? ",rd.采集编码" : ",'' 采集编码";
+                    collectColumnName = !missingColumns.Contains("采集编码") ? ",rd.采集编码" : ",'' 采集编码";
                 }
                 if (!orderStr.Contains("顺序"))
                 {
-                    collectColumnName += !q.Contains("顺序") ? ",rd.顺序" : ",0 顺序";
+                    collectColumnName += !missingColumns.Contains("顺序") ? ",rd.顺序" : ",0 顺序";
                 }
 
                 var queryAppend = new StringBuilder();

@@ -322,13 +322,13 @@ namespace Panda.Monitor.ApplicationCore
         /// <param name="deviceCode">设备编码</param>
         public async Task<SourceDeviceInfoModel> GetSourceDeviceInfo(string deviceCode)
         {
-            var existsColumns = await _dapperService.ExistColumns("设备_台账_水源井", "功率,扬程,下泵深度,井深,液位低限", true);
+            var missingColumns = await _dapperService.ExistColumns("设备_台账_水源井", "功率,扬程,下泵深度,井深,液位低限", true);
 
-            var column = existsColumns.Contains("功率") ? ",'' Power" : ",功率 Power";
-            column += existsColumns.Contains("扬程") ? ",'' Lift" : ",扬程 Lift";
-            column += existsColumns.Contains("下泵深度") ? ",0 PumpDepth" : ",下泵深度 PumpDepth";
-            column += existsColumns.Contains("井深") ? ",0 Depth" : ",井深 Depth";
-            column += existsColumns.Contains("液位低限") ? ",0 LowerLimit" : ",液位低限 LowerLimit";
+            var column = missingColumns.Contains("功率") ? ",'' Power" : ",功率 Power";
+            column += missingColumns.Contains("扬程") ? ",'' Lift" : ",扬程 Lift";
+            column += missingColumns.Contains("下泵深度") ? ",0 PumpDepth" : ",下泵深度 PumpDepth";
+            column += missingColumns.Contains("井深") ? ",0 Depth" : ",井深 Depth";
+            column += missingColumns.Contains("液位低限") ? ",0 LowerLimit" : ",液位低限 LowerLimit";
 
             var sql = $@"select 设备名称 as DeviceName,编码 as DeviceCode,坐标位置 Position,厂家 as Factory, 设备分类 as DeviceType,
                            水泵价格 Price {column},录入时间 InputTime,使用年限 UseYear

@@ -113,11 +113,11 @@ namespace Panda.Monitor.ApplicationCore
         {
             // The names returned by ExistColumns are the columns to add. Each maps to its column
             // type, and all of them go into a single ALTER statement.
-            var existPropertys = await _dapper.ExistColumns("水质采样方案配置表", "方案编码,适用范围", true);
+            var missingColumns = await _dapper.ExistColumns("水质采样方案配置表", "方案编码,适用范围", true);
             string strSql = "";
-            if (!string.IsNullOrWhiteSpace(existPropertys))
+            if (!string.IsNullOrWhiteSpace(missingColumns))
             {
-                foreach (var p in existPropertys.Split(','))
+                foreach (var p in missingColumns.Split(','))
                 {
                     switch (p.Trim())
                     {
@@ -140,9 +140,9 @@ namespace Panda.Monitor.ApplicationCore
         {
             // Each column name that ExistColumns returns is looked up in fields to get its type,
             // so every returned name must be one of the keys passed in.
-            var existPropertys = await _dapper.ExistColumns(tableName, string.Join(',', fields.Keys.ToList()), true);
+            var missingColumns = await _dapper.ExistColumns(tableName, string.Join(',', fields.Keys.ToList()), true);
             List<string> sqls = new List<string>();
-            foreach (var p in existPropertys.Split(',', StringSplitOptions.RemoveEmptyEntries))
+            foreach (var p in missingColumns.Split(',', StringSplitOptions.RemoveEmptyEntries))
             {
                 sqls.Add("alter table " + tableName + " add " + p + " " + fields[p]);
             }
