@@ -123,9 +123,9 @@ namespace Panda.Monitor.ApplicationCore
                     // master..spt_values with TYPE 'P' yields only the numbers 0 to 2047, so
                     // hourly offsets are built in blocks of 2048. For example, a 5000-hour range
                     // gives 5000/2048+1 = 3 blocks, covering offsets 0 to 6143.
-                    var monthHour = (int)(search.endDate - search.startDate).TotalHours / 2048 + 1;
+                    var hourBlocks = (int)(search.endDate - search.startDate).TotalHours / 2048 + 1;
                     var unionAllSql = new List<string>();
-                    for (int i = 0; i < monthHour; i++)
+                    for (int i = 0; i < hourBlocks; i++)
                     {
                         // Each block shifts the base numbers by i*2048, so the blocks join into
                         // one unbroken run of hour offsets.
@@ -160,7 +160,7 @@ namespace Panda.Monitor.ApplicationCore
             // Statistics are limited to this page's device codes only when the total count is more
             // than four pages' worth. For example, total 400 with page size 50 gives 100 > 50, so
             // a code filter is added. Total 150 adds no filter and reads every device.
-            string allNames = pages.TotalCount / 4 > pages.PageSize ? " and 设备编码 in ('"+ string.Join("','",pages.list.Select(x=>x.Code)) + "')" :"";
+            string codeFilter = pages.TotalCount / 4 > pages.PageSize ? " and 设备编码 in ('"+ string.Join("','",pages.list.Select(x=>x.Code)) + "')" :"";
             foreach (var item in search.nameType)
             {
                 var names = dNames?.Where(x => x.SensorName == item.Name);
@@ -179,7 +179,7 @@ namespace Panda.Monitor.ApplicationCore
                     unionSql.Add($@" select 设备编码 Code,指标名称 SensorName,统计类型 SataticType,统计时间 Date,   CONVERT(varchar(100), 统计值发生时间, 20) Time,
                                     convert(decimal(18,{point}),统计值)  Value
                                     from {config.StatisticTableName} with(nolock) where 指标名称 ='{safeName}' and 统计类型 = '{safeType}'"
-                                    + sqlWhere+ allNames);
+                                    + sqlWhere+ codeFilter);
                 }
             }
             // No sensor matched, so the devices are returned with sensor lists but no statistics.
@@ -187,16 +187,16 @@ namespace Panda.Monitor.ApplicationCore
             {
                 return pages;
             }
-            var data = string.Join(" union ", unionSql);
+            var statisticSql = string.Join(" union ", unionSql);
             // Two result sets come back in order: first the statistic rows, then the date axis
             // built by timeSql.
-            var (list, dateList) = await _dapperService.QueryMultipeAsync<HisDataTemp, string>(data + ";" + timeSql);
+            var (list, dateList) = await _dapperService.QueryMultipeAsync<HisDataTemp, string>(statisticSql + ";" + timeSql);
             foreach (var item in pages.list)
             {
                 foreach (var sen in item.dNameDataList)
                 {
-                    var si = list.Where(x => x.Code == item.Code && x.SensorName == sen.DName);
-                    if (!si.Any())
+                    var sensorRows = list.Where(x => x.Code == item.Code && x.SensorName == sen.DName);
+                    if (!sensorRows.Any())
                     {
                         // A device with no statistics still gets the full date axis, with empty
                         // values.
@@ -205,39 +205,39 @@ namespace Panda.Monitor.ApplicationCore
                     }
                     // A row counts as good when it lies within whichever thresholds exist, bounds
                     // included. With no thresholds, every row counts.
-                    int nums = 0;
-                    foreach(var sss in si.ToList())
+                    int goodCount = 0;
+                    foreach(var row in sensorRows.ToList())
                     {
                         if(sen.UpValue != null && sen.LowValue != null)
                         {
-                            nums = (sen.UpValue >= sss.Value && sen.LowValue <= sss.Value) ? nums + 1 : nums;
+                            goodCount = (sen.UpValue >= row.Value && sen.LowValue <= row.Value) ? goodCount + 1 : goodCount;
                         }
                         else if(sen.UpValue != null)
                         {
-                            nums = (sen.UpValue >= sss.Value) ? nums + 1 : nums;
+                            goodCount = (sen.UpValue >= row.Value) ? goodCount + 1 : goodCount;
                         }
                         else if(sen.LowValue != null)
                         {
-                            nums = (sen.LowValue <= sss.Value) ? nums + 1 : nums;
+                            goodCount = (sen.LowValue <= row.Value) ? goodCount + 1 : goodCount;
                         }
                         else
                         {
-                            nums = nums + 1;
+                            goodCount = goodCount + 1;
                         }
                     }
 
-                    sen.Max_PV = si.Max(x => x.Value);
-                    sen.Min_PV = si.Min(x => x.Value);
+                    sen.Max_PV = sensorRows.Max(x => x.Value);
+                    sen.Min_PV = sensorRows.Min(x => x.Value);
                     // The average is rounded to the sensor's own DecimalPoint, while Max and Min
                     // keep the precision from the SQL convert.
-                    sen.Avg_PV =  si.Average(x => x.Value).ToDoubleNull(sen.DecimalPoint);
-                    // si is not empty here, so the division is safe. For example, 18 good rows out
+                    sen.Avg_PV =  sensorRows.Average(x => x.Value).ToDoubleNull(sen.DecimalPoint);
+                    // sensorRows is not empty here, so the division is safe. For example, 18 good rows out
                     // of 24 gives 0.75.
-                    sen.Good_Rate = (((double)(nums) / si.Count())).ToDouble();
+                    sen.Good_Rate = (((double)(goodCount) / sensorRows.Count())).ToDouble();
                     // This is a left join of the date axis with the statistic rows on the period
                     // text. Every period appears, and periods with no row get a null Time and
                     // Value. Several rows for one period give several entries.
-                    sen.NameDate = dateList.GroupJoin(si,
+                    sen.NameDate = dateList.GroupJoin(sensorRows,
                              t1 => t1,
                              t2 => t2.Date,
                              (t1, t) => new { t1 = t1, t = t }
@@ -297,19 +297,19 @@ namespace Panda.Monitor.ApplicationCore
             {
                 // sensorName may hold several names separated by commas. Each name is matched
                 // separately, and its rows are added in that order.
-                var datas = item.sensorName.Split(",");
+                var sensorNames = item.sensorName.Split(",");
                 
-                for (int i = 0; i < datas.Length; i++)
+                for (int i = 0; i < sensorNames.Length; i++)
                 {
-                    string name = datas[i];
+                    string name = sensorNames[i];
                     // A row with an empty Code and PAId 0 comes from the device-type configuration
                     // and applies to every device of that type. Other rows must match the device
                     // code.
-                    var si = alarmInfo.Where(w => w.DeviceType == item.deviceType && w.SensorName == name && (w.Code == item.deviceCode|| (w.Code == "" && w.PAId==0)));
+                    var matches = alarmInfo.Where(w => w.DeviceType == item.deviceType && w.SensorName == name && (w.Code == item.deviceCode|| (w.Code == "" && w.PAId==0)));
 
                     // The caller's device code is kept even for device-type rows, so every result
                     // can be traced to the device that asked for it.
-                    models.AddRange(si.Select(w => new AlarmSchemeModel
+                    models.AddRange(matches.Select(w => new AlarmSchemeModel
                     {
                         deviceCode = item.deviceCode,
                         sensorName = w.SensorName,

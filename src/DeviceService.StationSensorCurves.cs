@@ -95,18 +95,18 @@ namespace Panda.Monitor.ApplicationCore
                 {
                     continue;
                 }
-                string sensorW = "";
-                foreach (var sss in sensors.Split(","))
+                string sensorColumns = "";
+                foreach (var sensor in sensors.Split(","))
                 {
-                    if (item.sensors.Split(",").Contains(sss))
+                    if (item.sensors.Split(",").Contains(sensor))
                     {
-                        sensorW += ",[" + sss.Replace("]", "]]") + "]";
+                        sensorColumns += ",[" + sensor.Replace("]", "]]") + "]";
                     }
                     else {
-                        sensorW += ", null [" + sss.Replace("]", "]]") + "]";
+                        sensorColumns += ", null [" + sensor.Replace("]", "]]") + "]";
                     }
                 }
-                sqls.Add($@"SELECT 设备编码,采集时间,isnull(是否在线,0)是否在线,{sensorW.TrimStart(',')}
+                sqls.Add($@"SELECT 设备编码,采集时间,isnull(是否在线,0)是否在线,{sensorColumns.TrimStart(',')}
                                 FROM {tableName} with(nolock) 
                                 WHERE [设备编码] in ('{item.deviceCode.Replace("'", "''").Replace(",", "','")}') 
                                 AND 采集时间 BETWEEN '{search.dateFrom.ToTimeString("yyyy-MM-dd HH:mm:ss")}' AND '{search.dateTo.ToTimeString("yyyy-MM-dd HH:mm:ss")}' {hourWhere}  ");
@@ -121,13 +121,13 @@ namespace Panda.Monitor.ApplicationCore
             var datasEnumerable = datas.AsEnumerable();
             foreach (var device in search.acrossTables)
             {
-                var sms = device.sensors.Split(",");
-                var datas1 = datasEnumerable.Where(w => w["设备编码"].ToString() == device.deviceCode);
+                var sensorNames = device.sensors.Split(",");
+                var deviceRows = datasEnumerable.Where(w => w["设备编码"].ToString() == device.deviceCode);
                 var CollectFrequency = deviceInfoData.FirstOrDefault(x => x.CODE == device.deviceCode)?.CollectFrequency;
-                foreach (var sName in sms)
+                foreach (var sName in sensorNames)
                 {
                     var index = 0;
-                    foreach (var data in datas1)
+                    foreach (var data in deviceRows)
                     {
                         var time = DBTool.ToDateTimeNull(data["采集时间"]);
                         if (time != null)
@@ -145,24 +145,24 @@ namespace Panda.Monitor.ApplicationCore
 
             if (search.ignoreOutliers)
             {
-                List<DeviceNormInfo> deviceNormInfos1 = new List<DeviceNormInfo>();
+                List<DeviceNormInfo> keptInfos = new List<DeviceNormInfo>();
 
                 foreach (var item in deviceData)
                 {
-                    var its = deviceNormInfos.Where(w => w.deviceCode == item.Key.DeviceCode && w.normName == item.Key.sensorName && w.Value != null);
-                    if (its.Any())
+                    var valuedInfos = deviceNormInfos.Where(w => w.deviceCode == item.Key.DeviceCode && w.normName == item.Key.sensorName && w.Value != null);
+                    if (valuedInfos.Any())
                     {
-                        var avg = its.Select(w => w.Value).Average().Value;
-                        var StdDev = its.Select(w => w.Value.Value).GetStdDev();
+                        var avg = valuedInfos.Select(w => w.Value).Average().Value;
+                        var StdDev = valuedInfos.Select(w => w.Value.Value).GetStdDev();
                         if (StdDev == 0)
                         {
-                            deviceNormInfos1.AddRange(its);
+                            keptInfos.AddRange(valuedInfos);
                             continue;
                         }
-                        deviceNormInfos1.AddRange(its.Where(w => !w.Value.HasValue || Math.Abs(w.Value.Value - avg) < StdDev * 2));
+                        keptInfos.AddRange(valuedInfos.Where(w => !w.Value.HasValue || Math.Abs(w.Value.Value - avg) < StdDev * 2));
                     }
                 }
-                deviceNormInfos = deviceNormInfos1;
+                deviceNormInfos = keptInfos;
             }
 
             //数据稀释
@@ -173,44 +173,44 @@ namespace Panda.Monitor.ApplicationCore
                     var zoom = DBTool.ToInt(search.zoom);
                     if (zoom > 0)
                     {
-                        var totalCount1 = 5;
+                        var bucketMinutes = 5;
                         switch (search.unit)
                         {
                             case "h":
-                                totalCount1 = zoom * 60;
+                                bucketMinutes = zoom * 60;
                                 break;
                             case "min":
-                                totalCount1 = zoom;
+                                bucketMinutes = zoom;
                                 break;
                             default:
                                 break;
                         }
 
-                        var totalCount = (int)((search.dateTo - search.dateFrom).TotalMinutes / totalCount1);
+                        var bucketCount = (int)((search.dateTo - search.dateFrom).TotalMinutes / bucketMinutes);
                         var group = deviceNormInfos.GroupBy(w => new { w.deviceCode, w.normName }).Select(w => new { w.Key.deviceCode, w.Key.normName, count = w.Count() });
-                        if (totalCount > 0)
+                        if (bucketCount > 0)
                         {
-                            foreach (var item in group.Where(w => w.count > (totalCount * 3)).ToList())
+                            foreach (var item in group.Where(w => w.count > (bucketCount * 3)).ToList())
                             {
-                                for (int i = 1; i < totalCount + 1; i++)
+                                for (int i = 1; i < bucketCount + 1; i++)
                                 {
                                     // Each bucket keeps its first point, flagged; it carries the bucket's first/last/max/min, which box-plot mode reads.
-                                    deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / totalCount)).Take(item.count / totalCount).First().isFILO = true;
-                                    var cols = deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / totalCount)).Take(item.count / totalCount).Select(y => y.Value).ToList();
-                                    cols = cols.Where(w => w != null).ToList();
-                                    if (cols.Any())
+                                    deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / bucketCount)).Take(item.count / bucketCount).First().isFILO = true;
+                                    var bucketValues = deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / bucketCount)).Take(item.count / bucketCount).Select(y => y.Value).ToList();
+                                    bucketValues = bucketValues.Where(w => w != null).ToList();
+                                    if (bucketValues.Any())
                                     {
-                                        var firtPV = cols.First();
-                                        var lastPV = cols.Last();
-                                        var maxPV = cols.Max();
-                                        var minPV = cols.Min();
-                                        var deviceNormDatas = deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / totalCount)).Take(item.count / totalCount);
+                                        var firstPV = bucketValues.First();
+                                        var lastPV = bucketValues.Last();
+                                        var maxPV = bucketValues.Max();
+                                        var minPV = bucketValues.Min();
+                                        var deviceNormDatas = deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / bucketCount)).Take(item.count / bucketCount);
                                         if (deviceNormDatas.FirstOrDefault(w => w.isFILO) != null)
                                         {
-                                            deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / totalCount)).Take(item.count / totalCount).FirstOrDefault().FirstPV = firtPV;
-                                            deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / totalCount)).Take(item.count / totalCount).FirstOrDefault().LastPV = lastPV;
-                                            deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / totalCount)).Take(item.count / totalCount).FirstOrDefault().MaxPV = maxPV;
-                                            deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / totalCount)).Take(item.count / totalCount).FirstOrDefault().MinPV = minPV;
+                                            deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / bucketCount)).Take(item.count / bucketCount).FirstOrDefault().FirstPV = firstPV;
+                                            deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / bucketCount)).Take(item.count / bucketCount).FirstOrDefault().LastPV = lastPV;
+                                            deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / bucketCount)).Take(item.count / bucketCount).FirstOrDefault().MaxPV = maxPV;
+                                            deviceNormInfos.Where(x => x.deviceCode == item.deviceCode && x.normName == item.normName).Skip((i - 1) * (item.count / bucketCount)).Take(item.count / bucketCount).FirstOrDefault().MinPV = minPV;
                                         }
                                     }
                                 }
@@ -223,14 +223,14 @@ namespace Panda.Monitor.ApplicationCore
                 {
                     foreach (var item in deviceData)
                     {
-                        var ls = deviceNormInfos.Where(w => w.deviceCode == item.Key.DeviceCode && w.normName == item.Key.sensorName).ToList();
-                        if (ls.Where(w => w.Value.HasValue).Select(w => w.Value.Value).Any() && ls.Count() > 1000)
+                        var sensorPoints = deviceNormInfos.Where(w => w.deviceCode == item.Key.DeviceCode && w.normName == item.Key.sensorName).ToList();
+                        if (sensorPoints.Where(w => w.Value.HasValue).Select(w => w.Value.Value).Any() && sensorPoints.Count() > 1000)
                         {
-                            var notV = ls.Where(w => !w.Value.HasValue).ToList();
-                            ls = Dilution(ls.Where(w => w.Value.HasValue).ToList());
+                            var pointsWithoutValue = sensorPoints.Where(w => !w.Value.HasValue).ToList();
+                            sensorPoints = Dilution(sensorPoints.Where(w => w.Value.HasValue).ToList());
                             deviceNormInfos.RemoveAll(w => w.deviceCode == item.Key.DeviceCode && w.normName == item.Key.sensorName);
-                            deviceNormInfos.AddRange(ls);
-                            deviceNormInfos.AddRange(notV);
+                            deviceNormInfos.AddRange(sensorPoints);
+                            deviceNormInfos.AddRange(pointsWithoutValue);
                         }
                     }
 

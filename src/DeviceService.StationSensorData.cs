@@ -59,48 +59,48 @@ namespace Panda.Monitor.ApplicationCore
                         else
                             timeSql += string.Format(" and DATE_FORMAT(采集时间,'%H')>={0} and DATE_FORMAT(采集时间,'%H')< {1}", Convert.ToInt32(s.HourPartFrom), Convert.ToInt32(s.HourPartTo));
                     }
-                    string ttsql = "设备编码 in @stations AND 采集时间 >= '" + time1 + "' AND 采集时间 < '" + time2 + "' " + timeSql;
+                    string whereSql = "设备编码 in @stations AND 采集时间 >= '" + time1 + "' AND 采集时间 < '" + time2 + "' " + timeSql;
 
-                    sql = DeviceSql.Get_DeviceHistory(Columns, config.HistoryTableName, ttsql);
+                    sql = DeviceSql.Get_DeviceHistory(Columns, config.HistoryTableName, whereSql);
                     int allCount = await _dapperService.QueryCountAsync(sql, param);
                     if (allCount == 0)
                         continue;
-                    if (!string.IsNullOrEmpty(query.zoom) && int.TryParse(query.zoom, out int q))
+                    if (!string.IsNullOrEmpty(query.zoom) && int.TryParse(query.zoom, out int zoomValue))
                     {
-                        int zoom = 5;
+                        int stepMinutes = 5;
                         switch (query.unit)
                         {
                             case "h":
-                                zoom = q * 60;
+                                stepMinutes = zoomValue * 60;
                                 break;
                             case "min":
-                                zoom = q;
+                                stepMinutes = zoomValue;
                                 break;
                             default:
-                                zoom = 5;
+                                stepMinutes = 5;
                                 break;
                         }
-                        sql = DeviceSql.Get_DeviceHistory("MAX(采集时间) PTMax", config.HistoryTableName, ttsql);
-                        var ptmax = await _dapperService.ExecuteScalarAsync<DateTime>(sql, param);
-                        var pt1 = ptmax.ToString("yyyy-MM-dd HH:mm:ss");
-                        var paramSql = string.Format("and datediff(MINUTE,采集时间,'{0}')%'{1}'=0", pt1, zoom);
+                        sql = DeviceSql.Get_DeviceHistory("MAX(采集时间) PTMax", config.HistoryTableName, whereSql);
+                        var latestTime = await _dapperService.ExecuteScalarAsync<DateTime>(sql, param);
+                        var latestTimeText = latestTime.ToString("yyyy-MM-dd HH:mm:ss");
+                        var paramSql = string.Format("and datediff(MINUTE,采集时间,'{0}')%'{1}'=0", latestTimeText, stepMinutes);
                         if (ConfigHelper.WorkflowDbType == DBType.MySql)
                             paramSql = paramSql.Replace("datediff", "timestampdiff", true, null);
-                        sql = DeviceSql.Get_DeviceHistory(Columns, config.HistoryTableName, " " + ttsql + " " + paramSql);
+                        sql = DeviceSql.Get_DeviceHistory(Columns, config.HistoryTableName, " " + whereSql + " " + paramSql);
                     }
 
                     string indicatorSql = DeviceSql.Get_DeviceIndicator(s.pointVersions);
-                    var dd = await _dapperService.QueryAsync<PointAddressM>(indicatorSql, param);
-                    if (!dd.Any())
+                    var points = await _dapperService.QueryAsync<PointAddressM>(indicatorSql, param);
+                    if (!points.Any())
                         break;
                     sql += " ORDER BY [设备编码],采集时间";
-                    var dt = await _dapperService.QueryAsync(sql, param);
-                    if (dt == null)
+                    var historyRows = await _dapperService.QueryAsync(sql, param);
+                    if (historyRows == null)
                         break;
                     //获取new机组的parentName
                     if (s.pointVersions.Contains("机组"))
                     {
-                        await GetJzSql(config, s.stationCode, dd, null);
+                        await GetJzSql(config, s.stationCode, points, null);
                     }
                     //历史报警数据
                     var alarm = await GetAlarmData(s.stationCode, s.sensors, time2, time1);
@@ -109,13 +109,13 @@ namespace Panda.Monitor.ApplicationCore
                     {
                         if (string.IsNullOrEmpty(item.结束时间) || DateTime.Parse(item.结束时间, CultureInfo.InvariantCulture) > DateTime.Parse(time1, CultureInfo.InvariantCulture))
                         {
-                            AlarmHisList aitem = new AlarmHisList();
-                            aitem.StationCode = item.Code;
-                            aitem.SensorName = item.Name;
-                            aitem.AlarmInfo = item.报警内容;
-                            aitem.StartTime = item.开始时间;
-                            aitem.EndTime = item.结束时间;
-                            alarmList.Add(aitem);
+                            AlarmHisList alarmItem = new AlarmHisList();
+                            alarmItem.StationCode = item.Code;
+                            alarmItem.SensorName = item.Name;
+                            alarmItem.AlarmInfo = item.报警内容;
+                            alarmItem.StartTime = item.开始时间;
+                            alarmItem.EndTime = item.结束时间;
+                            alarmList.Add(alarmItem);
                         }
                     }
                     alarmList.Sort(delegate (AlarmHisList x, AlarmHisList y)
@@ -133,16 +133,16 @@ namespace Panda.Monitor.ApplicationCore
                         }
                         //获取正常值
                         var sqlstr = "SELECT " + fields.Trim(',') + " FROM (" + sql + ") t GROUP BY 设备编码";
-                        DataTable dt1 = await _dapperService.QueryAsync(sqlstr, param);
-                        if (dt1 == null || dt1.Rows.Count == 0)
+                        DataTable normalRows = await _dapperService.QueryAsync(sqlstr, param);
+                        if (normalRows == null || normalRows.Rows.Count == 0)
                         {
                             throw (new Exception("未查询到历史数据！"));
                         }
-                        foreach (DataRow dr in dt1.Rows)
+                        foreach (DataRow dr in normalRows.Rows)
                         {
                             SensorsDataModel SensorsDataModel = new SensorsDataModel();
                             SensorsDataModel.stationCode = DBTool.ToString(dr["设备编码"]);
-                            foreach (var k in dd)
+                            foreach (var k in points)
                             {
                                 if (k.CODE == DBTool.ToString(dr["设备编码"]))
                                 {
@@ -157,19 +157,19 @@ namespace Panda.Monitor.ApplicationCore
                                 NormalData.SensorName = item;
                                 NormalData.AVGData = Math.Round(DBTool.ToDouble(dr[item + "1"], 0), SensorsDataModel.decimalPoint);
                                 NormalData.StandardDeviationData = Math.Round(DBTool.ToDouble(dr[item + "2"], 0), SensorsDataModel.decimalPoint);
-                                int num1 = (int)Math.Ceiling(DBTool.ToInt(dr["num"]) * 3 / 100.0);
-                                int num2 = (int)Math.Ceiling(DBTool.ToInt(dr["num"]) * 97 / 100.0);
+                                int lowerRowIndex = (int)Math.Ceiling(DBTool.ToInt(dr["num"]) * 3 / 100.0);
+                                int upperRowIndex = (int)Math.Ceiling(DBTool.ToInt(dr["num"]) * 97 / 100.0);
                                 var q1q3sql = string.Format(@"SELECT {0} FROM (					
                         select distinct {1}, ROW_NUMBER() OVER(ORDER BY {2}) AS Row_Index from {3}  
                         where 设备编码 = @stationCode AND 采集时间 >= '{4}' AND 采集时间 < '{5}' {6}
-                        ) t WHERE Row_Index in ({7}, {8}) order by Row_Index", item, item, item, config.HistoryTableName, time1, time2, timeSql, num1, num2);
+                        ) t WHERE Row_Index in ({7}, {8}) order by Row_Index", item, item, item, config.HistoryTableName, time1, time2, timeSql, lowerRowIndex, upperRowIndex);
                                 //获取q1q3
-                                DataTable dt2 = await _dapperService.QueryAsync(q1q3sql, new { stationCode = SensorsDataModel.stationCode });
+                                DataTable quartileRows = await _dapperService.QueryAsync(q1q3sql, new { stationCode = SensorsDataModel.stationCode });
                                 double q1, q3, iqr;
-                                if (dt2 != null && dt2.Rows.Count >= 2)
+                                if (quartileRows != null && quartileRows.Rows.Count >= 2)
                                 {
-                                    q1 = Math.Round(DBTool.ToDouble(dt2.Rows[0][item], 0), SensorsDataModel.decimalPoint);
-                                    q3 = Math.Round(DBTool.ToDouble(dt2.Rows[1][item], 0), SensorsDataModel.decimalPoint);
+                                    q1 = Math.Round(DBTool.ToDouble(quartileRows.Rows[0][item], 0), SensorsDataModel.decimalPoint);
+                                    q3 = Math.Round(DBTool.ToDouble(quartileRows.Rows[1][item], 0), SensorsDataModel.decimalPoint);
                                     iqr = Math.Round(q3 - q1, SensorsDataModel.decimalPoint);
                                     NormalData.QuarterData = iqr == 0 ? 0 : q1 - 1.5 * iqr;
                                     NormalData.HQuarterData = iqr == 0 ? 0 : q3 + 1.5 * iqr;
@@ -187,43 +187,43 @@ namespace Panda.Monitor.ApplicationCore
                     for (int k = 0; k < sensors.Length; k++)
                     {
                         var sensorOne = sensors[k];
-                        foreach (DataRow dr1 in dt.Rows)
+                        foreach (DataRow historyRow in historyRows.Rows)
                         {
 
-                            if (!string.IsNullOrEmpty(DBTool.ToString(dr1[sensorOne])))
+                            if (!string.IsNullOrEmpty(DBTool.ToString(historyRow[sensorOne])))
                             {
-                                string sCode = DBTool.ToString(dr1["设备编码"]);
-                                SensorsDataModel alm = result.Find(a => a.stationCode == sCode && a.sensorName == sensorOne);
-                                if (alm == null)
+                                string sCode = DBTool.ToString(historyRow["设备编码"]);
+                                SensorsDataModel sensorData = result.Find(a => a.stationCode == sCode && a.sensorName == sensorOne);
+                                if (sensorData == null)
                                 {
-                                    alm = new SensorsDataModel();
-                                    alm.stationCode = sCode;
-                                    alm.sensorName = sensorOne;
+                                    sensorData = new SensorsDataModel();
+                                    sensorData.stationCode = sCode;
+                                    sensorData.sensorName = sensorOne;
                                     var alarmsensor = alarmList.FindAll(a => a.StationCode == sCode && a.SensorName == sensorOne);
                                     if (alarmsensor.Count > 0)
                                     {
                                         foreach (var item in alarmsensor)
                                         {
-                                            alm.alarmHisList.Add(item);
+                                            sensorData.alarmHisList.Add(item);
                                         }
                                     }
-                                    foreach (var point in dd)
+                                    foreach (var point in points)
                                     {
                                         if (point.PointAddressName == sensorOne)
                                         {
-                                            alm.decimalPoint = point.DecimalPoint ?? 2;
-                                            alm.unit = point.Unit;
+                                            sensorData.decimalPoint = point.DecimalPoint ?? 2;
+                                            sensorData.unit = point.Unit;
                                         }
                                         if (point.CODE == sCode)
                                         {
-                                            alm.EquipmentName = point.Name;
+                                            sensorData.EquipmentName = point.Name;
                                         }
                                     }
-                                    result.Add(alm);
+                                    result.Add(sensorData);
                                 }
                                 DataModel dataModel = new DataModel();
-                                dataModel.PT = DBTool.ToDateString(dr1["采集时间"], "yyyy-MM-dd HH:mm:ss");
-                                dataModel.PV = DBTool.ToDoubleNull(dr1[sensorOne], 2);
+                                dataModel.PT = DBTool.ToDateString(historyRow["采集时间"], "yyyy-MM-dd HH:mm:ss");
+                                dataModel.PV = DBTool.ToDoubleNull(historyRow[sensorOne], 2);
 
                                 if (query.ignoreOutliers)
                                 {
@@ -231,16 +231,16 @@ namespace Panda.Monitor.ApplicationCore
                                     NormalData sensorNormal = NormalResult.Find(a => a.stationCode == sCode).normalData.Find(a => a.SensorName == sensorOne);
                                     if (Math.Abs(Math.Abs(dataModel.PV ?? 0) - Math.Abs(sensorNormal.AVGData)) < Math.Abs(sensorNormal.StandardDeviationData) * 2 && sensorNormal.HQuarterData != sensorNormal.QuarterData && dataModel.PV <= sensorNormal.HQuarterData && dataModel.PV >= sensorNormal.QuarterData)
                                     {
-                                        alm.dataModel.Add(dataModel);
+                                        sensorData.dataModel.Add(dataModel);
                                     }
                                     else
                                     {
-                                        alm.dataModelAbnormal.Add(dataModel);
+                                        sensorData.dataModelAbnormal.Add(dataModel);
                                     }
                                 }
                                 else
                                 {
-                                    alm.dataModel.Add(dataModel);
+                                    sensorData.dataModel.Add(dataModel);
                                 }
                             }
                         }
@@ -249,44 +249,44 @@ namespace Panda.Monitor.ApplicationCore
                 else
                 {
                     sql = DeviceSql.Get_ScadaSensorId();
-                    var ssq = await _dapperService.QueryAsync<SensorM>(sql, param);
-                    if (!ssq.Any())
+                    var scadaSensors = await _dapperService.QueryAsync<SensorM>(sql, param);
+                    if (!scadaSensors.Any())
                         throw (new Exception("获取sensorID失败"));
-                    string sensorIdList = string.Join(",", ssq.Select(x => x.ID).Distinct().ToList());
+                    string sensorIdList = string.Join(",", scadaSensors.Select(x => x.ID).Distinct().ToList());
                     var his = await GetScadaHistoryNew(sensorIdList, time1, time2, query.zoom, query.ignoreOutliers);
                     foreach (var item in his)
                     {
-                        SensorsDataModel sds = new SensorsDataModel();
-                        sds.EquipmentName = item.stationName;
-                        sds.sensorName = item.sensorName;
-                        sds.stationCode = item.stationCode;
-                        sds.unit = item.unit;
-                        sds.decimalPoint = item.decimalPoint;
+                        SensorsDataModel sensorData = new SensorsDataModel();
+                        sensorData.EquipmentName = item.stationName;
+                        sensorData.sensorName = item.sensorName;
+                        sensorData.stationCode = item.stationCode;
+                        sensorData.unit = item.unit;
+                        sensorData.decimalPoint = item.decimalPoint;
                         foreach (var d in item.sensorValue)
                         {
-                            DataModel sdat = new DataModel();
-                            sdat.PT = d.PT;
-                            sdat.PV = d.PV;
-                            sds.dataModel.Add(sdat);
+                            DataModel dataPoint = new DataModel();
+                            dataPoint.PT = d.PT;
+                            dataPoint.PV = d.PV;
+                            sensorData.dataModel.Add(dataPoint);
                         }
                         foreach (var dat in item.sensorAbnormal)
                         {
-                            DataModel sdat = new DataModel();
-                            sdat.PT = dat.PT;
-                            sdat.PV = dat.PV;
-                            sds.dataModelAbnormal.Add(sdat);
+                            DataModel dataPoint = new DataModel();
+                            dataPoint.PT = dat.PT;
+                            dataPoint.PV = dat.PV;
+                            sensorData.dataModelAbnormal.Add(dataPoint);
                         }
                         if (query.ignoreOutliers)
                         {
-                            NormalData noremalSensor = new NormalData();
-                            noremalSensor.SensorName = item.sensorName;
-                            noremalSensor.AVGData = item.AVGData;
-                            noremalSensor.HQuarterData = item.HQuarterData;
-                            noremalSensor.QuarterData = item.QuarterData;
-                            noremalSensor.StandardDeviationData = item.StandardDeviationData;
-                            sds.normalData.Add(noremalSensor);
+                            NormalData normalSensor = new NormalData();
+                            normalSensor.SensorName = item.sensorName;
+                            normalSensor.AVGData = item.AVGData;
+                            normalSensor.HQuarterData = item.HQuarterData;
+                            normalSensor.QuarterData = item.QuarterData;
+                            normalSensor.StandardDeviationData = item.StandardDeviationData;
+                            sensorData.normalData.Add(normalSensor);
                         }
-                        result.Add(sds);
+                        result.Add(sensorData);
                     }
                     //历史报警数据
                     var scadaAlarm = await GetAlarmData(s.stationCode, s.sensors, time2, time1, 1);
@@ -295,14 +295,14 @@ namespace Panda.Monitor.ApplicationCore
                     {
                         if (string.IsNullOrEmpty(item.结束时间) || DateTime.Parse(item.结束时间, CultureInfo.InvariantCulture) > DateTime.Parse(time1, CultureInfo.InvariantCulture))
                         {
-                            AlarmHisList aitem = new AlarmHisList();
+                            AlarmHisList alarmItem = new AlarmHisList();
 
-                            aitem.StationCode = item.Code;
-                            aitem.SensorName = item.Name;
-                            aitem.AlarmInfo = item.报警内容;
-                            aitem.StartTime = item.开始时间;
-                            aitem.EndTime = item.结束时间;
-                            scadaAlarmList.Add(aitem);
+                            alarmItem.StationCode = item.Code;
+                            alarmItem.SensorName = item.Name;
+                            alarmItem.AlarmInfo = item.报警内容;
+                            alarmItem.StartTime = item.开始时间;
+                            alarmItem.EndTime = item.结束时间;
+                            scadaAlarmList.Add(alarmItem);
                         }
                     }
                     foreach (var item in result)
@@ -333,13 +333,13 @@ namespace Panda.Monitor.ApplicationCore
                     {
                         for (int j = 1; j < item.dataModel.Count; j++)
                         {
-                            var t1 = DateTime.Parse(item.dataModel[j].PT);
-                            var t2 = t1.Subtract(DateTime.Parse(item.dataModel[j - 1].PT));
-                            double count = t2.TotalSeconds;
-                            if (count > freq)
+                            var time = DateTime.Parse(item.dataModel[j].PT);
+                            var gap = time.Subtract(DateTime.Parse(item.dataModel[j - 1].PT));
+                            double gapSeconds = gap.TotalSeconds;
+                            if (gapSeconds > freq)
                             {
-                                int avgCount = Convert.ToInt32((count / freq));
-                                for (int t = 0; t < avgCount; t++)
+                                int missingCount = Convert.ToInt32((gapSeconds / freq));
+                                for (int t = 0; t < missingCount; t++)
                                 {
                                     DataModel d = new DataModel();
                                     d.PT = DateTime.Parse(item.dataModel[j - 1].PT).AddSeconds(freq * (t + 1)).ToString("yyyy-MM-dd HH:mm:ss");
