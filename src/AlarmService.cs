@@ -1772,12 +1772,12 @@ namespace Panda.Monitor.ApplicationCore
                 //Values
                 flowInfoParam.flowNodeMeta.Values = tableValues;
 
-                string hfv = Panda.Common.HttpHelper.HttpPost(accountModel.First().FieldValue + "/PandaWorkFlow/WorkFlow/EventManage/PostFlowNodeData", "", JsonConvert.SerializeObject(flowInfoParam), ref httpError);
+                string postResult = Panda.Common.HttpHelper.HttpPost(accountModel.First().FieldValue + "/PandaWorkFlow/WorkFlow/EventManage/PostFlowNodeData", "", JsonConvert.SerializeObject(flowInfoParam), ref httpError);
                 if (!string.IsNullOrWhiteSpace(httpError))
                 {
                     throw new Exception("内部调用/PandaWorkFlow/WorkFlow/EventManage/PostFlowNodeData服务事件上报失败：" + httpError);
                 }
-                if (JsonConvert.DeserializeObject<ResponseBase<int>>(hfv).data <= 0)
+                if (JsonConvert.DeserializeObject<ResponseBase<int>>(postResult).data <= 0)
                 {
                     throw new Exception("报警记录ID为" + alert.alertlogID + "上报并分派失败!");
                 }
@@ -2270,8 +2270,8 @@ namespace Panda.Monitor.ApplicationCore
             string sql = $@"select top 10 sta.设备名称 DeviceName,COUNT(*) Num , his.故障原因 Contnet
                            {hisSql} and info.是否为故障 = 1 and sta.设备名称 is not null and his.故障原因 is not null and his.故障原因 != ''
                             group by sta.设备名称,his.故障原因 order by count(*) desc";
-            var datasoure = await _dapper.QueryAsync<AlarmFaultModel>(sql, new { types = DBTool.ToStringArray(deviceType), dateFrom = dateFrom, dateTo = dateTo });
-            return datasoure;
+            var datasource = await _dapper.QueryAsync<AlarmFaultModel>(sql, new { types = DBTool.ToStringArray(deviceType), dateFrom = dateFrom, dateTo = dateTo });
+            return datasource;
         }
         /// <summary>
         /// 获取报警事件风险排行rank10
@@ -2294,8 +2294,8 @@ namespace Panda.Monitor.ApplicationCore
             string sql = $@"select top 10 sta.设备名称 as DeviceName,COUNT(*) Num, his.报警内容 Contnet
                            {hisSql} and isnull(info.是否为故障,0)=0  and sta.设备名称 is not null and his.报警内容 is not null
                             group by sta.设备名称,his.报警内容, his.SensorID order by count(*) desc";
-            var datasoure = await _dapper.QueryAsync<AlarmFaultModel>(sql, new { types = DBTool.ToStringArray(deviceType), dateFrom = dateFrom, dateTo = dateTo });
-            return datasoure;
+            var datasource = await _dapper.QueryAsync<AlarmFaultModel>(sql, new { types = DBTool.ToStringArray(deviceType), dateFrom = dateFrom, dateTo = dateTo });
+            return datasource;
         }
         /// <summary>
         /// 获取报警常见防范措施rank10
@@ -2319,8 +2319,8 @@ namespace Panda.Monitor.ApplicationCore
             string sql = $@"select top 10 sta.设备名称 DeviceName,COUNT(*) Num,info.防范建议 Contnet
                            {hisSql} and info.防范建议 is not null  and sta.设备名称 is not null
                             group by sta.设备名称,info.防范建议 order by count(*) desc";
-            var datasoure = await _dapper.QueryAsync<AlarmFaultModel>(sql, new { types = DBTool.ToStringArray(deviceType), dateFrom = dateFrom, dateTo = dateTo });
-            return datasoure;
+            var datasource = await _dapper.QueryAsync<AlarmFaultModel>(sql, new { types = DBTool.ToStringArray(deviceType), dateFrom = dateFrom, dateTo = dateTo });
+            return datasource;
         }
         /// <summary>
         /// 获取报警常见致险因素rank10
@@ -2336,8 +2336,8 @@ namespace Panda.Monitor.ApplicationCore
             string sql = $@"select top 10  COUNT(*) Num , info.自定义报警内容 Contnet
                            {hisSql} and  info.自定义报警内容 is not null
                             group by  info.自定义报警内容 order by count(*) desc";
-            var datasoure = await _dapper.QueryAsync<AlarmFaultModel>(sql, new { types = DBTool.ToStringArray(deviceType), dateFrom = dateFrom, dateTo = dateTo });
-            return datasoure;
+            var datasource = await _dapper.QueryAsync<AlarmFaultModel>(sql, new { types = DBTool.ToStringArray(deviceType), dateFrom = dateFrom, dateTo = dateTo });
+            return datasource;
         }
         /// <summary>
         /// 获取步骤效能评定
@@ -2374,19 +2374,19 @@ namespace Panda.Monitor.ApplicationCore
 
             string sql = $@" " + sql1 + @"  union " + sql2 + " union " + sql3 + " union " + sql4;
 
-            var datasoure = await _dapper.QueryAsync<Evalution_T>(sql, new { types = DBTool.ToStringArray(deviceType), dateFrom = dateFrom, dateTo = dateTo });
+            var datasource = await _dapper.QueryAsync<Evalution_T>(sql, new { types = DBTool.ToStringArray(deviceType), dateFrom = dateFrom, dateTo = dateTo });
             Evaluation data = new Evaluation();
-            data.FaultNum = datasoure.FirstOrDefault(x => x.Type == "故障")?.Num ?? 0;
-            data.CommonNum = datasoure.FirstOrDefault(x => x.Type == "普通")?.Num ?? 0;
-            data.UrgentNum = datasoure.FirstOrDefault(x => x.Type == "紧急")?.Num ?? 0;
+            data.FaultNum = datasource.FirstOrDefault(x => x.Type == "故障")?.Num ?? 0;
+            data.CommonNum = datasource.FirstOrDefault(x => x.Type == "普通")?.Num ?? 0;
+            data.UrgentNum = datasource.FirstOrDefault(x => x.Type == "紧急")?.Num ?? 0;
             //系统故障数量
             data.SysAlarmNum = data.CommonNum + data.UrgentNum;
             //总数
             data.TotalNum = data.FaultNum + data.CommonNum + data.UrgentNum;
 
-            var first = datasoure.First(x => x.Type == "1");
-            var second = datasoure.First(x => x.Type == "2");
-            var third = datasoure.First(x => x.Type == "3");
+            var first = datasource.First(x => x.Type == "1");
+            var second = datasource.First(x => x.Type == "2");
+            var third = datasource.First(x => x.Type == "3");
             data.Capability1 = new Capability1()
             {
                 //平均检修执行时长

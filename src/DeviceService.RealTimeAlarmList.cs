@@ -125,7 +125,7 @@ namespace Panda.Monitor.ApplicationCore
         /// </summary>
         public List<DeviceNormInfo> Dilution(List<DeviceNormInfo> coordinate)
         {
-            int? ldump = null;
+            int? lastDirection = null;
             // Sorting is by Line, but the point added at the end is taken from the unsorted input.
             var normInfo = coordinate.OrderBy(w => w.Line);
             List<DeviceNormInfo> result = new List<DeviceNormInfo>();
@@ -137,21 +137,21 @@ namespace Panda.Monitor.ApplicationCore
                     // 1 means a rise, 0 flat, -1 a fall. With a null Value on one side, both
                     // comparisons are false, so the result is -1. Two nulls compare equal and give
                     // 0.
-                    int jmpStatus = (item.Value > previous.Value) ? 1 : ((item.Value == previous.Value) ? 0 : -1);
+                    int direction = (item.Value > previous.Value) ? 1 : ((item.Value == previous.Value) ? 0 : -1);
                     // The first comparison only records the direction, since there is no earlier
                     // direction to compare against.
-                    if (ldump != null && ldump.HasValue)
+                    if (lastDirection != null && lastDirection.HasValue)
                     {
                         // Relative change from the previous point. Example: 10 to 14 gives 0.4,
                         // which is above 0.3. A fall is negative and never passes this test. A
                         // rise from a previous value of 0 gives Infinity, so that point is kept.
-                        double? dtg = ((item.Value - previous.Value) / previous.Value);
+                        double? relativeChange = ((item.Value - previous.Value) / previous.Value);
                         // The earlier point is kept, because it is the vertex where the direction
                         // changed or where the jump started.
-                        if ((ldump.Value != jmpStatus) || dtg > 0.3)
+                        if ((lastDirection.Value != direction) || relativeChange > 0.3)
                             result.Add(previous);
                     }
-                    ldump = jmpStatus;
+                    lastDirection = direction;
                 }
                 else
                     result.Add(item);

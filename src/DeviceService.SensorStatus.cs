@@ -60,19 +60,19 @@ public partial class DeviceService : IDeviceService, IScopedAutoDIable, IAutoDIa
         // Otherwise all devices of the type are returned.
         if (userID > 0 && userAccess)
         {
-            var th = await _businessService.GetPermissionSql(userID, "", 0); if (!string.IsNullOrWhiteSpace(th))
+            var permissionSql = await _businessService.GetPermissionSql(userID, "", 0); if (!string.IsNullOrWhiteSpace(permissionSql))
             {
-                whereSql = whereSql + " and d.编码 in (" + th + ")";
+                whereSql = whereSql + " and d.编码 in (" + permissionSql + ")";
             }
         }
 
         List<DeviceSensorDataAnalysis> devices = new List<DeviceSensorDataAnalysis>();
 
-        var thdps = await _businessService.GetSelfDeviceTypeConfig(deviceType); if (thdps == null)
+        var config = await _businessService.GetSelfDeviceTypeConfig(deviceType); if (config == null)
         {
             throw new Exception("请输入正确的deviceType");
         }
-        sql = SensorSql.Get_SensorStatiscs(thdps.AccountTableName, thdps.HistoryTableName, sensorName, strWhere, dateWhere, whereSql, codeStr);
+        sql = SensorSql.Get_SensorStatiscs(config.AccountTableName, config.HistoryTableName, sensorName, strWhere, dateWhere, whereSql, codeStr);
         var result = await _dapperService.QueryAsync<SearchDeviceSensorStatus>(sql, new
         {
             dateTo = dateTo,
@@ -205,21 +205,21 @@ public partial class DeviceService : IDeviceService, IScopedAutoDIable, IAutoDIa
                 //结束时间大于现在
                 if (Convert.ToDateTime(date) > DateTime.Now)
                 {
-                    var dd = _sensor.SensorValue.Where(w => w.DateTo == date).FirstOrDefault();
+                    var lastSegment = _sensor.SensorValue.Where(w => w.DateTo == date).FirstOrDefault();
 
                     //当前最后一条数据 当前状态取反
-                    if (dd.Value == dd.Status)
+                    if (lastSegment.Value == lastSegment.Status)
                     {
-                        var _oldTime = Convert.ToDateTime(dd.DateTo).Subtract(Convert.ToDateTime(dd.DateFrom)).TotalHours;
-                        dd.DateTo = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                        var _time = Convert.ToDateTime(dd.DateTo).Subtract(Convert.ToDateTime(dd.DateFrom)).TotalHours;
-                        dd.Time = Math.Round(_time, 2);
-                        if (dd.Status == 0 && dd.Value == 0)
+                        var _oldTime = Convert.ToDateTime(lastSegment.DateTo).Subtract(Convert.ToDateTime(lastSegment.DateFrom)).TotalHours;
+                        lastSegment.DateTo = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                        var _time = Convert.ToDateTime(lastSegment.DateTo).Subtract(Convert.ToDateTime(lastSegment.DateFrom)).TotalHours;
+                        lastSegment.Time = Math.Round(_time, 2);
+                        if (lastSegment.Status == 0 && lastSegment.Value == 0)
                         {
                             _sensor.OffTime = Math.Round(_sensor.OffTime - _oldTime + _time, 2);
                         }
                         else
-                    if (dd.Status == 1 && dd.Value == 1)
+                    if (lastSegment.Status == 1 && lastSegment.Value == 1)
                         {
                             _sensor.OnTime = Math.Round(_sensor.OnTime - _oldTime + _time, 2);
                         }
@@ -432,17 +432,17 @@ public partial class DeviceService : IDeviceService, IScopedAutoDIable, IAutoDIa
             throw new Exception($"{BussinessIndicator}业务类型不存在!");
         }
         //查询获取当前设备的类型的设备信息表及历史表表名
-        var thdps = await _businessService.GetSelfDeviceTypeConfig(dType); if (thdps == null)
+        var config = await _businessService.GetSelfDeviceTypeConfig(dType); if (config == null)
         {
             throw new Exception("设备类型不存在!");
         }
         string whereSql = "";
         if (userID > 0 && userAccess)
         {
-            var th = await _businessService.GetPermissionSql(userID, "", 0); if (!string.IsNullOrWhiteSpace(th))
+            var permissionSql = await _businessService.GetPermissionSql(userID, "", 0); if (!string.IsNullOrWhiteSpace(permissionSql))
             {
                 // The permission result is placed into the SQL text as given, not as a parameter.
-                whereSql = whereSql + " AND 设备编码 in (" + th + ") ";
+                whereSql = whereSql + " AND 设备编码 in (" + permissionSql + ") ";
             }
         }
 
@@ -452,14 +452,14 @@ public partial class DeviceService : IDeviceService, IScopedAutoDIable, IAutoDIa
         //求和
         if (computeType.Equals("sum") || computeType.Equals("avg"))
         {
-            var value = _dapperService.QueryFirstOrDefault<string>(SensorSql.GetIndexStatComputer(thdps, deviceCodes, whereSql, computeType), new { dateType, deviceCodes = string.IsNullOrEmpty(deviceCodes) ? Array.Empty<string>() : deviceCodes.Split(',').ToArray(), startTime, endTime, staticType, indexName = indexName });
+            var value = _dapperService.QueryFirstOrDefault<string>(SensorSql.GetIndexStatComputer(config, deviceCodes, whereSql, computeType), new { dateType, deviceCodes = string.IsNullOrEmpty(deviceCodes) ? Array.Empty<string>() : deviceCodes.Split(',').ToArray(), startTime, endTime, staticType, indexName = indexName });
 
             result.value = DBTool.ToDouble(value);
         }
         //找最大值 最小值
         else
         {
-            var list = (List<IndexStatSum>)await _dapperService.QueryAsync<IndexStatSum>(SensorSql.GetIndexStatComputeTime(thdps, deviceCodes, whereSql), new { dateType, deviceCodes = string.IsNullOrEmpty(deviceCodes) ? Array.Empty<string>() : deviceCodes.Split(',').ToArray(), startTime, endTime, staticType, indexName = indexName });
+            var list = (List<IndexStatSum>)await _dapperService.QueryAsync<IndexStatSum>(SensorSql.GetIndexStatComputeTime(config, deviceCodes, whereSql), new { dateType, deviceCodes = string.IsNullOrEmpty(deviceCodes) ? Array.Empty<string>() : deviceCodes.Split(',').ToArray(), startTime, endTime, staticType, indexName = indexName });
             // With no rows, value and HappenTime keep their defaults from the new IndexStatSum.
             if (list != null && list.Count > 0)
             {

@@ -81,20 +81,20 @@ namespace Panda.Monitor.ApplicationCore
                 {
                     return tables;
                 }
-                List<string> xxx = new List<string>();
+                List<string> waterQualityTypes = new List<string>();
                 foreach (DataRow dataRow in devicedt.Rows)
                 {
                     // Any type whose name contains "水质" is queried again below with all realtime
                     // columns, so its card point row is dropped here.
                     if (dataRow["设备类型"].ToString().Contains("水质"))
                     {
-                        xxx.Add(dataRow["设备类型"].ToString());
+                        waterQualityTypes.Add(dataRow["设备类型"].ToString());
                         continue;
                     }
                     tables.Add(new DeviceTypeInfo() { type = dataRow["设备类型"].ToString(), info = dataRow["result"].ToString() });
                 }
                 List<string> shuiZhiSql = new List<string>();
-                foreach (var item in xxx)
+                foreach (var item in waterQualityTypes)
                 {
                     string sqlStr = "select '" + item + "' 设备类型, result = (select 设备名称,坐标位置,水质.* from 设备_台账_" + item + " as a left join (select * from 数据_实时_" + item + ") 水质 on a.编码 = 水质.设备编码 for json auto)";
                     shuiZhiSql.Add(sqlStr);
@@ -109,11 +109,11 @@ namespace Panda.Monitor.ApplicationCore
                             // FOR JSON AUTO nests the joined realtime row under the "水质" alias,
                             // which is why each device's item holds a "水质" array.
                             List<Dictionary<string, object>> res = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(dataRow["result"].ToString()) ?? new List<Dictionary<string, object>>();
-                            List<Dictionary<string, string>> xinxis = new List<Dictionary<string, string>>();
+                            List<Dictionary<string, string>> deviceInfos = new List<Dictionary<string, string>>();
                             foreach (Dictionary<string, object> item in res)
                             {
                                 List<Dictionary<string, string>> shuiZhi = JsonConvert.DeserializeObject<List<Dictionary<string, string>>>(item["水质"].ToString());
-                                bool s = true;
+                                bool upToStandard = true;
                                 // Only the first realtime row is checked; a device passes unless
                                 // some column whose name contains "标记" holds a value other than
                                 // empty or "正常". First() throws if the array is empty.
@@ -121,22 +121,22 @@ namespace Panda.Monitor.ApplicationCore
                                 {
                                     if (k.Contains("标记") && !string.IsNullOrEmpty(shuiZhi.First()[k]) && shuiZhi.First()[k] != "正常" )
                                     {
-                                        s = false;
+                                        upToStandard = false;
                                         break;
                                     }
                                     
                                 }
                                 // A missing name or position becomes an empty string so every
                                 // tooltip entry has the same three keys.
-                                Dictionary<string,string> childrens = new Dictionary<string, string>()
+                                Dictionary<string,string> deviceInfo = new Dictionary<string, string>()
                                 {
                                     { "设备名称", item.ContainsKey("设备名称") ? item["设备名称"].ToString() : "" },
                                     { "坐标位置", item.ContainsKey("坐标位置") ? item["坐标位置"].ToString() : "" },
-                                    { "状态", s ? "达标" : "不达标" }
+                                    { "状态", upToStandard ? "达标" : "不达标" }
                                 };
-                                xinxis.Add(childrens);
+                                deviceInfos.Add(deviceInfo);
                             }
-                            tables.Add(new DeviceTypeInfo() { type = dataRow["设备类型"].ToString(), info = JsonConvert.SerializeObject(xinxis) });
+                            tables.Add(new DeviceTypeInfo() { type = dataRow["设备类型"].ToString(), info = JsonConvert.SerializeObject(deviceInfos) });
                         }
                     }
                 }

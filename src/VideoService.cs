@@ -116,8 +116,8 @@ namespace Panda.Monitor.ApplicationCore
 
             foreach (var config in devicetypes)
             {
-                var existSoft = await _dapper.ExistColumn(config.AccountTableName, $"顺序");
-                tableSql.Add($@" SELECT 编码,{(existSoft ? "顺序" : "0 顺序")},CASE WHEN ISNULL(设备简称,'') != '' THEN 设备简称 ELSE 设备名称 END AS 设备名称,坐标位置,父设备编码 FROM {config.AccountTableName} WHERE 是否删除=0");
+                var hasOrderColumn = await _dapper.ExistColumn(config.AccountTableName, $"顺序");
+                tableSql.Add($@" SELECT 编码,{(hasOrderColumn ? "顺序" : "0 顺序")},CASE WHEN ISNULL(设备简称,'') != '' THEN 设备简称 ELSE 设备名称 END AS 设备名称,坐标位置,父设备编码 FROM {config.AccountTableName} WHERE 是否删除=0");
             }
             var sql = $@"SELECT A.设备编码 DeviceCode,E.设备名称 DeviceName,A.设备类型 DeviceType,E.坐标位置 Position,A.VMSID,CASE WHEN D.ID is not null THEN 1 ELSE 0 END IsConverned
                             FROM 安防_视频设备挂接表 A JOIN ({string.Join("union", tableSql)}) E ON A.设备编码 = E.编码                           
@@ -130,10 +130,10 @@ namespace Panda.Monitor.ApplicationCore
             }
             if(param.userID>0 && param.userAccess)
             {
-                var level=await _businessService.GetPermissionSql(param.userID,"",0);
-                if (!string.IsNullOrWhiteSpace(level))
+                var permissionSql=await _businessService.GetPermissionSql(param.userID,"",0);
+                if (!string.IsNullOrWhiteSpace(permissionSql))
                 {
-                    sql+=" AND (E.编码 in ("+level+") OR E.父设备编码 in ("+level+"))";
+                    sql+=" AND (E.编码 in ("+permissionSql+") OR E.父设备编码 in ("+permissionSql+"))";
                 }
                 
             }
@@ -214,21 +214,21 @@ namespace Panda.Monitor.ApplicationCore
 
             var records = await _dapper.QueryAsync<VideoPlayChannelListResult>(sql, new { userID = param.UserID, deviceCode = param.DeviceCode });
 
-            var camers = await GetCameraList();
+            var cameras = await GetCameraList();
 
             foreach (var item in records)
             {
-                if (camers != null && camers.Where(x => x.id == item.VMS_DeviceID).Count() > 0)
+                if (cameras != null && cameras.Where(x => x.id == item.VMS_DeviceID).Count() > 0)
                 {
                     result.Add(new VideoPlayChannelListResult
                     {
-                        ChannelName = camers.Where(x => x.id == item.VMS_DeviceID).FirstOrDefault().name,
+                        ChannelName = cameras.Where(x => x.id == item.VMS_DeviceID).FirstOrDefault().name,
                         VMS_DeviceID = item.VMS_DeviceID,
                         IsConverned = item.IsConverned,
-                        username = camers.Where(x => x.id == item.VMS_DeviceID).FirstOrDefault().username,
-                        password = camers.Where(x => x.id == item.VMS_DeviceID).FirstOrDefault().password,
-                        protocol = camers.Where(x => x.id == item.VMS_DeviceID).FirstOrDefault().protocol,
-                        address = camers.Where(x => x.id == item.VMS_DeviceID).FirstOrDefault().address
+                        username = cameras.Where(x => x.id == item.VMS_DeviceID).FirstOrDefault().username,
+                        password = cameras.Where(x => x.id == item.VMS_DeviceID).FirstOrDefault().password,
+                        protocol = cameras.Where(x => x.id == item.VMS_DeviceID).FirstOrDefault().protocol,
+                        address = cameras.Where(x => x.id == item.VMS_DeviceID).FirstOrDefault().address
                     });
                 }
             }
@@ -261,21 +261,21 @@ namespace Panda.Monitor.ApplicationCore
                 {"site-code",siteCode}
             };
             string webResult = "";
-            var tst = HttpHelper.HttpGet(url, "", out webResult, headers);
+            var response = HttpHelper.HttpGet(url, "", out webResult, headers);
             if (!string.IsNullOrWhiteSpace(webResult))
             {
                 throw new Exception($"调用camera/list接口失败：{webResult}");
             }
             try
             {
-                var re = JsonConvert.DeserializeObject<CameraListResult>(tst);
-                if (re != null && re.code == 200 && re.msg == "")
+                var listResult = JsonConvert.DeserializeObject<CameraListResult>(response);
+                if (listResult != null && listResult.code == 200 && listResult.msg == "")
                 {
-                    Cameras = re.data;
+                    Cameras = listResult.data;
                 }
-                else if (re != null && re.code != 200 && re.msg != "")
+                else if (listResult != null && listResult.code != 200 && listResult.msg != "")
                 {
-                    throw new Exception(re.msg);
+                    throw new Exception(listResult.msg);
                 }
             }
             catch (Exception ex)
@@ -314,14 +314,14 @@ namespace Panda.Monitor.ApplicationCore
                 {"site-code",siteCode}
             };
             string webResult = "";
-            var tst = HttpHelper.HttpGet(url, "", out webResult, headers);
+            var response = HttpHelper.HttpGet(url, "", out webResult, headers);
             if (!string.IsNullOrWhiteSpace(webResult))
             {
                 throw new Exception($"调用camera/list接口失败：{webResult}");
             }
             try
             {
-                Cameras = JsonConvert.DeserializeObject<CameraListResult>(tst);
+                Cameras = JsonConvert.DeserializeObject<CameraListResult>(response);
             }
             catch (Exception ex)
             {
@@ -361,21 +361,21 @@ namespace Panda.Monitor.ApplicationCore
                 {"site-code",siteCode}
             };
             string webResult = "";
-            var tst = HttpHelper.HttpGet(url, "", out webResult, headers);
+            var response = HttpHelper.HttpGet(url, "", out webResult, headers);
             if (!string.IsNullOrWhiteSpace(webResult))
             {
                 throw new Exception($"调用camera/devicecount接口失败：{webResult}");
             }
             try
             {
-                var re = JsonConvert.DeserializeObject<CameraNumResult>(tst);
-                if (re != null && re.code == 200 && re.msg == "")
+                var countResult = JsonConvert.DeserializeObject<CameraNumResult>(response);
+                if (countResult != null && countResult.code == 200 && countResult.msg == "")
                 {
-                    total = re.data;
+                    total = countResult.data;
                 }
-                else if (re != null && re.code != 200 && re.msg != "")
+                else if (countResult != null && countResult.code != 200 && countResult.msg != "")
                 {
-                    throw new Exception(re.msg);
+                    throw new Exception(countResult.msg);
                 }
 
             }
@@ -490,14 +490,14 @@ namespace Panda.Monitor.ApplicationCore
                 throw new Exception($"请输入正确的分页参数值!");
             }
             List<CameraResult> cameras = new List<CameraResult>();
-            var webRe = await GetCameraListByPage(param);
-            if (webRe != null && webRe.code == 200 && webRe.msg == "")
+            var pageResult = await GetCameraListByPage(param);
+            if (pageResult != null && pageResult.code == 200 && pageResult.msg == "")
             {
-                cameras = webRe.data;
+                cameras = pageResult.data;
             }
             else
             {
-                throw new Exception("获取视频分页列表失败:" + webRe.msg);
+                throw new Exception("获取视频分页列表失败:" + pageResult.msg);
             }
             result.TotalCount = await GetCameraCount(param.Factory, param.Protocol, param.KeyWord);
             result.PageIndex = param.PageIndex;
