@@ -58,7 +58,7 @@ namespace Panda.Monitor.ApplicationCore
             string infoType = detail.InfoType;
 
             //更新方案表
-            await EditAlarmScehme(detail);
+            await EditAlarmScheme(detail);
 
             if (detail.StartDate == null || string.IsNullOrWhiteSpace(detail.StartDate) || DateTime.Parse(detail.StartDate) == DateTime.MinValue)
             {
@@ -357,7 +357,7 @@ namespace Panda.Monitor.ApplicationCore
                 await _dapper.ExecuteAsync(alterSql);
             }
         }
-        private async Task EditAlarmScehme(AlarmInfoDetail detail)
+        private async Task EditAlarmScheme(AlarmInfoDetail detail)
         {
             string sql;
             sql = @"update 报警_方案配置表 
@@ -408,7 +408,7 @@ namespace Panda.Monitor.ApplicationCore
                 infoType = detail.InfoType;
             }
 
-            await EditAlarmScehme(detail);
+            await EditAlarmScheme(detail);
 
             if (detail.StartDate == null || string.IsNullOrWhiteSpace(detail.StartDate) || DateTime.Parse(detail.StartDate) == DateTime.MinValue)
             {

@@ -89,7 +89,7 @@ namespace Panda.Monitor.ApplicationCore
 
         private async Task<Status> GetResult(string url, string content, int timeout = 60000)
         {
-            var str = await (await this.CallRestfulApiInferface(url, content, timeout)).Content.ReadAsStringAsync();
+            var str = await (await this.CallRestfulApiInterface(url, content, timeout)).Content.ReadAsStringAsync();
             var status = JsonConvert.DeserializeObject<Status>(str);//反序列化
             return status;
         }
@@ -99,7 +99,7 @@ namespace Panda.Monitor.ApplicationCore
         /// <summary>
         /// 以 JSON 提交到物联平台的 url 接口
         /// </summary>
-        private async Task<HttpResponseMessage> CallRestfulApiInferface(string url, string content, int timeout)
+        private async Task<HttpResponseMessage> CallRestfulApiInterface(string url, string content, int timeout)
         {
             var baseUrl = (await _businessService.GetIotPlatformUrl()).TrimEnd('/');
             using var cancel = new System.Threading.CancellationTokenSource(timeout);

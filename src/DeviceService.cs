@@ -376,7 +376,7 @@ namespace Panda.Monitor.ApplicationCore
             string statusSql = "";
             string tempsql = "";
             string priority = await GetPriority();
-            StringBuilder whereSql1 = BudildSql(query, priority, out statusSql);
+            StringBuilder whereSql1 = BuildSql(query, priority, out statusSql);
             //把设备类型转成台账信息
             if (query.userAccess && query.userID > 0)
             {
@@ -471,7 +471,7 @@ namespace Panda.Monitor.ApplicationCore
         /// <param name="priority"></param>
         /// <param name="statusSql"></param>
         /// <returns></returns>
-        private StringBuilder BudildSql(Q_DeviceRealInfo query, string priority, out string statusSql)
+        private StringBuilder BuildSql(Q_DeviceRealInfo query, string priority, out string statusSql)
         {
             statusSql = "";
             StringBuilder whereSql1 = new StringBuilder();

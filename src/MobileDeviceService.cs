@@ -29,7 +29,7 @@ namespace Panda.Monitor.ApplicationCore
 
             // 设备状态优先级设置
             var priority = await _businessService.GetSysConfigurateValue("设备状态优先级", "");
-            var sqlPart2 = BudildSql(query, priority);
+            var sqlPart2 = BuildSql(query, priority);
             List<string> sqlList = new List<string>();
             int i = 0;
             foreach (var item in configs)
@@ -157,7 +157,7 @@ namespace Panda.Monitor.ApplicationCore
             return status;
         }
 
-        private string BudildSql(Q_RealIndicator query, string priority)
+        private string BuildSql(Q_RealIndicator query, string priority)
         {
             StringBuilder sqlPart1 = new StringBuilder();
             if (!string.IsNullOrWhiteSpace(query.queryInfo))

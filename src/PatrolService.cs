@@ -15,7 +15,7 @@ namespace Panda.Monitor.ApplicationCore
 {
     public class PatrolService : IPatrolService, IScopedAutoDIable, IAutoDIable
     {
-        private readonly IDapperService _daper;
+        private readonly IDapperService _dapper;
         private readonly ISqlSugarRepository<InspectionSchemeEntity> _scheme;
         private readonly ISqlSugarRepository<ISensorConfigEntity> _sensorConfig;
         private readonly ISqlSugarRepository<IAddressEntryConfigEntity> _addressConfig;
@@ -23,11 +23,11 @@ namespace Panda.Monitor.ApplicationCore
         private readonly ISqlSugarRepository<InspecRecordEntity> _record;
         private readonly IBusinessService _businessService;
 
-        public PatrolService(IDapperService daper, ISqlSugarRepository<InspectionSchemeEntity> scheme,
+        public PatrolService(IDapperService dapper, ISqlSugarRepository<InspectionSchemeEntity> scheme,
              ISqlSugarRepository<ISensorConfigEntity> sensorConfig, ISqlSugarRepository<IAddressEntryConfigEntity> addressConfig
             , ISqlSugarRepository<IDeviceConfigEntity> deviceConfig, ISqlSugarRepository<InspecRecordEntity> record, IBusinessService businessService)
         {
-            _daper = daper;
+            _dapper = dapper;
             _scheme = scheme;
             _deviceConfig = deviceConfig;
             _sensorConfig = sensorConfig;
@@ -110,7 +110,7 @@ namespace Panda.Monitor.ApplicationCore
                 var sql = @"select t.Id,t.名称 as [name] from  PointAddress pa
                                inner join PointAddressEntry t on t.版本Id =pa.Id
                                where pa.FVersion=@version and t.名称 in @sensors and FName=@deviceType";
-                var tagValue= await _daper.QueryAsync<Item>(sql,new {version=info.FVersion, sensors= names, deviceType=model.DeviceType } );
+                var tagValue= await _dapper.QueryAsync<Item>(sql,new {version=info.FVersion, sensors= names, deviceType=model.DeviceType } );
 
                 // One config row is made per matching tag entry, so a name found more than once
                 // yields several rows.
@@ -141,7 +141,7 @@ namespace Panda.Monitor.ApplicationCore
                                inner join SCADA_Sensor sor on sta.Id =sor.StationID
                                where sta.Code in @deviceCodes
                                and sor.[Name] in @sensors";
-                    var tagValue = await _daper.QueryAsync<Item>(_sql, new { deviceCodes= info.deviceCodes, sensors = names }); 
+                    var tagValue = await _dapper.QueryAsync<Item>(_sql, new { deviceCodes= info.deviceCodes, sensors = names }); 
 
                     var tagConfigs = info.sensorConfigs.Join(tagValue, c => c.sensorName, en => en.name, (c, en) => new IDeviceConfigEntity()
                     {
@@ -203,7 +203,7 @@ namespace Panda.Monitor.ApplicationCore
                 // A log row with no execution time yet is a pending schedule entry; it is reused
                 // so repeated edits don't pile up pending rows.
                 var sql = $@"select top 1 ID  from 巡检_作业日志表 where 方案ID = {model.ID} and 最新执行时间 is null order by 录入时间 desc ";
-                int id = await _daper.ExecuteScalarAsync<int>(sql);
+                int id = await _dapper.ExecuteScalarAsync<int>(sql);
                 if (id == 0)
                 {
                     sql = $@"insert into 巡检_作业日志表 (方案ID,下次执行时间, 录入时间) values ({model.ID}, '{NextTime(model.Cycle, model.Unit, null)}'
@@ -214,7 +214,7 @@ namespace Panda.Monitor.ApplicationCore
                     sql = $@"update 巡检_作业日志表 set 下次执行时间 = '{NextTime(model.Cycle, model.Unit, null)}' where ID = {id}";
                 }
 
-                await _daper.ExecuteAsync(sql);
+                await _dapper.ExecuteAsync(sql);
 
                 LogHelper.Info($@"添加巡检job,调用地址{addUrl}, 接口返回：{responseText}");
                 // The business log marks the call as successful only when the response text is
@@ -308,7 +308,7 @@ namespace Panda.Monitor.ApplicationCore
             {
                 DeviceType = model.DeviceType
             };
-            info.Devices = await _daper.QueryAsync<PatrolDevice>(sql,new {id= schemeId });
+            info.Devices = await _dapper.QueryAsync<PatrolDevice>(sql,new {id= schemeId });
             return info;
         }
 
@@ -365,7 +365,7 @@ namespace Panda.Monitor.ApplicationCore
             {
                 return;
             }
-            var list = await _daper.QueryAsync<PatrolJobModel>(sql,new {id=schemeId });
+            var list = await _dapper.QueryAsync<PatrolJobModel>(sql,new {id=schemeId });
 
             // Without configs there are no columns to select, so the run stops before building the
             // real-time query and no log row is written.
@@ -385,7 +385,7 @@ namespace Panda.Monitor.ApplicationCore
                 sql += " and 设备编码 in @deviceCodes";
             }
 
-            DataTable dt_org = await _daper.QueryAsync(sql, new { deviceCodes = list.Select(x => x.code).Distinct().ToArray() });
+            DataTable dt_org = await _dapper.QueryAsync(sql, new { deviceCodes = list.Select(x => x.code).Distinct().ToArray() });
 
             List<InspecRecordEntity> result = new List<InspecRecordEntity>();
             foreach (DataRow row in dt_org.Rows)
@@ -457,7 +457,7 @@ namespace Panda.Monitor.ApplicationCore
             if (!isAuto)
             {
                 sql = $@"select top 1 下次执行时间 from 巡检_作业日志表 where 方案ID ={model.ID} order by 下次执行时间 desc";
-                DateTime? nextTime = await _daper.ExecuteScalarAsync<DateTime?>(sql);
+                DateTime? nextTime = await _dapper.ExecuteScalarAsync<DateTime?>(sql);
                 if (nextTime != null)
                 {
                     dt = nextTime.Value;
@@ -469,7 +469,7 @@ namespace Panda.Monitor.ApplicationCore
                 ({model.ID}, '{time}', '{NextTime(model.Cycle, model.Unit, dt)}', {result.Count},{result.Count(x => !x.Result)}, {result.Count(x => x.Result)},
                 {(isAuto ? 1 : 0)}, getdate())";
 
-            await _daper.ExecuteAsync(sql);
+            await _dapper.ExecuteAsync(sql);
 
 
         }
@@ -499,7 +499,7 @@ namespace Panda.Monitor.ApplicationCore
             {
                 sql += $" where s.id in @schemeIds";
             }
-         return  await _daper.QueryAsync<PatrolJobLog>(sql, new {schemeIds= schemeIds.ToStringArray() });
+         return  await _dapper.QueryAsync<PatrolJobLog>(sql, new {schemeIds= schemeIds.ToStringArray() });
 
         }
 
@@ -587,7 +587,7 @@ namespace Panda.Monitor.ApplicationCore
                                低限 as lowLimit,高限 as highLimit,正常值 as normalValue
                                from [dbo].[巡检_设备类型配置表] 
                                where 是否删除=0 and 方案ID = @id";
-                var configs = await _daper.QueryAsync<SchemeSensor>(sql,new { id=id });
+                var configs = await _dapper.QueryAsync<SchemeSensor>(sql,new { id=id });
 
                 info.sensorConfigs = configs.ToList();
             }
@@ -599,7 +599,7 @@ namespace Panda.Monitor.ApplicationCore
                                inner join PointAddressEntry t on c.pointAddressEntryId = t.Id
                                inner join PointAddress pa on t.版本Id =pa.Id
                                where c.是否删除=0 and 方案ID = @id";
-                var configs = await _daper.QueryAsync<VersionConfig>(sql,new{id=id });
+                var configs = await _dapper.QueryAsync<VersionConfig>(sql,new{id=id });
 
                 info.sensorConfigs = configs.Select(w=>new SchemeSensor
                 {
@@ -627,7 +627,7 @@ namespace Panda.Monitor.ApplicationCore
                                inner join PointAddressEntry t on  t.ID = sensor.PointAddressID
                                where c.是否删除=0 and c.方案Id =@id";
 
-                var configs = await _daper.QueryAsync<DeviceConfig>(sql, new { id=id});
+                var configs = await _dapper.QueryAsync<DeviceConfig>(sql, new { id=id});
 
                 // Device configs are stored per sensor, so identical settings across devices are
                 // collapsed back into one sensor entry for editing.
@@ -677,13 +677,13 @@ namespace Panda.Monitor.ApplicationCore
             string sql = PatrolSql.GetPatrolRecordSql(q);
 
 
-            return await _daper.QueryPageAsync<PatrolRecord>(sql, " recordTime desc", q.pageIndex, q.pageSize,new {schemeName=q.schemeName.ToStringArray()});
+            return await _dapper.QueryPageAsync<PatrolRecord>(sql, " recordTime desc", q.pageIndex, q.pageSize,new {schemeName=q.schemeName.ToStringArray()});
         }
         public async Task<FileStreamInfo> ExportPartrolRecordList(Q_PatrolRecord q)
         {
             string sql = PatrolSql.GetPatrolRecordSql(q, true);
 
-            DataTable dt = await _daper.QueryAsync(sql, new { schemeName = q.schemeName.ToStringArray() });
+            DataTable dt = await _dapper.QueryAsync(sql, new { schemeName = q.schemeName.ToStringArray() });
 
             FileStreamInfo info = new FileStreamInfo();
             // Exports over 60000 rows are refused before any file is written.
@@ -752,7 +752,7 @@ namespace Panda.Monitor.ApplicationCore
                 sql += " and r.结果 = " + (q.result.Value ? 1 : 0);
             }
 
-            IEnumerable<PatrolDetailTm> patrolDetails =await _daper.QueryAsync<PatrolDetailTm>(sql,new { deviceName= q.deviceName.ToStringArray(),sensorName= q.sensorName.ToStringArray() });
+            IEnumerable<PatrolDetailTm> patrolDetails =await _dapper.QueryAsync<PatrolDetailTm>(sql,new { deviceName= q.deviceName.ToStringArray(),sensorName= q.sensorName.ToStringArray() });
             List<PatrolDetail> result = new List<PatrolDetail>();
             if (!patrolDetails.Any())
             {
