@@ -2035,8 +2035,7 @@ namespace Panda.Monitor.ApplicationCore
             and ISNULL(b.是否删除,0)=0 and ISNULL(c.是否删除,0)=0 and ISNULL(e.是否删除,0)=0 and 反馈ID is null) d on a.指标名称 = d.Name
             ) T group by ID,类型,标题,详情
             order by Num desc";
-            var datasource = await _dapper.QueryAsync<AlarmAdvice>(sql, new { dateFrom = dateFrom, dateTo = dateTo, devices = DBTool.ToStringArray(deviceType) });
-            return datasource;
+            return await _dapper.QueryAsync<AlarmAdvice>(sql, new { dateFrom = dateFrom, dateTo = dateTo, devices = DBTool.ToStringArray(deviceType) });
         }
         private async Task<string> GeneralProcessing(string deviceType, string dateFrom, string dateTo, int userID, bool userAccess)
         {
@@ -2270,8 +2269,7 @@ namespace Panda.Monitor.ApplicationCore
             string sql = $@"select top 10 sta.设备名称 DeviceName,COUNT(*) Num , his.故障原因 Contnet
                            {hisSql} and info.是否为故障 = 1 and sta.设备名称 is not null and his.故障原因 is not null and his.故障原因 != ''
                             group by sta.设备名称,his.故障原因 order by count(*) desc";
-            var datasource = await _dapper.QueryAsync<AlarmFaultModel>(sql, new { types = DBTool.ToStringArray(deviceType), dateFrom = dateFrom, dateTo = dateTo });
-            return datasource;
+            return await _dapper.QueryAsync<AlarmFaultModel>(sql, new { types = DBTool.ToStringArray(deviceType), dateFrom = dateFrom, dateTo = dateTo });
         }
         /// <summary>
         /// 获取报警事件风险排行rank10
@@ -2294,8 +2292,7 @@ namespace Panda.Monitor.ApplicationCore
             string sql = $@"select top 10 sta.设备名称 as DeviceName,COUNT(*) Num, his.报警内容 Contnet
                            {hisSql} and isnull(info.是否为故障,0)=0  and sta.设备名称 is not null and his.报警内容 is not null
                             group by sta.设备名称,his.报警内容, his.SensorID order by count(*) desc";
-            var datasource = await _dapper.QueryAsync<AlarmFaultModel>(sql, new { types = DBTool.ToStringArray(deviceType), dateFrom = dateFrom, dateTo = dateTo });
-            return datasource;
+            return await _dapper.QueryAsync<AlarmFaultModel>(sql, new { types = DBTool.ToStringArray(deviceType), dateFrom = dateFrom, dateTo = dateTo });
         }
         /// <summary>
         /// 获取报警常见防范措施rank10
@@ -2319,8 +2316,7 @@ namespace Panda.Monitor.ApplicationCore
             string sql = $@"select top 10 sta.设备名称 DeviceName,COUNT(*) Num,info.防范建议 Contnet
                            {hisSql} and info.防范建议 is not null  and sta.设备名称 is not null
                             group by sta.设备名称,info.防范建议 order by count(*) desc";
-            var datasource = await _dapper.QueryAsync<AlarmFaultModel>(sql, new { types = DBTool.ToStringArray(deviceType), dateFrom = dateFrom, dateTo = dateTo });
-            return datasource;
+            return await _dapper.QueryAsync<AlarmFaultModel>(sql, new { types = DBTool.ToStringArray(deviceType), dateFrom = dateFrom, dateTo = dateTo });
         }
         /// <summary>
         /// 获取报警常见致险因素rank10
@@ -2336,8 +2332,7 @@ namespace Panda.Monitor.ApplicationCore
             string sql = $@"select top 10  COUNT(*) Num , info.自定义报警内容 Contnet
                            {hisSql} and  info.自定义报警内容 is not null
                             group by  info.自定义报警内容 order by count(*) desc";
-            var datasource = await _dapper.QueryAsync<AlarmFaultModel>(sql, new { types = DBTool.ToStringArray(deviceType), dateFrom = dateFrom, dateTo = dateTo });
-            return datasource;
+            return await _dapper.QueryAsync<AlarmFaultModel>(sql, new { types = DBTool.ToStringArray(deviceType), dateFrom = dateFrom, dateTo = dateTo });
         }
         /// <summary>
         /// 获取步骤效能评定
@@ -2465,8 +2460,7 @@ namespace Panda.Monitor.ApplicationCore
                                    {staticalSql}
                                 )t group by 日期
                             )t2 on t1.日期 = t2.日期";
-            var datasource = await _dapper.QueryAsync<AlarmCountStatics>(sql, new { types = DBTool.ToStringArray(deviceType), dateFrom = dateFrom, dateTo = dateTo });
-            return datasource;
+            return await _dapper.QueryAsync<AlarmCountStatics>(sql, new { types = DBTool.ToStringArray(deviceType), dateFrom = dateFrom, dateTo = dateTo });
         }
         /// <summary>
         /// 获取报警统计

@@ -416,9 +416,7 @@ namespace Panda.Monitor.ApplicationCore
         /// <returns></returns>
         private List<DeviceAttribute> CheckDeviceAttribute(List<DeviceAttribute> dataList)
         {
-            List<DeviceAttribute> result = new List<DeviceAttribute>();
-            result = dataList.Where(x => string.IsNullOrEmpty(x.SensorName) || !DateTime.TryParse(x.PT, out DateTime PT) || !float.TryParse(x.PV, out float PV)).ToList();
-            return result;
+            return dataList.Where(x => string.IsNullOrEmpty(x.SensorName) || !DateTime.TryParse(x.PT, out DateTime PT) || !float.TryParse(x.PV, out float PV)).ToList();
         }
 
 

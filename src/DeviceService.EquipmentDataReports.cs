@@ -34,13 +34,13 @@ namespace Panda.Monitor.ApplicationCore
 			foreach (DataRow dr in dataStationSensor.Rows)
 			{
 				string sid = DBTool.ToString(dr["ID"]);
-				string valueType = DBTool.ToString(dr["AlertName"]);
-				bool isA = false;
+				string alertName = DBTool.ToString(dr["AlertName"]);
+				bool hasAlarm = false;
 				AlarmHisList alarmHisList = new AlarmHisList();
-				if (!string.IsNullOrWhiteSpace(valueType))
+				if (!string.IsNullOrWhiteSpace(alertName))
 				{
-					isA = true;
-					alarmHisList.AlarmInfo = valueType;
+					hasAlarm = true;
+					alarmHisList.AlarmInfo = alertName;
 					alarmHisList.AlarmInfo = DBTool.ToString(dr["ValueType"]);
 					alarmHisList.StartTime = DBTool.ToString(dr["StartTime"]);
 					alarmHisList.EndTime = DBTool.ToString(dr["StartTime"]);
@@ -59,7 +59,7 @@ namespace Panda.Monitor.ApplicationCore
 					hs.upFrequency = dr["采集频度"].ToInt();
 					hs.sensorValue = new List<HisSensorItem>();
 					hs.alarmHisLists = new List<AlarmHisList>();
-					if (isA) { hs.alarmHisLists.Add(alarmHisList); }
+					if (hasAlarm) { hs.alarmHisLists.Add(alarmHisList); }
 					infos.Add(hs);
 				}
 				else

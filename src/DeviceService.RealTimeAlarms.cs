@@ -125,8 +125,7 @@ namespace Panda.Monitor.ApplicationCore
             {
                 iotConfig = await _businessService.GetSelfDeviceTypeConfigByDeviceTypes(search.deviceType);
 
-                List<int> configs = new List<int>();
-                configs = GetConfigIdFromDown(iotConfig, typeConfigs);
+                GetConfigIdFromDown(iotConfig, typeConfigs);
 
 
                 // With getChild, the filter also matches alarms whose device type lists a

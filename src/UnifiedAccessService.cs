@@ -393,7 +393,7 @@ namespace Panda.Monitor.ApplicationCore
             // thread for that time.
             System.Threading.Thread.Sleep(500);
 
-            info.Cpu = Math.Round((double)sys.CpuLoad, 2) + "%";
+            info.Cpu = Math.Round(sys.CpuLoad, 2) + "%";
 
             // Used share of physical memory. For example, 16 GB total with 4 GB available gives
             // 75%.
