@@ -1887,9 +1887,9 @@ namespace Panda.Monitor.ApplicationCore
 
             try
             {
-                var cols = await GetJobInfos();
+                var jobs = await GetJobInfos();
 
-                foreach (var item in cols)
+                foreach (var item in jobs)
                 {
                     string sql = $@"IF EXISTS(SELECT job_id FROM msdb.dbo.sysjobs_view WHERE name = N'{item.Name}') EXEC msdb.dbo.sp_update_job @job_id = N'{item.JobId}', @enabled = 0";
                     await _dapper.ExecuteAsync(sql);

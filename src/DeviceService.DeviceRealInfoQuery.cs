@@ -255,26 +255,26 @@ namespace Panda.Monitor.ApplicationCore
                 orderSql = searchDevice.sortFields + " " + searchDevice.direction;
             }
 
-            string _pumpNum = "0 as PumpNum";
-            string _supplyOrder = "0 as [Order]";
-            string _tankNum = "0 as TankNum";
+            string pumpNumColumn = "0 as PumpNum";
+            string supplyOrderColumn = "0 as [Order]";
+            string tankNumColumn = "0 as TankNum";
             // A column is read from the table only when its name is absent from the string that
             // ExistColumns returns. Otherwise a constant 0 is selected under the same alias.
             // Either way the row readers always find PumpNum, Order and TankNum.
             string missingColumns = await _dapperService.ExistColumns(DeviceData.AccountTableName, "泵个数,供水顺序,水箱个数", true);
             if (!missingColumns.Contains("泵个数"))
             {
-                _pumpNum = "泵个数 as PumpNum";
+                pumpNumColumn = "泵个数 as PumpNum";
             }
             if (!missingColumns.Contains("供水顺序"))
             {
-                _supplyOrder = "供水顺序 as [Order]";
+                supplyOrderColumn = "供水顺序 as [Order]";
             }
             if (!missingColumns.Contains("水箱个数"))
             {
-                _tankNum = "水箱个数 as [TankNum]";
+                tankNumColumn = "水箱个数 as [TankNum]";
             }
-            string column = _pumpNum + "," + _supplyOrder + "," + _tankNum;
+            string column = pumpNumColumn + "," + supplyOrderColumn + "," + tankNumColumn;
             if (!string.IsNullOrWhiteSpace(searchDevice.deviceCode))
             {
                 // Doubling single quotes keeps the device code inside one SQL string literal.

@@ -430,13 +430,13 @@ namespace Panda.Monitor.ApplicationCore
                                     data = new NData();
                                     data.PAID = DBTool.ToInt(dr["paeID"]);
                                     data.DName = paeName;
-                                    int no = DBTool.ToInt(dr["DecimalPoint"]);
+                                    int decimalPoint = DBTool.ToInt(dr["DecimalPoint"]);
                                     // The reading comes from the real-time column named after the
                                     // sensor; a missing column or null value gives 0, otherwise it
                                     // is rounded to DecimalPoint places, e.g. 12.3456 with 2 gives
                                     // 12.35.
                                     station.realValueDic.TryGetValue(sendata, out object pv);
-                                    data.PV = pv == null ? 0 : Math.Round(DBTool.ToDouble(pv, 0), no);
+                                    data.PV = pv == null ? 0 : Math.Round(DBTool.ToDouble(pv, 0), decimalPoint);
                                     data.TypeID = DBTool.ToInt(dr["TypeID"]);
                                     station.DataList.Add(data);
                                     // An alarm is attached only when the sensor name equals the
