@@ -250,9 +250,9 @@ namespace Panda.Monitor.ApplicationCore
         }
 
         /// <summary>
-        /// 阀值上限
+        /// 阀值下限
         /// </summary>
-        [Column("阀值上限")]
+        [Column("阀值下限")]
         public double? LowestThreshold
         {
             get;
@@ -260,9 +260,9 @@ namespace Panda.Monitor.ApplicationCore
         }
 
         /// <summary>
-        /// 阀值下限
+        /// 阀值上限
         /// </summary>
-        [Column("阀值下限")]
+        [Column("阀值上限")]
         public double? HighestThreshold
         {
             get;
