@@ -61,9 +61,10 @@ namespace Panda.Monitor.ApplicationCore
             if (group != null)
             {
                 var groups = new List<DeviceAccessGroup>();
-                groups.Add(group);
+                if (pageIndex <= 1)
+                    groups.Add(group);
                 groups.AddRange(groupList.list);
-                groupList.TotalCount = groups.Count;
+                groupList.TotalCount += 1;
                 groupList.list = groups;
             }
             return groupList;

@@ -74,6 +74,10 @@ namespace Panda.Monitor.Tests
             Assert.Equal(("张三", "生产部"), (user.UserName, user.DeptName));
             Assert.Equal("BF001", Assert.Single((await access.GetUserAllDevices(worker, "二供泵房", null, 1, 10)).list).Code);
             Assert.Equal(viewer.ToString(), Assert.Single((await access.GetDeviceAllUsers("BF002", null, null, 1, 10)).list).UserId);
+            // a user's own entry heads the first page only, and the total counts it once
+            await Group("一厂东区");
+            var second = await access.GetGroupsInfo("一厂", viewer, 0, false, null, 2, 1);
+            Assert.Equal(("一厂", 3), (Assert.Single(second.list).Name, second.TotalCount));
         }
 
         [Fact]
