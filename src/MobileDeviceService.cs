@@ -45,7 +45,7 @@ namespace Panda.Monitor.ApplicationCore
                                     INNER JOIN {item.accountTable} acc ON sta.CODE = acc.编码
                                     {authSql}
                                     LEFT JOIN SCADA_StationAttention staa ON Staa.StationId = sta.ID AND UserId = {query.userID}
-                                    LEFT JOIN [报警_记录表_实时表] alarm ON alarm.SensorId = sen.ID
+                                    LEFT JOIN (SELECT SensorId, MAX(ID) ID FROM [报警_记录表_实时表] GROUP BY SensorId) alarm ON alarm.SensorId = sen.ID
                                     LEFT JOIN {item.realTable} data ON data.设备编码 = sta.code
                                     WHERE acc.是否删除 = 0 AND pae.名称 = '{item.sensorName}' AND sta.LedgerID = {item.Id} "
                                     + sqlPart2);
@@ -128,7 +128,7 @@ namespace Panda.Monitor.ApplicationCore
                                                 INNER JOIN {config.accountTable} acc ON sta.CODE = acc.编码
                                                 {authSql}
                                                 LEFT JOIN SCADA_StationAttention staa ON Staa.StationId = sta.ID AND UserId = {query.userID}
-                                                LEFT JOIN [报警_记录表_实时表] alarm ON alarm.SensorId = sen.ID
+                                                LEFT JOIN (SELECT SensorId, MAX(ID) ID FROM [报警_记录表_实时表] GROUP BY SensorId) alarm ON alarm.SensorId = sen.ID
                                                 LEFT JOIN {config.realTable} data ON data.设备编码 = sta.code
                                                 WHERE acc.是否删除 = 0 AND pae.名称 = '{config.sensorName}' AND sta.LedgerID = {config.Id} "
                                                 + infoFilter);

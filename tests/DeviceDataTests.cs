@@ -132,6 +132,8 @@ namespace Panda.Monitor.Tests
             Assert.Equal((1, 1, 1, 3), (total.Normal, total.Offline, total.Alarm, total.Sum));
 
             var mobile = fixture.Get<IMobileDeviceService>();
+            // GW003 has a second alarm open on the same sensor: still one device
+            await fixture.Sql(@"INSERT INTO [报警_记录表_实时表] ([Code], [SensorID], [开始时间]) SELECT [Code], [SensorID], GETDATE() FROM [报警_记录表_实时表] WHERE [Code] = 'GW003'");
             var devices = await mobile.RealIndicatorDevice(new Q_RealIndicator { deviceTypes = new List<string> { "管网监测" }, IndicatorName = "出水压力", pageIndex = 1, pageSize = 10 });
             Assert.Equal(new[] { "在线", "离线", "报警" }, devices.list.Select(d => d.Status));
             Assert.Equal(0.32, devices.list[0].PV);
