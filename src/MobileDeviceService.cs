@@ -36,7 +36,7 @@ namespace Panda.Monitor.ApplicationCore
             {
                 sqlList.Add($@"SELECT  {i++} Type,  '{item.deviceType}' deviceType,  acc.设备名称 Name,acc.设备简称 ShortName, sta.Code ,  sta.Id StationId,  
                                     pae.Id PAID,  st.ID Typeid, ISNULL(Staa.Id,0) IsFocus,  st.DecimalPoint, st.Unit, ISNULL(alarm.ID,0) IsAlarm,
-                                     '{item.sensorName}' DName, {item.sensorName}  PV, data.采集时间  PT, 
+                                     '{item.sensorName}' DName, [{item.sensorName}]  PV, data.采集时间  PT, 
                                     ISNULL(data.是否在线,0) isOnline
                                     FROM PointAddressEntry pae
                                     INNER JOIN SCADA_SensorType st ON pae.[传感器类型ID] = st.ID

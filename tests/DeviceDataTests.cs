@@ -139,6 +139,11 @@ namespace Panda.Monitor.Tests
             Assert.Equal(0.32, devices.list[0].PV);
             var statics = await mobile.DeviceStatusStatics(new IndicatorStatusStatic { deviceTypes = new List<string> { "管网监测" }, IndicatorName = "出水压力" });
             Assert.Equal((1, 1, 1, 3), (statics.Normal, statics.Offline, statics.Alarm, statics.Sum));
+            // an indicator whose name starts with a digit
+            await fixture.AddDeviceType("泵站监测", new[] { "1#泵频率" }, new[] { "BZ001" });
+            await AddReal("泵站监测", "BZ001", 1, 0, 45.5, "1#泵频率");
+            var pump = await mobile.RealIndicatorDevice(new Q_RealIndicator { deviceTypes = new List<string> { "泵站监测" }, IndicatorName = "1#泵频率", pageIndex = 1, pageSize = 10 });
+            Assert.Equal(45.5, Assert.Single(pump.list).PV);
         }
 
         [Fact]
