@@ -403,13 +403,13 @@ namespace Panda.Monitor.ApplicationCore
             var records1 = records.Where(x => x.IsCheck == 1).ToList();
             //超标记录总数统计
             result.NotGoodCount = records.Where(x => x.IsCheck == 1).Count(x => x.Result == 0 && x.IsTested != 1);
-            result.UploadNoRemarkCount = records.Where(x => x.IsCheck == 1).Count(x => x.Result != 0 && x.IsTested == 1 && (!x.IsRemark.Equals("否") && !string.IsNullOrWhiteSpace(x.AttPath)));
+            result.UploadNoRemarkCount = records.Where(x => x.IsCheck == 1).Count(x => x.Result != 0 && x.IsTested == 1 && (x.IsRemark != "否" && !string.IsNullOrWhiteSpace(x.AttPath)));
             result.TestCount = records1.Count();
             result.TestNoCheckCount = records.Count(x => x.IsTested == 1 && x.IsCheck != 1);
             result.UploadCount = records.Count(x => x.IsTested == 1 && !string.IsNullOrWhiteSpace(x.AttPath) && x.Result != 0);
             // Uploaded but not evaluated: untested records with an attachment, at evaluated
             // points, excluding business types that contain "试水".
-            result.NoRemarkUploadCount = records.Count(x => x.IsTested != 1 && !x.IsRemark.Equals("否") && !string.IsNullOrWhiteSpace(x.AttPath) && !x.BussinessType.Contains("试水"));
+            result.NoRemarkUploadCount = records.Count(x => x.IsTested != 1 && x.IsRemark != "否" && !string.IsNullOrWhiteSpace(x.AttPath) && !(x.BussinessType ?? "").Contains("试水"));
             result.UploadNoCheckCount = records.Count(x => x.IsTested == 1);
 
             // Paging happens in memory, and only when both page values are given. Otherwise

@@ -171,6 +171,14 @@ namespace Panda.Monitor.Tests
             Assert.Equal(("0.3", 1), page.list.Where(d => d.deviceCode == "SZ01").Select(d => (d.sensors, d.result.Value)).Single());
             var sampled = page.list.Single(d => d.type == "采样点");
             Assert.Equal(("二水厂J72", "S-723", "1,1", 1), (sampled.name, sampled.deviceCode, sampled.sensors, sampled.result.Value));
+
+            // A point with no evaluation flag and a record with no business type are counted, not a crash.
+            var unflagged = await AddPoint("四水厂J72", "J72末梢水", null);
+            await AddRecord(scheme, unflagged, "S-725", 0.5f);
+            await fixture.Sql(@"UPDATE [水质采样记录表] SET [是否审核] = 1, [附件路径] = 'a.pdf' WHERE [采样样品编码] = 'S-725';
+                INSERT INTO [水质采样记录表] ([采样样品编码], [采样点ID], [采样方案ID], [采样时间], [是否已化验], [附件路径], [是否删除], [录入时间]) VALUES ('S-726', @unflagged, @id, '2024-05-09', 0, 'b.pdf', 0, GETDATE())", new { unflagged, id = scheme.ID });
+            statics = await Water.GetSampleResultStatic("J72末梢水", null, null, null, 1, 10, false, 0);
+            Assert.Equal((1, 1), (statics.UploadNoRemarkCount, statics.NoRemarkUploadCount));
         }
 
         /// <summary>A report template at path (under the file root), assigned to the scheme with its company name.</summary>
