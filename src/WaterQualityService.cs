@@ -487,7 +487,7 @@ namespace Panda.Monitor.ApplicationCore
                 staic.PassRate = Math.Round(list.Where(x => x.result == 1).Sum(x => x.testCount) * 100.0 / allTest, 2);
             }
 
-            foreach (var k in list.GroupBy(x => x.type))
+            foreach (var k in list.GroupBy(x => string.IsNullOrWhiteSpace(x.type) ? "-" : x.type))
             {
                 var testCount = k.Sum(x => x.testCount);
                 // A type with no tested rows gets null rather than 0, so an untested category can
@@ -498,9 +498,9 @@ namespace Panda.Monitor.ApplicationCore
                 {
                     rate = Math.Round(k.Where(x => x.result == 1).Sum(x => x.testCount) * 100.0 / testCount, 2);
                 }
-                // A blank type is keyed as "-". Monitoring and sampling rows with the same type
+                // A null or blank type is keyed as "-". Monitoring and sampling rows with the same type
                 // name merge into one rate.
-                staic.TypePassRate.Add(string.IsNullOrWhiteSpace(k.Key) ? "-" : k.Key, rate);
+                staic.TypePassRate.Add(k.Key, rate);
             }
             return staic;
         }

@@ -179,6 +179,10 @@ namespace Panda.Monitor.Tests
                 INSERT INTO [水质采样记录表] ([采样样品编码], [采样点ID], [采样方案ID], [采样时间], [是否已化验], [附件路径], [是否删除], [录入时间]) VALUES ('S-726', @unflagged, @id, '2024-05-09', 0, 'b.pdf', 0, GETDATE())", new { unflagged, id = scheme.ID });
             statics = await Water.GetSampleResultStatic("J72末梢水", null, null, null, 1, 10, false, 0);
             Assert.Equal((1, 1), (statics.UploadNoRemarkCount, statics.NoRemarkUploadCount));
+            // Sampling points of null and of blank type both count under "-".
+            await AddPoint("无类型J72", null, "是");
+            await AddPoint("空类型J72", "", "是");
+            Assert.Null((await Water.GetWaterTestStaic("采样点", null, false, 0)).TypePassRate["-"]);
         }
 
         /// <summary>A report template at path (under the file root), assigned to the scheme with its company name.</summary>
