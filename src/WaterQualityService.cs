@@ -959,11 +959,11 @@ namespace Panda.Monitor.ApplicationCore
                                 // For a strict lower limit, a value equal to the limit is a
                                 // violation. For an inclusive lower limit, only values below it
                                 // are. The upper-limit checks mirror this.
-                                o.Add(result.TestedValue.Value <= detail.LowerValue.Value);
+                                o.Add(result.TestedValue <= detail.LowerValue.Value);
                             }
                             if (detail.LowSign == ">=")
                             {
-                                o.Add(result.TestedValue.Value < detail.LowerValue.Value);
+                                o.Add(result.TestedValue < detail.LowerValue.Value);
                             }
                         }
                         //上限
@@ -971,15 +971,15 @@ namespace Panda.Monitor.ApplicationCore
                         {
                             if (detail.HighSign == "<")
                             {
-                                o.Add(result.TestedValue.Value >= detail.HigherValue.Value);
+                                o.Add(result.TestedValue >= detail.HigherValue.Value);
                             }
                             if (detail.HighSign == "<=")
                             {
-                                o.Add(result.TestedValue.Value > detail.HigherValue.Value);
+                                o.Add(result.TestedValue > detail.HigherValue.Value);
                             }
                         }
                         // Any single violated bound makes the indicator fail (0). With no
-                        // applicable bound, it passes (1).
+                        // applicable bound or no tested value, it passes (1).
                         result.TestConclusion = o.Any(x => x) ? 0 : 1;
                     }
 
