@@ -393,7 +393,7 @@ namespace Panda.Monitor.ApplicationCore
                             eDevice.PT = DBTool.ToDateString(dr["采集时间"], "yyyy-MM-dd HH:mm:ss");
                             response.Add(eDevice);
                         }
-                        string[] fieldInfos = sDic[i].Fields.Split(',');
+                        string[] fieldInfos = string.IsNullOrWhiteSpace(sDic[i].Fields) ? new string[0] : sDic[i].Fields.Split(',');
                         foreach (string dName in fieldInfos)
                         {
                             NData nData = new NData()
@@ -428,7 +428,7 @@ namespace Panda.Monitor.ApplicationCore
             {
                 // Columns are the union of all requested fields, so a field shared by two types
                 // gets one column.
-                var fArr = item.Fields.Split(',');
+                var fArr = string.IsNullOrWhiteSpace(item.Fields) ? new string[0] : item.Fields.Split(',');
 
                 foreach (var fitem in fArr)
                 {

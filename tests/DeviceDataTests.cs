@@ -67,6 +67,9 @@ namespace Panda.Monitor.Tests
             Assert.Equal(new[] { "JY001号加压泵站", "0.3216" }, new[] { rows[1][2], rows[1][4] });
             Assert.Equal(3, rows.Count);
             Assert.Equal(new[] { "", "0" }, new[] { rows[2][3], rows[2][4] });
+            // a type asked for with no fields exports its devices without value columns
+            rows = ReadExcel(await fixture.Get<IAcrossTableService>().ExportDeviceRealInfo(new AccountFieldParamData { tableName = "泵房", fieldParams = new List<AccountFieldParam> { new AccountFieldParam { AName = "加压泵站" } } }));
+            Assert.Equal(new[] { "序号", "父设备", "名称", "采集时间" }, rows[0]);
 
             await fixture.AddDeviceType("加压泵站子", new[] { "出水压力" }, new[] { "JZ001" }, "加压泵站");
             await fixture.Sql("UPDATE [设备_台账_加压泵站子] SET [父设备编码] = 'JY001'");
