@@ -925,10 +925,11 @@ namespace Panda.Monitor.ApplicationCore
                     list.Add(result);
                     continue;
                 }
-                if (detail.ValueType == "标准值指标")
+                if (detail.ValueType == "标准值指标" && !string.IsNullOrEmpty(result.TestedSymbol))
                 {
                     // The pass test is a substring match of the tested symbol inside
                     // StandardValue, the same rule GetSampleRecord applies when it recomputes.
+                    // An empty symbol is not judged there either, and the row keeps its pass.
                     result.TestConclusion = detail.StandardValue.Contains(result.TestedSymbol) ? 1 : 0;
                 }
                 else if (detail.ValueType == "限值指标")

@@ -131,11 +131,15 @@ namespace Panda.Monitor.Tests
             Assert.Equal(good.ID, Assert.Single(page.list).record.ID);
             Assert.Equal(1, await fixture.Get<IDapperService>().ExecuteScalarAsync<int>("SELECT COUNT(1) FROM [水质采样化验结果表] WHERE [是否删除] = 1 AND [采样编码] = @code", new { code = bad.RecoreCode }));
 
-            // A limit indicator left without a tested value does not stop the record being saved.
+            // A limit or standard indicator left without a tested value does not stop the record being saved.
             Water.EditSampleRecord(new TestTaskInfo
             {
                 record = new WaterSampleRecord { RecordSampleCode = "S-073", SchemeID = scheme.ID, PointID = point, SampleTime = new DateTime(2024, 5, 8) },
-                details = new List<StandardIndicators> { new StandardIndicators { IndicatorID = scheme.IndicatorDetails.Single().ID, IndicatorName = "浊度", ValueType = "限值指标", HigherValue = 1, HighSign = "<=" } },
+                details = new List<StandardIndicators>
+                {
+                    new StandardIndicators { IndicatorID = scheme.IndicatorDetails.Single().ID, IndicatorName = "浊度", ValueType = "限值指标", HigherValue = 1, HighSign = "<=" },
+                    new StandardIndicators { IndicatorName = "臭和味", ValueType = "标准值指标", StandardValue = "无异臭、异味" },
+                },
             });
             Assert.Equal(2, (await Water.GetSampleRecord(new Q_Record { schemeID = scheme.ID, pageIndex = 1, pageSize = 10 })).TotalCount);
         }
