@@ -92,11 +92,11 @@ namespace Panda.Monitor.ApplicationCore
                     string indicatorSql = DeviceSql.Get_DeviceIndicator(s.pointVersions);
                     var points = await _dapperService.QueryAsync<PointAddressM>(indicatorSql, param);
                     if (!points.Any())
-                        break;
+                        continue;
                     sql += " ORDER BY [设备编码],采集时间";
                     var historyRows = await _dapperService.QueryAsync(sql, param);
                     if (historyRows == null)
-                        break;
+                        continue;
                     //获取new机组的parentName
                     if (s.pointVersions.Contains("机组"))
                     {

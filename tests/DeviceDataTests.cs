@@ -189,6 +189,11 @@ namespace Panda.Monitor.Tests
             }));
             Assert.Equal(new[] { "00:00", "00:30", "01:00", "01:30" }, zoomed.dataModel.Select(d => d.PT.Substring(11, 5)));
             Assert.Equal(new double?[] { 0.32, 0.35, 0.38, 0.41 }, zoomed.dataModel.Select(d => d.MaxPV));
+
+            // a stream whose device has history but no indicator rows is skipped, not the streams after it
+            await AddHistory("压力监测", "YL009", 10, 2, "0.3");
+            stream.Insert(0, new AcrossTableAbout { stationCode = "YL009", sensors = "出水压力", pointVersions = "压力监测", dateFrom = "2024-05-01 00:00", dateTo = "2024-05-01 02:00" });
+            Assert.Equal("YL001", Assert.Single(await service.SensorsDataForStation(new Q_SensorsData { stream = stream })).stationCode);
         }
 
         [Fact]
