@@ -372,7 +372,7 @@ namespace Panda.Monitor.ApplicationCore
             //获取机组的parentName
             foreach (var item in newJZTemp)
             {
-                if (!item.ChildDeviceName.Contains(item.ParentDeviceName))
+                if (!item.ChildDeviceName.Contains(item.ParentDeviceName ?? ""))
                 {
                     if (points != null)
                     {

@@ -194,6 +194,11 @@ namespace Panda.Monitor.Tests
             await AddHistory("压力监测", "YL009", 10, 2, "0.3");
             stream.Insert(0, new AcrossTableAbout { stationCode = "YL009", sensors = "出水压力", pointVersions = "压力监测", dateFrom = "2024-05-01 00:00", dateTo = "2024-05-01 02:00" });
             Assert.Equal("YL001", Assert.Single(await service.SensorsDataForStation(new Q_SensorsData { stream = stream })).stationCode);
+            // a unit whose parent record is missing keeps its own name
+            await fixture.AddDeviceType("压力机组", new[] { "频率" }, new[] { "JZ009" }, "压力监测");
+            await AddHistory("压力机组", "JZ009", 10, 2, "50", "频率");
+            var unit = Assert.Single(await service.SensorsDataForStation(new Q_SensorsData { stream = new List<AcrossTableAbout> { new AcrossTableAbout { stationCode = "JZ009", sensors = "频率", pointVersions = "压力机组", dateFrom = "2024-05-01", dateTo = "2024-05-02" } } }));
+            Assert.Equal("JZ009号压力机组", unit.EquipmentName);
         }
 
         [Fact]
