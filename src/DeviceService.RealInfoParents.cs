@@ -306,9 +306,8 @@ namespace Panda.Monitor.ApplicationCore
                 DataTable allDt = await _dapperService.QueryAsync(sql, new { userID = query.userID });
                 if (allDt == null || allDt.Rows.Count == 0)
                 {
-                    // An empty result throws, so a parent entry with no matching devices fails the
-                    // whole call rather than being skipped.
-                    throw new Exception("未获取到设备信息!");
+                    // A parent entry with no matching devices (e.g. none on this page) is skipped.
+                    continue;
                 }
                 var realColumns = await _dapperService.GetColumns(config.RealTimeTableName);//获取所有实时数据字段                                  
 

@@ -85,6 +85,12 @@ namespace Panda.Monitor.Tests
                 queryInfo = "泵站", queryFields = "品牌", pageIndex = 1, pageSize = 10,
             });
             Assert.Equal(new[] { "JY001", "JY002", "TY001" }, found.list.Select(d => d.Code).OrderBy(c => c));
+            // a page that holds devices of one type only still lists them
+            var paged = await fixture.Get<IDeviceService>().DeviceRealInfo(new Q_DeviceRealInfo
+            {
+                accountFieldParams = new List<AccountFieldParam> { new AccountFieldParam { AName = "加压泵站" }, new AccountFieldParam { AName = "调压泵站" } }, pageIndex = 1, pageSize = 1,
+            });
+            Assert.Equal((3, "JY001"), (paged.TotalCount, Assert.Single(paged.list).Code));
 
             // named indicators only, not the type's merged ones besides
             await fixture.Sql("UPDATE [SCADA_SensorType] SET [Format] = '合并' WHERE [Name] = '进水压力'");
