@@ -366,9 +366,9 @@ namespace Panda.Monitor.ApplicationCore
             //分组填充报警列表
             foreach (var record in records)
             {
-                // Only rows whose station ID equals the group's StationID are copied into each
-                // group, so every record listed in a group belongs to that one station.
-                foreach (var item in totalTuples.list2.Where(w => w.staID == record.StationID))
+                // Only rows whose station ID and work-order state equal the group's are copied into
+                // each group, so every record listed in a group belongs to that one group.
+                foreach (var item in totalTuples.list2.Where(w => w.staID == record.StationID && (w.IsTransWorkOrder > 0) == record.IsTransWorkOrder))
                 {
                     AlarmInfoModel info = new AlarmInfoModel();
                     info.AlertlogID = item.AlertlogID;

@@ -156,6 +156,13 @@ namespace Panda.Monitor.Tests
             var info = await devices.GetAlarmInfo("二供泵房", id, false);
             Assert.Equal(("BF001号二供泵房", "紧急", "0.1<指标取值<0.6", "泵房压力"), (info.DeviceName, info.AlarmLevel, info.AlarmRule, info.SchemeName));
             Assert.Equal("报警数据不存在", (await Assert.ThrowsAsync<Exception>(() => devices.GetAlarmInfo("二供泵房", id + 100, false))).Message);
+
+            // an alarm turned into a work order is listed only in its station's work-order group
+            var turned = await Alarm("报警_记录表", scheme, rule, "BF001", "出水压力", 1, new DateTime(2024, 3, 5, 10, 0, 0), new DateTime(2024, 3, 5, 11, 0, 0));
+            await fixture.Sql("UPDATE [报警_记录表] SET [IsTransWorkOrder] = 1 WHERE [ID] = @turned", new { turned });
+            search.deviceType = "二供泵房";
+            var groups = (await devices.GetAlarmHistoryByPage(search)).list.Where(x => x.StationCode == "BF001").OrderBy(x => x.IsTransWorkOrder);
+            Assert.Equal(new[] { (false, id), (true, turned) }, groups.Select(x => (x.IsTransWorkOrder, Assert.Single(x.AlarmRecords).AlertlogID)));
         }
 
         [Fact]
