@@ -203,8 +203,12 @@ namespace Panda.Monitor.Tests
             // a unit whose parent record is missing keeps its own name
             await fixture.AddDeviceType("压力机组", new[] { "频率" }, new[] { "JZ009" }, "压力监测");
             await AddHistory("压力机组", "JZ009", 10, 2, "50", "频率");
-            var unit = Assert.Single(await service.SensorsDataForStation(new Q_SensorsData { stream = new List<AcrossTableAbout> { new AcrossTableAbout { stationCode = "JZ009", sensors = "频率", pointVersions = "压力机组", dateFrom = "2024-05-01", dateTo = "2024-05-02" } } }));
-            Assert.Equal("JZ009号压力机组", unit.EquipmentName);
+            var unitStream = new List<AcrossTableAbout> { new AcrossTableAbout { stationCode = "JZ009", sensors = "频率", pointVersions = "压力机组", dateFrom = "2024-05-01", dateTo = "2024-05-02" } };
+            Assert.Equal("JZ009号压力机组", Assert.Single(await service.SensorsDataForStation(new Q_SensorsData { stream = unitStream })).EquipmentName);
+            // with no spread between the quartiles only the value far from the mean is set aside
+            await AddHistory("压力机组", "JZ009", 1, 40, "CASE WHEN number = 39 THEN 60 ELSE 50 END", "频率");
+            var spread = Assert.Single(await service.SensorsDataForStation(new Q_SensorsData { ignoreOutliers = true, stream = unitStream }));
+            Assert.Equal((41, 60.0), (spread.dataModel.Count, Assert.Single(spread.dataModelAbnormal).PV));
         }
 
         [Fact]
