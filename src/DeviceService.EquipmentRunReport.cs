@@ -140,8 +140,8 @@ namespace Panda.Monitor.ApplicationCore
                              WHERE  DATEADD(HOUR,number,'{search.startDate.ToTimeString("yyyy-MM-dd HH:mm:ss")}') <= '{search.endDate.ToTimeString("yyyy-MM-dd HH:mm:ss")}'";
                     if (search.partFrom.HasValue&& search.partTo.HasValue)
                     {
-                        sqlWhere = sqlWhere + $@" and DATEPART(HH,统计值发生时间) >= '{ search.partFrom.Value.ToString("yyyy-MM-dd HH:mm:ss")}' 
-						and DATEPART(HH,统计值发生时间) < {search.partTo.Value.ToString("yyyy-MM-dd HH:mm:ss") }";
+                        sqlWhere = sqlWhere + $@" and DATEPART(HH,统计值发生时间) >= { search.partFrom.Value.Hour} 
+						and DATEPART(HH,统计值发生时间) < {search.partTo.Value.Hour }";
                         timeSql =$@"select * from ( {timeSql} )T where subString(日期,12,2)>={ search.partFrom.Value.ToString("yyyy-MM-dd HH:mm:ss") } 
 					         and Substring(日期,12,2)<{search.partTo.Value.ToString("yyyy-MM-dd HH:mm:ss") }";
                     }
