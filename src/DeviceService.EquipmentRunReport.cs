@@ -142,8 +142,8 @@ namespace Panda.Monitor.ApplicationCore
                     {
                         sqlWhere = sqlWhere + $@" and DATEPART(HH,统计值发生时间) >= { search.partFrom.Value.Hour} 
 						and DATEPART(HH,统计值发生时间) < {search.partTo.Value.Hour }";
-                        timeSql =$@"select * from ( {timeSql} )T where subString(日期,12,2)>={ search.partFrom.Value.ToString("yyyy-MM-dd HH:mm:ss") } 
-					         and Substring(日期,12,2)<{search.partTo.Value.ToString("yyyy-MM-dd HH:mm:ss") }";
+                        timeSql =$@"select * from ( {timeSql} )T where subString(日期,12,2)>='{ search.partFrom.Value.ToString("HH") }' 
+					         and Substring(日期,12,2)<'{search.partTo.Value.ToString("HH") }'";
                     }
 
                     break;

@@ -332,6 +332,18 @@ namespace Panda.Monitor.Tests
             Assert.Equal(new[] { "2024-05-01", "2024-05-02", "2024-05-03" }, flow.NameDate.Select(d => d.Time));
             Assert.Equal(new double?[] { 1200, null, 900 }, flow.NameDate.Select(d => d.Value));
             Assert.Equal((1200.0, 900.0, 1050.0), (flow.Max_PV, flow.Min_PV, flow.Avg_PV));
+
+            // a day report with an hour window keeps the hours from 08 up to 10
+            await AddStat("加压站", "JZ001", "出水累计流量", "小时", "Sub", "2024-05-01 08", 50);
+            await AddStat("加压站", "JZ001", "出水累计流量", "小时", "Sub", "2024-05-01 10", 70);
+            await fixture.Sql("UPDATE [数据_统计_加压站] SET [统计值发生时间] = [统计时间] + ':30:00' WHERE [统计周期] = '小时'");
+            var hours = Assert.Single(Assert.Single((await fixture.Get<IDeviceService>().GetEquipmentDataReport(new EquipmentReportSearch
+            {
+                accountName = "加压站", dateType = "day", startDate = new DateTime(2024, 5, 1), endDate = new DateTime(2024, 5, 1, 23, 0, 0), pageIndex = 1, pageSize = 10,
+                partFrom = new DateTime(2024, 5, 1, 8, 0, 0), partTo = new DateTime(2024, 5, 1, 10, 0, 0), nameType = new List<NameType> { new NameType { Name = "出水累计流量", Type = "Sub" } },
+            })).list).dNameDataList);
+            Assert.Equal(new[] { "2024-05-01 08", "2024-05-01 09" }, hours.NameDate.Select(d => d.Time));
+            Assert.Equal(new double?[] { 50, null }, hours.NameDate.Select(d => d.Value));
         }
 
         [Fact]
