@@ -272,7 +272,7 @@ namespace Panda.Monitor.ApplicationCore
                                                     on se.ShortName = zbpz.指标名称
                                                     left join (SELECT SensorID,SUM(DATEDIFF(SECOND,开始时间,ISNull(结束时间,GetDate()))) AS 不合格数 
                                                     	                  FROM 报警_记录表  altertb   
-                                                    					  WHERE	 (开始时间 >= '{lt}-{smalltime[i]}-01 00:00:00.000' 	AND  结束时间 <= '{lt}-{smalltime[i + 1]}-{DateTime.DaysInMonth(Int32.Parse(lt), Int32.Parse(smalltime[i + 1]))} 23:59:59.000')
+                                                    					  WHERE	 (开始时间 >= '{lt}-{smalltime[i]}-01 00:00:00.000' 	AND  ISNull(结束时间,GetDate()) <= '{lt}-{smalltime[i + 1]}-{DateTime.DaysInMonth(Int32.Parse(lt), Int32.Parse(smalltime[i + 1]))} 23:59:59.000')
                                                     					  GROUP BY SensorID ) as bjjl
                                                     on bjjl.SensorID = se.ID
                                                     where st.LedgerTable = '{config.AccountTableName}'  and zbpz.业务指标 = @sensorName union";
@@ -294,7 +294,7 @@ namespace Panda.Monitor.ApplicationCore
                                                     on se.ShortName = zbpz.指标名称
                                                     left join (SELECT SensorID,SUM(DATEDIFF(SECOND,开始时间,ISNull(结束时间,GetDate()))) AS 不合格数 
                                                     	                  FROM 报警_记录表  altertb   
-                                                    					  WHERE	 (开始时间 >= '{lt}-01 00:00:00.000' 	AND  结束时间 <= '{time2}')
+                                                    					  WHERE	 (开始时间 >= '{lt}-01 00:00:00.000' 	AND  ISNull(结束时间,GetDate()) <= '{time2}')
                                                     					  GROUP BY SensorID ) as bjjl
                                                     on bjjl.SensorID = se.ID
                                                     where st.LedgerTable = '{config.AccountTableName}'  and zbpz.业务指标 = @sensorName union";
@@ -311,7 +311,7 @@ namespace Panda.Monitor.ApplicationCore
                                                     on se.ShortName = zbpz.指标名称
                                                     left join (SELECT SensorID,SUM(DATEDIFF(SECOND,开始时间,ISNull(结束时间,GetDate()))) AS 不合格数 
                                                     	                  FROM 报警_记录表  altertb   
-                                                    					  WHERE	 (开始时间 >= '{lt} {smalltime[i]}:00:00.000' 	AND  结束时间 <= '{lt} {smalltime[i + 1]}:00:00.000')
+                                                    					  WHERE	 (开始时间 >= '{lt} {smalltime[i]}:00:00.000' 	AND  ISNull(结束时间,GetDate()) <= '{lt} {smalltime[i + 1]}:00:00.000')
                                                     					  GROUP BY SensorID ) as bjjl
                                                     on bjjl.SensorID = se.ID
                                                     where st.LedgerTable = '{config.AccountTableName}'  and zbpz.业务指标 = @sensorName union";

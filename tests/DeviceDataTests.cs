@@ -395,6 +395,12 @@ namespace Panda.Monitor.Tests
             Assert.Equal((1300.0, 116.129), (may.Max_PV, may.Avg_PV));
             Assert.Equal(96.77, may.Good_Rate);
             Assert.Equal(100, compare[1].dNameDataList[0].Good_Rate);
+
+            // an alarm still active since the start of this month counts against this month's pass rate
+            await fixture.Sql(@"INSERT INTO [报警_记录表] ([Code], [SensorID], [开始时间]) SELECT 'JS002', n.[ID], CONVERT(varchar(7), GETDATE(), 120) + '-01'
+                FROM [SCADA_Sensor] n JOIN [SCADA_Station] s ON s.[ID] = n.[StationID] WHERE s.[Code] = 'JS002'");
+            var thisMonth = await service.GetSensorDataCompare("净水厂", "供水量", "Sub", "month", DateTime.Now.ToString("yyyy-MM"), null, null, "Code", "asc", 0, false);
+            Assert.True(thisMonth[1].dNameDataList[0].Good_Rate < 100);
         }
 
         [Fact]
