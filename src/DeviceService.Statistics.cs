@@ -306,12 +306,12 @@ namespace Panda.Monitor.ApplicationCore
                         for (int i = 0; i < smalltime.Count - 1; i += 2)
                         {
                             strSql2 = strSql2 +
-                                      $@" select st.CODE,st.ShortName,se.ID,se.ShortName,bjjl.不合格数 / Convert(float,(DATEDIFF(SECOND,'{lt} {smalltime[i]}:00:00.000','{lt} {smalltime[i + 1]}:00:00.000'))) nogood,'{lt}' time 
+                                      $@" select st.CODE,st.ShortName,se.ID,se.ShortName,bjjl.不合格数 / Convert(float,(DATEDIFF(SECOND,'{lt} {smalltime[i]}:00:00.000','{lt} {smalltime[i + 1]}:59:59.000'))) nogood,'{lt}' time 
                                                     from SCADA_Station st left join scada_sensor se on st.id = se.StationID left join 配置_设备指标配置表 zbpz 
                                                     on se.ShortName = zbpz.指标名称
                                                     left join (SELECT SensorID,SUM(DATEDIFF(SECOND,开始时间,ISNull(结束时间,GetDate()))) AS 不合格数 
                                                     	                  FROM 报警_记录表  altertb   
-                                                    					  WHERE	 (开始时间 >= '{lt} {smalltime[i]}:00:00.000' 	AND  ISNull(结束时间,GetDate()) <= '{lt} {smalltime[i + 1]}:00:00.000')
+                                                    					  WHERE	 (开始时间 >= '{lt} {smalltime[i]}:00:00.000' 	AND  ISNull(结束时间,GetDate()) <= '{lt} {smalltime[i + 1]}:59:59.000')
                                                     					  GROUP BY SensorID ) as bjjl
                                                     on bjjl.SensorID = se.ID
                                                     where st.LedgerTable = '{config.AccountTableName}'  and zbpz.业务指标 = @sensorName union";

@@ -401,6 +401,12 @@ namespace Panda.Monitor.Tests
                 FROM [SCADA_Sensor] n JOIN [SCADA_Station] s ON s.[ID] = n.[StationID] WHERE s.[Code] = 'JS002'");
             var thisMonth = await service.GetSensorDataCompare("净水厂", "供水量", "Sub", "month", DateTime.Now.ToString("yyyy-MM"), null, null, "Code", "asc", 0, false);
             Assert.True(thisMonth[1].dNameDataList[0].Good_Rate < 100);
+
+            // hours 10 to 11 run to 11:59:59, so a ten-minute alarm at 11:10 counts against 7199 seconds
+            await fixture.Sql(@"INSERT INTO [报警_记录表] ([Code], [SensorID], [开始时间], [结束时间]) SELECT 'JS002', n.[ID], '2024-05-01 11:10', '2024-05-01 11:20'
+                FROM [SCADA_Sensor] n JOIN [SCADA_Station] s ON s.[ID] = n.[StationID] WHERE s.[Code] = 'JS002'");
+            var hours = await service.GetSensorDataCompare("净水厂", "供水量", "Sub", "day", "2024-05-01", "10,11", null, "Code", "asc", 0, false);
+            Assert.Equal(91.67, hours[1].dNameDataList[0].Good_Rate);
         }
 
         [Fact]
