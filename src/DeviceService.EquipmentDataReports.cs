@@ -43,7 +43,7 @@ namespace Panda.Monitor.ApplicationCore
 					alarmHisList.AlarmInfo = alertName;
 					alarmHisList.AlarmInfo = DBTool.ToString(dr["ValueType"]);
 					alarmHisList.StartTime = DBTool.ToString(dr["StartTime"]);
-					alarmHisList.EndTime = DBTool.ToString(dr["StartTime"]);
+					alarmHisList.EndTime = DBTool.ToString(dr["EndTime"]);
 				}
 
 				HisSensorValue hisSensor = infos.Find(e => e.sensorID == sid);
