@@ -180,7 +180,8 @@ namespace Panda.Monitor.ApplicationCore
 								#endregion
 
 								#region 筛异常值-方式2(1.5的四分之一原则法)
-								bool upQuarter = hisSensor.HQuarterData != hisSensor.QuarterData && hsi.PV.Value <= hisSensor.HQuarterData && hsi.PV.Value >= hisSensor.QuarterData;
+								// Equal fences (fewer than two percentile rows, or no spread) set no quartile limit.
+								bool upQuarter = hisSensor.HQuarterData == hisSensor.QuarterData || (hsi.PV.Value <= hisSensor.HQuarterData && hsi.PV.Value >= hisSensor.QuarterData);
 								#endregion
 
 								// A point is kept only when both tests pass; otherwise it goes to

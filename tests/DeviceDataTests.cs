@@ -232,6 +232,19 @@ namespace Panda.Monitor.Tests
             Assert.Equal(1000, Assert.Single(curve.dataModelAbnormal).PV);
             var other = curves.Single(c => c.stationCode == "LL002");
             Assert.Equal((60, 0), (other.dataModel.Count, other.dataModelAbnormal.Count));
+
+            // a day whose 3rd and 97th percentiles are equal has no quartile fence: only the readings off the mean go aside
+            await fixture.Sql(@"INSERT INTO [SCADA_SensorHistory] ([SensorID], [PV], [PT])
+                SELECT n.[ID], CASE v.[number] WHEN 1 THEN 6 WHEN 60 THEN 8 ELSE 7 END, DATEADD(minute, v.[number], '2024-05-03')
+                FROM [SCADA_Sensor] n JOIN [SCADA_Station] s ON s.[ID] = n.[StationID]
+                CROSS JOIN master..spt_values v WHERE s.[Code] = 'LL001' AND v.[type] = 'P' AND v.[number] BETWEEN 1 AND 60");
+            var flat = Assert.Single(await fixture.Get<IDeviceService>().SensorsDataForStation(new Q_SensorsData
+            {
+                isVertical = true, ignoreOutliers = true,
+                stream = new List<AcrossTableAbout> { new AcrossTableAbout { stationCode = "LL001", sensors = "瞬时流量", pointVersions = "流量监测", dateFrom = "2024-05-03", dateTo = "2024-05-04" } },
+            }));
+            Assert.Equal(58, flat.dataModel.Count);
+            Assert.Equal(new double?[] { 6, 8 }, flat.dataModelAbnormal.Select(d => d.PV));
         }
 
         [Fact]
