@@ -176,7 +176,7 @@ namespace Panda.Monitor.ApplicationCore
 								#region 筛异常值-方式1(标准差法)
 								// Compares absolute magnitudes, so a value of -10 against an
 								// average of 10 counts as a distance of 0 and passes.
-								bool upStd = Math.Abs(Math.Abs(hsi.PV.Value) - Math.Abs(hisSensor.AVGData)) < (Math.Abs(hisSensor.StandardDeviationData) * 2);
+								bool upStd = Math.Abs(Math.Abs(hsi.PV.Value) - Math.Abs(hisSensor.AVGData)) <= (Math.Abs(hisSensor.StandardDeviationData) * 2);
 								#endregion
 
 								#region 筛异常值-方式2(1.5的四分之一原则法)

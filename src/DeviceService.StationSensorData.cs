@@ -229,7 +229,7 @@ namespace Panda.Monitor.ApplicationCore
                                 {
                                     //判断异常值
                                     NormalData sensorNormal = NormalResult.Find(a => a.stationCode == sCode).normalData.Find(a => a.SensorName == sensorOne);
-                                    if (Math.Abs(Math.Abs(dataModel.PV ?? 0) - Math.Abs(sensorNormal.AVGData)) < Math.Abs(sensorNormal.StandardDeviationData) * 2 && (sensorNormal.HQuarterData == sensorNormal.QuarterData || dataModel.PV <= sensorNormal.HQuarterData && dataModel.PV >= sensorNormal.QuarterData))
+                                    if (Math.Abs(Math.Abs(dataModel.PV ?? 0) - Math.Abs(sensorNormal.AVGData)) <= Math.Abs(sensorNormal.StandardDeviationData) * 2 && (sensorNormal.HQuarterData == sensorNormal.QuarterData || dataModel.PV <= sensorNormal.HQuarterData && dataModel.PV >= sensorNormal.QuarterData))
                                     {
                                         sensorData.dataModel.Add(dataModel);
                                     }

@@ -205,6 +205,8 @@ namespace Panda.Monitor.Tests
             await AddHistory("压力机组", "JZ009", 10, 2, "50", "频率");
             var unitStream = new List<AcrossTableAbout> { new AcrossTableAbout { stationCode = "JZ009", sensors = "频率", pointVersions = "压力机组", dateFrom = "2024-05-01", dateTo = "2024-05-02" } };
             Assert.Equal("JZ009号压力机组", Assert.Single(await service.SensorsDataForStation(new Q_SensorsData { stream = unitStream })).EquipmentName);
+            // constant readings have no spread at all and none of them is set aside
+            Assert.Empty(Assert.Single(await service.SensorsDataForStation(new Q_SensorsData { ignoreOutliers = true, stream = unitStream })).dataModelAbnormal);
             // with no spread between the quartiles only the value far from the mean is set aside
             await AddHistory("压力机组", "JZ009", 1, 40, "CASE WHEN number = 39 THEN 60 ELSE 50 END", "频率");
             var spread = Assert.Single(await service.SensorsDataForStation(new Q_SensorsData { ignoreOutliers = true, stream = unitStream }));
@@ -245,6 +247,14 @@ namespace Panda.Monitor.Tests
             }));
             Assert.Equal(58, flat.dataModel.Count);
             Assert.Equal(new double?[] { 6, 8 }, flat.dataModelAbnormal.Select(d => d.PV));
+            // constant readings have no spread at all and none of them is set aside
+            await fixture.Sql(@"INSERT INTO [SCADA_SensorHistory] ([SensorID], [PV], [PT]) SELECT n.[ID], 7, v.[PT]
+                FROM [SCADA_Sensor] n JOIN [SCADA_Station] s ON s.[ID] = n.[StationID] CROSS JOIN (SELECT '2024-05-05 01:00' [PT] UNION SELECT '2024-05-05 02:00') v WHERE s.[Code] = 'LL001'");
+            Assert.Empty(Assert.Single(await fixture.Get<IDeviceService>().SensorsDataForStation(new Q_SensorsData
+            {
+                isVertical = true, ignoreOutliers = true,
+                stream = new List<AcrossTableAbout> { new AcrossTableAbout { stationCode = "LL001", sensors = "瞬时流量", pointVersions = "流量监测", dateFrom = "2024-05-05", dateTo = "2024-05-06" } },
+            })).dataModelAbnormal);
         }
 
         [Fact]
