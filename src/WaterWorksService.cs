@@ -239,14 +239,17 @@ namespace Panda.Monitor.ApplicationCore
             foreach (var item in deviceTypes)
             {
                 var tmp = resultDetail.Where(x => x.Type == item.Key && x.统计值.HasValue);
-                // With no data for this type, the three lists are reset to named but empty
-                // entries. A later device type that has data overwrites its own list again.
+                // With no data for this type, the lists this type fills are reset to named but
+                // empty entries; the lists of the other types are kept.
                 if (!tmp.Any())
                 {
-                    result.reservoirList = indicators.First(x => x.name == bIndicators[0]).sensors.Split(",").Select(x => new reservoir() { name = x }).ToList();
-                    result.waterIntakingList = indicators.First(x => x.name == bIndicators[1]).sensors
+                    if (item.Key == q.waterWorksType)
+                        result.reservoirList = indicators.First(x => x.name == bIndicators[0]).sensors.Split(",").Select(x => new reservoir() { name = x }).ToList();
+                    if (item.Key == q.waterIntakingType || (item.Key == q.waterWorksType && waterIntaking == null))
+                        result.waterIntakingList = indicators.First(x => x.name == bIndicators[1]).sensors
                         .Split(",").Select(x => new WaterLossDetail() { name = x }).ToList();
-                    result.waterSupplyList = indicators.First(x => x.name == bIndicators[2]).sensors
+                    if (item.Key == q.waterSupplyType || (item.Key == q.waterWorksType && waterSupply == null))
+                        result.waterSupplyList = indicators.First(x => x.name == bIndicators[2]).sensors
                         .Split(",").Select(x => new WaterLossDetail() { name = x }).ToList();
                 }
                 else if (item.Key == q.waterWorksType)

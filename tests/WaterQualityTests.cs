@@ -288,6 +288,15 @@ namespace Panda.Monitor.Tests
                 waterWorksType = "水厂", code = "SC00000002", dateType = "day", dateFrom = new DateTime(2024, 5, 2), dateTo = new DateTime(2024, 5, 2, 23, 0, 0),
             });
             Assert.Equal((50.0, null, null), (loss.totalWaterIntak.Value, loss.totalLoss, loss.lossRate));
+            // Separate intake and supply types: the supply type without data keeps the plant's reservoir and the intake list.
+            await fixture.AddDeviceType("取水J74", new[] { "取水量", "累计流量" }, new[] { "QS01", "QS02" }, "水厂");
+            await fixture.AddDeviceType("供水J74", new[] { "供水量" }, new string[0], "水厂");
+            await fixture.Sql(@"UPDATE [设备_台账_取水J74] SET [父设备编码] = 'SC00000002';
+                INSERT INTO [配置_设备指标配置表] ([设备类型], [业务指标], [指标名称]) VALUES ('取水J74', '取水指标', '取水量,累计流量'), ('供水J74', '供水指标', '供水量');
+                INSERT INTO [数据_统计_取水J74] ([设备编码], [指标名称], [统计周期], [统计时间], [统计类型], [统计值]) VALUES ('QS01', '取水量', '日', '2024-05-02', 'Sub', 100)");
+            var split = new Q_WaterWorks { waterWorksType = "水厂", code = "SC00000002", dateType = "month", dateFrom = new DateTime(2024, 5, 1), dateTo = new DateTime(2024, 5, 8), waterIntakingType = "取水J74", waterSupplyType = "供水J74" };
+            loss = await fixture.Get<IWaterWorksService>().GetWaterLossStatic(split);
+            Assert.Equal((200.0, "QS01", "供水量"), (loss.reservoirList.Single().retain.Value, loss.waterIntakingList.Single().code, loss.waterSupplyList.Single().name));
         }
 
         [Fact]
