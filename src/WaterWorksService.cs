@@ -365,9 +365,8 @@ namespace Panda.Monitor.ApplicationCore
                         }).ToList();
                         if (result.totalWaterIntak.HasValue && result.totalWaterIntak > 0)
                         {
-                            // Throws if a device has no indicator containing "取水", because First
-                            // requires a match.
-                            item.rate = (item.details.First(w => w.name.Contains("取水")).value / result.totalWaterIntak).ToDouble();
+                            // A device with no indicator containing "取水" has a share of 0.
+                            item.rate = (item.details.FirstOrDefault(w => w.name.Contains("取水"))?.value / result.totalWaterIntak).ToDouble();
                         }
                         return item;
                     }).ToList();
@@ -390,8 +389,8 @@ namespace Panda.Monitor.ApplicationCore
                         }).ToList();
                         if (result.totalWaterSupply.HasValue && result.totalWaterSupply > 0)
                         {
-                            // Throws if a device has no indicator containing "供水".
-                            item.rate = (item.details.First(w => w.name.Contains("供水")).value / result.totalWaterSupply).ToDouble();
+                            // A device with no indicator containing "供水" has a share of 0.
+                            item.rate = (item.details.FirstOrDefault(w => w.name.Contains("供水"))?.value / result.totalWaterSupply).ToDouble();
                         }
                         return item;
                     }).ToList();

@@ -297,6 +297,10 @@ namespace Panda.Monitor.Tests
             var split = new Q_WaterWorks { waterWorksType = "水厂", code = "SC00000002", dateType = "month", dateFrom = new DateTime(2024, 5, 1), dateTo = new DateTime(2024, 5, 8), waterIntakingType = "取水J74", waterSupplyType = "供水J74" };
             loss = await fixture.Get<IWaterWorksService>().GetWaterLossStatic(split);
             Assert.Equal((200.0, "QS01", "供水量"), (loss.reservoirList.Single().retain.Value, loss.waterIntakingList.Single().code, loss.waterSupplyList.Single().name));
+            // An intake device whose only figure is not named as intake has a share of 0.
+            await fixture.Sql("INSERT INTO [数据_统计_取水J74] ([设备编码], [指标名称], [统计周期], [统计时间], [统计类型], [统计值]) VALUES ('QS02', '累计流量', '日', '2024-05-02', 'Sub', 30)");
+            loss = await fixture.Get<IWaterWorksService>().GetWaterLossStatic(split);
+            Assert.Equal(new double?[] { 1, 0 }, loss.waterIntakingList.OrderBy(d => d.code).Select(d => d.rate));
         }
 
         [Fact]
