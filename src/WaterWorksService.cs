@@ -158,12 +158,12 @@ namespace Panda.Monitor.ApplicationCore
                             {waterwork.AccountTableName} a
                             left join {waterwork.StatisticTableName} b  on a.编码 = b.设备编码 {sql} and 指标名称 in {name}
                            where a.编码 = @code");
-                    // Comparison figures are summed per indicator over the earlier window. The
-                    // inner join drops devices that have no data there.
-                    infoSqls.Add($@"select '{q.waterWorksType}' Type,  b.指标名称, sum(统计值) 统计值 from {waterwork.AccountTableName} a
+                    // Comparison figures are summed per indicator and time over the earlier window.
+                    // The inner join drops devices that have no data there.
+                    infoSqls.Add($@"select '{q.waterWorksType}' Type,  b.指标名称, sum(统计值) 统计值, 统计时间 from {waterwork.AccountTableName} a
                             inner join {waterwork.StatisticTableName} b  on a.编码 = b.设备编码
                             where a.编码 = @code and b.指标名称 in {name} {lastSql}
-                            group by 指标名称");
+                            group by 指标名称, 统计时间");
                     units.Add($@"select sen.Name, DecimalPoint, Unit from SCADA_Station sta
                                     inner join SCADA_Sensor sen on sen.StationID = sta.ID
                                     inner join SCADA_SensorType type on type.ID = sen.SensorTypeID
@@ -180,10 +180,10 @@ namespace Panda.Monitor.ApplicationCore
                                         left join {waterIntaking.StatisticTableName} b  on a.编码 = b.设备编码  
                                          and b.指标名称 in {name} {sql}
                                          where a.父设备编码 = @code");
-                    infoSqls.Add($@"select '{q.waterIntakingType}' Type,  b.指标名称, sum(统计值) 统计值 from {waterIntaking.AccountTableName} a
+                    infoSqls.Add($@"select '{q.waterIntakingType}' Type,  b.指标名称, sum(统计值) 统计值, 统计时间 from {waterIntaking.AccountTableName} a
                             inner join {waterIntaking.StatisticTableName} b  on a.编码 = b.设备编码
                             where a.父设备编码 = @code and b.指标名称 in {name} {lastSql}
-                            group by 指标名称");
+                            group by 指标名称, 统计时间");
                 }
                 else
                 {
@@ -192,10 +192,10 @@ namespace Panda.Monitor.ApplicationCore
                                          left join {waterSupply.StatisticTableName} b  on a.编码 = b.设备编码  
                                          and b.指标名称 in {name} {sql}
                                         where a.父设备编码 = @code");
-                    infoSqls.Add($@"select '{q.waterSupplyType}' Type,  b.指标名称, sum(统计值) 统计值 from {waterSupply.AccountTableName} a
+                    infoSqls.Add($@"select '{q.waterSupplyType}' Type,  b.指标名称, sum(统计值) 统计值, 统计时间 from {waterSupply.AccountTableName} a
                             inner join {waterSupply.StatisticTableName} b  on a.编码 = b.设备编码
                             where a.父设备编码 = @code and b.指标名称 in {name} {lastSql}
-                            group by 指标名称");
+                            group by 指标名称, 统计时间");
                 }
             }
 
@@ -499,9 +499,9 @@ namespace Panda.Monitor.ApplicationCore
                     if (result.totalLoss.HasValue)
                     {
                         // The earlier loss is built as totalLoss is: previous intake − supply −
-                        // reservoir volume, converted with the current period's total level and
-                        // total volume.
-                        Nullable<double> t = lastIntak - lastSupply - tt * volume / level;
+                        // reservoir change (each tank's last level minus its first), converted with
+                        // the current period's total level and total volume.
+                        Nullable<double> t = lastIntak - lastSupply - wats.OrderBy(x => x.统计时间).GroupBy(x => x.指标名称).Sum(x => x.Last().统计值 - x.First().统计值) * volume / level;
                         result.lossYOY = ((result.totalLoss - t) / t).ToDouble();
                     }
                 }

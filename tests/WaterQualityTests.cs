@@ -269,7 +269,7 @@ namespace Panda.Monitor.Tests
                 ('SC00000002', '供水流量', '日', '2024-05-02', 'Sub', 900), ('SC00000002', '供水流量', '日', '2024-05-03', 'Sub', 1000),
                 ('SC00000002', '清水池液位', '日', '2024-05-02', 'Sub', 2.0), ('SC00000002', '清水池液位', '日', '2024-05-03', 'Sub', 2.5),
                 ('SC00000002', '取水流量', '日', '2024-04-25', 'Sub', 2000), ('SC00000002', '供水流量', '日', '2024-04-25', 'Sub', 1900),
-                ('SC00000002', '清水池液位', '日', '2024-04-25', 'Sub', 0.1),
+                ('SC00000002', '清水池液位', '日', '2024-04-25', 'Sub', 0.1), ('SC00000002', '清水池液位', '日', '2024-04-26', 'Sub', 0.2),
                 ('SC00000002', '取水流量', '小时', '2024-05-02 01', 'Sub', 50)");
             var loss = await fixture.Get<IWaterWorksService>().GetWaterLossStatic(new Q_WaterWorks
             {
@@ -278,7 +278,7 @@ namespace Panda.Monitor.Tests
             Assert.Equal((2200.0, 1900.0, 200.0), (loss.totalWaterIntak.Value, loss.totalWaterSupply.Value, loss.reservoirChange.Value));
             Assert.Equal((100.0, 0.05), (loss.totalLoss.Value, loss.lossRate.Value));
             Assert.Equal((0.1, 0.0), (loss.intakYOY.Value, loss.supplyYOY.Value));
-            // The earlier loss is 2000 − 1900 − 0.1 / 5 × 2000 = 60, so the loss rose by (100 − 60) / 60.
+            // The earlier loss is 2000 − 1900 − (0.2 − 0.1) / 5 × 2000 = 60, so the loss rose by (100 − 60) / 60.
             Assert.Equal(0.67, loss.lossYOY.Value);
             Assert.Equal(("取水流量", 2200.0, "MPa"), (loss.waterIntakingList.Single().name, loss.waterIntakingList.Single().details[0].value.Value, loss.waterIntakingList.Single().details[0].unit));
             Assert.Equal(new[] { "2024-05-02", "2024-05-03" }, loss.curveDatas.Select(c => c.time).OrderBy(t => t));
