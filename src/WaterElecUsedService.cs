@@ -767,11 +767,13 @@ namespace Panda.Monitor.ApplicationCore
                     ) Alarm on Device.编码 = Alarm.Code ";
             string[] indicators = param.names.Split(',');
             var sql1 = "";
+            // A blank sort orders by device code.
+            var sortInfo = string.IsNullOrWhiteSpace(param.sortInfo) ? "DeviceCode asc" : param.sortInfo;
 
             // Usage columns are joined only when the sort names one of these fields. Otherwise the
             // WaterUsed, ElectUsed and DSDH of each result stay unset. The inner join also drops
             // devices that have no usage row.
-            if (new string[] { "waterUsed", "electUsed", "DSDH", "DeviceName" }.Any(x => param.sortInfo.Contains(x)))
+            if (new string[] { "waterUsed", "electUsed", "DSDH", "DeviceName" }.Any(x => sortInfo.Contains(x)))
             {
                 sql1 = @"select 编码 as DeviceCode,Water,Elect,case when water is null and elect is not null then 0
                     when water is null and elect is null then null 
@@ -798,9 +800,9 @@ namespace Panda.Monitor.ApplicationCore
                 return new PagedList<RunSituation>(response, param.pageIndex, param.pageSize, totalRcdNum);
 
             if (param.pageIndex > 0 && param.pageSize > 0)
-                alarmsql = _dapperService.GetPageSql(alarmsql, ToOrderBy(param.sortInfo), param.pageIndex, param.pageSize);
+                alarmsql = _dapperService.GetPageSql(alarmsql, ToOrderBy(sortInfo), param.pageIndex, param.pageSize);
             else
-                alarmsql = alarmsql + " order by " + ToOrderBy(param.sortInfo);
+                alarmsql = alarmsql + " order by " + ToOrderBy(sortInfo);
             var dt = await _dapperService.QueryAsync<RunSituation>(alarmsql, sqlParam);
             // Paging past the last page also lands here, because the count was non-zero.
             if (!dt.Any())

@@ -317,6 +317,9 @@ namespace Panda.Monitor.Tests
                 new { schemeId, configId, sensorId, start = new DateTime(2024, 5, 3, 9, 0, 0) });
             var full = await service.GetRunSituationInfo(new RunSituationParam { deviceType = "能耗泵房", dateType = "month", dateFrom = "2024-05-01 00:00:00", dateTo = "2024-05-31 23:59:59", pageIndex = 1, pageSize = 10 });
             Assert.Equal(new[] { ("EN001", 300.0, 4), ("EN002", 100.25, 0) }, full.list.Select(x => (x.DeviceCode, x.WaterUsed.Value, x.AlarmNum ?? 0)));
+            // A missing or blank sort orders by device code.
+            foreach (var sort in new[] { null, " " })
+                Assert.Equal(new[] { "EN001", "EN002" }, (await service.GetRunSituationInfo(new RunSituationParam { deviceType = "能耗泵房", dateType = "month", dateFrom = "2024-05-01", dateTo = "2024-05-31", sortInfo = sort, pageIndex = 1, pageSize = 10 })).list.Select(x => x.DeviceCode));
         }
 
         [Fact]
