@@ -416,9 +416,8 @@ namespace Panda.Monitor.ApplicationCore
                     item = new WaterElectUsedInfo();
                     item.DeviceCode = DBTool.ToString(dr["DeviceCode"]);
                     item.DeviceName = DBTool.ToString(dr["DeviceName"]);
-                    // When DeviceName is non-blank, ShortName is taken even if it is empty.
-                    // Otherwise the blank DeviceName is used.
-                    item.DeviceShortName = !string.IsNullOrWhiteSpace(DBTool.ToString(dr["DeviceName"])) ? DBTool.ToString(dr["ShortName"]) : DBTool.ToString(dr["DeviceName"]);
+                    // A blank ShortName falls back to DeviceName.
+                    item.DeviceShortName = !string.IsNullOrWhiteSpace(DBTool.ToString(dr["ShortName"])) ? DBTool.ToString(dr["ShortName"]) : DBTool.ToString(dr["DeviceName"]);
                     item.Producer = DBTool.ToString(dr["Producer"]);
                     item.WaterDecimal = waterDecimal;
                     item.ElectDecimal = elecDecimal;

@@ -282,6 +282,8 @@ namespace Panda.Monitor.Tests
 
             var rank = await service.GetWaterElectRankReport("能耗泵房", "month", "2024-05-01", "2024-05-31", 0, false, null, null, "Energy desc", "坐标位置", 1, 10, EnergyNames);
             Assert.Equal("120.1,30.2", rank.list[0].Info["坐标位置"]);
+            // A device without a short name shows its name.
+            Assert.Equal("EN002号能耗泵房", rank.list[0].DeviceShortName);
             Assert.Equal(new[] { ("EN002", 100.25, 150.0, 1.496), ("EN001", 300.0, 150.0, 0.5) }, rank.list.Select(x => (x.DeviceCode, x.WaterUsed.Value, x.ElectUsed.Value, x.DSDH.Value)));
 
             var series = Assert.Single(await service.WaterElectUsedInfos("能耗泵房", "month", "2024-05-01", "2024-05-31", 0, false, "EN001", null, EnergyNames));
