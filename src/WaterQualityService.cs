@@ -1495,7 +1495,7 @@ namespace Panda.Monitor.ApplicationCore
                     case "未检出":
                         s = item.TestedSymbol; break;
                     default:
-                        s = item.TestedSymbol.ToString(); break;
+                        s = item.TestedSymbol ?? item.TestedValue.ToString(); break;
                 }
                 RowInfos.Add(new RowInfo
                 {
@@ -1715,7 +1715,7 @@ namespace Panda.Monitor.ApplicationCore
                     case "未检出":
                         s = item.TestedSymbol; break;
                     default:
-                        s = item.TestedSymbol.ToString(); break;
+                        s = item.TestedSymbol ?? item.TestedValue.ToString(); break;
                 }
                 RowInfos.Add(new RowInfo
                 {
@@ -2001,7 +2001,7 @@ namespace Panda.Monitor.ApplicationCore
                     case "未检出":
                         s = item.TestedSymbol; break;
                     default:
-                        s = item.TestedSymbol.ToString(); break;
+                        s = item.TestedSymbol ?? item.TestedValue.ToString(); break;
                 }
                 RowInfos.Add(new RowInfo
                 {
@@ -2492,7 +2492,7 @@ namespace Panda.Monitor.ApplicationCore
                     case "未检出":
                         s = item.TestedSymbol; break;
                     default:
-                        s = item.TestedSymbol.ToString(); break;
+                        s = item.TestedSymbol ?? item.TestedValue.ToString(); break;
                 }
                 RowInfos.Add(new RowInfo
                 {

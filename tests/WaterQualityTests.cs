@@ -254,6 +254,12 @@ namespace Panda.Monitor.Tests
             var report = await Water.GreateWaterReport(c.ID, false);
             Assert.Equal(new[] { "1", "浊度(NTU)", "≤1", "0.8" }, Cells(report, 1, 1));
             Assert.Equal(new[] { "采样点", "水源J73" }, Cells(report, 0, 1));
+            // A result with no symbol shows its value, in each layout.
+            await fixture.Sql("UPDATE [水质采样化验结果表] SET [化验结果] = NULL WHERE [采样编码] IN (@b, @c)", new { b = b.RecoreCode, c = c.RecoreCode });
+            Assert.Equal("1.5", Cells(await Water.GreateWaterTesteFormat(b.ID, false), 1, 1)[3]);
+            Assert.Equal("0.8", Cells(await Water.GreateWaterTesteFormat(c.ID, false), 1, 1)[3]);
+            Assert.Equal("1.5", Cells(await Water.GreateWaterAppx(b.ID, false, "检测方法"), 1, 1)[3]);
+            Assert.Equal("0.8", Cells(await Water.GreateWaterReport(c.ID, false), 1, 1)[3]);
         }
 
         [Fact]
